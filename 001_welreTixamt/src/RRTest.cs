@@ -1,0 +1,9 @@
+namespace welreTix.amt
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    internal class RRTest
+    {
+    }
+}

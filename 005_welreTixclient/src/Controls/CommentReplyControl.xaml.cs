@@ -1,0 +1,25 @@
+using welreTix.client.ServiceModels;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace welreTix.client.Controls
+{
+    /// <summary>
+    /// Interaction logic for CommentReplyControl.xaml
+    /// </summary>
+    public partial class CommentReplyControl : UserControl
+    {
+        public CommentReplyControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Assumes the DataContext is a CommentDto; anything else throws here.
+        /// </summary>
+        private void TextBlock_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as CommentDto).ToggleFullsize.Execute(null);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace welreTix.userSessionHelper.Controller
+{
+    public class UninstallMsiController
+    {
+
+    }
+}

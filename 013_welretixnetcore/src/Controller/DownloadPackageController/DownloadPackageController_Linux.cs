@@ -1,0 +1,48 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using welretix.netcore.Data;
+using welretix.netcore.Controller.DownloadPackageController.Helper;
+using welretix.netcore.Helper;
+using Microsoft.Extensions.Logging;
+
+namespace welretix.netcore.Controller.DownloadPackageController
+{
+    /// <summary>
+    /// Forwards to DownloadPackageManager. The same code is used as the Windows variant.
+    /// </summary>
+    public sealed class DownloadPackageController_Linux : IDownloadPackageController
+    {
+        private readonly DownloadPackageManager _pkg;
+        private readonly ILogger<DownloadPackageController_Linux> _log;
+        /// <summary>
+        /// Never assigned in this class.
+        /// </summary>
+        private readonly string _installRoot;
+        /// <summary>
+        /// The version state is always fetched for zalriZaGatewayFiles, whatever package type the
+        /// caller passes. A null response throws instead of continuing without state.
+        /// </summary>
+        private async Task<AgentVersionState> GetState(CancellationToken ct)
+             => await GlobalData.Connection.GetAgentProduktVersion(AgentPackageType.zalriZaGatewayFiles, ct) ?? throw new InvalidOperationException("AgentVersionState response was null.");
+
+        public DownloadPackageController_Linux(
+            System.Net.Http.HttpClient http,
+            ILogger<DownloadPackageController_Linux> log)
+        {
+            _log = log;
+            _pkg = new DownloadPackageManager(
+                new FileDownloader(http),
+                new ZipExtractor(),
+                GetState,
+                log);
+        }
+
+        public Task<bool> VerifyAndDownloadPackage(
+            bool updateCache,
+            AgentPackageType packageType,
+            CancellationToken ct = default,
+            bool onlyCheck = false)
+                => _pkg.VerifyAndDownloadPackage(updateCache: updateCache, packageType:  packageType, ct, onlyCheck);
+    }
+}

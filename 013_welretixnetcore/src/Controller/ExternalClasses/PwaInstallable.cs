@@ -1,0 +1,12 @@
+using System.Web;
+
+namespace welreTix.netcore.Controller.ExternalClasses
+{
+    /// <summary>
+    /// Category group that carries only a title, with no description.
+    /// </summary>
+    public class PwaInstallable
+    {
+        public string title { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace welreTix.netcore.Controller
+{
+    public class Location
+    {
+        public double lng { get; set; }
+        public double lat { get; set; }
+    }
+
+    public class Geoclue
+    {
+        public Location location { get; set; }
+        public double accuracy { get; set; }
+    }
+}

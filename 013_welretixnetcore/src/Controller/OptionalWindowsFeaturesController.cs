@@ -1,0 +1,12 @@
+namespace welreTix.netcore.Controller
+{
+	/// <summary>
+	/// Has no members beyond an empty constructor.
+	/// </summary>
+	internal class OptionalWindowsFeaturesController
+	{
+		public OptionalWindowsFeaturesController()
+		{
+		}
+	}
+}

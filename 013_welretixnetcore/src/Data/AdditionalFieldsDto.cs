@@ -1,0 +1,12 @@
+using welretix.netcore.Enum;
+
+namespace welretix.netcore.Data
+{
+    /// <summary>
+    /// Security state sent along with a device report.
+    /// </summary>
+    public class AdditionalFieldsDto
+    {
+        public SecurityState SecurityStates { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace welreTix.netcore.Data.ClientDto
+{
+    /// <summary>
+    /// Same members and order as the Data version, so both map to the same values.
+    /// </summary>
+    public enum AttachmentRestriction
+    {
+        None,
+        GroupMembers,
+        PrimaryCompany,
+        Confidential
+    }
+}

@@ -1,0 +1,11 @@
+namespace welreTix.netcore.Data
+{
+    /// <summary>
+    /// Third-party licence linked to a customer.
+    /// </summary>
+    public enum CustomerThirdpartyLicenseType
+    {
+        None,
+        SecurepointAV
+    }
+}

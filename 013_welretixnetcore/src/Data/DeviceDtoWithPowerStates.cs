@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace welretix.netcore.Data
+{
+    /// <summary>
+    /// Device together with a list of power states.
+    /// </summary>
+    public class DeviceDtoWithPowerStates
+    {
+        public DeviceDto DeviceDto { get; set; }
+        public List<int> State { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using welretix.netcore.Enum;
+
+namespace welretix.netcore.Data
+{
+    /// <summary>
+    /// Asks for task events of a device newer than LastLookup, filtered by subtype.
+    /// </summary>
+    public class DeviceTaskEventRequestModel
+    {
+        public Guid DeviceId { get; set; }
+        public DateTimeOffset LastLookup { get; set; }
+        public List<DeviceTaskEventSubType> EventSubType { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace welreTix.netcore.Data
+{
+    /// <summary>
+    /// Vendor source for device updates.
+    /// </summary>
+    public enum DeviceUpdateType
+    {
+        Unknown,
+        ASUS,
+        INTEL
+    }
+
+}

@@ -1,0 +1,16 @@
+using welretix.netcore.Enum;
+
+using static welretix.netcore.GlobalData;
+
+namespace welretix.netcore.Data
+{
+    /// <summary>
+    /// Selects an agent build by package type, operating system and runtime.
+    /// </summary>
+    public class GetAgentProduktVersionDto
+    {
+        public AgentPackageType PackageType { get; set; }
+        public AgentOsType OsType { get; set; }
+        public AgentRuntimeType RuntimeTye { get; set; }
+    }
+}

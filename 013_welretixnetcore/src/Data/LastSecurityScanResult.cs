@@ -1,0 +1,7 @@
+namespace welreTix.netcore.Data;
+
+public class LastSecurityScanResult
+{
+    public string ResultInfo { get; set; }
+    public bool ResultIncident { get; set; }
+} 

@@ -1,0 +1,16 @@
+using CoreComponents.Support;
+using System;
+
+namespace welretix.netcore.Data
+{
+    /// <summary>
+    /// Monitoring settings for each customer and device type; MonitoringJson holds the serialized
+    /// settings.
+    /// </summary>
+    public class MonitoringSettingsDto
+    {
+        public Guid CustomerId { get; set; }
+        public DeviceType DeviceType { get; set; }
+        public string MonitoringJson { get; set; }
+    }
+}

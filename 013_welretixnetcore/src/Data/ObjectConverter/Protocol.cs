@@ -1,0 +1,15 @@
+using welreTix.netcore.Data.RegistryNonStatic;
+
+namespace welreTix.netcore.Data.ObjectConverter
+{
+    /// <summary>
+    /// Transport protocols.
+    /// </summary>
+    public enum Protocol
+    {
+        Tcp,
+        Udp,
+        Sctp,
+        Dccp
+    }
+}

@@ -1,0 +1,5 @@
+namespace welreTix.netcore.Data;
+
+internal class OptionalFeatureDto
+{
+}

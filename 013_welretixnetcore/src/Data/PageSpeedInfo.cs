@@ -1,0 +1,6 @@
+namespace welreTix.netcore.Data;
+
+public class PageSpeedInfo
+{
+    public int MainSpeedScore { get; set; }
+}

@@ -1,0 +1,10 @@
+namespace welretix.netcore.Data
+{
+
+    /// <summary>
+    /// Empty internal type with no members.
+    /// </summary>
+    internal class ProcessDto
+    {
+    }
+}

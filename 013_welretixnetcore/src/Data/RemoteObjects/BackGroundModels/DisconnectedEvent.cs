@@ -1,0 +1,11 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.BackGroundModels
+{
+    public class DisconnectedEvent
+    {
+        public DateTime Date { get; set; }
+
+        public int Error { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.BackGroundModels
+{
+    public class ErrorEvent
+    {
+        public DateTime Date { get; set; }
+
+        public int ErrorCode { get; set; }
+
+        public bool IsFatal { get; set; }
+    }
+}

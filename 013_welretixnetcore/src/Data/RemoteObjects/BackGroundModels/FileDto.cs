@@ -1,0 +1,9 @@
+namespace welretix.netcore.Data.RemoteObjects.BackGroundModels
+{
+    public class FileDto
+    {
+        public bool IsRecovery { get; set; }
+
+        public string Version { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace welreTix.netcore.Data.RemoteObjects
+{
+    public class BasicReportModel
+    {
+    }
+}

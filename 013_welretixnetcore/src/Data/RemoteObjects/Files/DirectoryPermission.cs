@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace welretix.netcore.Data.RemoteObjects.Files
+{
+    public class DirectoryPermission
+    {
+        public List<DirectoryPermission> Permission { get; set; }
+
+        public string Name { get; set; }
+    }
+}

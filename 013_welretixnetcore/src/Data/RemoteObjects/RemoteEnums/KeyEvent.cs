@@ -1,0 +1,9 @@
+namespace welretix.netcore.Data.RemoteObjects.RemoteEnums
+{
+    public class KeyEvent
+    {
+        public byte Code { get; set; }
+
+        public bool IsPressed { get; set; }
+    }
+}

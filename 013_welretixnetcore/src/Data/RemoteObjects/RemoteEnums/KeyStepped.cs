@@ -1,0 +1,9 @@
+namespace welretix.netcore.Data.RemoteObjects.RemoteEnums
+{
+    public class KeyStepped
+    {
+        public KeyEvent Key { get; set; }
+
+        public int Setted { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class ConnectionMessage
+    {
+        public bool IsOffer { get; set; }
+
+        public string Message { get; set; }
+    }
+}

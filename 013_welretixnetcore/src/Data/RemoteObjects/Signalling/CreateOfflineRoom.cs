@@ -1,0 +1,16 @@
+using System;
+using welretix.netcore.Data.RemoteObjects.RemoteEnums;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class CreateOfflineRoom
+    {
+        public Guid TaskId { get; set; }
+
+        public SessionsEnum Session { get; set; }
+
+        public Guid DeviceId { get; set; }
+
+        public string Key { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using welretix.netcore.Enum;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
+{
+    public class ConnectionErrorEvent
+    {
+        public string ConnectionId { get; set; }
+
+        public Guid DeviceId { get; set; }
+
+        public ArtOfProgrammingType Type { get; set; }
+
+        public string Message { get; set; }
+    }
+}

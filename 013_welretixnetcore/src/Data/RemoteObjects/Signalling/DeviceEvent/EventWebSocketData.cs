@@ -1,0 +1,9 @@
+namespace welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
+{
+    public class EventWebSocketData
+    {
+        public string EventName { get; set; }
+
+        public string EventMessage { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using welretix.netcore.Data.RemoteObjects.RemoteEnums;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class EndEventArgs : ErrorEventArgs
+    {
+        public Guid DeviceId { get; set; }
+
+        public CommandsType Type { get; set; }
+
+        public bool? IsPaused { get; set; }
+    }
+}

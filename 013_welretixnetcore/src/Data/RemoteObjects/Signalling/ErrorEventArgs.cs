@@ -1,0 +1,11 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class ErrorEventArgs : EventArgs
+    {
+        public string Error { get; set; }
+
+        public bool Side { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class FileAnswerModel
+    {
+        public Guid Id { get; set; }
+
+        public bool IsOk { get; set; }
+
+        public long Part { get; set; }
+    }
+}

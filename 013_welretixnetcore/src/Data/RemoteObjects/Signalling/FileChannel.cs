@@ -1,0 +1,15 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class FileChannel
+    {
+        public Guid Id { get; set; }
+
+        public bool IsLast { get; set; }
+
+        public int Part { get; set; }
+
+        public byte[] Val { get; set; }
+    }
+}

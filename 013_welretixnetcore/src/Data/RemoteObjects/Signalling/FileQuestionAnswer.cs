@@ -1,0 +1,11 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class FileQuestionAnswer
+    {
+        public Guid FileId { get; set; }
+
+        public bool Answer { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class KeyBoardModel
+    {
+        public int Key { get; set; }
+
+        public bool IsPressed { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using welretix.netcore.Enum;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class NewDataChannel
+    {
+        public int Id { get; set; }
+
+        public string Label { get; set; }
+
+        public SignallingEnum.DataChannelType Type { get; set; }
+    }
+}

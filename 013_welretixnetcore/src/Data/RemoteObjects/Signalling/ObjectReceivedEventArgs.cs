@@ -1,0 +1,11 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class ObjectReceivedEventArgs : EventArgs
+    {
+        public byte[] Object { get; set; }
+
+        public int ObjectType { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class StandartKey
+    {
+        public string Url { get; set; }
+
+        public string Host { get; set; }
+
+        public string Key { get; set; }
+
+        public bool CanConnectCommand { get; set; }
+
+        public string OtherIpAddress { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class StateChangedDevice
+    {
+        public Guid? Id { get; set; }
+
+        public bool? IsCredentialsChanged { get; set; }
+
+        public bool? UserChanged { get; set; }
+
+        public bool? ActivityChanged { get; set; }
+
+        public Guid? UserId { get; set; }
+
+        public string Message { get; set; }
+    }
+}

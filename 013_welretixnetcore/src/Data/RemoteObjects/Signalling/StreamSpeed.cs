@@ -1,0 +1,9 @@
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class StreamSpeed
+    {
+        public int UploadSpeed { get; set; }
+
+        public int DownloadSpeed { get; set; }
+    }
+}

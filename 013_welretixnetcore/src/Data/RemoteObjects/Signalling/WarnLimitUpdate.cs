@@ -1,0 +1,15 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.Signalling
+{
+    public class WarnLimitUpdate
+    {
+        public Guid WarnlimitId { get; set; }
+
+        public int CurrentValue { get; set; }
+
+        public int CurrentLevel { get; set; }
+
+        public long TimeStamp { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using welretix.netcore.Data.RemoteObjects.RemoteEnums;
+
+namespace welretix.netcore.Data.RemoteObjects
+{
+    public class TcpEventClass
+    {
+        public TcpEventEnum TcpEnum { get; set; }
+
+        public string Data { get; set; }
+    }
+}

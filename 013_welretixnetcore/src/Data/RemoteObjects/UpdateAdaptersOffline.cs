@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using welretix.timetracking.Lib;
+
+namespace welretix.netcore.Data.RemoteObjects
+{
+    public class UpdateAdaptersOffline
+    {
+        public Guid DeviceId { get; set; }
+
+        public List<AdapterDto> Adapters { get; set; }
+    }
+}

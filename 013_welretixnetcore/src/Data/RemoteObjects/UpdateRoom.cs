@@ -1,0 +1,16 @@
+using System;
+using welretix.netcore.Data.RemoteObjects.RemoteEnums;
+
+namespace welretix.netcore.Data.RemoteObjects
+{
+    public class UpdateRoom
+    {
+        public Guid DeviceId { get; set; }
+
+        public Guid TicketId { get; set; }
+
+        public SessionsEnum Session { get; set; }
+
+        public bool IsRepeat { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+
+namespace welretix.netcore.Data.RemoteObjects
+{
+    public class UserResponseData
+    {
+        public string DomainId { get; set; }
+
+        public List<string> AllowedUsers { get; set; }
+
+        public string UserId { get; set; }
+
+        public string Password { get; set; }
+
+        public bool IsAdmin { get; set; }
+
+        public byte[] Sequence { get; set; }
+
+        public bool? IsUserForeground { get; set; }
+
+        public string Url { get; set; }
+    }
+}

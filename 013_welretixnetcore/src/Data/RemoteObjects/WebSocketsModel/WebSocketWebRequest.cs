@@ -1,0 +1,6 @@
+namespace welretix.netcore.Data.RemoteObjects.WebSocketsModel
+{
+    public class WebSocketWebRequest
+    {
+    }
+}

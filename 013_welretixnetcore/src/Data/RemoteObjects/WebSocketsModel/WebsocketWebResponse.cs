@@ -1,0 +1,15 @@
+using System;
+
+namespace welretix.netcore.Data.RemoteObjects.WebSocketsModel
+{
+    public class WebsocketWebResponse
+    {
+        public string HostUrl { get; internal set; }
+
+        public string Url { get; internal set; }
+
+        public string HostKey { get; internal set; }
+
+        public Guid GatewayId { get; internal set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace welretix.netcore.Data.RemoteObjects
+{
+    public class WindowsSession
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Username { get; set; }
+    }
+}

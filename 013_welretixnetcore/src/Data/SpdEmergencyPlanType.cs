@@ -1,0 +1,12 @@
+namespace welreTix.netcore.Data
+{
+    /// <summary>
+    /// Level an emergency plan applies to.
+    /// </summary>
+    public enum SpdEmergencyPlanType
+    {
+        Reseller,
+        Customer,
+        Device
+    }
+}

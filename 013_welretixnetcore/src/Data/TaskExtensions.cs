@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+
+namespace welretix.netcore.Data
+{
+    public static class TaskExtensions
+    {
+        /// <summary>
+        /// The body is empty, so the task is neither awaited nor observed, and its exceptions are
+        /// not handled here.
+        /// </summary>
+        public static void FireAndForget(this Task task)
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace welreTix.netcore.Data.UefiData
+{
+    internal class UefiIds
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using welretix.netcore.Data;
+
+namespace welreTix.netcore.Data
+{
+    public class UploadAttachmentModel
+    {
+        public AttachmentDto NewAttachment { get; set; }
+        public long PackageSize { get; set; }
+    }
+}

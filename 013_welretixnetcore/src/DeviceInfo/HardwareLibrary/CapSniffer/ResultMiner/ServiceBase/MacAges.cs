@@ -1,0 +1,61 @@
+using System.Globalization;
+
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.ServiceBase
+{   
+    /// <summary>
+    /// Struct holds data for mac-age finger-printing
+    /// </summary>
+    /// 
+    internal struct MacAges
+    {
+        private ReadOnlyMemory<MacAgeFingerPrint> _ages;
+        private byte[] _data;
+
+        /// <summary>Constructor for struct MacAges loads data from text lines</summary> 
+        internal MacAges(string lines)
+        {
+            _data = new byte[] { 36, 28, 24 };
+            var data = new List<MacAgeFingerPrint>();
+            
+            // Every CRLF-separated segment becomes an entry, including empty ones; lines separated
+            // by a bare LF stay in a single segment.
+            Span<string> results = lines.Split("\r\n").AsSpan();
+            for (int i = 0; i < results.Length; i++)
+            {
+                MacAgeFingerPrint age = new MacAgeFingerPrint(results[i]);
+                data.Add(age);
+            }
+            _ages = new(data.ToArray());
+        }
+        
+        /// <summary>
+        /// Try to determine manufacturing data for the Mac-Address 
+        /// hwHash
+        /// </summary>
+        private ulong? TryToGetData(string mac, byte mask)
+        {
+
+            if (ulong.TryParse(mac, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong hwHash))
+            {
+                // Keeps the top mask bits of the 48-bit address. With mask 24, 0x001122000000
+                // gives 0x001122.
+                ulong drop = hwHash >> (48 - mask);
+                if (hwHash == drop << (48 - mask))
+                {
+                    ulong plus = mask;
+                    // The mask goes into the top byte, so one prefix stored under different mask
+                    // lengths gives different keys. Mask 24 with 0x001122 gives
+                    // 0x18000000_00001122.
+                    plus <<= 56;
+                    drop |= plus;
+                    return drop;
+                }
+
+                return null;
+            }
+
+            return null;
+        }
+    
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Xml.XPath;
+
+using welreTix.Entity;
+
+using PosSnifferService.Packets;
+
+
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.ServiceBase
+{
+    /// <summary>
+    /// One SMB test read from a "test" element's attributes. The weight must parse as a byte (0 to
+    /// 255), otherwise it stays 0.
+    /// </summary>
+    internal struct SmbServiceFingerPrint
+    {
+        internal byte Weight { get; }
+
+        internal string NativeName { get; }
+        internal string SmbNativelanMan { get; }
+
+
+        internal SmbServiceFingerPrint (XPathNavigator testXPathNavigator)
+        {
+            Weight = 0;
+            NativeName = "";
+            SmbNativelanMan = "";
+            // The loop reads the current node first and then its siblings, so the navigator must
+            // already sit on the first attribute. Unknown names are skipped, and a repeated name
+            // keeps its last value.
+            do
+            {
+                switch (testXPathNavigator.Name)
+                {
+                    case "weight":
+                        byte weight;
+                        if (byte.TryParse(testXPathNavigator.Value, out weight))
+                        {
+                            Weight = weight;
+                        }
+                        break;
+                    case "smbnativename":
+                        NativeName = testXPathNavigator.Value;
+                        break;
+                    case "smbnativelanman":
+                        SmbNativelanMan = testXPathNavigator.Value;
+                        break;
+                }
+            }
+            while (testXPathNavigator.MoveToNext());
+        }
+
+
+
+        /// <summary>
+        /// Substring test in one direction only: the stored native name must contain the observed
+        /// text. An empty observed string matches every test.
+        /// </summary>
+        internal bool IsMatch(string nativeName)
+        {
+           return NativeName.Contains(nativeName);
+        }
+
+    }
+}

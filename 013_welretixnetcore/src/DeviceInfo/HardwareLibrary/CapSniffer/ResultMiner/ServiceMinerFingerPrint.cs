@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner
+{
+    /// <summary>
+    /// All fingerprint guesses gathered for one IP address; entries may be null.
+    /// </summary>
+    internal class ServiceMinerFingerPrint
+    {
+        public List<IFingerPrinter?> PrinterList { get; set; }
+        public string IpAddress { get; set; }
+    }
+}

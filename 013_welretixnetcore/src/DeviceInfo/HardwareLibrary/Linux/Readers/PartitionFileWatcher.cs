@@ -1,0 +1,10 @@
+namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+{
+    /// <summary>
+    /// Declared with no members.
+    /// </summary>
+    class PartitionFileWatcher
+    {
+
+    }
+}

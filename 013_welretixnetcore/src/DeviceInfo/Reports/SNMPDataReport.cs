@@ -1,0 +1,26 @@
+using System.Net.Sockets;
+using welretix.netcore.Helpers;
+using welreTix.netcore.Controller.Recognizer.SNMP;
+using welretix.netcore.Controller.Snmp;
+using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.Helpers;
+
+namespace welreTix.netcore.DeviceInfo.Reports
+    {
+    using System.Collections.Concurrent;
+    using System.Drawing.Imaging;
+    using System.Management;
+    using System.Net.NetworkInformation;
+    using global::welreTix.netcore.Repository;
+    using global::welretix.netcore.Interfaces;
+    using Helpers;
+    using Newtonsoft.Json;
+    using static Cui;
+    using static Repository.DataBaseComputer;
+    using static Repository.DataBaseComputer.Constants;
+
+    internal class SNMPDataReport
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace welreTix.netcore.Enum
+{
+    public enum MSoftwareOSType
+    {
+        Windows,
+
+        MacOS,
+
+        CentOS,
+
+        Ubuntu
+    }
+
+
+}

@@ -1,0 +1,15 @@
+namespace welreTix.netcore.Enum
+{
+    public enum ProtectionToolType
+    {
+        KSC,
+
+        WSS,
+
+        FSS,
+
+        AS,
+
+        SPD
+    }
+}

@@ -1,0 +1,14 @@
+namespace welreTix.netcore.Enum
+{
+
+    public enum ProxmoxRunningState
+    {
+        STOPPED,
+
+        RUNNING,
+
+        PAUSED,
+
+        SUSPENDED
+    }
+}

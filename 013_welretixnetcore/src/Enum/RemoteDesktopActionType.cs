@@ -1,0 +1,10 @@
+namespace welreTix.netcore.Enum;
+
+public enum RemoteDesktopActionType
+{
+    Mouse,
+
+    Keyboard,
+
+    ChangeSession
+}

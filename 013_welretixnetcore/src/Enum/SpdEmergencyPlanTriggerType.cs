@@ -1,0 +1,10 @@
+namespace welreTix.netcore.Enum
+{
+    public enum SpdEmergencyPlanTriggerType
+    {
+        Attachment,
+
+        Webchecker
+
+    }
+}

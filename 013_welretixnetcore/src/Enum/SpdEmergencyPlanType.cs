@@ -1,0 +1,11 @@
+namespace welreTix.netcore.Enum
+{
+    public enum SpdEmergencyPlanType
+    {
+        CustomerManaged,
+
+        DriveManaged,
+
+        DeviceManaged
+    }
+}

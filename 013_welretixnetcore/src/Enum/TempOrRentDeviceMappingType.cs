@@ -1,0 +1,9 @@
+namespace welreTix.netcore.Enum
+{
+    public enum TempOrRentDeviceMappingType
+    {
+        Temporary,
+
+        Rent
+    }
+}

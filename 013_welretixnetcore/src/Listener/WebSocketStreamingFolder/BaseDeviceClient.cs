@@ -1,0 +1,12 @@
+using System.Net.NetworkInformation;
+
+namespace welretix.netcore.Listener.WebSocketStreamingFolder
+{
+    /// <summary>
+    /// Empty class with no members; it adds nothing beyond object itself.
+    /// </summary>
+    internal class BaseDeviceClient
+    {
+
+    }
+}

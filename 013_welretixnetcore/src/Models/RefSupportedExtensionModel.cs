@@ -1,0 +1,10 @@
+using System;
+
+namespace welretix.netcore.Models;
+
+public class RefSupportedExtensionModel
+{
+    public Guid Id { get; set; }
+
+    public string FileExtension { get; set; }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Concurrent;
+using welretix.netcore.Data;
+using welretix.netcore.FritzBox.FritboxApi;
+using System.Xml.Serialization;
+using welretix.netcore.Data.Vault.Network;
+using welreTix.netcore.SmartHome.FritzBox.FritboxApi;
+using static System.Net.Mime.MediaTypeNames;
+
+namespace welreTix.netcore.TestForGateway
+{
+    /// <summary>
+    /// Holds no state; the constructor does nothing.
+    /// </summary>
+    class GatewayModul
+    {
+        public GatewayModul()
+        {
+                
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace welreTix.netcore.TestOnly
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    class Class1
+    {
+    }
+}

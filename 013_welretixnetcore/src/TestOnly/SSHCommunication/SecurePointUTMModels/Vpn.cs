@@ -1,0 +1,3 @@
+namespace welreTix.netcore.TestOnly.SSHCommunication.SecurePointUTMModels;
+
+public class Vpn{}

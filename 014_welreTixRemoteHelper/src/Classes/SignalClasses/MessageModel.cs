@@ -1,0 +1,9 @@
+namespace welreTix.RemoteHelper.Classes.SignalClasses
+{
+    /// <summary>
+    /// Empty model with no members.
+    /// </summary>
+    class MessageModel
+    {
+    }
+}

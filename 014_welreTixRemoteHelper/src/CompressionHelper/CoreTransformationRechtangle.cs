@@ -1,0 +1,8 @@
+using XnaFan.ImageComparison;
+
+namespace welreTix.RemoteHelper.CompressionHelper
+{
+    public sealed class CoreTransformationRechtangle
+    {
+    }
+}
