@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using welreTix.client.Helper;
 using welreTix.client.Models;
 using welreTix.client.ServiceModels;
@@ -29,6 +29,7 @@ using System.Xml.Serialization;
 using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
+using ZXing.Windows.Compatibility;
 using System.Collections.Concurrent;
 using System.Threading;
 using Color = System.Windows.Media.Color;
@@ -535,7 +536,7 @@ namespace welreTix.client
 		public static ConcurrentQueue<TaskEventDto> TaskEvents= new ConcurrentQueue<TaskEventDto>();
 		public static List<Guid> TasksIds = new List<Guid>();
 
-		public static RemoteStreamHelper.ConnectionMediator Connection { get; set; } = new RemoteStreamHelper.ConnectionMediator();
+		public static Helper.RemoteStreamHelper.ConnectionMediator Connection { get; set; } = new Helper.RemoteStreamHelper.ConnectionMediator(CancellationToken.None, 80);
 		public static EnviromentSate CurrentEnviroment { get; set; } = EnviromentSate.Preview;
 		public static string ClientInitGroup = "zalriZa.Clientinit";
 		public static string ClientUpdateGroup = "zalriZa.ClientUpdate";

@@ -1,6 +1,5 @@
 using welreTix.client.Controller;
 using welreTix.client.Controls;
-using welreTix.client.ControlServices.Authentication;
 using welreTix.client.Helper;
 using welreTix.client.Models.RemoteModel;
 using welreTix.client.ServiceModels;

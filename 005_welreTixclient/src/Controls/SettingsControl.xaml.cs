@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using welreTix.client.ViewModel;
 using System;
 using System.Windows;

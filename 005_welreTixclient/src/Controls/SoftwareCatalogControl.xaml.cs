@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using welreTix.client.Model;
 using welreTix.client.ViewModel;
 using Microsoft.Toolkit.Uwp.Notifications;
 using System;

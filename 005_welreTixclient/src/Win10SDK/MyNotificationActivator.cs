@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Toolkit.Uwp.Notifications;
 using System.Runtime.InteropServices;
 using System.Windows;
 

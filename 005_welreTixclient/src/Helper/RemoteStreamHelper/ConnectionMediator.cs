@@ -1,4 +1,3 @@
-using welreTix.client.Helper.RemoteController;
 using welreTix.client.Models;
 using welreTix.client.ServiceModels;
 using welreTix.client.WebAPI;

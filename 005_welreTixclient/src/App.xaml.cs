@@ -1,0 +1,33 @@
+using NLog;
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media.Imaging;
+using welreTix.client.Helper;
+using welreTix.client.ViewModel;
+
+namespace welreTix.client
+{
+    /// <summary>
+    /// Start of the tray client: global data and device ids, the listener for the agent's events
+    /// (127.0.0.1:10003), and the hidden side panel with its tray icon.
+    /// </summary>
+    public partial class App : Application
+    {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            GlobalData.logger = LogManager.GetCurrentClassLogger();
+            GlobalData.InitGlobalData();
+            RegistryHelper.GetIdsForDevice();
+
+            Task.Run(() => TcpMethods.TcpListener(10003));
+
+            var mainWindow = new MainWindow() { DataContext = ViewModelLocator.Current.Main };
+            mainWindow.taskbaricon.IconSource = new BitmapImage(new Uri("pack://application:,,,/galriNor_client.png"));
+            MainWindow = mainWindow;
+            mainWindow.Show();
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Windows.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using welreTix.client.ServiceModels.Abstractions;
+
+namespace welreTix.client.ServiceModels
+{
+    /// <summary>
+    /// A ticket comment; IsFullsize is the view's expanded state that ToggleFullsize flips.
+    /// </summary>
+    public class CommentDto : ObservableObject
+    {
+        private bool _isFullsize;
+        private ICommand _toggleFullsize;
+
+        public Guid CommentId { get; set; } = Guid.Empty;
+        public string Content { get; set; } = "";
+        public DateTimeOffset TimeStamp { get; set; }
+        public Guid UserId { get; set; }
+        public string Username { get; set; }
+        public Guid ReferenceId { get; set; }
+        public Guid ParentCommentId { get; set; }
+        public CommentRestriction ViewRestriction { get; set; }
+
+        public bool IsFullsize
+        {
+            get => _isFullsize;
+            set => SetProperty(ref _isFullsize, value);
+        }
+
+        public ICommand ToggleFullsize => _toggleFullsize ?? (_toggleFullsize = new RelayCommand(() => IsFullsize = !IsFullsize));
+    }
+}
