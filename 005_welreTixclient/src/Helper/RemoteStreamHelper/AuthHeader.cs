@@ -110,12 +110,12 @@ namespace welreTix.client.Helper.RemoteStreamHelper
         }
     
         /// <summary>
-        /// The capturing group makes Regex.Split keep each line break as its own element, so the
-        /// result alternates text and delimiters. For example, "a\r\nb" becomes "a", "\r\n", "b".
+        /// Splits at each line break, so every header line is one element. For example,
+        /// "a\r\nb" becomes "a", "b".
         /// </summary>
         private static string[] GetStrings(string data)
         {
-            var delimiters = new Regex("(\r\n|\r|\n)");
+            var delimiters = new Regex("(?:\r\n|\r|\n)");
             return delimiters.Split(data);
         }
     
@@ -304,7 +304,7 @@ namespace welreTix.client.Helper.RemoteStreamHelper
             {
                 header += keyVal.Key + keyVal.Value + "\r\n";
             }
-            return Encoding.UTF8.GetBytes(url);
+            return Encoding.UTF8.GetBytes(header);
         }
 
         public static byte[] CreateHandshake(string origin, string host, string method, Guid ownId, string key)
