@@ -19,6 +19,12 @@ namespace welreTix.client
             base.OnStartup(e);
 
             GlobalData.logger = LogManager.GetCurrentClassLogger();
+            // An environment name as the first argument (Local, Preview, Productiv, Test) picks the
+            // backend; without one the client talks to Preview.
+            if (e.Args.Length > 0 && Enum.TryParse(e.Args[0], true, out ServiceModels.EnviromentSate enviroment))
+            {
+                GlobalData.CurrentEnviroment = enviroment;
+            }
             GlobalData.InitGlobalData();
             RegistryHelper.GetIdsForDevice();
 

@@ -15,7 +15,7 @@ namespace welreTix.client.Controller
 
         public static event EventHandler TaskEvent;
 
-        public static TimeSpan Interval { get; set; } = TimeSpan.FromSeconds(5);
+        private static readonly TimeSpan Interval = TimeSpan.FromSeconds(5);
 
         public static void Start()
         {
@@ -37,19 +37,15 @@ namespace welreTix.client.Controller
         {
             try
             {
-                var lookup = DateTimeOffset.Now;
                 var events = await GlobalData.Connection.GetDeviceEvents(new DeviceTaskEventRequestModel()
                 {
                     DeviceId = GlobalData.DeviceId,
                     LastLookup = GlobalData.LastEventLookup
                 });
-                if (events != null)
+                // The REST client moves GlobalData.LastEventLookup on success.
+                if (events != null && events.Count > 0)
                 {
-                    GlobalData.LastEventLookup = lookup;
-                    if (events.Count > 0)
-                    {
-                        TaskEvent?.Invoke(events, EventArgs.Empty);
-                    }
+                    TaskEvent?.Invoke(events, EventArgs.Empty);
                 }
             }
             catch (Exception ex)

@@ -15,7 +15,7 @@ namespace welreTix.client.Controller
 
         public static event EventHandler TicketChanges;
 
-        public static TimeSpan Interval { get; set; } = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan Interval = TimeSpan.FromSeconds(30);
 
         public static void Start()
         {

@@ -26,6 +26,7 @@ namespace welreTix.client.WebAPI
 		private const string BaseUrlLocal = "https://local.agentservice.example/";
 		private const string BaseUrlPreView = "https://preview.agentservice.example/";
 		private const string BaseUrlProductiv = "https://agentservice.example/";
+		private const string BaseUrlTest = "http://127.0.0.1:23462/";
 
 		private AuthResponse CurrentToken;
 		RestClient _client;
@@ -69,6 +70,9 @@ namespace welreTix.client.WebAPI
 					break;
 				case EnviromentSate.Productiv:
 					_client = new RestClient(BaseUrlProductiv);
+					break;
+				case EnviromentSate.Test:
+					_client = new RestClient(BaseUrlTest);
 					break;
 				// Any unknown environment value falls back to the local service address.
 				default:

@@ -24,6 +24,7 @@ namespace welreTix.client.WebAPI
         private const string BaseUrlLocal = "https://local.service.example/";
         private const string BaseUrlPreView = "https://preview.service.example/";
         private const string BaseUrlProductiv = "https://service.example/";
+        private const string BaseUrlTest = "http://127.0.0.1:23462/";
 
         /// <summary>
         /// This is prepended to every string hashed in GetSha512CompareString. The server can only
@@ -65,6 +66,11 @@ namespace welreTix.client.WebAPI
                 case EnviromentSate.Productiv:
 
                     _client = new RestClient(BaseUrlProductiv);
+
+                    break;
+                case EnviromentSate.Test:
+
+                    _client = new RestClient(BaseUrlTest);
 
                     break;
                 default:
