@@ -7,7 +7,6 @@ namespace welreTix.client.Models
     /// </summary>
     public class ClientUiSettingsDto
     {
-        public Guid Device_ID { get; set; }
 
         public string Settings_Json { get; set; }
     }
@@ -20,14 +19,6 @@ namespace welreTix.client.Models
         public bool DisableMainWindow { get; set; }
 
         public bool DisableCreateTickets { get; set; }
-
-        public bool DisableEditTickets { get; set; }
-
-        public bool DisableCreateComments { get; set; }
-
-        public bool DisableRemoteSettings { get; set; }
-
-        public bool DisableOpenServices { get; set; }
 
         public bool DisableOpenSettings { get; set; }
     }

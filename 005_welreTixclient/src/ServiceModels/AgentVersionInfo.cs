@@ -17,10 +17,7 @@ namespace welreTix.client.ServiceModels
     /// </summary>
     public class AgentVersionState
     {
-        public Guid VersionId { get; set; }
         public string AgentVersion { get; set; }
-        public string AgentMsiName { get; set; }
-        public string AgentDownloadPath { get; set; }
     }
 
     /// <summary>
@@ -39,7 +36,6 @@ namespace welreTix.client.ServiceModels
     /// </summary>
     public class MaintenanceDto
     {
-        public Guid DeviceId { get; set; }
     }
 
     /// <summary>
@@ -47,8 +43,6 @@ namespace welreTix.client.ServiceModels
     /// </summary>
     public class ResellerCustomerClientGroupDto
     {
-        public Guid Id { get; set; }
-        public string Name { get; set; }
     }
 
     /// <summary>
@@ -56,8 +50,5 @@ namespace welreTix.client.ServiceModels
     /// </summary>
     public class UploadAttachmentModel
     {
-        public Guid AttachmentId { get; set; }
-        public string FileName { get; set; }
-        public long PackageSize { get; set; }
     }
 }

@@ -15,13 +15,6 @@ namespace welreTix.client.ServiceModels
         private ICommand _toggleFullsize;
 
         public Guid CommentId { get; set; } = Guid.Empty;
-        public string Content { get; set; } = "";
-        public DateTimeOffset TimeStamp { get; set; }
-        public Guid UserId { get; set; }
-        public string Username { get; set; }
-        public Guid ReferenceId { get; set; }
-        public Guid ParentCommentId { get; set; }
-        public CommentRestriction ViewRestriction { get; set; }
 
         public bool IsFullsize
         {

@@ -7,11 +7,7 @@ namespace welreTix.client.ServiceModels
     /// </summary>
     public class ServiceDto
     {
-        public Guid Id { get; set; }
-        public DateTime TimeStamp { get; set; }
-        public string Name { get; set; }
         public bool WatchStatus { get; set; }
-        public string Status { get; set; }
     }
 
     /// <summary>
@@ -19,8 +15,5 @@ namespace welreTix.client.ServiceModels
     /// </summary>
     public class Service
     {
-        public Guid Id { get; set; }
-        public string Name { get; set; }
-        public string Description { get; set; }
     }
 }

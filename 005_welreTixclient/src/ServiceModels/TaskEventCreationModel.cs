@@ -8,7 +8,6 @@ namespace welreTix.client.ServiceModels
     public class TaskEventCreationModel
     {
         public Guid RefTaskId { get; set; }
-        public Guid UserId { get; set; }
         public TaskEventType TaskEventType { get; set; }
         public int TaskEventSubType { get; set; }
         public string SubExtentionText { get; set; }

@@ -13,7 +13,6 @@ namespace welreTix.client.ServiceModels
 
     public class SessionDto
     {
-        public Guid AccountId { get; set; }
         public string Token { get; set; }
     }
 

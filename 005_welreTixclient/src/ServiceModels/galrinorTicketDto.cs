@@ -13,17 +13,6 @@ namespace welreTix.client.ServiceModels
 
         public Guid TaskId { get; set; }
         public string Name { get; set; }
-        public string Description { get; set; }
-        public CurrentTaskState CurrentState { get; set; }
-        public DateTimeOffset CreationDate { get; set; }
-        public Guid HardwareId { get; set; }
-        public Guid CustomerId { get; set; }
-        public string DeviceUser { get; set; }
-        public DateTimeOffset? AccessFrom { get; set; }
-        public DateTimeOffset? AccessTo { get; set; }
-        public AccessType AccessState { get; set; }
-        public TicketType TicketType { get; set; }
-        public TicketCategory TicketCategory { get; set; }
 
         public bool CommentOpenVis
         {
@@ -71,9 +60,5 @@ namespace welreTix.client.ServiceModels
     public class ChangeDeviceTicketAccessState
     {
         public Guid TaskId { get; set; }
-        public Guid DeviceId { get; set; }
-        public AccessType NewType { get; set; }
-        public DateTimeOffset? AccessFrom { get; set; }
-        public DateTimeOffset? AccessTo { get; set; }
     }
 }
