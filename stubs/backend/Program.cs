@@ -118,27 +118,31 @@ static class Done
     {
         "api/Availability/AddServices", "api/Availability/InsertOrUpdateMaintenanceData", "api/Availability/InsertOrUpdateMaintenanceDataOffline",
         "api/availability/SetHeartbeatDataByBasicDevices", "api/Availability/SetHeartbeatDataOffline", "api/Availability/SetHeartbeatDataRemote",
-        "api/Availability/SetHeartbeatDataRemoteServices", "api/Availability/SetPowerStateByDeviceIDforBasicDevices", "api/Availability/UpdateHeartbeatDataIsInRange",
-        "api/Availability/UpdateWebSiteStatus", "api/basicdevice/UpdateBasicDeviceFromGateway", "api/device/AddNewAdapters", "api/device/AddNewAdaptersOffline",
-        "api/device/CheckWOLBySubDevice", "api/Device/InsertDeviceChangeHistory", "api/Device/InsertDeviceChangeHistoryOffline", "api/device/InsertEvoltBackupData",
-        "api/device/InsertEvoltBackupDataOffline", "api/device/InsertInitialEventLogDatas", "api/device/InsertOrUdpateDeviceNames",
-        "api/device/InsertOrUpdateDeviceWindowsUpdatesOffline", "api/Device/InsertOrUpdateFileWatchData", "api/device/InsertOrUpdatevProDeviceInfoOffline",
+        "api/Availability/SetHeartbeatDataRemoteServices", "api/Availability/SetPowerStateByDeviceIDforBasicDevices",
+        "api/Availability/UpdateHeartbeatDataIsInRange", "api/Availability/UpdateWebSiteStatus", "api/basicdevice/UpdateBasicDeviceFromGateway",
+        "api/device/AddNewAdapters", "api/device/AddNewAdaptersOffline", "api/device/CheckWOLBySubDevice", "api/Device/InsertDeviceChangeHistory",
+        "api/Device/InsertDeviceChangeHistoryOffline", "api/device/InsertEvoltBackupData", "api/device/InsertEvoltBackupDataOffline",
+        "api/device/InsertInitialEventLogDatas", "api/device/InsertOrUdpateDeviceNames", "api/device/InsertOrUpdateDeviceWindowsUpdatesOffline",
+        "api/Device/InsertOrUpdateFileWatchData", "api/device/InsertOrUpdatevProDeviceInfoOffline", "api/device/InsertUserNames",
         "api/device/InsertWindowsEventLog", "api/device/InsertWindowsEventLogOffline", "api/device/ReNewAdapters", "api/device/ReNewAdaptersOffline",
         "api/device/ReNewImageFiles", "api/device/ReNewImageFilesFolders", "api/device/SetFile", "api/Device/SetHeartbeatDatabybasicdevices",
-        "api/device/SetOrUpdateDeviceReseller*", "api/device/SetOrUpdateNewScreens", "api/device/SetPowerStateByDeviceId", "api/device/SetPowerStateByDeviceIdOffline",
-        "api/device/UpdateAdapters", "api/device/UpdateAdaptersOffline", "api/device/UpdateDeploymentMapping", "api/device/UpdateDeploymentMappingOffline",
-        "api/device/UpdateImageFileFolderNetworkState", "api/device/UpdateRandomUserPassword", "api/device/UpdateSystemArchitecture", "api/gateway/InsertWarnLimits",
-        "api/logging/InsertDeviceErrorLogs", "api/remote/EndRoom", "api/remote/SetDeviceKeyOffline", "api/report/InsertAdapterReports",
+        "api/device/SetIntelvProDeviceFeatureConfigByDevice", "api/device/SetOrUpdateDeviceReseller*", "api/device/SetOrUpdateNewScreens",
+        "api/device/SetPowerStateByDeviceId", "api/device/SetPowerStateByDeviceIdOffline", "api/device/UpdateAdapters",
+        "api/device/UpdateAdaptersOffline", "api/device/UpdateDeploymentMapping", "api/device/UpdateDeploymentMappingOffline",
+        "api/device/UpdateImageFileFolderNetworkState", "api/device/UpdateRandomUserPassword", "api/device/UpdateSystemArchitecture",
+        "api/gateway/InsertWarnLimits", "api/logging/InsertDeviceErrorLogs", "api/remote/DeleteFile", "api/remote/EndRoom", "api/remote/SetDeviceKey",
+        "api/remote/SetDeviceKeyOffline", "api/remote/UploadFiles", "api/remote/UploadTest", "api/report/InsertAdapterReports",
         "api/Report/SendDeviceDiagnosticsReport", "api/report/SendReportList", "api/reports/SendBasicReports", "api/watcher/UpdateDevice",
         "Diagnostics/SendDeviceDiagnosticsReport",
     };
 
     static readonly string[] Ok =
     {
-        "api/device/ActivateAssigmentModelByPosition", "api/device/ActivateAssigmentModelByPositionOffline", "api/device/ActivateTempDeviceMapping",
-        "api/device/CreateAutomatedRandomUser", "api/device/DeleteTempDeviceMapping", "api/device/InsertDeviceUsbDataOffline",
-        "api/device/UpdateAllAutomatedUserWithRandomPassword", "api/device/UpdateDeviceAnyDeskData", "api/device/UpdateDeviceRemoteUserName",
-        "api/device/UpdateDeviceRustDeskData", "api/device/UpdateDeviceSecurityInfoJson", "api/bsi/SetBsiDeviceStatus", "api/report/RemoveLastGPOReport",
+        "api/bsi/SetBsiDeviceStatus", "api/device/ActivateAssigmentModelByPosition", "api/device/ActivateAssigmentModelByPositionOffline",
+        "api/device/ActivateTempDeviceMapping", "api/device/CreateAutomatedRandomUser", "api/device/DeleteTempDeviceMapping",
+        "api/device/InsertDeviceUsbDataOffline", "api/device/UpdateAllAutomatedUserWithRandomPassword", "api/device/UpdateDeviceAnyDeskData",
+        "api/device/UpdateDeviceRemoteUserName", "api/device/UpdateDeviceRustDeskData", "api/device/UpdateDeviceSecurityInfoJson",
+        "api/device/UpdateIsBaremetal", "api/remote/DownloadTest", "api/report/RemoveLastGPOReport",
     };
 
     static readonly string[] NoContent = { "api/deploys/FindFirstDeploys", "api/reports/GetBaseDevices", "api/gateway/GetDeploymentMappingsOffline" };
