@@ -60,8 +60,6 @@ app.MapPost("/_stub/hub/{**path}", async (string path, HttpRequest request, IHub
     await hubs.Clients.Group(hub).SendCoreAsync(path[(cut + 1)..], arguments);
     return store.Connections(hub);
 });
-app.MapPost("/_stub/lease/{pid:int}", (int pid) => Leases.Take(pid));
-app.MapDelete("/_stub/lease/{pid:int}", (int pid) => Leases.Held.TryRemove(pid, out _));
 
 // ---- the backend's own routes ----
 app.Map("/{**path}", async context =>
@@ -102,10 +100,29 @@ app.Map("/{**path}", async context =>
     log.LogInformation("{Method} {Route}{Query} -> {Status}", request.Method, route, request.QueryString.Value, status);
 });
 
-if (builder.Configuration["leased"] == "true")
-    _ = Leases.EndWhenReleased(app);
+// Started by a test fixture with --parent <pid>: ends with that process, even if it dies first.
+if (int.TryParse(builder.Configuration["parent"], out var parent))
+    _ = Task.Run(async () =>
+    {
+        while (Alive(parent))
+            await Task.Delay(1000);
+        await app.StopAsync();
+    });
 
 app.Run();
+
+static bool Alive(int pid)
+{
+    try
+    {
+        using var process = Process.GetProcessById(pid);
+        return !process.HasExited;
+    }
+    catch (ArgumentException)
+    {
+        return false;
+    }
+}
 
 /// <summary>
 /// What a route answers when nothing was handed for it, taken from its callers: writes whose
@@ -152,48 +169,4 @@ static class Done
 
     public static int StatusFor(string route, string method) =>
         In(Accepted, route) ? 202 : In(Ok, route) ? 200 : In(NoContent, route) ? 204 : HttpMethods.IsGet(method) ? 204 : 200;
-}
-
-/// <summary>
-/// Started by a test fixture with --leased true, the stand-in ends once no process that took a
-/// lease (POST /_stub/lease/{pid}) is alive any more, so parallel test runs can share it.
-/// </summary>
-static class Leases
-{
-    public static readonly System.Collections.Concurrent.ConcurrentDictionary<int, bool> Held = new();
-    static bool Seen;
-
-    public static void Take(int pid)
-    {
-        Held[pid] = true;
-        Seen = true;
-    }
-
-    public static async Task EndWhenReleased(WebApplication app)
-    {
-        var idle = 0;
-        while (true)
-        {
-            await Task.Delay(1000);
-            foreach (var pid in Held.Keys.Where(p => !Alive(p)))
-                Held.TryRemove(pid, out _);
-            idle = Held.IsEmpty ? idle + 1 : 0;
-            if (idle >= 60 || (idle >= 3 && Seen))
-                break;
-        }
-        await app.StopAsync();
-    }
-
-    static bool Alive(int pid)
-    {
-        try
-        {
-            using var process = Process.GetProcessById(pid);
-            return !process.HasExited;
-        }
-        catch (ArgumentException)
-        {
-            return false;
-        }
-    }
 }

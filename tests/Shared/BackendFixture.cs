@@ -29,42 +29,44 @@ public class BackendFixture : IDisposable
     static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
     public HttpClient Http { get; } = new() { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromSeconds(30) };
 
+    FileStream _lock;
+    Process _process;
+
     /// <summary>
-    /// Starts the built stand-in when nothing answers yet. It runs "leased": it ends by itself once
-    /// no test process that took a lease is alive, so parallel test projects can share it.
+    /// Test projects run in parallel but share the one address, so a file lock gives one of them the
+    /// stand-in at a time. Starts the built stand-in when nothing answers yet (it ends with this
+    /// process) and clears what an earlier user left in it.
     /// </summary>
     public BackendFixture()
     {
+        _lock = TakeLock(TimeSpan.FromMinutes(15));
         if (!Answers())
         {
             var start = new ProcessStartInfo("dotnet") { UseShellExecute = false };
-            foreach (var arg in new[] { FindDll(), "--leased", "true", "--Logging:LogLevel:Default", "None" })
+            foreach (var arg in new[] { FindDll(), "--parent", Environment.ProcessId.ToString(), "--Logging:LogLevel:Default", "None" })
                 start.ArgumentList.Add(arg);
-            using (Process.Start(start))
-            {
-            }
+            _process = Process.Start(start);
             var until = DateTime.UtcNow.AddSeconds(60);
             while (!Answers())
             {
-                if (DateTime.UtcNow > until)
+                if (DateTime.UtcNow > until || _process.HasExited)
                     throw new InvalidOperationException($"The backend stand-in does not answer on {Url} (is the port taken by something else?)");
                 Thread.Sleep(200);
             }
         }
-        Http.PostAsync($"_stub/lease/{Environment.ProcessId}", null).Result.EnsureSuccessStatusCode();
+        Post("_stub/reset", null);
     }
 
     public void Dispose()
     {
-        try
+        if (_process != null)
         {
-            Http.DeleteAsync($"_stub/lease/{Environment.ProcessId}").Wait();
-        }
-        catch (Exception)
-        {
-            // already gone
+            _process.Kill();
+            _process.WaitForExit();
+            _process.Dispose();
         }
         Http.Dispose();
+        _lock.Dispose();
     }
 
     /// <summary>Serves <paramref name="body"/> (serialized to JSON) on <paramref name="route"/>, e.g. "api/device/GetAssigmentModel".</summary>
@@ -116,6 +118,22 @@ public class BackendFixture : IDisposable
         var response = Http.PostAsync(path, content).Result;
         response.EnsureSuccessStatusCode();
         return response.Content.ReadAsStringAsync().Result;
+    }
+
+    static FileStream TakeLock(TimeSpan timeout)
+    {
+        var until = DateTime.UtcNow + timeout;
+        while (true)
+        {
+            try
+            {
+                return new FileStream(Path.Combine(Path.GetTempPath(), "welreTix.backend.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+            }
+            catch (IOException) when (DateTime.UtcNow < until)
+            {
+                Thread.Sleep(500);
+            }
+        }
     }
 
     bool Answers()
