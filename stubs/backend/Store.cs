@@ -32,7 +32,7 @@ namespace welreTix.backend
         const int Keep = 20000;
         long _seq;
         readonly ConcurrentQueue<Received> _received = new();
-        readonly ConcurrentDictionary<string, Served> _served = new();
+        readonly ConcurrentDictionary<string, List<Served>> _served = new();
         readonly ConcurrentDictionary<string, int> _connections = new();
 
         /// <summary>Routes are matched without leading/trailing slashes and without case.</summary>
@@ -52,15 +52,34 @@ namespace welreTix.backend
         public List<Received> List(string route, long after) =>
             _received.Where(r => r.Seq > after && (string.IsNullOrEmpty(route) || Key(r.Route) == Key(route))).ToList();
 
-        public void Hand(string route, Served served) => _served[Key(route)] = served;
+        /// <summary>
+        /// Replies handed "once" are served first, one per request in the order handed; after them
+        /// the lasting reply (the last one handed without "once"), if any.
+        /// </summary>
+        public void Hand(string route, Served served) =>
+            _served.AddOrUpdate(Key(route), _ => new List<Served> { served }, (_, list) =>
+            {
+                lock (list)
+                {
+                    if (!served.Once)
+                        list.RemoveAll(s => !s.Once);
+                    list.Add(served);
+                }
+                return list;
+            });
 
         public bool Take(string route, out Served served)
         {
-            if (!_served.TryGetValue(Key(route), out served))
+            served = null;
+            if (!_served.TryGetValue(Key(route), out var list))
                 return false;
-            if (served.Once)
-                _served.TryRemove(Key(route), out _);
-            return true;
+            lock (list)
+            {
+                served = list.FirstOrDefault(s => s.Once) ?? list.FirstOrDefault();
+                if (served?.Once == true)
+                    list.Remove(served);
+            }
+            return served != null;
         }
 
         public void Drop(string route) => _served.TryRemove(Key(route), out _);

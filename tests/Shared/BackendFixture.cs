@@ -69,7 +69,10 @@ public class BackendFixture : IDisposable
         _lock.Dispose();
     }
 
-    /// <summary>Serves <paramref name="body"/> (serialized to JSON) on <paramref name="route"/>, e.g. "api/device/GetAssigmentModel".</summary>
+    /// <summary>
+    /// Serves <paramref name="body"/> (serialized to JSON) on <paramref name="route"/>, e.g. "api/device/GetAssigmentModel".
+    /// With <paramref name="once"/> it answers one request only, before the lasting reply (the last one handed without it).
+    /// </summary>
     public void Hand(string route, object body, int status = 200, bool once = false) =>
         HandJson(route, JsonSerializer.Serialize(body), status, once);
 
