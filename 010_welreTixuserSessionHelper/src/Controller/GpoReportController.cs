@@ -9,7 +9,7 @@ namespace welreTix.userSessionHelper.Controller
 
         public static bool GetGpResultXml()
         {
-            string gpoFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"gpoReport.xml";
+            string gpoFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"gpoReport.xml");
             try
             {
                 ExecuteGpResultCommand(gpoFilePath);
@@ -73,7 +73,7 @@ namespace welreTix.userSessionHelper.Controller
 
         public static bool SaveGpoReport(string gpoReportXml)
         {
-            string gpoFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"gpoReport.xml";
+            string gpoFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"gpoReport.xml");
             try
             {
                 File.WriteAllText(gpoFilePath, gpoReportXml);

@@ -57,7 +57,7 @@ namespace welreTix.userSessionHelper.Controller
 
                 outputText += ex + "\n";
             }
-            string ssLogPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"usersessionlogSysInfo.txt";
+            string ssLogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"usersessionlogSysInfo.txt");
             File.WriteAllText(ssLogPath, outputText);
 
 

@@ -11,7 +11,7 @@ namespace welreTix.userSessionHelper.Controller
     {
         public static void RunPowerShellScript(System.Collections.Generic.List<DeploymentDataSettingParameterDto> parameters)
         {
-            string scriptPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"transferScript.txt";
+            string scriptPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"transferScript.txt");
             try
             {
                 string[] allLines = File.ReadAllLines(scriptPath);
@@ -69,8 +69,8 @@ namespace welreTix.userSessionHelper.Controller
                                 command.AddParameter(parameter.Name, parameter.Value);
                             }
                         }
-                        psPowerShellCommand.Commands = command;
                     }
+                    psPowerShellCommand.Commands = command;
 
                     foreach (PSObject result in psPowerShellCommand.Invoke())
                     {
@@ -97,7 +97,7 @@ namespace welreTix.userSessionHelper.Controller
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                File.WriteAllText(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"usersessionlog.txt", ex.Message);
+                File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"usersessionlog.txt"), ex.Message);
                 SaveResultInfoData(new ReturnInfo { ReturnCode = -1, ReturnText = ex.Message });
             }
             File.Delete(scriptPath);
@@ -113,7 +113,7 @@ namespace welreTix.userSessionHelper.Controller
         /// <returns></returns>
         public static bool SaveResultInfoData(ReturnInfo riData)
         {
-            string rinDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"riData.xml";
+            string rinDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"riData.xml");
             try
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(ReturnInfo));

@@ -43,13 +43,13 @@ namespace welreTix.userSessionHelper.Controller
                 }
                 catch (Exception ex)
                 {
-                    File.WriteAllText(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"usersessionlog.txt", ex.Message);
+                    File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"usersessionlog.txt"), ex.Message);
 
                     process.Close();
                 }
             }
 
-            File.WriteAllText(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"rebootWindowResult.txt", output);
+            File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"rebootWindowResult.txt"), output);
 
 
 

@@ -60,7 +60,7 @@ namespace welreTix.userSessionHelper.Controller
         public static bool SaveScreenData(List<NewDeviceScreenDto> screenData)
         {
 
-            string screenDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"screenData.xml";
+            string screenDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"screenData.xml");
             try
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<NewDeviceScreenDto>));
@@ -80,7 +80,7 @@ namespace welreTix.userSessionHelper.Controller
         public static bool SaveTouchData(TouchData touchData)
         {
 
-            string screenDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\" + @"touchData.xml";
+            string screenDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", @"touchData.xml");
             try
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(TouchData));

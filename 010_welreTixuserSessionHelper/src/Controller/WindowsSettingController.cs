@@ -28,10 +28,10 @@ namespace welreTix.userSessionHelper.Controller
             }
             else
             {
-                string saveDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\";
+                string saveDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity");
                 string[] bgNameArray = wallpaperURI.Split('/');
                 string fileName = bgNameArray[bgNameArray.Length - 1];
-                string localBackgroundPath = saveDirectory + fileName;
+                string localBackgroundPath = Path.Combine(saveDirectory, fileName);
                 Uri URL = new Uri(wallpaperURI);
                 WebClient client = new WebClient();
                 client.DownloadFile(URL, localBackgroundPath);
