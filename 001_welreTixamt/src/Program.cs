@@ -1,4 +1,5 @@
 using Intel.Manageability.BootControl;
+using welreTix.amtnew;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -164,7 +165,7 @@ namespace welreTix.amt
 
 			// The ServiceSecurity folder under ProgramData must already exist, or this throws
 			// outside the try.
-			File.AppendAllText(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\ServiceSecurity\\amtResult.txt", amtaction + ": " + returnString + " \n");
+			File.AppendAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", "amtResult.txt"), amtaction + ": " + returnString + " \n");
 			Environment.ExitCode = returnCode;
 		}
 	}

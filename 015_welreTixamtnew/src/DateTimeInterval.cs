@@ -1,8 +1,6 @@
 using System;
 using Intel.Management.Wsman;
 using Intel.Management;
-using Intel.Manageability.HardwareInformation;
-using Intel.Management.Enterprise;
 using Intel.Manageability.BootControl;
 namespace welreTix.amtnew
 {

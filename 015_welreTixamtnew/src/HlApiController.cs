@@ -34,6 +34,22 @@ namespace welreTix.amtnew
         public event EventHandler Stoped;
         public bool isReady { get; set; } = false;
 
+        public HLApiController()
+        {
+        }
+
+        /// <summary>
+        /// Connects at once, as 015's Program does: first with 802.1X and the provisioning check,
+        /// then once more without them.
+        /// </summary>
+        public HLApiController(string host, string userName, string password)
+        {
+            if (!HLApiControllerInit(host, userName, password, true))
+            {
+                HLApiControllerInit(host, userName, password, false);
+            }
+        }
+
         /// <summary>
         /// Connects to the management chip. With flag true, 802.1X and the provisioning-status
         /// check are enabled, and a failure returns false. With flag false, a failure appends
@@ -41,7 +57,7 @@ namespace welreTix.amtnew
         /// </summary>
         public bool HLApiControllerInit(string host, string userName, string password, bool flag)
         {
-            string appdataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\ServiceSecurity\amtResult.txt";
+            string appdataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", "amtResult.txt");
             SecureString secure = new SecureString();
             foreach (char c in password)
             {
@@ -329,7 +345,14 @@ namespace welreTix.amtnew
                         finally
                         {
                             _amtClient.KVMSetup.SetPortsState(KVMPortsState.KVMEnabled_OptInServicePolicyEnabled);
-                            CheckSettings();
+                            if (OperatingSystem.IsLinux())
+                            {
+                                CheckSettingsLinux();
+                            }
+                            else
+                            {
+                                CheckSettings();
+                            }
                         }
                     }
                 }
@@ -491,7 +514,7 @@ namespace welreTix.amtnew
         {
 
             System.Net.IPAddress[] hostEntry = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName()).AddressList.Where(y => y.AddressFamily == AddressFamily.InterNetwork || y.AddressFamily == AddressFamily.InterNetworkV6).ToArray();
-            string appdataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\ServiceSecurity\amtResult.txt";
+            string appdataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", "amtResult.txt");
 
             // When name resolution yields no IPv4 or IPv6 address, only a marker is written and
             // nothing is changed.
@@ -588,7 +611,7 @@ namespace welreTix.amtnew
         /// </summary>
         private void SetSubnet(string mask, string ipaddress, string gateway, string gatewaydns)
         {
-            File.AppendAllLines(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\ServiceSecurity\amtResult.txt", new string[] { $"{mask} {ipaddress} {gateway} {gatewaydns}" });
+            File.AppendAllLines(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", "amtResult.txt"), new string[] { $"{mask} {ipaddress} {gateway} {gatewaydns}" });
 
             var settings = new Intel.Manageability.NetworkAdmin.IPv4Settings
             {
@@ -1045,6 +1068,7 @@ namespace welreTix.amtnew
                         return "ERROR blocked";
                     }
                     PETSocketLog log = new PETSocketLog(_amtClient);
+                    await log.StartOCRLog();
                     string[] reszOptions = TransformParam(uname, pwd, options);
 
                     // One-time boot: the erase image runs only on the next boot.

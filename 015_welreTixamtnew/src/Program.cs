@@ -2,13 +2,10 @@ using System;
 using System.Linq;
 using Intel.Manageability;
 using Intel.Manageability.BootControl;
-using Intel.Manageability.Scripting;
 using welreTix.amtnew;
 using System.Security.Cryptography;
-using Intel.Manageability.EndpointAccessControl.NetworkPrimitives;
 using System.Net.NetworkInformation;
 using static welreTix.amtnew.HLApiController;
-using Intel.Manageability.Tls;
 using System.IO;
 using System.Threading.Tasks;
 using Intel.Manageability.Events;
@@ -123,7 +120,9 @@ namespace welreTix.amtnew
                             case "SetOCR":
                                 if (args.Length > 3)
                                 {
-                                    var result1 = GetArgs(args.Skip(4).ToArray());
+                                    // args[4] is the ISO target; 013 sends its options and then
+                                    // "u=" and "p=" after it.
+                                    var result1 = GetArgs(args.Skip(5).ToArray());
 
                                     // A username given with an empty password is rejected before
                                     // any OCR call.
@@ -134,9 +133,7 @@ namespace welreTix.amtnew
                                         break;
                                     }
 
-                                    // args[4] is passed both as the first OCR argument and into
-                                    // GetArgs, so it can hold "u=..." as well.
-                                    returnString = await _HLApiClient.StartOCR(args[4], result1.username, result1.password, result1.subnets);
+                                    returnString = await _HLApiClient.StartOCR(args[4], result1.subnets, result1.username, result1.password);
 
 
                                 }
@@ -170,26 +167,28 @@ namespace welreTix.amtnew
 
             // Every run except Check appends "action: result" to a shared file under the common
             // application data folder.
-            File.AppendAllText(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)+ "\\ServiceSecurity\\amtResult.txt", amtaction +": " +returnString +" \n");
+            File.AppendAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity", "amtResult.txt"), amtaction +": " +returnString +" \n");
             Environment.ExitCode= returnCode;
         }
         private static (string username, string password,string subnets) GetArgs(string[] strings)
         {
 
-            // Checks for the substring anywhere, and an empty array throws at strings[0].
-            if (strings[0].Contains("u="))
+            // 013 sends the options (if any) first, then "u=" and "p=" (each optional).
+            int u = Array.FindIndex(strings, s => s.StartsWith("u="));
+            string subnets = strings.Length > 0 && u != 0 ? strings[0] : null;
+            if (u >= 0)
             {
-                if(strings[1].Contains("p="))
+                if(strings.Length > u + 1 && strings[u + 1].StartsWith("p="))
                 {
-                    var pass=Helper.GetPassword(strings[1].Replace("p=",""));
-                    return (strings[0].Replace("u=", ""), pass, strings.Length>2? strings[2] :null);
+                    var pass=Helper.GetPassword(strings[u + 1].Replace("p=",""));
+                    return (strings[u].Replace("u=", ""), pass, subnets);
                 }
                 // Username without "p=" yields a null password, so the empty-password check in
                 // SetOCR does not fire.
-                return (strings[0].Replace("u=", ""), null, strings.Length > 1 ? strings[1] : null);
+                return (strings[u].Replace("u=", ""), null, subnets);
             }
         
-            return (null, null, strings.Length > 0 ? strings[0] : null);
+            return (null, null, subnets);
 
         }
     }

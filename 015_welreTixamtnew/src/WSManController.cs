@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using Intel.Management;
 using Intel.Management.Wsman;
 using Intel.Manageability.BootControl;
-using Intel.Manageability.CertificateManagement;
 using System.Xml;
 
 namespace welreTix.amtnew
