@@ -1,6 +1,6 @@
-using welretix.netcore;
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
+using welreTix.netcore;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
 using welreTix.agent_WorkerService.Models;
 using welreTix.netcore;
 using welreTix.netcore.Data;
@@ -21,7 +21,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Xml.Linq;
-using static welretix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject.WTSAPI32;
+using static welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject.WTSAPI32;
 using Timer = System.Timers.Timer;
 
 namespace welreTix.agent_WorkerService
@@ -417,7 +417,7 @@ namespace welreTix.agent_WorkerService
             // Global flag set only after a successful send. It keeps the report from going out
             // twice, even across the preshutdown and shutdown paths. A failed or timed-out send
             // leaves it unset, so a later path may try again.
-            if (welretix.netcore.GlobalData.PowerStateBeforeShutdownSaved)
+            if (welreTix.netcore.GlobalData.PowerStateBeforeShutdownSaved)
             {
                 _logger.LogInformation(
                     "zalriZa.agent {Source}: PowerState was already processed before shutdown.",
@@ -427,9 +427,9 @@ namespace welreTix.agent_WorkerService
             }
 
             // Priorität 1: explizit gesetzter PendingPowerState.
-            if (welretix.netcore.GlobalData.PendingPowerState.HasValue)
+            if (welreTix.netcore.GlobalData.PendingPowerState.HasValue)
             {
-                var pendingState = welretix.netcore.GlobalData.PendingPowerState.Value;
+                var pendingState = welreTix.netcore.GlobalData.PendingPowerState.Value;
 
                 _logger.LogInformation(
                     "zalriZa.agent {Source}: Using PendingPowerState {State} ({PowerAction}).",
@@ -723,7 +723,7 @@ namespace welreTix.agent_WorkerService
             {
                 // With no connection, the saved flag stays false, so another path may still try
                 // later.
-                if (welretix.netcore.GlobalData.Connection == null)
+                if (welreTix.netcore.GlobalData.Connection == null)
                 {
                     _logger.LogWarning(
                         "zalriZa.agent {Source}: Connection is NULL. PowerState cannot be processed.",
@@ -732,9 +732,9 @@ namespace welreTix.agent_WorkerService
                     return;
                 }
 
-                var powerStateDto = new welretix.netcore.Data.DeviceDtoWithPowerState
+                var powerStateDto = new welreTix.netcore.Data.DeviceDtoWithPowerState
                 {
-                    DeviceDto = welretix.netcore.GlobalData.DeviceId,
+                    DeviceDto = welreTix.netcore.GlobalData.DeviceId,
                     State = state,
                     TimeStamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                     CurrentUser = state == POWER_STATE_REBOOT
@@ -745,7 +745,7 @@ namespace welreTix.agent_WorkerService
                 // Blocks for at most 5 seconds. Windows gives preshutdown and shutdown handlers
                 // limited time, and PRESHUTDOWN_TIMEOUT_MS allows 30 seconds. A timeout is logged
                 // and swallowed, leaving the flag unset.
-                welretix.netcore.GlobalData.Connection
+                welreTix.netcore.GlobalData.Connection
                     .SavePowerState(powerStateDto, false)
                     .WaitAsync(TimeSpan.FromSeconds(5))
                     .GetAwaiter()
@@ -753,7 +753,7 @@ namespace welreTix.agent_WorkerService
 
                 // Set only after the send completes, so a timeout or error allows another attempt
                 // from a later path.
-                welretix.netcore.GlobalData.PowerStateBeforeShutdownSaved = true;
+                welreTix.netcore.GlobalData.PowerStateBeforeShutdownSaved = true;
 
                 _logger.LogInformation(
                     "zalriZa.agent {Source}: PowerState {State} processing completed.",
@@ -866,22 +866,22 @@ namespace welreTix.agent_WorkerService
                     // alone.
                     case SessionChangeReason.SessionLogon:
                         {
-                            await GlobalData.Connection.SavePowerState(new welretix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 5, CurrentUser = userName ?? "" }, false);
+                            await GlobalData.Connection.SavePowerState(new welreTix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 5, CurrentUser = userName ?? "" }, false);
                             break;
                         }
                     case SessionChangeReason.SessionLogoff:
                         {
-                            await GlobalData.Connection.SavePowerState(new welretix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 6, CurrentUser = userName ?? "" }, false);
+                            await GlobalData.Connection.SavePowerState(new welreTix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 6, CurrentUser = userName ?? "" }, false);
                             break;
                         }
                     case SessionChangeReason.SessionLock:
                         {
-                            await GlobalData.Connection.SavePowerState(new welretix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 4 }, false);
+                            await GlobalData.Connection.SavePowerState(new welreTix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 4 }, false);
                             break;
                         }
                     case SessionChangeReason.SessionUnlock:
                         {
-                            await GlobalData.Connection.SavePowerState(new welretix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 3 }, false);
+                            await GlobalData.Connection.SavePowerState(new welreTix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 3 }, false);
                             break;
                         }
                     default:
@@ -919,10 +919,10 @@ namespace welreTix.agent_WorkerService
                 }
 
                 // Sessions laden
-                List<welretix.netcore.Data.RemoteObjects.BackGroundModels.ForeGroundSession>? sessions = null;
+                List<welreTix.netcore.Data.RemoteObjects.BackGroundModels.ForeGroundSession>? sessions = null;
                 try
                 {
-                    sessions = welretix.netcore.Data.RemoteObjects.BackGroundModels.ForeGroundSession.GetSessions();
+                    sessions = welreTix.netcore.Data.RemoteObjects.BackGroundModels.ForeGroundSession.GetSessions();
                 }
                 catch (Exception semEx)
                 {
@@ -1015,7 +1015,7 @@ namespace welreTix.agent_WorkerService
                                 await GlobalData.welretixRestClient.SendDeviceIncident(
                                     "Admin logon " + newSessionUser.UserName,
                                     "The admin account " + newSessionUser.UserName + " logged in on the device",
-                                    welretix.netcore.Data.TicketCustomNotificationType.AdminLogon,
+                                    welreTix.netcore.Data.TicketCustomNotificationType.AdminLogon,
                                     "",
                                     "ADMINLOGIN#" + newSessionUser.UserName
                                 );

@@ -1,20 +1,20 @@
-using welretix.netcore.Data;
-using welretix.netcore.Helper.DependencyInjection;
+using welreTix.netcore.Data;
+using welreTix.netcore.Helper.DependencyInjection;
 using ZTD.Services;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.WebAPI;
 
 using NLog;
 
-using welretix.netcore.Controller.DownloadPackageController;
-using welretix.netcore.Controller.RustDeskController;
-using welretix.netcore.DeviceInfo;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welretix.netcore.Events;
-using welretix.netcore.Interfaces;
-using welretix.netcore;
-using welretix.netcore.Controller.Gateway;
-using welretix.netcore.SocketInstance;
-using welretix.netcore.Interfaces.Gateway;
+using welreTix.netcore.Controller.DownloadPackageController;
+using welreTix.netcore.Controller.RustDeskController;
+using welreTix.netcore.DeviceInfo;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.Events;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore;
+using welreTix.netcore.Controller.Gateway;
+using welreTix.netcore.SocketInstance;
+using welreTix.netcore.Interfaces.Gateway;
 using welreTix.agent_WorkerService.BackgroudServices;
 using welreTix.netcore.Interfaces;
 using Lww.Application;
@@ -25,8 +25,8 @@ using Lww.Infrastructure.Commands;
 using Lww.Infrastructure.Firewall;
 using Lww.Infrastructure.Network;
 using Lww.Worker;
-using welretix.netcore.Controller.ProcessService;
-using welretix.netcore.Controller.ProcessService.MultiInstanceProcess;
+using welreTix.netcore.Controller.ProcessService;
+using welreTix.netcore.Controller.ProcessService.MultiInstanceProcess;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
@@ -155,7 +155,7 @@ namespace welreTix.agent_WorkerService
                         // one object.
                         services.AddHostedService(sp => sp.GetRequiredService<ManagedProcessSupervisor>());
 
-                        services.AddSingleton(new welretix.netcore.Controller.ProcessService.MultiInstanceProcess.ManagedProcessOptions
+                        services.AddSingleton(new welreTix.netcore.Controller.ProcessService.MultiInstanceProcess.ManagedProcessOptions
                         {
                             MonitorInterval = TimeSpan.FromSeconds(2),
                             CleanupTimeout = TimeSpan.FromSeconds(20),

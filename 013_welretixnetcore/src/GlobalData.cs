@@ -1,5 +1,5 @@
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +14,7 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using Timer = System.Threading.Timer;
 
-namespace welretix.netcore
+namespace welreTix.netcore
 {
     public class GlobalData
     {
@@ -49,7 +49,7 @@ namespace welretix.netcore
         /// intervals.
         /// </summary>
         public static int PingedDevicesTimeStamp = 900;
-        public static List<welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent.EventWebSocketData> InterimEvenst = new List<welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent.EventWebSocketData>();
+        public static List<welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent.EventWebSocketData> InterimEvenst = new List<welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent.EventWebSocketData>();
 
         public static Dictionary<int, welreTix.netcore.Data.DeviceActionButtonDto> RelevantEmergencyButtonIndexList { get; set; }
         public static event EventHandler AddDeviceAction;
@@ -81,13 +81,13 @@ namespace welretix.netcore
         public static welreTix.netcore.Data.DeviceManagerDataDto DeviceManagerData { get; set; }
         public static string DiscoveryScriptSource { get; set; }
         public static string LastIp { get; set; }
-        public static welretix.netcore.SocketInstance.ConnectionsMediator Connection { get; set; }
+        public static welreTix.netcore.SocketInstance.ConnectionsMediator Connection { get; set; }
         public static List<WebSocketDevices> DevicesToSearch { get; internal set; }
         public static List<DeviceToPing> BasicDevicesToSearch { get; set; }
 
-        public static welretix.netcore.WebAPI.HardwareRestClient hardwareRestClient { get; set; }
-        public static welretix.netcore.WebAPI.welretixRestClient welretixRestClient { get; set; }
-        public static welretix.netcore.WebAPI.RemoteRestClient remoteRestClient { get; set; }
+        public static welreTix.netcore.WebAPI.HardwareRestClient hardwareRestClient { get; set; }
+        public static welreTix.netcore.WebAPI.welretixRestClient welretixRestClient { get; set; }
+        public static welreTix.netcore.WebAPI.RemoteRestClient remoteRestClient { get; set; }
 
         /// <summary>
         /// Indicator for the in-advance-check for Windows-11 Upgrade. Has no meaning for the actual upgrade.
@@ -110,23 +110,23 @@ namespace welretix.netcore
         /// <summary>
         /// Container for Backup- and Big-Deployment-Data. Holds metadata of saved ISOs in GateWay.
         /// </summary>
-        public static welretix.netcore.Controller.LocalCacheController CurrentLocalCache { get; set; }
-        public static welretix.netcore.Data.AgentMode CurrentAgentDeviceMode { get; set; }
+        public static welreTix.netcore.Controller.LocalCacheController CurrentLocalCache { get; set; }
+        public static welreTix.netcore.Data.AgentMode CurrentAgentDeviceMode { get; set; }
         public static HubInitState ReceiverFlag { get { return _receiverFlag; } set { _receiverFlag = value; } }
         public static welreTix.netcore.Controller.DeploymentControllerHelper.ReturnInfo PowerShellUserSessionResult { get; set; }
-        public static welretix.netcore.Data.IntelvProDeviceInfoDto CurrentIntelDeviceInfo { get; set; }
+        public static welreTix.netcore.Data.IntelvProDeviceInfoDto CurrentIntelDeviceInfo { get; set; }
         public static welreTix.netcore.Data.ChocoDeviceInfoDto CurrentChocoDeviceInfo { get; set; }
-        public static welretix.netcore.Data.MainboardInfo CurrentMainboardInfo { get; set; }
-        public static welretix.netcore.Controller.RdpController.BackgroundControl.AxHostController BackgroundSession { get; set; }
-        public static welretix.netcore.Data.RemoteObjects.Signalling.FileChannelClass FileChannelDownload { get; set; }
-        public static welretix.netcore.Data.RemoteObjects.Signalling.FileChannelClass FileChannelUpload { get; set; }
-        public static welretix.netcore.Data.DeviceDto CurrentDeviceData { get; set; }
+        public static welreTix.netcore.Data.MainboardInfo CurrentMainboardInfo { get; set; }
+        public static welreTix.netcore.Controller.RdpController.BackgroundControl.AxHostController BackgroundSession { get; set; }
+        public static welreTix.netcore.Data.RemoteObjects.Signalling.FileChannelClass FileChannelDownload { get; set; }
+        public static welreTix.netcore.Data.RemoteObjects.Signalling.FileChannelClass FileChannelUpload { get; set; }
+        public static welreTix.netcore.Data.DeviceDto CurrentDeviceData { get; set; }
         public static welreTix.netcore.Data.TouchData CurrentTouchData { get; set; }
         public static welreTix.netcore.Controller.SpdController CurrentSpdController { get; set; }
         public static welreTix.netcore.Controller.ProcessWatcherController CurrentProcessWatcherController { get; set; }
-        public static welretix.netcore.Controller.ChangeHistoryController ChangeHistoryControllerInstance { get; set; }
+        public static welreTix.netcore.Controller.ChangeHistoryController ChangeHistoryControllerInstance { get; set; }
         public static Guid DeviceId { get; set; }
-        public static welretix.netcore.Enum.ArchitectureEnum DeviceArchitecture { get; set; }
+        public static welreTix.netcore.Enum.ArchitectureEnum DeviceArchitecture { get; set; }
         public static Guid? CustomerId { get; internal set; }
         public static Guid ResellerId { get; internal set; }
         public static Guid? MandantId { get; internal set; }
@@ -134,10 +134,10 @@ namespace welretix.netcore
         public static Guid? LicenseID { get; internal set; }
         public static Guid? GroupId { get; internal set; }
         public static bool? RemoteBaseDeviceStarted { get; set; }
-        public static welretix.netcore.Instance.RemoteController RemoteController { get; set; }
-        public static welretix.netcore.Instance.CredentialsController CredentialsController { get; set; }
+        public static welreTix.netcore.Instance.RemoteController RemoteController { get; set; }
+        public static welreTix.netcore.Instance.CredentialsController CredentialsController { get; set; }
         public static welreTix.netcore.Controller.UserSessionDataController UserSessionController { get; set; }
-        public static welretix.netcore.DeviceInfo.HardwareLibrary.FileTransform File { get; set; }
+        public static welreTix.netcore.DeviceInfo.HardwareLibrary.FileTransform File { get; set; }
         public static bool IsTest { get; set; } = false;
         public static string LastChocoResultString { get; set; }
         public static string PATH_AGENT_HOME { get; set; }
@@ -202,7 +202,7 @@ namespace welretix.netcore
         /// </summary>
         public static HubConnector Hub = new HubConnector();
         public static welreTix.netcore.Data.SpdEmergencyPlanTriggerDto CurrentEmergencyPlanTrigger { get; set; }
-        public static welretix.netcore.Data.SecurityState CurrentSecurityState { get; set; }
+        public static welreTix.netcore.Data.SecurityState CurrentSecurityState { get; set; }
         public static DateTimeOffset LastEventLookup { get; set; }
         public static List<welreTix.netcore.Data.DeviceErrorLogDto> DeviceErrorLogs { get; set; }
         public static List<welreTix.netcore.Data.DeviceErrorLogDto> DeviceErrorLogsSended { get; set; }
@@ -241,7 +241,7 @@ namespace welretix.netcore
         public static string RebootWindowResult { get; set; }
         public static List<UserNameDto> Names { get; set; }
 
-        public static welretix.netcore.Instance.SocketInstance.SocketClient.SocketServer GatewaySocket { get; set; }
+        public static welreTix.netcore.Instance.SocketInstance.SocketClient.SocketServer GatewaySocket { get; set; }
 
         public static int EventTaskDelay { get; set; }
         public static bool EventTaskRunning { get; set; }
@@ -320,26 +320,26 @@ namespace welretix.netcore
         /// RequestRemoteServicesAccessCanceled is included, so a cancellation also ends the wait
         /// for a start response.
         /// </summary>
-        public static welretix.netcore.Enum.DeviceTaskEventSubType[] RemoteAcceptStartResponseTypes = new[]
+        public static welreTix.netcore.Enum.DeviceTaskEventSubType[] RemoteAcceptStartResponseTypes = new[]
         {
-            welretix.netcore.Enum.DeviceTaskEventSubType.RemoteServicesAccessGranted,
-            welretix.netcore.Enum.DeviceTaskEventSubType.RemoteKVMAccessGranted,
-            welretix.netcore.Enum.DeviceTaskEventSubType.RemoteKVMStarted,
-            welretix.netcore.Enum.DeviceTaskEventSubType.RemoteStarted,
-            welretix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionAccessGranded,
-            welretix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionStarted,
-            welretix.netcore.Enum.DeviceTaskEventSubType.RequestRemoteServicesAccessCanceled
+            welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteServicesAccessGranted,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteKVMAccessGranted,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteKVMStarted,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteStarted,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionAccessGranded,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionStarted,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.RequestRemoteServicesAccessCanceled
         };
         /// <summary>
         /// The event types that count as confirmation that a remote or background session has
         /// stopped.
         /// </summary>
-        public static welretix.netcore.Enum.DeviceTaskEventSubType[] RemoteAcceptStopResponseTypes = new[]
+        public static welreTix.netcore.Enum.DeviceTaskEventSubType[] RemoteAcceptStopResponseTypes = new[]
         {
-            welretix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionEnded,
-            welretix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionEndConcluded,
-            welretix.netcore.Enum.DeviceTaskEventSubType.RemoteStopped,
-            welretix.netcore.Enum.DeviceTaskEventSubType.RemoteKVMStopped,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionEnded,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionEndConcluded,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteStopped,
+            welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteKVMStopped,
         };
         /// <summary>
         /// Defaults to Preview until something assigns another environment.
@@ -362,7 +362,7 @@ namespace welretix.netcore
         public static welreTix.netcore.Data.ObjectConverter.PortsNameConverter Ports = new welreTix.netcore.Data.ObjectConverter.PortsNameConverter();
         public static welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.RawPacketSniffer RawPacketSniffer = new welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.RawPacketSniffer();
 
-        public static List<welretix.netcore.Data.Dto.Gateway.GatewayConfiguration> GatewayConfigurations { get; set; } = new List<welretix.netcore.Data.Dto.Gateway.GatewayConfiguration>();
+        public static List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration> GatewayConfigurations { get; set; } = new List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration>();
         public static bool IsGatewayActivated { get; set; } = false;
         public static bool IsBaremetalRollout { get; set; } = false;
 
@@ -410,20 +410,20 @@ namespace welretix.netcore
         {
             // The entries match ClientTypes one for one. If one list is changed, the other has to
             // be changed to keep them equal.
-            Tasks = new List<welretix.netcore.Enum.DeviceTaskEventSubType>()
+            Tasks = new List<welreTix.netcore.Enum.DeviceTaskEventSubType>()
             {
-                welretix.netcore.Enum.DeviceTaskEventSubType.RemoteSessionRecordStarted,
-                welretix.netcore.Enum.DeviceTaskEventSubType.RemoteSessionRecordStopped,
-                welretix.netcore.Enum.DeviceTaskEventSubType.RequestRemoteServicesAccess,
-                welretix.netcore.Enum.DeviceTaskEventSubType.RequestRemoteServicesAccessCanceled,
-                welretix.netcore.Enum.DeviceTaskEventSubType.MessageSend,
-                welretix.netcore.Enum.DeviceTaskEventSubType.RemoteStarted,
-                welretix.netcore.Enum.DeviceTaskEventSubType.RemoteStopped,
-                welretix.netcore.Enum.DeviceTaskEventSubType.FiletransferStarted,
-                welretix.netcore.Enum.DeviceTaskEventSubType.FiletransfareStopped,
-                welretix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionEnded,
-                welretix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionStarted,
-                welretix.netcore.Enum.DeviceTaskEventSubType.GatewayStarted
+                welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteSessionRecordStarted,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteSessionRecordStopped,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.RequestRemoteServicesAccess,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.RequestRemoteServicesAccessCanceled,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.MessageSend,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteStarted,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.RemoteStopped,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.FiletransferStarted,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.FiletransfareStopped,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionEnded,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.BackgroundSessionStarted,
+                welreTix.netcore.Enum.DeviceTaskEventSubType.GatewayStarted
             };
             NotSendedPowerstates = new List<DeviceDtoWithPowerState>();
 
@@ -432,16 +432,16 @@ namespace welretix.netcore
             // (one minute). It reads Connection, which this constructor never assigns, so
             // Connection must be set before anything is queued in NotSendedReports or OldTickets.
             SendTimer = new Timer(SendTimer_Elapsed, null, 0, 60000);
-            CurrentSecurityState = new welretix.netcore.Data.SecurityState();
+            CurrentSecurityState = new welreTix.netcore.Data.SecurityState();
             // Only the Windows branch sets the PATH_* values, the sensor flags and
             // DeploymentQueue. On Linux or macOS all of them stay null or false.
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                CurrentOS = welretix.netcore.Enum.OSType.Linux;
+                CurrentOS = welreTix.netcore.Enum.OSType.Linux;
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             {
-                CurrentOS = welretix.netcore.Enum.OSType.MacOS;
+                CurrentOS = welreTix.netcore.Enum.OSType.MacOS;
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
@@ -492,11 +492,11 @@ namespace welretix.netcore
                 // This points inside the same "tdt" folder as PATH_AGENT_TDT.
                 PATH_AGENT_PELDALIN = Path.Combine(PATH_AGENT_HOME, "tdt", "peldalin.exe");
                 
-                CurrentSecurityState = new welretix.netcore.Data.SecurityState();
+                CurrentSecurityState = new welreTix.netcore.Data.SecurityState();
                 // new DateTime() is DateTime.MinValue, so until the first heartbeat the time since
                 // LastHeartBeat is very large.
                 LastHeartBeat = new DateTime();
-                CurrentOS = welretix.netcore.Enum.OSType.Windows;
+                CurrentOS = welreTix.netcore.Enum.OSType.Windows;
                 HddTempSensor = true;
                 FanTempSensor = true;
                 FanSpeedSensor = true;

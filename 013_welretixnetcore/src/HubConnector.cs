@@ -1,8 +1,8 @@
 using System.Threading.Tasks;
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.AspNetCore.SignalR.Client;
-using welretix.netcore.Data;
-using welretix.netcore.model;
+using welreTix.netcore.Data;
+using welreTix.netcore.model;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -12,15 +12,15 @@ using welreTix.netcore.Data;
 using System.Diagnostics;
 using System.Linq;
 using welretix.Helper;
-using welretix.netcore.RequestHelper;
+using welreTix.netcore.RequestHelper;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.SignalR;
-using welretix.netcore.Listener;
-using welretix.netcore.Hubs;
+using welreTix.netcore.Listener;
+using welreTix.netcore.Hubs;
 using System.Buffers;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using System.Runtime.Intrinsics.X86;
 using System.Net.NetworkInformation;
 
@@ -253,7 +253,7 @@ public class HubConnector : IAsyncDisposable
           {
               if (GlobalData.ReceiverFlag != HubInitState.WithDeployment)
               {
-                  GlobalData.logger.LogError("event comes to hub " + ((welretix.netcore.Enum.DeviceTaskEventSubType)task.TaskEventSubType).ToString());
+                  GlobalData.logger.LogError("event comes to hub " + ((welreTix.netcore.Enum.DeviceTaskEventSubType)task.TaskEventSubType).ToString());
                   GlobalData.Taskqueue.AddQueue(task, userId);
               }
           }));
@@ -264,7 +264,7 @@ public class HubConnector : IAsyncDisposable
                 {
                     for (int j = 0; j < events.Count; j++)
                     {
-                        GlobalData.logger.LogError("event comes " + ((welretix.netcore.Enum.DeviceTaskEventSubType)events[j].TaskEventSubType).ToString());
+                        GlobalData.logger.LogError("event comes " + ((welreTix.netcore.Enum.DeviceTaskEventSubType)events[j].TaskEventSubType).ToString());
 
                         // Each event is queued with the user id it carries.
                         GlobalData.Taskqueue.AddQueue(events[j], events[j].UserId); // don't wait
@@ -276,7 +276,7 @@ public class HubConnector : IAsyncDisposable
          {
              if (GlobalData.ReceiverFlag != HubInitState.WithDeployment)
              {
-                 GlobalData.logger.LogError("event comes to hub " + ((welretix.netcore.Enum.DeviceTaskEventSubType)task.TaskEventSubType).ToString());
+                 GlobalData.logger.LogError("event comes to hub " + ((welreTix.netcore.Enum.DeviceTaskEventSubType)task.TaskEventSubType).ToString());
 
                  // The app id from the server takes the place of the user id.
                  GlobalData.Taskqueue.AddQueue(task, appId); // don't wait

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore.Controller;
 using Microsoft.Extensions.Logging;
 

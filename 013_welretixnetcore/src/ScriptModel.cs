@@ -1,4 +1,4 @@
-namespace welretix.netcore
+namespace welreTix.netcore
 {
     /// <summary>
     /// Both members are nullable, so consumers must handle missing values.

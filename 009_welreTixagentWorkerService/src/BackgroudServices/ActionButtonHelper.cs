@@ -1,5 +1,5 @@
 using welreTix.agent_WorkerService.BackgroudServices.Helpers;
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.Infrastructure.Models.Configuration;

@@ -1,6 +1,6 @@
 using System;
 using Lww.Models;
-using welretix.netcore.Data.Dto.Gateway;
+using welreTix.netcore.Data.Dto.Gateway;
 using Newtonsoft.Json;
 
 namespace welreTix.agent_WorkerService.BackgroudServices
@@ -14,7 +14,7 @@ namespace welreTix.agent_WorkerService.BackgroudServices
         /// </summary>
         public LwwRunRequest GatewayFiles { get; set; } = new LwwRunRequest
         {
-            BinaryDirectory = welretix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS_GATEWAYFILES,
+            BinaryDirectory = welreTix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS_GATEWAYFILES,
             Port = 3001 // 👈 Gateway bei Port 3001
         };
         /// <summary>
@@ -22,7 +22,7 @@ namespace welreTix.agent_WorkerService.BackgroudServices
         /// </summary>
         public LwwRunRequest ZtdFiles { get; set; } = new LwwRunRequest
         {
-            BinaryDirectory =  welretix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS_GATEWAYFILES,
+            BinaryDirectory =  welreTix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS_GATEWAYFILES,
             Port = 3000
         };
     }

@@ -1,6 +1,6 @@
-using welretix.netcore;
-using welretix.netcore.Controller.ProcessService;
-using welretix.netcore.Data.Dto.Gateway;
+using welreTix.netcore;
+using welreTix.netcore.Controller.ProcessService;
+using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;

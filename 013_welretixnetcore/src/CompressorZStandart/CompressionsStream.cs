@@ -1,10 +1,10 @@
-using welretix.netcore.CompressorZStandart.BaseClasses;
+using welreTix.netcore.CompressorZStandart.BaseClasses;
 using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.CompressorZStandart
+namespace welreTix.netcore.CompressorZStandart
 {
     /// <summary>
     /// Provides stream-based compression functionality using Zstandard.

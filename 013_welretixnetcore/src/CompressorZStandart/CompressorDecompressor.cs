@@ -1,7 +1,7 @@
-using welretix.netcore.CompressorZStandart.BaseClasses;
+using welreTix.netcore.CompressorZStandart.BaseClasses;
 using System;
 
-namespace welretix.netcore.CompressorZStandart
+namespace welreTix.netcore.CompressorZStandart
 {
     /// <summary>
     /// Provides methods for compressing and decompressing data using an in-memory codec. It uses

@@ -1,8 +1,8 @@
-using welretix.netcore.CompressorZStandart.BaseClasses;
+using welreTix.netcore.CompressorZStandart.BaseClasses;
 using System;
 using System.IO;
 
-namespace welretix.netcore.CompressorZStandart
+namespace welreTix.netcore.CompressorZStandart
 {
     /// <summary>
     /// Provides methods for reading decompressed data from a compressed input stream using an incremental reading

@@ -1,5 +1,5 @@
 using welreTix.netcore.Controller.DataStruct;
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore.RestData;
 using Microsoft.Extensions.Logging;
 using System;

@@ -1,9 +1,9 @@
 using Intel.Manageability;
-using welretix.netcore;
-using welretix.netcore.Data;
-using HardwareLibrary = welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.SocketInstance;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using HardwareLibrary = welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.SocketInstance;
+using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
@@ -17,7 +17,7 @@ using System.Net.Sockets;
 using System.Security;
 using Intel.Manageability.KVM;
 
-namespace welretix.netcore.Controller;
+namespace welreTix.netcore.Controller;
 
 public static class AMTController
 {

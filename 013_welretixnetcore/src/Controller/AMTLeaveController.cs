@@ -1,6 +1,6 @@
 using System.Text.Json;
 using RestSharp;
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 
 namespace welreTix.netcore.Controller

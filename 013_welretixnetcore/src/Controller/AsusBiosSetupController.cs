@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 
 namespace welreTix.netcore.Controller

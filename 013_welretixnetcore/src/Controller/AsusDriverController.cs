@@ -1,5 +1,5 @@
 using welreTix.timetracking.Lib.Tables;
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.AspNetCore.SignalR.Protocol;
 using Microsoft.Extensions.Logging;

@@ -2,7 +2,7 @@ using welreTix.netcore.Data.Vault;
 using System.Security.Cryptography.X509Certificates;
 using NLog;
 using Microsoft.Win32;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
 
 namespace welreTix.netcore.Controller;
 /// <summary>
@@ -134,7 +134,7 @@ public class CertificateController
                         {
                             // The stored password bytes are decrypted with the fixed label
                             // "AgentDeviceKey" before use.
-                            string key = welretix.netcore.DeviceInfo.HardwareLibrary.Utils.DecryptKey(certPwd, "AgentDeviceKey");
+                            string key = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.DecryptKey(certPwd, "AgentDeviceKey");
                             try
                             {
                                 var myCert = new X509Certificate2(certificate.RawData, key );
@@ -212,7 +212,7 @@ public class CertificateController
                     {
                         if (certPwd != null)
                         {
-                            string key = welretix.netcore.DeviceInfo.HardwareLibrary.Utils.DecryptKey(certPwd, "AgentDeviceKey");
+                            string key = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.DecryptKey(certPwd, "AgentDeviceKey");
                             try
                             {
                                 var myCert = new X509Certificate2(certificate.RawData, key);

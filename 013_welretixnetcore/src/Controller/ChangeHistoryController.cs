@@ -1,13 +1,13 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using static welretix.netcore.POS.PrintJob;
+using static welreTix.netcore.POS.PrintJob;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// Entries wait in ChangeHistoryCache until the next SendChangeHistory call.

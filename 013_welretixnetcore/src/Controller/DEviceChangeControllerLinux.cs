@@ -1,8 +1,8 @@
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using Microsoft.Extensions.Logging;
 using System.Xml.Serialization;
 
@@ -37,9 +37,9 @@ namespace welreTix.netcore.Controller
             GetLocalHardwareData();
             GlobalData.logger.Info("checked  GetLocalHardwareData");
             GetLocalSoftwareData();
-            welretix.netcore.GlobalData.logger.Info("checked   GetLocalSoftwareData");
+            welreTix.netcore.GlobalData.logger.Info("checked   GetLocalSoftwareData");
             CheckForHardwareChanges();
-            welretix.netcore.GlobalData.logger.Info("checked CheckForHardwareChanges");
+            welreTix.netcore.GlobalData.logger.Info("checked CheckForHardwareChanges");
         }
 
         private void GetLocalHardwareData()

@@ -1,16 +1,16 @@
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using welretix.netcore.Controller.ManagementConsoleController;
-using welretix.netcore.Controller.RustDeskController.Models;
-using welretix.netcore.Data;
-using welretix.netcore.Data.Dto.Gateway;
-using welretix.netcore.Data.Enums;
-using welretix.netcore.Enum;
-using welretix.netcore.Info;
-using welretix.netcore.SocketInstance;
-using welretix.netcore.Update_Controller.Intel;
-using welretix.netcore.Update_Controller.MS;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.Controller.ManagementConsoleController;
+using welreTix.netcore.Controller.RustDeskController.Models;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.Dto.Gateway;
+using welreTix.netcore.Data.Enums;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Info;
+using welreTix.netcore.SocketInstance;
+using welreTix.netcore.Update_Controller.Intel;
+using welreTix.netcore.Update_Controller.MS;
+using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Controller.ChocoManagementController;
 using welreTix.netcore.Controller.DeploymentControllerHelper;
@@ -19,15 +19,10 @@ using welreTix.netcore.Controller.Information;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Vault;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public partial class DeploymentController
     {
-        /// <summary>
-        /// Per-instance logger, created from the injected logger service in the constructor.
-        /// </summary>
-        private  Microsoft.Extensions.Logging.ILogger _logger;
-
         /// <summary>
         /// The firewall and Chocolatey controllers are created only while their fields are still
         /// null, so later instances reuse whatever is already assigned.
@@ -830,7 +825,7 @@ namespace welretix.netcore.Controller
                     
                     // Each early return below sets go to false and leaves the deployed flag and
                     // the current deployment untouched.
-                    welretix.netcore.Data.DeploymentMappingDto currentMapping = deploymentHelper.GetDeploymentMapping();
+                    welreTix.netcore.Data.DeploymentMappingDto currentMapping = deploymentHelper.GetDeploymentMapping();
                     if (currentMapping == null)
                     {
                         _logger.LogInformation(

@@ -1,5 +1,5 @@
-using welretix.netcore.Client.Data;
-using welretix.netcore.Data;
+using welreTix.netcore.Client.Data;
+using welreTix.netcore.Data;
 using Microsoft.AspNetCore.SignalR.Client;
 using System;
 using System.Collections.Concurrent;
@@ -9,7 +9,7 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public partial class DeploymentController
     {

@@ -1,15 +1,15 @@
-using welretix.netcore.Controller.RustDeskController;
-using welretix.netcore.Data;
-using welretix.netcore.Data.Dto;
-using welretix.netcore.Data.Dto.Gateway;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.DeviceInfo.AMTLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
-using welretix.netcore.Services;
-using welretix.netcore.Services.RustDesk;
-using welretix.netcore.Services.WebSocket;
+using welreTix.netcore.Controller.RustDeskController;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.Dto;
+using welreTix.netcore.Data.Dto.Gateway;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.DeviceInfo.AMTLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.Services;
+using welreTix.netcore.Services.RustDesk;
+using welreTix.netcore.Services.WebSocket;
 using welreTix.netcore.Controller.DeploymentControllerHelper;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.DiskKeyManager;
@@ -39,7 +39,7 @@ using System.Xml.Serialization;
 using static welreTix.netcore.Controller.ManageServicesController;
 using static welreTix.netcore.Interfaces.DeviceInfoProvider;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public partial class DeploymentController
     {
@@ -54,7 +54,7 @@ namespace welretix.netcore.Controller
         public bool ForceStopCurrentDeployment { get; set; } = false;
         private readonly ITimeTrackingHelper _timetrackingHelper;
         private readonly RustDeskController.IRustDeskController _rustDeskController;
-        private readonly welretix.netcore.Interfaces.ISystemOperationHelper _systemOperationHelper;
+        private readonly welreTix.netcore.Interfaces.ISystemOperationHelper _systemOperationHelper;
 
         private readonly IGatewayHelper _gatewayHelper;
 
@@ -66,7 +66,7 @@ namespace welretix.netcore.Controller
 
         public WindowsUpdateController _updateController { get; set; } = null;
 
-        public DeploymentController(ILogger<object> logger, IDeviceInfo deviceInfo,  IActionButtonHelper actionButtonHelper, RustDeskController.IRustDeskController rustDeskController, ITimeTrackingHelper timetrackingHelper, welretix.netcore.Interfaces.ISystemOperationHelper systemOperationHelper, IGatewayHelper IgatewayHelper)
+        public DeploymentController(ILogger<object> logger, IDeviceInfo deviceInfo,  IActionButtonHelper actionButtonHelper, RustDeskController.IRustDeskController rustDeskController, ITimeTrackingHelper timetrackingHelper, welreTix.netcore.Interfaces.ISystemOperationHelper systemOperationHelper, IGatewayHelper IgatewayHelper)
         {
             _actionButtonHelper = actionButtonHelper;
             _logger = logger; 
@@ -258,7 +258,7 @@ namespace welretix.netcore.Controller
                     else
                     {
 
-                        var gwm = welretix.netcore.DeviceInfo.HardwareLibrary.Utils.GetIPAddress();
+                        var gwm = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.GetIPAddress();
 
                         if (gwm == null)
                             gwm = new GatewayModel();
@@ -271,7 +271,7 @@ namespace welretix.netcore.Controller
                 }
                 else
                 {
-                    var gwm = welretix.netcore.DeviceInfo.HardwareLibrary.Utils.GetIPAddress();
+                    var gwm = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.GetIPAddress();
 
                     if (gwm == null)
                         gwm = new GatewayModel();
@@ -309,7 +309,7 @@ namespace welretix.netcore.Controller
 
             if (!_isInterimTest)
             {
-                await GlobalData.GatewaySocket.ChangeState(welretix.netcore.Data.RemoteObjects.WebSocketsModel.StopGatewayEnum.OnChangeGateway);
+                await GlobalData.GatewaySocket.ChangeState(welreTix.netcore.Data.RemoteObjects.WebSocketsModel.StopGatewayEnum.OnChangeGateway);
             }
 
             if (_isFirst)

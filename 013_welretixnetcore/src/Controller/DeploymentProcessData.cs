@@ -1,6 +1,6 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// Holds the mapping of the running deployment; the mapping may be null.

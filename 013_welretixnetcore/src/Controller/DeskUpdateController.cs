@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using welreTix.netcore.Data;
-using welretix.netcore;
+using welreTix.netcore;
 
 namespace welreTix.netcore.Controller
 {

@@ -1,6 +1,6 @@
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
 using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
@@ -13,7 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public class DeviceChangesController
     {

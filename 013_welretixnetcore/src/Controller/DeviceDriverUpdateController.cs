@@ -1,8 +1,8 @@
 using welreTix.netcore.Api;
 using welreTix.netcore.Api.Client;
 using welreTix.netcore.Api.Model;
-using welretix.netcore;
-using welretix.netcore.Enum;
+using welreTix.netcore;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Models;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using welretix.netcore;
+using welreTix.netcore;
 
 namespace welreTix.netcore.Controller;
 

@@ -10,8 +10,8 @@ using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using welretix.netcore;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.WebAPI;
 using welreTix.netcore.Data;
 
 namespace welreTix.netcore.Controller;
@@ -92,12 +92,12 @@ public class DeviceManagerController
                         {
                             // Not awaited; the check continues without waiting for the send to
                             // finish or fail.
-                            GlobalData.Connection.SendDeviceIncident(new welretix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager ERROR ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welretix.netcore.Data.TicketCustomNotificationType.DeviceManager);
+                            GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager ERROR ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welreTix.netcore.Data.TicketCustomNotificationType.DeviceManager);
                         }
 
                         if ((pnpDevice.Status == "Unknown") && GlobalData.DeviceManagerData.IncidentOnUnknown)
                         {
-                            GlobalData.Connection.SendDeviceIncident(new welretix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager UNKNOWN ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welretix.netcore.Data.TicketCustomNotificationType.DeviceManager);
+                            GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager UNKNOWN ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welreTix.netcore.Data.TicketCustomNotificationType.DeviceManager);
                         }
                     }
                 }
@@ -110,12 +110,12 @@ public class DeviceManagerController
                         // send incidents if necessary
                         if ((pnpDevice.Status == "Error") && GlobalData.DeviceManagerData.IncidentOnError)
                         {
-                            GlobalData.Connection.SendDeviceIncident(new welretix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager ERROR ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welretix.netcore.Data.TicketCustomNotificationType.DeviceManager);
+                            GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager ERROR ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welreTix.netcore.Data.TicketCustomNotificationType.DeviceManager);
                         }
 
                         if ((pnpDevice.Status == "Unknown") && GlobalData.DeviceManagerData.IncidentOnUnknown)
                         {
-                            GlobalData.Connection.SendDeviceIncident(new welretix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager UNKNOWN ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welretix.netcore.Data.TicketCustomNotificationType.DeviceManager);
+                            GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager UNKNOWN ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welreTix.netcore.Data.TicketCustomNotificationType.DeviceManager);
                         }
                     }
                 }

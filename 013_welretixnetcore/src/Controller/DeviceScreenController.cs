@@ -1,5 +1,5 @@
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
 
 namespace welreTix.netcore.Controller;
 
@@ -13,9 +13,9 @@ public static class DeviceScreenController
         List<NewDeviceScreenDto> newDeviceScreens = new List<NewDeviceScreenDto>();
 
         
-        string path =  welretix.netcore.GlobalData.PATH_AGENT_HOME + "\\welreTix.userSessionHelper.exe";
+        string path =  welreTix.netcore.GlobalData.PATH_AGENT_HOME + "\\welreTix.userSessionHelper.exe";
         // path2 is built but not passed on here.
-        string path2 = welretix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS + "\\screenData.xml";
+        string path2 = welreTix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS + "\\screenData.xml";
 
         
 

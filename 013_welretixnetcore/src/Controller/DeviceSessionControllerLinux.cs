@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public class DeviceSessionControllerLinux
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Management;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using Newtonsoft.Json;
 
 namespace welreTix.netcore.Controller

@@ -92,7 +92,7 @@ namespace welreTix.netcore.Controller
             }
             catch (Exception ex)
             {
-                welretix.netcore.GlobalData.logger.LogError("Encrypt: " + ex?.ToString());
+                welreTix.netcore.GlobalData.logger.LogError("Encrypt: " + ex?.ToString());
                 return null;
             }
         }
@@ -110,7 +110,7 @@ namespace welreTix.netcore.Controller
             }
             catch (Exception ex)
             {
-                welretix.netcore.GlobalData.logger.LogError("Decrypt: " + ex?.ToString());
+                welreTix.netcore.GlobalData.logger.LogError("Decrypt: " + ex?.ToString());
 
                 return null;
             }

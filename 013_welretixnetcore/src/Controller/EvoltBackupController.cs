@@ -1,12 +1,12 @@
 using welreTix.netcore.Data;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using RestSharp;
 using System.Diagnostics;
 using System.Xml.Serialization;
 
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// Watches the installed backup agent, reports job status and logs to the server, and runs

@@ -6,12 +6,12 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.SocketInstance;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.SocketInstance;
+using welreTix.netcore.WebAPI;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public static class FileWatcherController
     {

@@ -1,10 +1,10 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.FireWall.Objects;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.FireWall.Objects;
 using Microsoft.Extensions.Logging;
 using System;
 using System.DirectoryServices.AccountManagement;
 using System.Linq;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// Static helpers over the shared Windows firewall instance plus local account creation; each

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Management.Automation;
 using System.Runtime.InteropServices;
 using System.Runtime.Intrinsics.X86; // Für AVX-Support-Prüfen
-using welretix.netcore;
+using welreTix.netcore;
 
 namespace welreTix.netcore.Controller
 {
@@ -320,7 +320,7 @@ Return $Return
 
                                 // The ?. guards against a null value under the key so logging
                                 // cannot throw here.
-                                welretix.netcore.GlobalData.logger.LogInformation("RunAiKiScoring: " + psHashtable["ReturnString"]?.ToString());
+                                welreTix.netcore.GlobalData.logger.LogInformation("RunAiKiScoring: " + psHashtable["ReturnString"]?.ToString());
                             }
                         }
                     }
@@ -335,7 +335,7 @@ Return $Return
                     // the hardware scores and the instruction-set support.
                     kiScoringJsonData = JsonConvert.SerializeObject(aiKiScoringResultData);
 
-                    welretix.netcore.GlobalData.logger.LogInformation("RunAiKiScoring: " + kiScoringJsonData);
+                    welreTix.netcore.GlobalData.logger.LogInformation("RunAiKiScoring: " + kiScoringJsonData);
 
                     // Any one AVX level is enough to mark the machine compatible, independent of
                     // how low the scores are.
@@ -351,7 +351,7 @@ Return $Return
             {
                 // Logs the whole exception including the stack trace; the return values keep their
                 // empty and false defaults.
-                welretix.netcore.GlobalData.logger.LogError("RunAiKiScoring " + ex);
+                welreTix.netcore.GlobalData.logger.LogError("RunAiKiScoring " + ex);
             }
 
             // On success this pairs the full JSON with the AVX result; on failure it is the empty

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.InterimClasses;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.InterimClasses;
 using Microsoft.Extensions.Logging;
-using welretix.netcore;
-using welretix.netcore.Controller;
+using welreTix.netcore;
+using welreTix.netcore.Controller;
 
 namespace welreTix.netcore.Controller
 {

@@ -1,10 +1,10 @@
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
 using Newtonsoft.Json;
 using NLog;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     internal class LocalCachController
     {

@@ -1,9 +1,9 @@
 using welreTix.netcore.Data;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// Last known device state and package hashes, serialized with Newtonsoft.Json so the agent can

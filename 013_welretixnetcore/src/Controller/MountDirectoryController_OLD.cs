@@ -1,4 +1,4 @@
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
@@ -84,15 +84,15 @@ namespace welreTix.netcore.Controller
                 // file; a missing stream or text that does not parse as ImageType leaves the value
                 // null rather than failing.
                 var additionalImgTypePath = path + ":welreTix_imageType";
-                if (File.Exists(additionalImgTypePath) && Enum.TryParse<ImageType>(File.ReadAllText(additionalImgTypePath), out ImageType imgTypeValue)) imgType = imgTypeValue;
+                if (File.Exists(additionalImgTypePath) && System.Enum.TryParse<ImageType>(File.ReadAllText(additionalImgTypePath), out ImageType imgTypeValue)) imgType = imgTypeValue;
                 BackupType? userBackup = null;
                 // Same alternate-data-stream lookup as above, for the user backup flag; unparsable
                 // content yields null.
                 var additionalUserBackuPath = path + ":welreTix_userBackup";
-                if (File.Exists(additionalUserBackuPath) && Enum.TryParse<BackupType>(File.ReadAllText(additionalUserBackuPath), out BackupType userBackupValue)) userBackup = userBackupValue;
+                if (File.Exists(additionalUserBackuPath) && System.Enum.TryParse<BackupType>(File.ReadAllText(additionalUserBackuPath), out BackupType userBackupValue)) userBackup = userBackupValue;
                 BackupType? driverBackup = null;
                 var additionalDriverBackupPath = path + ":welreTix_driverBackup";
-                if (File.Exists(additionalDriverBackupPath) && Enum.TryParse<BackupType>(File.ReadAllText(additionalDriverBackupPath), out BackupType driverBackupValue)) driverBackup = driverBackupValue;
+                if (File.Exists(additionalDriverBackupPath) && System.Enum.TryParse<BackupType>(File.ReadAllText(additionalDriverBackupPath), out BackupType driverBackupValue)) driverBackup = driverBackupValue;
                 fileList.Add(new DeviceImageFilesDto()
                 {
                     DeviceId = GlobalData.DeviceId,

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Xml.Serialization;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// XmlSerializer mapping for the root &lt;nmaprun&gt; element. Properties marked XmlAttribute

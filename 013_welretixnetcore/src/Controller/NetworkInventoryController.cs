@@ -1,5 +1,5 @@
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.SmartHome.MikroTik.Objects;
 using Microsoft.Extensions.Logging;
@@ -12,7 +12,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public class NetworkInventoryController
     {

@@ -1,5 +1,5 @@
-using welretix.netcore;
-using welretix.netcore.Data;
+using welreTix.netcore;
+using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections;

@@ -11,8 +11,8 @@ using System.Management.Automation.Runspaces;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
-using welretix.netcore;
-using welretix.netcore.Data;
+using welreTix.netcore;
+using welreTix.netcore.Data;
 
 namespace welreTix.netcore.Controller
 {

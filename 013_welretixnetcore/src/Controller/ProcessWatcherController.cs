@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Management;
 using System.Xml.Serialization;
 
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore.Data;
 
 namespace welreTix.netcore.Controller
@@ -166,11 +166,11 @@ namespace welreTix.netcore.Controller
             return false;
         }
 
-        public List<welretix.netcore.DeviceInfo.Reports.JsonClasses.ProcessJson> GetProcesses()
+        public List<welreTix.netcore.DeviceInfo.Reports.JsonClasses.ProcessJson> GetProcesses()
         {
             Process[] process = Process.GetProcesses();
 
-            List<welretix.netcore.DeviceInfo.Reports.JsonClasses.ProcessJson> lstProcesses = new List<welretix.netcore.DeviceInfo.Reports.JsonClasses.ProcessJson>();
+            List<welreTix.netcore.DeviceInfo.Reports.JsonClasses.ProcessJson> lstProcesses = new List<welreTix.netcore.DeviceInfo.Reports.JsonClasses.ProcessJson>();
 
             // Skips any process whose name contains "Idle", whose module data is not accessible.
             foreach (Process instance in process.Where(x => !x.ProcessName.Contains("Idle")).ToList())
@@ -199,7 +199,7 @@ namespace welreTix.netcore.Controller
                 // such processes are left out entirely.
                 try
                 {
-                    lstProcesses.Add(new welretix.netcore.DeviceInfo.Reports.JsonClasses.ProcessJson()
+                    lstProcesses.Add(new welreTix.netcore.DeviceInfo.Reports.JsonClasses.ProcessJson()
                     {
                         InternalProcessName = internalName,
                         ProcessPath = filePath,

@@ -5,7 +5,7 @@ using ZXing.Common;
 using ZXing.QrCode;
 using ZXing.Windows.Compatibility;
 
-using welretix.netcore;
+using welreTix.netcore;
 
 namespace welreTix.netcore.Controller
 {

@@ -1,6 +1,6 @@
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
-using welretix.netcore.Data.RemoteObjects.RemoteEnums;
-using welretix.netcore.RDPWrapper;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.RDPWrapper;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using RestSharp;
@@ -13,7 +13,7 @@ using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public partial class RDPServiceController
     {

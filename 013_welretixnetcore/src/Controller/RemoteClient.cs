@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// Serialized into the stored inventory JSON, so renaming a property changes the stored data.

@@ -1,4 +1,4 @@
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects;
 
 namespace welreTix.netcore.Controller
 {

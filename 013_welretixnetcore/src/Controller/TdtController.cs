@@ -2,13 +2,13 @@ using System.Diagnostics;
 using Microsoft.Extensions.Logging;
 using welreTix.netcore;
 using welreTix.netcore.Data;
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
-using welretix.netcore.SocketInstance;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
+using welreTix.netcore.SocketInstance;
+using welreTix.netcore.WebAPI;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// Runs the hardware threat-detection tool, turns its detection output lines into device

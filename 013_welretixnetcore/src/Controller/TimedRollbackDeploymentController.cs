@@ -1,6 +1,6 @@
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller.DeploymentControllerHelper;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -14,7 +14,7 @@ namespace welreTix.netcore.Controller
     {
         private readonly ILogger _logger;
 
-        private welretix.netcore.Data.DeploymentMappingDto _localTimedMapping;
+        private welreTix.netcore.Data.DeploymentMappingDto _localTimedMapping;
 
         public TimedRollbackDeploymentController(ILogger<object> logger)
         {
@@ -25,7 +25,7 @@ namespace welreTix.netcore.Controller
         {
             _localTimedMapping = LoadDeploymentMappingLocal();
            
-            if (_localTimedMapping != null && _localTimedMapping.Type == welretix.netcore.Data.DeploymentMappingDto.DeploymentTypes.TimedRollback)
+            if (_localTimedMapping != null && _localTimedMapping.Type == welreTix.netcore.Data.DeploymentMappingDto.DeploymentTypes.TimedRollback)
             {
                 bool scriptSuccess = false;
                 string scriptTicketComment = string.Empty;
@@ -385,7 +385,7 @@ namespace welreTix.netcore.Controller
 
             try
             {
-                scriptStringDecrypted = welretix.netcore.DeviceInfo.HardwareLibrary.Utils.DecryptKey(scriptFile, "AgentDeviceKey");
+                scriptStringDecrypted = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.DecryptKey(scriptFile, "AgentDeviceKey");
             }
             catch (Exception ex)
             {
@@ -884,7 +884,7 @@ namespace welreTix.netcore.Controller
                 }
             }
 
-            string? outputString = welretix.netcore.Properties.Resources.ResourceManager.GetString(tempString);
+            string? outputString = welreTix.netcore.Properties.Resources.ResourceManager.GetString(tempString);
             if (outputString != null)
             {
                 if (prefix != string.Empty)

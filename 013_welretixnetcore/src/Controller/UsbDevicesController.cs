@@ -1,4 +1,4 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Management;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// Provides functionality to monitor and manage USB device changes, storage restrictions, and audit history for
@@ -605,7 +605,7 @@ namespace welretix.netcore.Controller
                             {
                                 // Class names that do not parse to a UsbDeviceClass become OTHER.
                                 // When DeviceClass is null, the default value is kept.
-                                if (Enum.TryParse(deviceClass.ToString(), out UsbDeviceClass resultClass))
+                                if (System.Enum.TryParse(deviceClass.ToString(), out UsbDeviceClass resultClass))
                                 {
                                     newInfo.DeviceClass = resultClass;
                                 }

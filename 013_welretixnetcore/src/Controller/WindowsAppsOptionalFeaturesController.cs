@@ -1,5 +1,5 @@
 using welreTix.netcore.Data;
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,6 @@
-using welretix.netcore.Data;
-using welretix.netcore.SocketInstance;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.Data;
+using welreTix.netcore.SocketInstance;
+using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
@@ -10,7 +10,7 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     /// <summary>
     /// Subscribes to Windows event logs chosen by the server and, for each entry written, sends an

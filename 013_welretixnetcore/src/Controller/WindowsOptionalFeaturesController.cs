@@ -6,7 +6,7 @@ using System.Management;
 using Microsoft.Extensions.Logging;
 using System.Management.Automation;
 using System.Text.Json;
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore.Data;
 
 namespace welreTix.netcore.Controller

@@ -1,7 +1,7 @@
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
-using welretix.netcore.Data;
-using welretix.netcore.Helper;
+using welreTix.netcore.Data;
+using welreTix.netcore.Helper;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -16,7 +16,7 @@ using System.Management;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public static class WindowsSecurityController
     {

@@ -1,4 +1,4 @@
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore.Data;
 
 using Microsoft.Extensions.Logging;

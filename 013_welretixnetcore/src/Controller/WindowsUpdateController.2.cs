@@ -2,9 +2,9 @@ using System.Linq;
 using System.Management;
 using System.Net.NetworkInformation;
 using System.Runtime.Versioning;
-using welretix.netcore.Data;
-using welretix.netcore.Helper;
-using welretix.netcore.Helper.SystemInformation;
+using welreTix.netcore.Data;
+using welreTix.netcore.Helper;
+using welreTix.netcore.Helper.SystemInformation;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
 using welreTix.netcore.Helper;
@@ -12,7 +12,7 @@ using welreTix.netcore.Timetracking;
 using Microsoft.Extensions.Logging;
 using WUApiLib;
 
-namespace welretix.netcore.Controller;
+namespace welreTix.netcore.Controller;
 
 [Serializable]
 public class WindowsUpdateHistorySyncData

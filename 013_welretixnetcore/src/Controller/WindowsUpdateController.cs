@@ -1,7 +1,7 @@
 using welreTix.netcore.Data;
-using welretix.netcore.Data;
-using welretix.netcore.Settings;
-using welretix.netcore.Utils.Logging;
+using welreTix.netcore.Data;
+using welreTix.netcore.Settings;
+using welreTix.netcore.Utils.Logging;
 using Microsoft.Extensions.Logging;
 using Microsoft.VisualBasic.Devices;
 using Newtonsoft.Json;
@@ -23,7 +23,7 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 using WUApiLib;
 
-namespace welretix.netcore.Controller
+namespace welreTix.netcore.Controller
 {
     public class WindowsUpdateController
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// A network adapter as exchanged with the server, including its connection history in

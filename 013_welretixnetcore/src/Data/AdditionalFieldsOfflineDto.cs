@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Security state reported for a device identified by DeviceId.

@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     public class AntiVirusSoftwareData
     {

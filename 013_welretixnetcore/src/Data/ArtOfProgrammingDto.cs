@@ -1,10 +1,10 @@
 using System;
 
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-using static welretix.netcore.GlobalData;
+using static welreTix.netcore.GlobalData;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// A command with an optional delay, sent by the server and identified by Id and Type.

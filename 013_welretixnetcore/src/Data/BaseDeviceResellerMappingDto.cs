@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Maps a device to its reseller, customer and optional customer group; ForceUpdate is sent

@@ -1,8 +1,8 @@
 using System;
 
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Minimal identity of a device: its Id, name, serial number and type.

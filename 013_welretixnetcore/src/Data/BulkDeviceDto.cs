@@ -1,10 +1,10 @@
 using System;
 
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
 using Newtonsoft.Json.Converters;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Hardware identity of a device: CPU, disk and motherboard serials, OS version, device type

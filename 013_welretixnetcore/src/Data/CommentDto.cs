@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Comment as exchanged with the server; ReferenceId ties it to the item it belongs to.

@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Login data for one device; ArtId selects the access type these credentials are meant for.
@@ -8,7 +8,7 @@ namespace welretix.netcore.Data
     public class CredentialsDto
     {
         public Guid DeviceId { get; set; }
-        public welretix.netcore.Enum.ArtOfProgrammingType ArtId { get; set; }
+        public welreTix.netcore.Enum.ArtOfProgrammingType ArtId { get; set; }
         public string UserName { get; set; }
         /// <summary>
         /// Holds the password as plain text, so serialising this object writes it out unmasked.

@@ -1,6 +1,6 @@
 using System.Reflection;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Customer assignment read by name; every property is excluded from renaming so its name stays

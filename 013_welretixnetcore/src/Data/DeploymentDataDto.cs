@@ -1,7 +1,7 @@
 using System;
 using System.Text.Json.Serialization;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Full description of a deployment package, covering install and uninstall files for 32-bit

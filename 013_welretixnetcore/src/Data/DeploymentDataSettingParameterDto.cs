@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// One setting parameter of a deployment; Value and Type are both kept as strings.

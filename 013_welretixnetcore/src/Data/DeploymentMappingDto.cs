@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Links one deployment package to one device, with its deploy state, retry count and rollback

@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Device-side script; content and rollback content are encrypted byte arrays.

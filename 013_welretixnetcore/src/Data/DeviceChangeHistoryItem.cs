@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// One history entry; every property has a default, so an empty instance is still usable.

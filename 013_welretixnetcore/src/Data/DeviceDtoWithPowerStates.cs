@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Device together with a list of power states.

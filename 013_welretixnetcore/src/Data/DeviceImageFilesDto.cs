@@ -1,5 +1,5 @@
 using System;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using System.Text.Json.Serialization;
 
 namespace welreTix.netcore.Data

@@ -18,7 +18,7 @@ namespace welreTix.netcore.Data
         public int ResolutionY { get; set; }
         public int Frequency { get; set; }
         public bool Availability { get; set; }
-        public welretix.netcore.Enum.DisplayOrientation Orientation { get; set; }
+        public welreTix.netcore.Enum.DisplayOrientation Orientation { get; set; }
         /// <summary>
         /// Scaling is a display scale factor stored as a double.
         /// </summary>

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Device entry for reachability monitoring, with its access types and SNMP/SSH requests.

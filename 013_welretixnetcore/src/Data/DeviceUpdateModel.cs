@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Partial device update; nullable fields let a sender leave out values that did not change.

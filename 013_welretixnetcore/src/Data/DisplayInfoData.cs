@@ -1,4 +1,4 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject.User32;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject.User32;
 
 namespace welreTix.netcore.Data
 {

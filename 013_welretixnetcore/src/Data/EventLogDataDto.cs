@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Event log to watch, with the patterns to search it for.

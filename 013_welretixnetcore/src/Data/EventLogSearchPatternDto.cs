@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Search pattern; PatternIncident and PatternLog choose how a match is handled.

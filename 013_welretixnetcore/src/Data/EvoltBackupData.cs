@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Result of one backup job together with its logs.

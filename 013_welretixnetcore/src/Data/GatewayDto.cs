@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Gateway payload listing the basic devices behind the gateway.

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using StaticTools;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Interfaces;
 using NLog;
-using static welretix.netcore.Enum.FirewallEnum;
-using welretix.netcore.Enum;
-using Ticket = welretix.netcore.Enum.SignallingEnum.Ticket;
+using static welreTix.netcore.Enum.FirewallEnum;
+using welreTix.netcore.Enum;
+using Ticket = welreTix.netcore.Enum.SignallingEnum.Ticket;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     public class GatewayReport : IReportRespository
     {

@@ -1,8 +1,8 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-using static welretix.netcore.GlobalData;
+using static welreTix.netcore.GlobalData;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Selects an agent build by package type, operating system and runtime.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Hardware summary covering RAM, OS, disks and GPUs.

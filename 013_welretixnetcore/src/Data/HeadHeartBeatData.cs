@@ -1,7 +1,7 @@
 using welreTix.netcore.Enum;
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Heartbeat snapshot a device reports; it is also carried inside NewPowerReport and copied

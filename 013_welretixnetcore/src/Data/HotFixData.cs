@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Installed hotfix entry. The date is kept as text, so it is not parsed or validated here.

@@ -1,10 +1,10 @@
 using CoreComponents.Support;
-using welretix.netcore.RemoteObjects.Dto;
+using welreTix.netcore.RemoteObjects.Dto;
 using welreTix.netcore.Enum;
 using System;
 using System.Text.Json.Serialization;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Chipset configuration for one mandant. Credentials and XML are carried as raw bytes, with no

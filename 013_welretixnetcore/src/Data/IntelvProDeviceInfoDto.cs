@@ -1,10 +1,10 @@
 using CoreComponents.Support;
-using welretix.netcore.RemoteObjects.Dto;
+using welreTix.netcore.RemoteObjects.Dto;
 using welreTix.netcore.Enum;
 using System;
 using System.Text.Json.Serialization;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Full chipset and network inventory of one device, as reported by the agent.

@@ -1,8 +1,8 @@
-using welretix.netcore.RemoteObjects.Dto;
+using welreTix.netcore.RemoteObjects.Dto;
 using System;
 using System.Text.Json.Serialization;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Per-parent feature settings; ParentId links to the configuration they belong to.

@@ -1,7 +1,7 @@
-using welretix.netcore.RemoteObjects.Dto;
+using welreTix.netcore.RemoteObjects.Dto;
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Gateway client access for one device; both the URL and the credentials may be null.

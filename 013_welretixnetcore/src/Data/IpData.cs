@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Pairs an IP address with a MAC address, both as text.

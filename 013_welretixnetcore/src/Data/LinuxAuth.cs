@@ -1,4 +1,4 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using System.Collections.Generic;
 
 namespace welreTix.netcore.Data

@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Mainboard identity strings as read from the device.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Devices to ping, plus alternative IPs, for a device that may act as a gateway.

@@ -1,7 +1,7 @@
 using CoreComponents.Support;
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Monitoring settings for each customer and device type; MonitoringJson holds the serialized

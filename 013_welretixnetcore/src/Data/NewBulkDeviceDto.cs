@@ -1,7 +1,7 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Minimal device description used for bulk registration. It has no ownership or authentication

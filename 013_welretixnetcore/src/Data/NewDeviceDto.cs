@@ -1,8 +1,8 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Enum;
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Registration payload for one device, covering hardware identity, ownership and agent state.

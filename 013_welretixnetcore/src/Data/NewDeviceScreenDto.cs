@@ -1,7 +1,7 @@
 using System;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// One monitor attached to a device, with its resolution, refresh rate, orientation and

@@ -1,7 +1,7 @@
 using welreTix.netcore.Enum;
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Power and heartbeat report for one device, either sent directly or carried in an offline

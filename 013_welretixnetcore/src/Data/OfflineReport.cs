@@ -1,9 +1,9 @@
-using welretix.netcore.Data.RemoteObjects.Signalling;
-using welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent;
+using welreTix.netcore.Data.RemoteObjects.Signalling;
+using welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent;
 using System;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Data gathered while the device was offline, sent as one batch.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Persisted service state: monitoring settings and the tickets and reports not yet sent.
@@ -12,7 +12,7 @@ namespace welretix.netcore.Data
         /// LastReports keeps at most one report per ReportsType, because the type is the dictionary
         /// key.
         /// </summary>
-        public Dictionary<welretix.netcore.Enum.ReportsType, ReportDto> LastReports { get; set; }
+        public Dictionary<welreTix.netcore.Enum.ReportsType, ReportDto> LastReports { get; set; }
         public List<WarnLimitsDto> WarnLimits { get; set; }
         
         public MonitoringClass Monitoring { get; set; }

@@ -2,7 +2,7 @@ using welreTix.netcore.Data;
 using System;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Locally tracked state of one staged Windows update deployment.

@@ -1,7 +1,7 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Remote server entry, with a device capacity limit held in MaxDeviceCount.

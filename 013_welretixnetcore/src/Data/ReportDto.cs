@@ -1,7 +1,7 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// One serialized report, with its type and an insert time stored as a long.

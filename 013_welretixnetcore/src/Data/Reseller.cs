@@ -1,7 +1,7 @@
 using System;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Assignment ids for a device; null ids mean no assignment has been made yet.

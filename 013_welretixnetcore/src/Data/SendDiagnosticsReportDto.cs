@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Diagnostics mail with its attachments and an authentication hash.

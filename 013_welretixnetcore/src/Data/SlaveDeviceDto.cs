@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Network identity of a device behind a gateway.

@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// One installed program entry, keyed by its registry key name.

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 namespace welreTix.netcore.Data
 {
-    public static class TaskExtensions
+    public static partial class TaskExtensions
     {
         public static void WaitAndUnwrapException(this Task task)
         {

@@ -1,8 +1,8 @@
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
-    public static class TaskExtensions
+    public static partial class TaskExtensions
     {
         /// <summary>
         /// The body is empty, so the task is neither awaited nor observed, and its exceptions are

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using welretix.netcore.Data.RemoteObjects.Signalling;
+using welreTix.netcore.Data.RemoteObjects.Signalling;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Bundle of pending items a client sends in one exchange.

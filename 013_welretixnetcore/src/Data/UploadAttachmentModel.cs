@@ -1,4 +1,4 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 
 namespace welreTix.netcore.Data
 {

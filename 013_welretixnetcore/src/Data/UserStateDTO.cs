@@ -1,4 +1,4 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using System;
 
 namespace welreTix.netcore.Data;

@@ -1,5 +1,5 @@
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
 
 namespace welreTix.netcore.Data
 {

@@ -5,17 +5,17 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.ServiceProcess;
 using System.Threading.Tasks;
-using welretix.netcore.Controller;
-using welretix.netcore.Controller.PoliciesHelper;
-using welretix.netcore.Controller.RustDeskController;
-using welretix.netcore.Data;
-using welretix.netcore.Data.Dto.Gateway;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
-using welretix.netcore.Listener;
-using welretix.netcore.SocketInstance;
+using welreTix.netcore.Controller;
+using welreTix.netcore.Controller.PoliciesHelper;
+using welreTix.netcore.Controller.RustDeskController;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.Dto.Gateway;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.Listener;
+using welreTix.netcore.SocketInstance;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Interfaces;
@@ -23,7 +23,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 
-namespace welretix.netcore.DeviceInfo
+namespace welreTix.netcore.DeviceInfo
 {
     public class DeviceInfo_Core : IDeviceInfo_Core
     {
@@ -251,7 +251,7 @@ namespace welretix.netcore.DeviceInfo
                             DeviceGuid = GlobalData.DeviceId,
                             HeartBeatRhythm = (int)GlobalData.MonitoringSettings.HeartBeat,
                             HeartBeat = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
-                            IsRemoteAvailable = welretix.netcore.DeviceInfo.HardwareLibrary.Utils.IsRemoteRunning(),
+                            IsRemoteAvailable = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.IsRemoteRunning(),
                             BatteryInfo = AccuInfoHelper.GetBatteryInfo(),
                             DeviceLocation = await GeoLocationController.GetGeoLocation()
                         }))
@@ -292,14 +292,14 @@ namespace welretix.netcore.DeviceInfo
                             // A null response is treated as an empty configuration list. For
                             // timetracking devices a TimeTracking entry is added if the server did
                             // not send one.
-                            List<welretix.netcore.Data.Dto.Gateway.GatewayConfiguration> gwConfigs = await GlobalData.hardwareRestClient.GetGatewayConfigurationsAsync() ?? new List<welretix.netcore.Data.Dto.Gateway.GatewayConfiguration>();
+                            List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration> gwConfigs = await GlobalData.hardwareRestClient.GetGatewayConfigurationsAsync() ?? new List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration>();
 
                             if(GlobalData.IsTimetrackingDevice)
                             {
                                 if(!gwConfigs.Any(x => x.ConfigurationType == GatewayConfigurationType.TimeTracking))
                                 {
                                     _logger.LogInformation($"TimeTracking injected in GatewayConfiguration");
-                                    gwConfigs.Add(new welretix.netcore.Data.Dto.Gateway.GatewayConfiguration() { ConfigurationType = GatewayConfigurationType.TimeTracking, DeviceID = GlobalData.DeviceId });
+                                    gwConfigs.Add(new welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration() { ConfigurationType = GatewayConfigurationType.TimeTracking, DeviceID = GlobalData.DeviceId });
                                 }
                             }
 

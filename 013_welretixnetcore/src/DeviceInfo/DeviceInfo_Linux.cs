@@ -1,22 +1,22 @@
 using System.Diagnostics;
 using System.Text.RegularExpressions; 
-using welretix.netcore.Enum;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using Microsoft.Extensions.Logging;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.Limits;
-using welretix.netcore.Interfaces;
-using welretix.netcore.Controller;
-using welretix.netcore.DeviceInfo.Limits;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.Reports;
-using welretix.netcore.Watcher;
-using welretix.netcore.Helper;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.Controller;
+using welreTix.netcore.DeviceInfo.Limits;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.Reports;
+using welreTix.netcore.Watcher;
+using welreTix.netcore.Helper;
 
-namespace welretix.netcore.DeviceInfo
+namespace welreTix.netcore.DeviceInfo
 {
     
 

@@ -1,6 +1,6 @@
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -3,14 +3,14 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Net;
 using System.Text;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.DeviceInfo.Reports.JsonClasses;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.Reports;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.DeviceInfo.Reports.JsonClasses;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.Reports;
 
-namespace welretix.netcore.DeviceInfo
+namespace welreTix.netcore.DeviceInfo
 {
     public partial class SpeedCheckTemporaryReport
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Enum
+namespace welreTix.netcore.Enum
 {
     public class DevicePowerState
     {

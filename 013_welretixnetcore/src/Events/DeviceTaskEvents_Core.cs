@@ -1,17 +1,17 @@
-using welretix.netcore.Controller;
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
-using welretix.netcore.Data.RemoteObjects.Files;
-using welretix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Controller;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
 using welreTix.netcore.Data.RemoteObjects.Files;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.Terminal;
-using welretix.netcore.Enum;
-using welretix.netcore.Instance;
-using welretix.netcore.Instance.Hubs.DataConnectors;
-using welretix.netcore.Listener;
-using welretix.netcore.SocketInstance;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Data.RemoteObjects.Files;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.Terminal;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Instance;
+using welreTix.netcore.Instance.Hubs.DataConnectors;
+using welreTix.netcore.Listener;
+using welreTix.netcore.SocketInstance;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Controller.Recognizer.ServiceRecognizer;
 using Microsoft.Extensions.Logging;
@@ -26,7 +26,7 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Events
+namespace welreTix.netcore.Events
 {
     public class DeviceTaskEvents_Core : IDeviceTaskEvents_Core
     {

@@ -1,15 +1,15 @@
-using welretix.netcore;
-using welretix.netcore.Data.RemoteGroup;
-using welretix.netcore.Interfaces;
-using welretix.netcore.Events;
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore;
+using welreTix.netcore.Data.RemoteGroup;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.Events;
+using welreTix.netcore.Data.RemoteObjects;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
 using System.Windows.Forms;
 using ILogger = Microsoft.Extensions.Logging.ILogger;
 
-namespace welretix.netcore.Events
+namespace welreTix.netcore.Events
 {
     /// <summary>
     /// Static hub: handlers stay subscribed for the process lifetime unless removed, and every

@@ -1,9 +1,9 @@
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
 
-namespace welretix.netcore.Events
+namespace welreTix.netcore.Events
 {
     public static class TcpEvents
     {

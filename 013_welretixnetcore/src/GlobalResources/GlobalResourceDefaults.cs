@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace welretix.netcore.GlobalResources
+namespace welreTix.netcore.GlobalResources
 {
     /// <summary>
     /// Provides fallback values for global resources that cannot be resolved from the persisted resource storage.

@@ -3,7 +3,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.GlobalResources
+namespace welreTix.netcore.GlobalResources
 {
     /// <summary>
     /// Provides access to global runtime resources such as externally referenced URLs or network locations.

@@ -1,9 +1,9 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using System;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 
-namespace welretix.netcore.Helper
+namespace welreTix.netcore.Helper
 {
     public static class ArpVisibilityHelper
     {

@@ -3,7 +3,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Threading;
 
-namespace welretix.netcore.Helper
+namespace welreTix.netcore.Helper
 {
     /// <summary>
     /// Process-local flag that lets at most one ZIP download and extraction workflow run at a time.

@@ -1,14 +1,14 @@
-using welretix.netcore.Controller;
-using welretix.netcore.Controller.DownloadPackageController.Helper;
-using welretix.netcore.Controller.DownloadPackageController.Models;
-using welretix.netcore.Data;
+using welreTix.netcore.Controller;
+using welreTix.netcore.Controller.DownloadPackageController.Helper;
+using welreTix.netcore.Controller.DownloadPackageController.Models;
+using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Helper
+namespace welreTix.netcore.Helper
 {
     /// <summary>
     /// Checks a package's hash against the server, then downloads, verifies and unpacks it into its

@@ -1,9 +1,9 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using Microsoft.Win32;
 using System;
 using System.Management;
 
-namespace welretix.netcore.Helper
+namespace welreTix.netcore.Helper
 {
     public class HardwareSecurityChecker
     {

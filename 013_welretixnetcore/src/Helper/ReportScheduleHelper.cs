@@ -1,8 +1,8 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using System;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Helper
+namespace welreTix.netcore.Helper
 {
     public static class ReportScheduleHelper
     {

@@ -1,5 +1,5 @@
-using welretix.netcore.GlobalResources;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.GlobalResources;
+using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Diagnostics;
@@ -9,7 +9,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Helper
+namespace welreTix.netcore.Helper
 {
     public sealed class SystemOperationHelper_Linux : ISystemOperationHelper
     {

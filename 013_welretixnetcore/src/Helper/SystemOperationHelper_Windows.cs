@@ -1,6 +1,6 @@
-using welretix.netcore.Controller.RustDeskController.Helper;
-using welretix.netcore.GlobalResources;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Controller.RustDeskController.Helper;
+using welreTix.netcore.GlobalResources;
+using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Diagnostics;
@@ -9,7 +9,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Helper
+namespace welreTix.netcore.Helper
 {
     /// <summary>
     /// Provides Windows-specific system operations used by the welreTix agent.

@@ -1,4 +1,4 @@
-namespace welretix.netcore.Helper
+namespace welreTix.netcore.Helper
 {
     /// <summary>
     /// Provides shared helper methods for interval-based execution based on the global 60-second tick.

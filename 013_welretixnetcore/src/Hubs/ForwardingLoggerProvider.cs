@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.Logging;
 
-namespace welretix.netcore.Hubs
+namespace welreTix.netcore.Hubs
 {
     /// <summary>
     /// Sends every category to the one injected logger, so category names are dropped.

@@ -1,11 +1,11 @@
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
-using welretix.netcore.Enum;
-using welretix.netcore.Listener;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Listener;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace welretix.netcore.Instance
+namespace welreTix.netcore.Instance
 {
     public class AppInstance
     {

@@ -7,8 +7,8 @@ using System.IO.Pipes;
 
 using Microsoft.Extensions.Logging;
 
-using welretix.netcore;
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore;
+using welreTix.netcore.Data.RemoteObjects;
 
 namespace welreTix.netcore.Instance
 {
@@ -73,7 +73,7 @@ namespace welreTix.netcore.Instance
                 // Queues an Ended event so the peer is told of the shutdown. The one-second wait
                 // that follows gives the writer loop, which polls every 100 ms, time to send it
                 // before the stream closes.
-                _clients[name].AddMessage(JsonConvert.SerializeObject(new TcpEventClass() { TcpEnum = welretix.netcore.Data.RemoteObjects.RemoteEnums.TcpEventEnum.Ended }));
+                _clients[name].AddMessage(JsonConvert.SerializeObject(new TcpEventClass() { TcpEnum = welreTix.netcore.Data.RemoteObjects.RemoteEnums.TcpEventEnum.Ended }));
                 await Task.Delay(1000);
                 await _clients[name].StopClient();
                 _clients.Remove(name);

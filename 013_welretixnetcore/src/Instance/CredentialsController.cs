@@ -1,6 +1,6 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using System;
@@ -13,10 +13,10 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
-using static welretix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject.Win32Interop;
+using static welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject.Win32Interop;
 using System.Collections.Concurrent;
 
-namespace welretix.netcore.Instance
+namespace welreTix.netcore.Instance
 {
     public partial class CredentialsController
     {

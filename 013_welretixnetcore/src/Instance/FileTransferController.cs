@@ -4,7 +4,7 @@ using Microsoft.MixedReality.WebRTC;
 using System;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Instance
+namespace welreTix.netcore.Instance
 {
     /// <summary>
     /// Holds one file-transfer task, identified by TaskId.

@@ -3,8 +3,8 @@ using System.IO.Pipes;
 
 using Microsoft.Extensions.Logging;
 
-using welretix.netcore;
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore;
+using welreTix.netcore.Data.RemoteObjects;
 
 using NetCore;
 

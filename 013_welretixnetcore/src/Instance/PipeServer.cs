@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using welretix.netcore;
+using welreTix.netcore;
 using System.IO.Pipes;
 
 namespace welreTix.netcore.Instance

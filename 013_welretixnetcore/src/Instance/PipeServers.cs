@@ -6,8 +6,8 @@ using System.Collections.Concurrent;
 
 using Microsoft.Extensions.Logging;
 
-using welretix.netcore;
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore;
+using welreTix.netcore.Data.RemoteObjects;
 
 
 namespace welreTix.netcore.Instance

@@ -1,15 +1,15 @@
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
-using welretix.netcore.Data.RemoteObjects.RemoteDtos;
-using welretix.netcore.Data.RemoteObjects.RemoteEnums;
-using welretix.netcore.Data.RemoteObjects.RoomModel;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.Terminal;
-using welretix.netcore.Enum;
-using welretix.netcore.Helper;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
+using welreTix.netcore.Data.RemoteObjects.RemoteDtos;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Data.RemoteObjects.RoomModel;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.Terminal;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Helper;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ using welreTix.netcore.Controller;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 
-namespace welretix.netcore.Instance
+namespace welreTix.netcore.Instance
 {
     public class RemoteController
     {

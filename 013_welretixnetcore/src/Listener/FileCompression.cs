@@ -1,15 +1,15 @@
 using System.IO.Compression;
 using WelreTix.netcore;
-using welretix.netcore.Data.RemoteObjects.Files;
-using welretix.netcore.Data.RemoteObjects.Signalling;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data.RemoteObjects.Files;
+using welreTix.netcore.Data.RemoteObjects.Signalling;
+using welreTix.netcore.Enum;
 using Microsoft.AspNetCore.SignalR.Client;
 using System.Security.Principal;
 using System.Security.Cryptography;
 using System.DirectoryServices.AccountManagement;
 using System.Security.AccessControl;
 
-namespace welretix.netcore.Listener
+namespace welreTix.netcore.Listener
 {
     public  class FileCompression
     {
@@ -166,7 +166,7 @@ namespace welretix.netcore.Listener
                    
                     if (File.Exists(filename) && rewrite == false)
                 {
-                    return welretix.netcore.Enum.EventChange.Exist;
+                    return welreTix.netcore.Enum.EventChange.Exist;
                 }
                 else if (File.Exists(filename) == false)
                 {

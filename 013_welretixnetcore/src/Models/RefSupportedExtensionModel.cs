@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Models;
+namespace welreTix.netcore.Models;
 
 public class RefSupportedExtensionModel
 {

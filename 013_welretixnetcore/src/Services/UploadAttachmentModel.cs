@@ -1,6 +1,6 @@
 using welreTix.netcore.Data;
 
-namespace welretix.netcore.Services
+namespace welreTix.netcore.Services
 {
     /// <summary>
     /// Request shape pairing a new attachment with the size of its package.

@@ -16,21 +16,21 @@ using welreTix.netcore.Instance.RemoteAPIClient;
 using welreTix.netcore.Model.AgentRoom;
 using welreTix.netcore.NativeMessaging;
 using welreTix.netcore.TimeTracking;
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
-using welretix.netcore.Data.RemoteObjects.Signalling;
-using welretix.netcore.DeviceInfo.Helpers.DeviceGpoBackup;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.InventoryClasses;
-using welretix.netcore.Helper;
-using welretix.netcore.Instance.AgentManager;
-using welretix.netcore.Instance.SocketInstance;
-using welretix.netcore.Instance.SocketInstance.SocketClient;
-using welretix.netcore.SecurityCenter.Core;
-using welretix.netcore.TaskManagement;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
+using welreTix.netcore.Data.RemoteObjects.Signalling;
+using welreTix.netcore.DeviceInfo.Helpers.DeviceGpoBackup;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.InventoryClasses;
+using welreTix.netcore.Helper;
+using welreTix.netcore.Instance.AgentManager;
+using welreTix.netcore.Instance.SocketInstance;
+using welreTix.netcore.Instance.SocketInstance.SocketClient;
+using welreTix.netcore.SecurityCenter.Core;
+using welreTix.netcore.TaskManagement;
+using welreTix.netcore.WebAPI;
 using welreTix.registry;
 using welreTix.timetracking.Lib;
 using welreTix.timetracking.Lib.Data;
@@ -40,9 +40,9 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RestSharp;
 using System.ServiceProcess;
-using GlobalData = welretix.netcore.GlobalData;
+using GlobalData = welreTix.netcore.GlobalData;
 
-namespace welretix.netcore.SocketInstance;
+namespace welreTix.netcore.SocketInstance;
 
 /// <summary>
 /// Routes every call to the server either over REST or, when REST is not used or fails, over the
@@ -1881,7 +1881,7 @@ public class ConnectionsMediator
         try
         {
             // Immer in den lokalen Cache des ChangeHistoryController schreiben
-            var cache = welretix.netcore.GlobalData.ChangeHistoryControllerInstance?.ChangeHistoryCache;
+            var cache = welreTix.netcore.GlobalData.ChangeHistoryControllerInstance?.ChangeHistoryCache;
             // A null cache, a null list or an empty list all give false, so the caller cannot tell
             // "no cache" from "nothing to add".
             if (cache == null || historyItems == null || historyItems.Count == 0)
@@ -3549,7 +3549,7 @@ public class ConnectionsMediator
         await GlobalData.welretixRestClient.AddDeviceExern(creationModel, url);
     }
 
-    public async Task<RemoteRoom> GetRoomForBasicDevice(welretix.netcore.Data.RemoteObjects.GetRoomForBasicDevice room)
+    public async Task<RemoteRoom> GetRoomForBasicDevice(welreTix.netcore.Data.RemoteObjects.GetRoomForBasicDevice room)
     {
         if (!_isOffline)
         {
@@ -3637,7 +3637,7 @@ public class ConnectionsMediator
     /// When a url is given, GetRoomTo runs first, but GetRoom then always runs and overwrites its
     /// result. An exception from GetRoomTo is not caught and escapes the method.
     /// </summary>
-    public async Task<RemoteRoom> GetRoom(welretix.netcore.Data.RemoteObjects.GetRoom room, string? url = null)
+    public async Task<RemoteRoom> GetRoom(welreTix.netcore.Data.RemoteObjects.GetRoom room, string? url = null)
     {
         if (!_isOffline)
         {
@@ -4728,7 +4728,7 @@ public class ConnectionsMediator
         }
     }
 
-    internal async Task<byte[]> GetFile(welretix.netcore.Data.RemoteObjects.BackGroundModels.FileDto file)
+    internal async Task<byte[]> GetFile(welreTix.netcore.Data.RemoteObjects.BackGroundModels.FileDto file)
     {
         if (!_isOffline)
         {
@@ -5392,7 +5392,7 @@ public class ConnectionsMediator
         return null;
     }
 
-    public async Task<welretix.netcore.Controller.RustDeskController.Models.RustDeskServerConfig> GetRustDeskConfigByDeviceId(CancellationToken ct = default)
+    public async Task<welreTix.netcore.Controller.RustDeskController.Models.RustDeskServerConfig> GetRustDeskConfigByDeviceId(CancellationToken ct = default)
     {
         if (!_isOffline)
         {

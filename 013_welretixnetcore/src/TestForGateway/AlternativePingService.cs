@@ -1,5 +1,5 @@
-using welretix.netcore;
-using welretix.netcore.Data;
+using welreTix.netcore;
+using welreTix.netcore.Data;
 using welreTix.netcore.Data.Vault;
 using welreTix.netcore.FritzBox.FritboxApi;
 using welreTix.netcore.LLPD;

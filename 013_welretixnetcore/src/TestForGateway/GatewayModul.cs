@@ -1,8 +1,8 @@
 using System.Collections.Concurrent;
-using welretix.netcore.Data;
-using welretix.netcore.FritzBox.FritboxApi;
+using welreTix.netcore.Data;
+using welreTix.netcore.FritzBox.FritboxApi;
 using System.Xml.Serialization;
-using welretix.netcore.Data.Vault.Network;
+using welreTix.netcore.Data.Vault.Network;
 using welreTix.netcore.SmartHome.FritzBox.FritboxApi;
 using static System.Net.Mime.MediaTypeNames;
 

@@ -1,5 +1,5 @@
-using welretix.netcore;
-using welretix.netcore.Controller.ServiceRecognizer;
+using welreTix.netcore;
+using welreTix.netcore.Controller.ServiceRecognizer;
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.Data.Vault;
 using welreTix.netcore.TestForGateway.Models;

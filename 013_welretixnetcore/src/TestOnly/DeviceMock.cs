@@ -2,7 +2,7 @@ using welreTix.netcore.TestOnly.SSHCommunication.SecurePointUTMModels;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 namespace welreTix.netcore.TestOnly
 {

@@ -1,13 +1,13 @@
-using welretix.netcore.Interfaces;
-using welretix.netcore.Data;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.Data;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Timers;
 using RestSharp.Authenticators;
-using welretix.netcore.Settings;
+using welreTix.netcore.Settings;
 
-namespace welretix.netcore.Watcher
+namespace welreTix.netcore.Watcher
 {
     /// <summary>
     /// Implements IReportRespository, but SendReports has an empty body, so any Reports set here

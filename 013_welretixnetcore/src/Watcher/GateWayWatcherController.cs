@@ -1,12 +1,12 @@
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Watcher
+namespace welreTix.netcore.Watcher
 {
     public class GateWayWatcherController
     {

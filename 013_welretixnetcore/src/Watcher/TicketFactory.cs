@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.WebAPI;
 using welreTix.netcore.WebAPI;
 using System.Threading;
 using System.Threading.Tasks;

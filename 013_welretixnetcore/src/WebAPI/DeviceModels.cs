@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public class CheckDeviceLoginChallenge
     {

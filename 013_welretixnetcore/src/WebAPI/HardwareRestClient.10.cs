@@ -2,14 +2,14 @@ using JALTAVELService.Controller;
 using JALTAVELService.Data;
 using JALTAVELService.Data.Dto;
 using JALTAVELService.WebApi;
-using welretix.netcore.Controller.RustDeskController;
-using welretix.netcore.Controller.RustDeskController.Models;
-using welretix.netcore.Data;
-using welretix.netcore.Data.Dto.Gateway;
+using welreTix.netcore.Controller.RustDeskController;
+using welreTix.netcore.Controller.RustDeskController.Models;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.Data.RemoteObjects;
-using welretix.netcore.Enum;
-using welretix.netcore.WebAPI.Dto;
-using welretix.netcore.WebAPI.Dto.Device;
+using welreTix.netcore.Enum;
+using welreTix.netcore.WebAPI.Dto;
+using welreTix.netcore.WebAPI.Dto.Device;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.ConfigData;
@@ -27,7 +27,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using DataFormat = RestSharp.DataFormat;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public partial class HardwareRestClient
     {

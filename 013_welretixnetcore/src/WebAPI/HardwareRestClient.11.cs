@@ -1,7 +1,7 @@
 using System.Net;
 
 using welreTix.netcore.Data;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 
 using Microsoft.Extensions.Logging;
 
@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 using RestSharp;
 
-namespace welretix.netcore.WebAPI;
+namespace welreTix.netcore.WebAPI;
 
 public partial class HardwareRestClient
 {

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
-using welretix.netcore.Data.RemoteObjects.Files;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
+using welreTix.netcore.Data.RemoteObjects.Files;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Enum;
 
 using welreTix.netcore.WebAPI;
 
@@ -19,7 +19,7 @@ using Newtonsoft.Json;
 
 using RestSharp;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public partial class HardwareRestClient
     {

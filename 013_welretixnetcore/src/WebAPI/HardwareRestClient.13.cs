@@ -1,8 +1,8 @@
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.Files;
-using welretix.netcore.DeviceInfo.Reports;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.Files;
+using welreTix.netcore.DeviceInfo.Reports;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.RemoteObjects.SNMPDevice;
@@ -18,7 +18,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public partial class HardwareRestClient
     {

@@ -2,9 +2,9 @@ using HLAPI.Properties;
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
 using welretix.HardwareAgentCore.WebAPI;
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RestSharp;
@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public partial class HardwareRestClient
     {

@@ -1,9 +1,9 @@
 using Newtonsoft.Json;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.WebAPI;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using RestSharp;
 using Microsoft.Extensions.Logging;
 using System.Security.Principal;
@@ -12,28 +12,18 @@ using System.Net;
 using welreTix.netcore.WebAPI;
 using welreTix.netcore.Extensions;
 using welreTix.netcore.Data;
-using welretix.netcore.Data.Dto.Gateway;
-using welretix.netcore.DeviceInfo;
-using welretix.netcore.Controller;
+using welreTix.netcore.Data.Dto.Gateway;
+using welreTix.netcore.DeviceInfo;
+using welreTix.netcore.Controller;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
-    public class HardwareRestClient
+    public partial class HardwareRestClient
     {
         #region default
 
-
-        const string BaseUrlLocal = "https://linux-agentservices.local.example/";
-
-        const string BaseUrlProductiv = "https://agentservice.example/";
-        const string BaseUrlPreView = "https://agentservice.preview.example/";
-
-        public static AuthResponse CurrentToken;
-
-        RestClientWithToken _client;
-        private readonly ILogger<HardwareRestClient> _logger;
 
         /// <summary>
         /// The list passed in is changed in place: this device's own id is appended before the
@@ -782,7 +772,7 @@ namespace welretix.netcore.WebAPI
         /// Reads CurrentToken without CheckToken, so it throws NullReferenceException when called
         /// before any login.
         /// </summary>
-        public void Test(Guid taskId, welretix.netcore.Data.RemoteObjects.RemoteEnums.SessionsEnum sessions)
+        public void Test(Guid taskId, welreTix.netcore.Data.RemoteObjects.RemoteEnums.SessionsEnum sessions)
         {
             RestRequest request = null;
 

@@ -2,8 +2,8 @@ using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
 using welreTix.netcore.Utilities;
 using welreTix.netcore.WebAPI;
-using welretix.netcore.Controller;
-using welretix.netcore.Data;
+using welreTix.netcore.Controller;
+using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RestSharp;
@@ -13,7 +13,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public partial class HardwareRestClient
     {

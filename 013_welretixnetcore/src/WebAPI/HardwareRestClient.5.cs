@@ -1,4 +1,4 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
 using welreTix.timetracking.Lib;
@@ -9,7 +9,7 @@ using RestSharp;
 using System.Drawing.Imaging;
 using System.Net;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public partial class HardwareRestClient
     {

@@ -1,15 +1,15 @@
 using welreTix.netcore.Controller.VirtualMachineController;
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RestSharp;
 using System.Net;
 
-namespace welretix.netcore.WebAPI;
+namespace welreTix.netcore.WebAPI;
 
 public partial class HardwareRestClient
 {

@@ -1,12 +1,12 @@
 using System.Net;
 using RestSharp;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using welreTix.netcore.Data;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using welreTix.timetracking.Lib.Data;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public partial class HardwareRestClient
     {

@@ -1,9 +1,9 @@
 using welreTix.timetracking;
 
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
-using welretix.netcore.SignalR;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
+using welreTix.netcore.SignalR;
 
 using welreTix.database;
 using welreTix.netcore.Data;
@@ -21,7 +21,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public partial class HardwareRestClient
     {

@@ -1,6 +1,6 @@
-using welretix.netcore.Agent;
+using welreTix.netcore.Agent;
 using welreTix.netcore.Controller.VirtualMachineController;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
@@ -9,7 +9,7 @@ using RestSharp;
 using System.Net;
 using System.ServiceProcess;
 
-namespace welretix.netcore.WebAPI
+namespace welreTix.netcore.WebAPI
 {
     public partial class HardwareRestClient
     {

@@ -1,9 +1,9 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.ClientDto;
 using welreTix.netcore.WebAPI;
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
+using welreTix.netcore.WebAPI;
 using welreTix.timetracking.Lib.Data.Agent;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -11,7 +11,7 @@ using RestSharp;
 using System.Net;
 using System.Threading;
 
-namespace welretix.netcore.WebAPI;
+namespace welreTix.netcore.WebAPI;
 public partial class HardwareRestClient
 {
     /// <summary>

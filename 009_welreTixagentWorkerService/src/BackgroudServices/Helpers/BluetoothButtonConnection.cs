@@ -1,13 +1,13 @@
 using Linux.Bluetooth.Extensions;
 using Linux.Bluetooth;
-using welretix.netcore.SocketInstance;
-using welretix.netcore.WebAPI;
-using welretix.netcore;
+using welreTix.netcore.SocketInstance;
+using welreTix.netcore.WebAPI;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 using System.Text;
 using Tmds.DBus;
 using System.Threading.Channels;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using System;
 
 namespace welreTix.agent_WorkerService.BackgroudServices.Helpers

@@ -342,27 +342,27 @@ restartBLE();";
                         // emergency settings.
                         case 1:
                             {
-                                if (welretix.netcore.GlobalData.RelevantEmergencyButtonIndexList != null && welretix.netcore.GlobalData.RelevantEmergencyButtonIndexList.Any())
+                                if (welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList != null && welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList.Any())
                                 {
-                                    if (welretix.netcore.GlobalData.RelevantEmergencyButtonIndexList.ContainsKey(tapped))
+                                    if (welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList.ContainsKey(tapped))
                                     {
-                                        var action = welretix.netcore.GlobalData.RelevantEmergencyButtonIndexList.GetValueOrDefault(tapped);
-                                        var incident = new welretix.netcore.WebAPI.CreateDeviceTicketDto
+                                        var action = welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList.GetValueOrDefault(tapped);
+                                        var incident = new welreTix.netcore.WebAPI.CreateDeviceTicketDto
                                         {
-                                            AccessState = welretix.netcore.WebAPI.AccessType.OutOfScheduleTime,
-                                            CustomerId = welretix.netcore.GlobalData.CustomerId ?? Guid.Empty,
-                                            ResellerId = welretix.netcore.GlobalData.ResellerId,
-                                            CustomerGroupId = welretix.netcore.GlobalData.GroupId ?? Guid.Empty,
+                                            AccessState = welreTix.netcore.WebAPI.AccessType.OutOfScheduleTime,
+                                            CustomerId = welreTix.netcore.GlobalData.CustomerId ?? Guid.Empty,
+                                            ResellerId = welreTix.netcore.GlobalData.ResellerId,
+                                            CustomerGroupId = welreTix.netcore.GlobalData.GroupId ?? Guid.Empty,
                                             Name = "ActionButton : " + action!.Title,
-                                            HardwareId = welretix.netcore.GlobalData.DeviceId,
+                                            HardwareId = welreTix.netcore.GlobalData.DeviceId,
                                             Description = "EmergencyButton " + tapped,
-                                            NotificationType = welretix.netcore.Data.TicketCustomNotificationType.ActionButtonId,
+                                            NotificationType = welreTix.netcore.Data.TicketCustomNotificationType.ActionButtonId,
                                             NotificationTypeAddition = $"{tapped}",
                                             WarningType = "EmergencyButton" + tapped,
 
 
                                         };
-                                        var result = welretix.netcore.GlobalData.Connection.SendDeviceIncident(incident, incident.NotificationType, incident.NotificationTypeAddition);
+                                        var result = welreTix.netcore.GlobalData.Connection.SendDeviceIncident(incident, incident.NotificationType, incident.NotificationTypeAddition);
 
                                     }
                                     else
@@ -374,18 +374,18 @@ restartBLE();";
                                 }
                                 else
                                 {
-                                    if (welretix.netcore.GlobalData.GroupId != null)
+                                    if (welreTix.netcore.GlobalData.GroupId != null)
                                     {
                                         // false raises the alarm; case 3 passes true to cancel it.
-                                        await welretix.netcore.WebAPI.welretixRestClient.Instance.TriggerDeviceEmergencySettings(false, welretix.netcore.GlobalData.GroupId.ToString());
+                                        await welreTix.netcore.WebAPI.welretixRestClient.Instance.TriggerDeviceEmergencySettings(false, welreTix.netcore.GlobalData.GroupId.ToString());
 
                                     }
                                     else
                                     {
-                                        await welretix.netcore.WebAPI.welretixRestClient.Instance.TriggerDeviceEmergencySettings(false, null);
+                                        await welreTix.netcore.WebAPI.welretixRestClient.Instance.TriggerDeviceEmergencySettings(false, null);
                                     }
 
-                                    Console.WriteLine("Send Alert " + welretix.netcore.GlobalData.GroupId);
+                                    Console.WriteLine("Send Alert " + welreTix.netcore.GlobalData.GroupId);
                                 }
                             }
                             break;
@@ -393,24 +393,24 @@ restartBLE();";
                         // to the emergency-settings path.
                         case 3: //open lock
                             {
-                                if (welretix.netcore.GlobalData.RelevantEmergencyButtonIndexList != null && welretix.netcore.GlobalData.RelevantEmergencyButtonIndexList.Any())
+                                if (welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList != null && welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList.Any())
                                 {
                                     Console.WriteLine("Send Nothing!!");
 
                                 }
                                 else
                                 {
-                                    if (welretix.netcore.GlobalData.GroupId != null)
+                                    if (welreTix.netcore.GlobalData.GroupId != null)
                                     {
-                                        await welretix.netcore.WebAPI.welretixRestClient.Instance.TriggerDeviceEmergencySettings(true, welretix.netcore.GlobalData.GroupId.ToString());
+                                        await welreTix.netcore.WebAPI.welretixRestClient.Instance.TriggerDeviceEmergencySettings(true, welreTix.netcore.GlobalData.GroupId.ToString());
 
                                     }
                                     else
                                     {
-                                        await welretix.netcore.WebAPI.welretixRestClient.Instance.TriggerDeviceEmergencySettings(true, null);
+                                        await welreTix.netcore.WebAPI.welretixRestClient.Instance.TriggerDeviceEmergencySettings(true, null);
 
                                     }
-                                    Console.WriteLine("Send False Alert " + welretix.netcore.GlobalData.GroupId);
+                                    Console.WriteLine("Send False Alert " + welreTix.netcore.GlobalData.GroupId);
                                 }
 
                             }
@@ -451,8 +451,8 @@ restartBLE();";
             if (buttonState < 20 && !_isDone)
             {
                 _isDone = true;
-                await welretix.netcore.GlobalData.Connection.SendDeviceIncident(new welretix.netcore.WebAPI.CreateDeviceTicketDto { Name = "Alarmknopf Batteriestand niedrig | " + welretix.netcore.GlobalData.CurrentDeviceData.Name, Description = "Der Batteriestand ist unter 20%", WarningType = "ButtonBatteryWarning:" + welretix.netcore.GlobalData.DeviceId, HardwareId = welretix.netcore.GlobalData.DeviceId, ResellerId = welretix.netcore.GlobalData.ResellerId, CustomerId = welretix.netcore.GlobalData.CustomerId ?? Guid.Empty, CustomerGroupId = welretix.netcore.GlobalData.GroupId ?? Guid.Empty },
-                    welretix.netcore.Data.TicketCustomNotificationType.NoSpecification, "");
+                await welreTix.netcore.GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = "Alarmknopf Batteriestand niedrig | " + welreTix.netcore.GlobalData.CurrentDeviceData.Name, Description = "Der Batteriestand ist unter 20%", WarningType = "ButtonBatteryWarning:" + welreTix.netcore.GlobalData.DeviceId, HardwareId = welreTix.netcore.GlobalData.DeviceId, ResellerId = welreTix.netcore.GlobalData.ResellerId, CustomerId = welreTix.netcore.GlobalData.CustomerId ?? Guid.Empty, CustomerGroupId = welreTix.netcore.GlobalData.GroupId ?? Guid.Empty },
+                    welreTix.netcore.Data.TicketCustomNotificationType.NoSpecification, "");
             }
         }
         /// <summary>
@@ -481,7 +481,7 @@ restartBLE();";
             gattBatterie = null;
             device = null;
             _logger.LogError("closed");
-            await welretix.netcore.GlobalData.Connection.SendDeviceIncident(new welretix.netcore.WebAPI.CreateDeviceTicketDto { Name = "Alarmknopf hat die Verbindung verloren | " + welretix.netcore.GlobalData.CurrentDeviceData.Name, Description = "Alarmknopf hat die Verbindung verloren!", WarningType = "ButtonConnectionWarning:" + welretix.netcore.GlobalData.DeviceId, HardwareId = welretix.netcore.GlobalData.DeviceId, ResellerId = welretix.netcore.GlobalData.ResellerId, CustomerId = welretix.netcore.GlobalData.CustomerId ?? Guid.Empty, CustomerGroupId = welretix.netcore.GlobalData.GroupId ?? Guid.Empty }, welretix.netcore.Data.TicketCustomNotificationType.NoSpecification, "");
+            await welreTix.netcore.GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = "Alarmknopf hat die Verbindung verloren | " + welreTix.netcore.GlobalData.CurrentDeviceData.Name, Description = "Alarmknopf hat die Verbindung verloren!", WarningType = "ButtonConnectionWarning:" + welreTix.netcore.GlobalData.DeviceId, HardwareId = welreTix.netcore.GlobalData.DeviceId, ResellerId = welreTix.netcore.GlobalData.ResellerId, CustomerId = welreTix.netcore.GlobalData.CustomerId ?? Guid.Empty, CustomerGroupId = welreTix.netcore.GlobalData.GroupId ?? Guid.Empty }, welreTix.netcore.Data.TicketCustomNotificationType.NoSpecification, "");
 
         }
         /// <summary>

@@ -1,8 +1,8 @@
 using Lww.Application;
 using Lww.Configuration;
 using Lww.Models;
-using welretix.netcore;
-using welretix.netcore.Controller.ProcessService;
+using welreTix.netcore;
+using welreTix.netcore.Controller.ProcessService;
 using welreTix.netcore.Controller;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -134,7 +134,7 @@ public sealed class LwwWorker : lww.ILwwWorker
             }
             // Picks the first LAN or WAN adapter that is up; if none matches, BindIp stays unset
             // on the request.
-            var adapter = GlobalData.CurrentLocalCache.ActualDeviceCache.LocalAdaptersCache.FirstOrDefault(x=>(x.AdapterNetworkCategory == welretix.netcore.Data.NetworkCategory.LAN || x.AdapterNetworkCategory == welretix.netcore.Data.NetworkCategory.WAN) && x.ConnectionStatus == welretix.netcore.Enum.ConnectivityStatus.UP);
+            var adapter = GlobalData.CurrentLocalCache.ActualDeviceCache.LocalAdaptersCache.FirstOrDefault(x=>(x.AdapterNetworkCategory == welreTix.netcore.Data.NetworkCategory.LAN || x.AdapterNetworkCategory == welreTix.netcore.Data.NetworkCategory.WAN) && x.ConnectionStatus == welreTix.netcore.Enum.ConnectivityStatus.UP);
             if (adapter != null)
             {
                 r.BindIp = adapter.IpAddress;

@@ -1,9 +1,9 @@
-using welretix.netcore;
-using welretix.netcore.Controller;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Properties;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Controller;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Properties;
+using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
@@ -801,7 +801,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                     _logger.LogInformation("PowerShellUserSessionResult: " + GlobalData.PowerShellUserSessionResult.ReturnCode.ToString() + " " + GlobalData.PowerShellUserSessionResult.ReturnText);
                     CreateDeviceTicketDto TicketData = new CreateDeviceTicketDto
                     {
-                        AccessState = welretix.netcore.WebAPI.AccessType.Nothing,
+                        AccessState = welreTix.netcore.WebAPI.AccessType.Nothing,
                         CustomerId = GlobalData.CustomerId ?? Guid.Empty,
                         ResellerId = GlobalData.ResellerId,
                         CustomerGroupId = GlobalData.GroupId ?? Guid.Empty,
@@ -826,7 +826,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
 
                     CreateDeviceTicketDto TicketData = new CreateDeviceTicketDto
                     {
-                        AccessState = welretix.netcore.WebAPI.AccessType.Nothing,
+                        AccessState = welreTix.netcore.WebAPI.AccessType.Nothing,
                         CustomerId = GlobalData.CustomerId ?? Guid.Empty,
                         ResellerId = GlobalData.ResellerId,
                         CustomerGroupId = GlobalData.GroupId ?? Guid.Empty,
@@ -847,7 +847,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
 
                 CreateDeviceTicketDto TicketData = new CreateDeviceTicketDto
                 {
-                    AccessState = welretix.netcore.WebAPI.AccessType.Nothing,
+                    AccessState = welreTix.netcore.WebAPI.AccessType.Nothing,
                     CustomerId = GlobalData.CustomerId ?? Guid.Empty,
                     ResellerId = GlobalData.ResellerId,
                     CustomerGroupId = GlobalData.GroupId ?? Guid.Empty,
@@ -1004,7 +1004,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
 
                 CreateDeviceTicketDto TicketData = new CreateDeviceTicketDto
                 {
-                    AccessState = welretix.netcore.WebAPI.AccessType.Nothing,
+                    AccessState = welreTix.netcore.WebAPI.AccessType.Nothing,
                     CustomerId = GlobalData.CustomerId ?? Guid.Empty,
                     ResellerId = GlobalData.ResellerId,
                     CustomerGroupId = GlobalData.GroupId ?? Guid.Empty,
@@ -1033,7 +1033,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
         {
             CreateDeviceTicketDto TicketData = new CreateDeviceTicketDto
             {
-                AccessState = welretix.netcore.WebAPI.AccessType.Nothing,
+                AccessState = welreTix.netcore.WebAPI.AccessType.Nothing,
                 CustomerId = GlobalData.CustomerId ?? Guid.Empty,
                 ResellerId = GlobalData.ResellerId,
                 CustomerGroupId = GlobalData.GroupId ?? Guid.Empty,
@@ -1079,7 +1079,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                 }
             }
 
-            string resultvalue = welretix.netcore.Properties.Resources.ResourceManager.GetString(result);
+            string resultvalue = welreTix.netcore.Properties.Resources.ResourceManager.GetString(result);
 
             if (resultvalue != null)
             {
@@ -1134,7 +1134,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                     {
                         CreateDeviceTicketDto TicketData = new CreateDeviceTicketDto
                         {
-                            AccessState = welretix.netcore.WebAPI.AccessType.Nothing,
+                            AccessState = welreTix.netcore.WebAPI.AccessType.Nothing,
                             CustomerId = GlobalData.CustomerId ?? Guid.Empty,
                             ResellerId = GlobalData.ResellerId,
                             CustomerGroupId = GlobalData.GroupId ?? Guid.Empty,
@@ -1168,7 +1168,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                             {
                                 CreateDeviceTicketDto TicketData = new CreateDeviceTicketDto
                                 {
-                                    AccessState = welretix.netcore.WebAPI.AccessType.Nothing,
+                                    AccessState = welreTix.netcore.WebAPI.AccessType.Nothing,
                                     CustomerId = GlobalData.CustomerId ?? Guid.Empty,
                                     ResellerId = GlobalData.ResellerId,
                                     CustomerGroupId = GlobalData.GroupId ?? Guid.Empty,
@@ -1197,7 +1197,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
             {
                 TicketData = new CreateDeviceTicketDto
                 {
-                    AccessState = welretix.netcore.WebAPI.AccessType.Nothing,
+                    AccessState = welreTix.netcore.WebAPI.AccessType.Nothing,
                     CustomerId = GlobalData.CustomerId ?? Guid.Empty,
                     ResellerId = GlobalData.ResellerId,
                     CustomerGroupId = GlobalData.GroupId ?? Guid.Empty,
@@ -1210,7 +1210,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
             {
                 TicketData = new CreateDeviceTicketDto
                 {
-                    AccessState = welretix.netcore.WebAPI.AccessType.Nothing,
+                    AccessState = welreTix.netcore.WebAPI.AccessType.Nothing,
                     CustomerId = GlobalData.CustomerId ?? Guid.Empty,
                     ResellerId = GlobalData.ResellerId,
                     CustomerGroupId = GlobalData.GroupId ?? Guid.Empty,

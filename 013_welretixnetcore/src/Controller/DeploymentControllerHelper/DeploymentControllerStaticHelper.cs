@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using System.ServiceProcess;
 using System.Text;
 using System.Windows.Forms;
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 
 namespace welreTix.netcore.Controller.DeploymentControllerHelper

@@ -1,6 +1,6 @@
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using Microsoft.Extensions.Logging;
 using welreTix.netcore.Data;
 

@@ -1,9 +1,9 @@
 using HLAPI.ManagementClasses.Win32;
 using welreTix.netcore.Controller;
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -305,7 +305,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
             }
         }
 
-        public override bool WriteIdsToLocalMachine(welretix.netcore.Data.Reseller resellerFirst)
+        public override bool WriteIdsToLocalMachine(welreTix.netcore.Data.Reseller resellerFirst)
         {
             RegistryKey regkey = null;
             try
@@ -659,7 +659,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                                         {
                                             // Sends one device ticket per element. A missing
                                             // customer or group id is sent as Guid.Empty.
-                                            CreateDeviceTicketDto _ticket = new CreateDeviceTicketDto { AccessState = welretix.netcore.WebAPI.AccessType.Nothing, CustomerId = GlobalData.CustomerId ?? Guid.Empty, ResellerId = GlobalData.ResellerId, CustomerGroupId = GlobalData.GroupId ?? Guid.Empty, Name = element.ReturnString.Module + " | " + element.ReturnString.Id + "  ReturnCode: " + element.ReturnCode, HardwareId = GlobalData.DeviceId, Description = string.Join("\n", element.ReturnTrace ?? Enumerable.Empty<string>()), };
+                                            CreateDeviceTicketDto _ticket = new CreateDeviceTicketDto { AccessState = welreTix.netcore.WebAPI.AccessType.Nothing, CustomerId = GlobalData.CustomerId ?? Guid.Empty, ResellerId = GlobalData.ResellerId, CustomerGroupId = GlobalData.GroupId ?? Guid.Empty, Name = element.ReturnString.Module + " | " + element.ReturnString.Id + "  ReturnCode: " + element.ReturnCode, HardwareId = GlobalData.DeviceId, Description = string.Join("\n", element.ReturnTrace ?? Enumerable.Empty<string>()), };
                                             await GlobalData.Connection.SendDeviceTicket(_ticket);
 
                                             // Appends each element's summary and trace, so the
@@ -898,7 +898,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                                         {
                                             // Sends one ticket per element, with Guid.Empty
                                             // standing in for a missing customer or group id.
-                                            CreateDeviceTicketDto _ticket = new CreateDeviceTicketDto { AccessState = welretix.netcore.WebAPI.AccessType.Nothing, CustomerId = GlobalData.CustomerId ?? Guid.Empty, ResellerId = GlobalData.ResellerId, CustomerGroupId = GlobalData.GroupId ?? Guid.Empty, Name = element.ReturnString.Module + " | " + element.ReturnString.Id + "  ReturnCode: " + element.ReturnCode, HardwareId = GlobalData.DeviceId, Description = string.Join("\n", element.ReturnTrace ?? Enumerable.Empty<string>()), };
+                                            CreateDeviceTicketDto _ticket = new CreateDeviceTicketDto { AccessState = welreTix.netcore.WebAPI.AccessType.Nothing, CustomerId = GlobalData.CustomerId ?? Guid.Empty, ResellerId = GlobalData.ResellerId, CustomerGroupId = GlobalData.GroupId ?? Guid.Empty, Name = element.ReturnString.Module + " | " + element.ReturnString.Id + "  ReturnCode: " + element.ReturnCode, HardwareId = GlobalData.DeviceId, Description = string.Join("\n", element.ReturnTrace ?? Enumerable.Empty<string>()), };
                                             await GlobalData.Connection.SendDeviceTicket(_ticket);
 
                                             _result.DeploymentComment += element.ReturnString.Module + " | " + element.ReturnString.Id + "  ReturnCode: " + element.ReturnCode + " \n" + string.Join("\n", element.ReturnTrace ?? Enumerable.Empty<string>());

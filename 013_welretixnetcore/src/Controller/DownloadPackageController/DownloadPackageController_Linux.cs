@@ -1,12 +1,12 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using welretix.netcore.Data;
-using welretix.netcore.Controller.DownloadPackageController.Helper;
-using welretix.netcore.Helper;
+using welreTix.netcore.Data;
+using welreTix.netcore.Controller.DownloadPackageController.Helper;
+using welreTix.netcore.Helper;
 using Microsoft.Extensions.Logging;
 
-namespace welretix.netcore.Controller.DownloadPackageController
+namespace welreTix.netcore.Controller.DownloadPackageController
 {
     /// <summary>
     /// Forwards to DownloadPackageManager. The same code is used as the Windows variant.

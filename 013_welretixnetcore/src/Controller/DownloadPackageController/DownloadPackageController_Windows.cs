@@ -2,12 +2,12 @@ using System;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using welretix.netcore.Controller.DownloadPackageController.Helper;
-using welretix.netcore.Data;
-using welretix.netcore.Helper;
+using welreTix.netcore.Controller.DownloadPackageController.Helper;
+using welreTix.netcore.Data;
+using welreTix.netcore.Helper;
 using Microsoft.Extensions.Logging;
 
-namespace welretix.netcore.Controller.DownloadPackageController
+namespace welreTix.netcore.Controller.DownloadPackageController
 {
     /// <summary>
     /// Forwards to DownloadPackageManager. The same code is used as the Linux variant.

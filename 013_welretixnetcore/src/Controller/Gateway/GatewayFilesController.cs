@@ -1,14 +1,14 @@
-using welretix.netcore.Data;
 using welreTix.netcore.Data;
-using welretix.netcore.Interfaces;
-using welretix.netcore.Interfaces.Gateway;
+using welreTix.netcore.Data;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.Interfaces.Gateway;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Security.Cryptography;
-using welretix.netcore.Controller.DownloadPackageController.Helper;
+using welreTix.netcore.Controller.DownloadPackageController.Helper;
 using System.Text;
 
-namespace welretix.netcore.Controller.Gateway
+namespace welreTix.netcore.Controller.Gateway
 {
     /// <summary>
     /// GatewayFilesController handles tasks related to gateway file management.
@@ -472,7 +472,7 @@ namespace welretix.netcore.Controller.Gateway
             {
                 return null;
             }
-            if (Enum.TryParse(File.ReadAllText(adsPath), out TEnum value))
+            if (System.Enum.TryParse(File.ReadAllText(adsPath), out TEnum value))
                 return value;
             return null;
         }

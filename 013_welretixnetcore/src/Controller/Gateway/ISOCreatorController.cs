@@ -1,10 +1,10 @@
-using welretix.netcore.Controller.DownloadPackageController;
-using welretix.netcore.Data;
-using welretix.netcore.Interfaces;
-using welretix.netcore.Interfaces.Gateway;
+using welreTix.netcore.Controller.DownloadPackageController;
+using welreTix.netcore.Data;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.Interfaces.Gateway;
 using Microsoft.Extensions.Logging;
 
-namespace welretix.netcore.Controller.Gateway
+namespace welreTix.netcore.Controller.Gateway
 {
     /// <summary>
     /// ISOCreatorController handles tasks related to ISO creation environment preparation.

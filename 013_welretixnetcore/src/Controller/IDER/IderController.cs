@@ -1,8 +1,8 @@
 using welreTix.netcore;
-using welretix.netcore.Instance.PowerShellInstance;
-using welretix.netcore.Instance.SocketInstance;
-using welretix.netcore.Model.AppModel.SignalR;
-using welretix.netcore.Services.WebServices;
+using welreTix.netcore.Instance.PowerShellInstance;
+using welreTix.netcore.Instance.SocketInstance;
+using welreTix.netcore.Model.AppModel.SignalR;
+using welreTix.netcore.Services.WebServices;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
@@ -17,7 +17,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller.IDER
+namespace welreTix.netcore.Controller.IDER
 {
     public partial class IderSession
     {

@@ -1,4 +1,4 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 
 namespace welreTix.netcore.Controller.NFC;
 

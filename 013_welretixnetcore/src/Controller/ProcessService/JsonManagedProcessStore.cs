@@ -1,4 +1,4 @@
-using welretix.netcore.Controller.ProcessService.MultiInstanceProcess;
+using welreTix.netcore.Controller.ProcessService.MultiInstanceProcess;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using System;
@@ -8,7 +8,7 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller.ProcessService
+namespace welreTix.netcore.Controller.ProcessService
 {
     public sealed class JsonManagedProcessStore : IManagedProcessStore
     {

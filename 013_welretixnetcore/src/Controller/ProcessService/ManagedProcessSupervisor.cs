@@ -1,9 +1,9 @@
-using welretix.netcore.Controller.ProcessService.MultiInstanceProcess;
+using welreTix.netcore.Controller.ProcessService.MultiInstanceProcess;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 
-namespace welretix.netcore.Controller.ProcessService;
+namespace welreTix.netcore.Controller.ProcessService;
 
 public sealed class ManagedProcessSupervisor : BackgroundService
 {

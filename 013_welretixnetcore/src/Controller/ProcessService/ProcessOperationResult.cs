@@ -1,4 +1,4 @@
-namespace welretix.netcore.Controller.ProcessService;
+namespace welreTix.netcore.Controller.ProcessService;
 
 public sealed record ProcessOperationResult
 {

@@ -1,7 +1,7 @@
 using welreTix.netcore.Data;
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;

@@ -2,9 +2,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using welreTix.netcore.Data;
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 

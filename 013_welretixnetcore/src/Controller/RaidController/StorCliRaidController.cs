@@ -1,12 +1,12 @@
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Concurrent;
 using System.Management;
 using System.Xml.Serialization;
-using welretix.netcore.Data;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.Data;
+using welreTix.netcore.WebAPI;
 
 namespace welreTix.netcore.Controller.RaidController {
     /// <summary>

@@ -1,5 +1,5 @@
-using welretix.netcore;
-using welretix.netcore.CompressorZStandart;
+using welreTix.netcore;
+using welreTix.netcore.CompressorZStandart;
 using Microsoft.Extensions.Logging;
 using System;
 using System.IO;

@@ -12,7 +12,7 @@ using welreTix.netcore.Controller.Recognizer.SNMP;
 using welreTix.netcore.Controller.Recognizer.SSDP;
 using welreTix.netcore.Controller.Recognizer.UbiniquityDiscovery;
 using welreTix.netcore.Controller.UPNP;
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore.Controller.Recognizer.OnvifCamera;
 
 namespace welreTix.netcore.Controller.Recognizer;

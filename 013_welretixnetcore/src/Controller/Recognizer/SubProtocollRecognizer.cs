@@ -1,5 +1,5 @@
-using welretix.netcore;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Data.ObjectConverter;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using Microsoft.Extensions.Logging;

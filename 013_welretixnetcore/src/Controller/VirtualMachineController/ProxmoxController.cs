@@ -1,5 +1,5 @@
-using welretix.netcore;
-using welretix.netcore.Data;
+using welreTix.netcore;
+using welreTix.netcore.Data;
 using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -38,7 +38,7 @@ namespace welreTix.netcore.Controller.VirtualMachineController
                         {
                             DeviceID = parts[0],
                             DeviceName = parts[1],
-                            RunningState = Enum.Parse<VirtualMachineRunningState>(parts[2]),
+                            RunningState = System.Enum.Parse<VirtualMachineRunningState>(parts[2]),
                             RAMSize = parts[3],
                             DiskSpace = parts[4],
                             CpuCores = GetCpuCores(parts[0]),

@@ -1,4 +1,4 @@
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -142,7 +142,7 @@ namespace welreTix.netcore.Controller.VirtualMachineController
                         {
                             DeviceID = parts[0],
                             DeviceName = parts[1],
-                            RunningState = (VirtualMachineRunningState)Enum.Parse(typeof(VirtualMachineRunningState), parts[2])
+                            RunningState = (VirtualMachineRunningState)System.Enum.Parse(typeof(VirtualMachineRunningState), parts[2])
                         };
 
                         qemuList.Add(vm);

@@ -1,6 +1,6 @@
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.RemoteEnums;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.WebAPI;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using System.ComponentModel.Design;
 
 namespace welreTix.netcore.Data.RemoteObjects

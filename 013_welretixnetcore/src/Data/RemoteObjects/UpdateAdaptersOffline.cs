@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using welretix.timetracking.Lib;
 
-namespace welretix.netcore.Data.RemoteObjects
+namespace welreTix.netcore.Data.RemoteObjects
 {
     public class UpdateAdaptersOffline
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data.RemoteObjects
+namespace welreTix.netcore.Data.RemoteObjects
 {
     public class UserResponseData
     {

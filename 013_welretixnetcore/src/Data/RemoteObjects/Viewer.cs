@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using welretix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
 
-namespace welretix.netcore.Data.RemoteObjects
+namespace welreTix.netcore.Data.RemoteObjects
 {
     public class Viewer
     {

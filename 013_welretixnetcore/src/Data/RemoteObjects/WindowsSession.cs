@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data.RemoteObjects
+namespace welreTix.netcore.Data.RemoteObjects
 {
     public class WindowsSession
     {

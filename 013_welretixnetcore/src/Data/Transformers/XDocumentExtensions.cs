@@ -1,4 +1,4 @@
-using welretix.netcore.Listener.WebSocketListener;
+using welreTix.netcore.Listener.WebSocketListener;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using welreTix.netcore.Controller.Recognizer.SNMP;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using System.ComponentModel.DataAnnotations;
 
 namespace welreTix.netcore.Data.Vault

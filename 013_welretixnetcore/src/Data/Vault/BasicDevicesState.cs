@@ -1,5 +1,5 @@
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
 using System.Text.Json.Serialization;
 
 namespace welreTix.netcore.Data.Vault

@@ -1,4 +1,4 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using System.IO.Compression;
 
 namespace welreTix.netcore.Data.Vault

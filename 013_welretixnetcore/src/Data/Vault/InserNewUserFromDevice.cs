@@ -1,4 +1,4 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Controller.Recognizer.SNMP;
 using System.ComponentModel.DataAnnotations;
 

@@ -1,5 +1,5 @@
 using welreTix.netcore.Controller.Recognizer.SNMP;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
 namespace welreTix.netcore.Data.Vault
 {

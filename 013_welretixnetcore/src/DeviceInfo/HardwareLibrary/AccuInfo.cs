@@ -1,7 +1,7 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Data;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary;
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary;
 
 public class AccuInfo
 {

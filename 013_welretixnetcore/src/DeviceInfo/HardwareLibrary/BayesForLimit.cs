@@ -1,7 +1,7 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using Microsoft.Extensions.Logging;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary;
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary;
 
 public static class BayesForLimit
 {

@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.NetworkInformation;
 using System.IO;
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary

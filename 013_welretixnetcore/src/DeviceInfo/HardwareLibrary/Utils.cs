@@ -1,10 +1,10 @@
-using welretix.netcore.Com;
-using welretix.netcore.Controller.KVM;
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
-using welretix.netcore.DeviceInfo;
-using welretix.netcore.Enum;
+using welreTix.netcore.Com;
+using welreTix.netcore.Controller.KVM;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
+using welreTix.netcore.DeviceInfo;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Data.RemoteObjects;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -30,7 +30,7 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 using File = System.IO.File;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 {
     public static class Utils
     {

@@ -7,10 +7,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
-using welretix.netcore.CompressorZStandart;
+using welreTix.netcore.CompressorZStandart;
 using System.Diagnostics.Contracts;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 {
 
     public class ComputerSystem

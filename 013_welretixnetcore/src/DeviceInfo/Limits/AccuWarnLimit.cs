@@ -1,11 +1,11 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
 
-namespace welretix.netcore.DeviceInfo.Limits;
+namespace welreTix.netcore.DeviceInfo.Limits;
 
 /// <summary>
 /// Collects charge readings only for batteries in a state outside the accepted set, keyed by

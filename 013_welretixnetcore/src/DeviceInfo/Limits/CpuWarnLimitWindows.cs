@@ -1,12 +1,12 @@
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 
-namespace welretix.netcore.DeviceInfo.Limits;
+namespace welreTix.netcore.DeviceInfo.Limits;
 
 public class CpuWarnLimitWindows : ILimit
 {

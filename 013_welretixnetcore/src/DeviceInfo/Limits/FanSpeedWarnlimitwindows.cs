@@ -1,14 +1,14 @@
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welretix.netcore.Enum;
-using welretix.netcore.Extensions;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Extensions;
+using welreTix.netcore.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace welretix.netcore.DeviceInfo.Limits
+namespace welreTix.netcore.DeviceInfo.Limits
 {
     /// <summary>
     /// Fan-speed limit check. Samples are kept per fan device id in GlobalData.FanSpeed, and

@@ -1,9 +1,9 @@
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using System.Diagnostics;
 
 namespace welreTix.netcore.DeviceInfo.Limits

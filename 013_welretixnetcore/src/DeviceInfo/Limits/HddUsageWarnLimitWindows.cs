@@ -1,15 +1,15 @@
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Enum;
-using welretix.netcore.Extensions;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Extensions;
+using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace welretix.netcore.DeviceInfo.Limits
+namespace welreTix.netcore.DeviceInfo.Limits
 {
     /// <summary>
     /// Disk usage limit check. Usage in percent is sampled per drive name in GlobalData.HddUsage.

@@ -1,13 +1,13 @@
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 
-namespace welretix.netcore.DeviceInfo.Limits 
+namespace welreTix.netcore.DeviceInfo.Limits 
 {
 	/// <summary>
 	/// Samples network throughput into GlobalData.UsageRate on each measurement, then rates the

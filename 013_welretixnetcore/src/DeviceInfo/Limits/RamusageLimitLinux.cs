@@ -1,11 +1,11 @@
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceHandler;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Enum;
-using welretix.netcore.Handler;
-using welretix.netcore.Interfaces;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceHandler;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Handler;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 
 namespace welreTix.netcore.DeviceInfo.Limits
 {

@@ -1,7 +1,7 @@
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
-namespace welretix.netcore.DeviceInfo.Reports
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
+namespace welreTix.netcore.DeviceInfo.Reports
 {
     public class AssigmentRemoteDevice : IReportRespository
     {

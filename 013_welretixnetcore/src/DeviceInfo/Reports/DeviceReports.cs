@@ -1,5 +1,5 @@
-using welretix.netcore;
-using welretix.netcore.Interfaces;
+using welreTix.netcore;
+using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;

@@ -1,8 +1,8 @@
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
 using Newtonsoft.Json;
-namespace welretix.netcore.DeviceInfo.Reports
+namespace welreTix.netcore.DeviceInfo.Reports
 {
     public class EvoltBackup : IReport
     {

@@ -12,12 +12,12 @@ namespace welreTix.netcore.DeviceInfo.Reports
             using System.Threading;
             using System.Threading.Tasks;
             using System.Windows.Forms;
-            using global::welretix.netcore;
-            using global::welretix.netcore.Helpers;
+            using global::welreTix.netcore;
+            using global::welreTix.netcore.Helpers;
             using global::welreTix.netcore.Repository;
             using Microsoft.Extensions.Logging;
             using Microsoft.Win32;
-            using global::welretix.netcore.Interfaces;
+            using global::welreTix.netcore.Interfaces;
             using System.Globalization;
 
             public class IntelSysInfoReport : IReport

@@ -1,11 +1,11 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
 using Newtonsoft.Json;
 using System.Net.NetworkInformation;
 using System.Net.WebSockets;
 
-namespace welretix.netcore.DeviceInfo.Reports
+namespace welreTix.netcore.DeviceInfo.Reports
 {
     /// <summary>
     /// Holds no state, and implements no report interface.

@@ -1,11 +1,11 @@
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
-using welretix.netcore.Helper;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Helper;
+using welreTix.netcore.Interfaces;
 using welreTix.netcore.DeviceInfo.Reports;
 using Microsoft.Extensions.Logging;
 
-namespace welretix.netcore.DeviceInfo.Reports
+namespace welreTix.netcore.DeviceInfo.Reports
 {
     /// <summary>
     /// Builds one collector per report type the current OS supports and turns their output into

@@ -1,8 +1,8 @@
 using System.Net.Sockets;
-using welretix.netcore.Helpers;
+using welreTix.netcore.Helpers;
 using welreTix.netcore.Controller.Recognizer.SNMP;
-using welretix.netcore.Controller.Snmp;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Controller.Snmp;
+using welreTix.netcore.Interfaces;
 using welreTix.netcore.Data;
 using welreTix.netcore.Helpers;
 
@@ -13,7 +13,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
     using System.Management;
     using System.Net.NetworkInformation;
     using global::welreTix.netcore.Repository;
-    using global::welretix.netcore.Interfaces;
+    using global::welreTix.netcore.Interfaces;
     using Helpers;
     using Newtonsoft.Json;
     using static Cui;

@@ -1,9 +1,9 @@
-using welretix.netcore.DeviceInfo.Reports.JsonClasses;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.DeviceInfo.Reports.JsonClasses;
+using welreTix.netcore.Interfaces;
 using Newtonsoft.Json;
 using System.ServiceProcess;
 
-namespace welretix.netcore.DeviceInfo.Reports
+namespace welreTix.netcore.DeviceInfo.Reports
 {
     /// <summary>
     /// Lists the local services through ServiceController and serializes them for the service

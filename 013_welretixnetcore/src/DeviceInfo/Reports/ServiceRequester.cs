@@ -1,4 +1,4 @@
-using welretix.netcore.Helpers;
+using welreTix.netcore.Helpers;
 using welreTix.netcore.Controller.Recognizer.SNMP;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;

@@ -1,6 +1,6 @@
-using welretix.netcore.DeviceInfo.Enums;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.DeviceInfo.Enums;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
+using welreTix.netcore.Interfaces;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

@@ -5,13 +5,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using welretix.netcore.DeviceInfo.Reports.JsonClasses;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.DeviceInfo.Reports.JsonClasses;
+using welreTix.netcore.Interfaces;
 
 
 using Newtonsoft.Json;
 
-namespace welretix.netcore.DeviceInfo.Reports
+namespace welreTix.netcore.DeviceInfo.Reports
 {
     /// <summary>
     /// Builds the installed-software list from the two HKLM Uninstall keys and returns it as a JSON

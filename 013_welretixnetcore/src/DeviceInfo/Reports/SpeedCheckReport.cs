@@ -1,6 +1,6 @@
-using welretix.netcore.DeviceInfo.Reports.JsonClasses;
+using welreTix.netcore.DeviceInfo.Reports.JsonClasses;
 
-namespace welretix.netcore.DeviceInfo.Reports
+namespace welreTix.netcore.DeviceInfo.Reports
 {
     /// <summary>
     /// Carries two LAN speed measurements, PureSpeed and Speed, each of which may be null.

@@ -7,12 +7,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.Reports.JsonClasses;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.Reports.JsonClasses;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
 
-namespace welretix.netcore.DeviceInfo.Reports
+namespace welreTix.netcore.DeviceInfo.Reports
 {
     /// <summary>
     /// Condenses the globally collected CPU, RAM, disk and temperature samples into min, max and

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using System;
 
-namespace welretix.netcore.Helper.DependencyInjection
+namespace welreTix.netcore.Helper.DependencyInjection
 {
     /// <summary>
     /// Provides the central dependency injection registration methods for the welreTix.NET Core application.

@@ -1,10 +1,10 @@
-using welretix.netcore.Controller.Gateway;
-using welretix.netcore.Interfaces.Gateway;
+using welreTix.netcore.Controller.Gateway;
+using welreTix.netcore.Interfaces.Gateway;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using ZTD.Services;
 
-namespace welretix.netcore.Helper.DependencyInjection
+namespace welreTix.netcore.Helper.DependencyInjection
 {
     /// <summary>
     /// Provides dependency injection extension methods for registering Gateway-specific services.

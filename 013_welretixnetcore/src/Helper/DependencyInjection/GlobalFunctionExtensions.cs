@@ -1,11 +1,11 @@
-using welretix.netcore.Controller.Gateway;
-using welretix.netcore.GlobalResources;
-using welretix.netcore.Interfaces;
-using welretix.netcore.Interfaces.Gateway;
+using welreTix.netcore.Controller.Gateway;
+using welreTix.netcore.GlobalResources;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.Interfaces.Gateway;
 using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace welretix.netcore.Helper.DependencyInjection
+namespace welreTix.netcore.Helper.DependencyInjection
 {
     /// <summary>
     /// Provides dependency injection extension methods for registering shared core services.

@@ -1,7 +1,7 @@
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace welretix.netcore.Helper.DependencyInjection
+namespace welreTix.netcore.Helper.DependencyInjection
 {
     /// <summary>
     /// Provides dependency injection extension methods for registering Windows-specific services.

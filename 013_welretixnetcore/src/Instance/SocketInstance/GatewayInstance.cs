@@ -1,14 +1,14 @@
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.Signalling;
-using welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.Signalling;
+using welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent;
+using welreTix.netcore.Enum;
 using Microsoft.AspNetCore.SignalR.Client;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Instance.SocketInstance
+namespace welreTix.netcore.Instance.SocketInstance
 {
     public class GatewayInstance
     {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects;
 
-namespace welretix.netcore.Instance.SocketInstance;
+namespace welreTix.netcore.Instance.SocketInstance;
 
 public class SocketManager
 {

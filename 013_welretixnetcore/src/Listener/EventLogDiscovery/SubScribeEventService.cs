@@ -1,4 +1,4 @@
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics.Eventing.Reader;
 

@@ -1,6 +1,6 @@
 using System.Net.NetworkInformation;
 
-namespace welretix.netcore.Listener.WebSocketStreamingFolder
+namespace welreTix.netcore.Listener.WebSocketStreamingFolder
 {
     /// <summary>
     /// Empty class with no members; it adds nothing beyond object itself.

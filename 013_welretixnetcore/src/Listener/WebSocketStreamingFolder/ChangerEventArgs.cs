@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Listener.WebSocketStreamingFolder
+namespace welreTix.netcore.Listener.WebSocketStreamingFolder
 {
     /// <summary>
     /// Arguments for a device connection change, keyed by device id.

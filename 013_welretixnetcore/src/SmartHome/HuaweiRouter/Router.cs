@@ -6,7 +6,7 @@ namespace welreTix.netcore.SmartHome.HuaweiRouter
     using System.Text.RegularExpressions;
     using System.Xml;
 
-    using welretix.netcore;
+    using welreTix.netcore;
 
     using Microsoft.Extensions.Logging;
 

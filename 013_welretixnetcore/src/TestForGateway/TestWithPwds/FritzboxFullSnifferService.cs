@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using welretix.netcore.SmartHome.FritzBox.FritboxApi;
+using welreTix.netcore.SmartHome.FritzBox.FritboxApi;
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.FritzBox.FritboxApi;
 using welreTix.netcore.Router;
@@ -46,7 +46,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
                 {
                     if(IPAddress.TryParse(wiki.Ip,out var ip))
                     {
-                        var _password = welretix.netcore.DeviceInfo.HardwareLibrary.Utils.DecryptString(wiki.UsernameDevice.UserPassword);
+                        var _password = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.DecryptString(wiki.UsernameDevice.UserPassword);
                         // An empty decrypted password frees the DeviceId so a later Add can try
                         // again.
                         if (string.IsNullOrEmpty(_password))

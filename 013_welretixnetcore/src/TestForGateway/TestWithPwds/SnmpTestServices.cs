@@ -1,4 +1,4 @@
-using welretix.netcore;
+using welreTix.netcore;
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.Controller.ServiceRecognizer;
 using welreTix.netcore.TestForGateway.Models;

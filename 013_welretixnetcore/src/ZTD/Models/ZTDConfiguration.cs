@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using welretix.netcore;
+using welreTix.netcore;
 
 namespace ZTD.Models;
 

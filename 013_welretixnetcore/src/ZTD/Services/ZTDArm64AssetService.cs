@@ -67,8 +67,8 @@ public static class ZTDArm64AssetService
         {
             // Default loader from the share is used only if it is byte-identical to the deployed
             // copy, so a stale share copy is rejected.
-            bootFile = Path.Combine(welretix.netcore.GlobalData.PATH_AGENT_PROVIDE_SHARE_ZTD, "welretix-loader.arm64.efi");
-            string priorBootFile = Path.Combine(welretix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS_ZTD, "welretix-loader.arm64.efi");
+            bootFile = Path.Combine(welreTix.netcore.GlobalData.PATH_AGENT_PROVIDE_SHARE_ZTD, "welretix-loader.arm64.efi");
+            string priorBootFile = Path.Combine(welreTix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS_ZTD, "welretix-loader.arm64.efi");
 
             ZTDBootAssetService.EnsurePeFile(priorBootFile, true);
             ZTDBootAssetService.EnsurePeFile(bootFile, true);

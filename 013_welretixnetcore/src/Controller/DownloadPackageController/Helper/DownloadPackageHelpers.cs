@@ -1,10 +1,10 @@
-using welretix.netcore.Controller.DownloadPackageController.Helper;
-using welretix.netcore.Controller.DownloadPackageController.Models;
-using welretix.netcore.Data;
+using welreTix.netcore.Controller.DownloadPackageController.Helper;
+using welreTix.netcore.Controller.DownloadPackageController.Models;
+using welreTix.netcore.Data;
 using System;
 using System.IO;
 
-namespace welretix.netcore.Controller.DownloadPackageController.Helper
+namespace welreTix.netcore.Controller.DownloadPackageController.Helper
 {
     /// <summary>
     /// Provides helper methods for managing m4Agent package retrieval, including URI construction,

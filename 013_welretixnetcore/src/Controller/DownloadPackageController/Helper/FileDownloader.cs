@@ -3,11 +3,11 @@ using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using welretix.netcore.Controller.DownloadPackageController.Helper;
-using welretix.netcore.Controller.DownloadPackageController.Models;
-using welretix.netcore.Data;
+using welreTix.netcore.Controller.DownloadPackageController.Helper;
+using welreTix.netcore.Controller.DownloadPackageController.Models;
+using welreTix.netcore.Data;
 
-namespace welretix.netcore.Controller.DownloadPackageController.Helper
+namespace welreTix.netcore.Controller.DownloadPackageController.Helper
 {
     /// <summary>
     /// Downloads files from remote URIs and saves them to the local file system.

@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller.DownloadPackageController.Helper
+namespace welreTix.netcore.Controller.DownloadPackageController.Helper
 {
     /// <summary>
     /// Provides exclusive access by holding an open, unshared FileStream on a lock file

@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller.DownloadPackageController.Helper
+namespace welreTix.netcore.Controller.DownloadPackageController.Helper
 {
     /// <summary>
     /// Provides methods for computing SHA-256 hashes of files.

@@ -1,7 +1,7 @@
 using System.IO;
 using System.IO.Compression;
 
-namespace welretix.netcore.Controller.DownloadPackageController.Helper
+namespace welreTix.netcore.Controller.DownloadPackageController.Helper
 {
     /// <summary>
     /// Provides methods for extracting the contents of ZIP archives to specified directories.

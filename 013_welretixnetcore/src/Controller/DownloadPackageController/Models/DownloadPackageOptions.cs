@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 
-namespace welretix.netcore.Controller.DownloadPackageController.Models
+namespace welreTix.netcore.Controller.DownloadPackageController.Models
 {
     /// <summary>
     /// Constructor parameters are PascalCase and match the properties, so "this." is needed to tell

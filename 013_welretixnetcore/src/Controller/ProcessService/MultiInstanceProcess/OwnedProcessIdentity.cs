@@ -1,4 +1,4 @@
-namespace welretix.netcore.Controller.ProcessService.MultiInstanceProcess;
+namespace welreTix.netcore.Controller.ProcessService.MultiInstanceProcess;
 
 /// <summary>
 /// Start time and path are kept with the id, so a reused process id can be told apart from the

@@ -18,9 +18,9 @@ using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 using System.Data;
 using System.Security;
-using welretix.netcore;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.Enum;
+using welreTix.netcore;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.Enum;
 
 namespace welreTix.netcore.Controller.Recognizer.SNMP
 {

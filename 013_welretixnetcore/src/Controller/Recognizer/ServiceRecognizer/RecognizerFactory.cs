@@ -7,7 +7,7 @@ using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Messaging;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 using System.Net.Http;
 
-namespace welretix.netcore.Controller.RustDeskController.Helper
+namespace welreTix.netcore.Controller.RustDeskController.Helper
 {
     public sealed class FileDownloader
     {

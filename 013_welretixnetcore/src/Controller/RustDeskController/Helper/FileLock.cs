@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller.RustDeskController.Helper
+namespace welreTix.netcore.Controller.RustDeskController.Helper
 {
     /// <summary>
     /// Cross-process lock: holding the lock file open with FileShare.None makes every other opener

@@ -1,8 +1,8 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
 using Microsoft.Extensions.Logging;
 using System;
 
-namespace welretix.netcore.Controller.RustDeskController.Helper
+namespace welreTix.netcore.Controller.RustDeskController.Helper
 {
     public class RuskDeskSessionHelper
     {

@@ -1,7 +1,7 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using System;
 
-namespace welretix.netcore.Controller.RustDeskController.Helper
+namespace welreTix.netcore.Controller.RustDeskController.Helper
 {
     public static class RustDeskPackageHelpers
     {

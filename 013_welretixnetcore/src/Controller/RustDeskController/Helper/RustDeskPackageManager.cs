@@ -1,9 +1,9 @@
-using welretix.netcore.Controller.RustDeskController.Models;
-using welretix.netcore.Data;
+using welreTix.netcore.Controller.RustDeskController.Models;
+using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using System;
 
-namespace welretix.netcore.Controller.RustDeskController.Helper
+namespace welreTix.netcore.Controller.RustDeskController.Helper
 {
     public sealed class RustDeskPackageManager
     {

@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.Controller.RustDeskController.Helper
+namespace welreTix.netcore.Controller.RustDeskController.Helper
 {
     public static class Sha256Util
     {

@@ -1,7 +1,7 @@
 using System.IO;
 using System.IO.Compression;
 
-namespace welretix.netcore.Controller.RustDeskController.Helper
+namespace welreTix.netcore.Controller.RustDeskController.Helper
 {
     public sealed class ZipExtractor
     {

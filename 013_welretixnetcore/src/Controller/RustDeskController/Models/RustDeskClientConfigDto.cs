@@ -1,4 +1,4 @@
-namespace welretix.netcore.Controller.RustDeskController.Models
+namespace welreTix.netcore.Controller.RustDeskController.Models
 {
     public class RustDeskClientConfigDto
     {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace welretix.netcore.Controller.RustDeskController.Models
+namespace welreTix.netcore.Controller.RustDeskController.Models
 {
     public sealed class RustDeskPackageOptions
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Controller.RustDeskController.Models
+namespace welreTix.netcore.Controller.RustDeskController.Models
 {
     public class RustDeskServerConfig
     {

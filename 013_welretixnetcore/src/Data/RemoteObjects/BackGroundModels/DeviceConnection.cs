@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data.RemoteObjects.BackGroundModels
+namespace welreTix.netcore.Data.RemoteObjects.BackGroundModels
 {
     public class DeviceConnection
     {

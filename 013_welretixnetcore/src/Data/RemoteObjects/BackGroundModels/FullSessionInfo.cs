@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data.RemoteObjects.BackGroundModels
+namespace welreTix.netcore.Data.RemoteObjects.BackGroundModels
 {
     public class FullSessionInfo
     {

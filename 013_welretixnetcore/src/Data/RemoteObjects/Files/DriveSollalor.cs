@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data.RemoteObjects.Files
+namespace welreTix.netcore.Data.RemoteObjects.Files
 {
     public class DriveSollalor
     {

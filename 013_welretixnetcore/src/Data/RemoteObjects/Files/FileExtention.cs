@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data.RemoteObjects.Files
+namespace welreTix.netcore.Data.RemoteObjects.Files
 {
     public class FileExtention
     {

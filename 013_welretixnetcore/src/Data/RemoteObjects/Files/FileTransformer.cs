@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 
-namespace welretix.netcore.Data.RemoteObjects.Files
+namespace welreTix.netcore.Data.RemoteObjects.Files
 {
     public class FileTransformer
     {

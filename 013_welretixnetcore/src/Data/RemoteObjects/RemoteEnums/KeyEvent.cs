@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data.RemoteObjects.RemoteEnums
+namespace welreTix.netcore.Data.RemoteObjects.RemoteEnums
 {
     public class KeyEvent
     {

@@ -1,7 +1,7 @@
 using System;
-using welretix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling
+namespace welreTix.netcore.Data.RemoteObjects.Signalling
 {
     public class CreateOfflineRoom
     {

@@ -1,8 +1,8 @@
 using System;
 using System.Buffers;
-using welretix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling
+namespace welreTix.netcore.Data.RemoteObjects.Signalling
 {
     public class CurrentProccessState
     {

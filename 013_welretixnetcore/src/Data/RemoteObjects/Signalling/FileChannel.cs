@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling
+namespace welreTix.netcore.Data.RemoteObjects.Signalling
 {
     public class FileChannel
     {

@@ -1,6 +1,6 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling
+namespace welreTix.netcore.Data.RemoteObjects.Signalling
 {
     public class GesticulationModel
     {

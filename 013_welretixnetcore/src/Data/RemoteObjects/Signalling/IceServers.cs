@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data.RemoteObjects.Signalling
+namespace welreTix.netcore.Data.RemoteObjects.Signalling
 {
     public class IceServers
     {

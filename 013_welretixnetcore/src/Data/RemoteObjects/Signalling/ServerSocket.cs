@@ -1,10 +1,10 @@
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using Microsoft.MixedReality.WebRTC;
 using NLog;
 using System;
-using static welretix.netcore.Enum.SignallingEnum;
+using static welreTix.netcore.Enum.SignallingEnum;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling
+namespace welreTix.netcore.Data.RemoteObjects.Signalling
 {
     /// <summary>
     /// Server Socket Object

@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data.RemoteObjects.WebSocketsModel
+namespace welreTix.netcore.Data.RemoteObjects.WebSocketsModel
 {
     public class WebSocketWebRequest
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data.RemoteObjects.WebSocketsModel
+namespace welreTix.netcore.Data.RemoteObjects.WebSocketsModel
 {
     public class WebsocketWebResponse
     {

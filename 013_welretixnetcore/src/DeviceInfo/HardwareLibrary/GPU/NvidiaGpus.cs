@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using NvidiaML = welreTix.netcore.DeviceInfo.HardwareLibrary.GPU.Api.NvidiaML;
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.GPU;
-using welretix.netcore;
+using welreTix.netcore;
 
 internal class NvidiaGpus : IGraphicCard
 {

@@ -1,9 +1,9 @@
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Data;
 using Newtonsoft.Json;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 
 /// <summary>
 /// Reads battery data from the Linux power_supply class in sysfs and maps it onto the agent's

@@ -1,6 +1,6 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 
 public class ComputerSystemHelper
 {

@@ -1,11 +1,11 @@
-using welretix.netcore.Classes;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Classes;
+using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 using System;
 using System.IO.Ports;
 using System.Management;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
     public class FileLinux : IFileClient
     {

@@ -1,9 +1,9 @@
 using System.Management;
 
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 
 public class GraphicModuleHelper
 {

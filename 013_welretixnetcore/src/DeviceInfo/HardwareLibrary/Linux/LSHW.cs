@@ -7,20 +7,20 @@ using System.Security.Policy;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using System.Xml.XPath;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
+using welreTix.netcore.Enum;
 using System.Runtime.CompilerServices;
-using welretix.netcore.DeviceInfo.Smbios.Blocks;
-using welretix.netcore.DeviceInfo.Limits.OSW;
-using welretix.netcore.Monitoring.Tools.SubProccesWorker;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.InterimClasses;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore.DeviceInfo.Smbios.Blocks;
+using welreTix.netcore.DeviceInfo.Limits.OSW;
+using welreTix.netcore.Monitoring.Tools.SubProccesWorker;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.InterimClasses;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using static System.Formats.Asn1.AsnWriter;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
     public class LSHW
     {
@@ -215,14 +215,14 @@ namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
 
         internal static List<DriveInformationDeviceDto> GetDrives()
         {
-            var result = new List<welretix.netcore.Data.DriveInformationDeviceDto>();
+            var result = new List<welreTix.netcore.Data.DriveInformationDeviceDto>();
             HddUaageWarnlimitLinux linuxHdd = new HddUaageWarnlimitLinux();
             foreach (var disk in linuxHdd.GetPhysicalDisks())
             {
                 try
                 {
 
-                    welretix.netcore.Data.DriveInformationDeviceDto diskInformation = new welretix.netcore.Data.DriveInformationDeviceDto();
+                    welreTix.netcore.Data.DriveInformationDeviceDto diskInformation = new welreTix.netcore.Data.DriveInformationDeviceDto();
                     diskInformation.DeviceGuid = GlobalData.DeviceId;
                     diskInformation.DriveLetter = disk.Name;
                     diskInformation.Name = null;

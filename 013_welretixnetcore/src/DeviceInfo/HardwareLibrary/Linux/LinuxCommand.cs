@@ -1,6 +1,6 @@
-using welretix.netcore.Data.RemoteObjects.BackGroundModels;
-using welretix.netcore.Data.RemoteObjects.RemoteEnums;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Interfaces;
 using welreTix.netcore.Enum;
 using Newtonsoft.Json;
 using System.Diagnostics;
@@ -10,7 +10,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
     /// <summary>
     /// Starts and watches the helper program for the local desktop on Linux. It can also rewrite

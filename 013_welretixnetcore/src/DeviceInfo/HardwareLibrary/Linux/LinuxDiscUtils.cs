@@ -1,6 +1,6 @@
-using welretix.netcore;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using NLog;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

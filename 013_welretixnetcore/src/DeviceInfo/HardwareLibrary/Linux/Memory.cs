@@ -1,6 +1,6 @@
 using System.Security.Permissions;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
     public class Memory
     {

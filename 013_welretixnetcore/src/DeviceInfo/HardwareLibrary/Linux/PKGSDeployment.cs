@@ -1,5 +1,5 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.InterimClasses;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.InterimClasses;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using System.Runtime.Intrinsics.Arm;
 using System.Threading.Tasks;
 using static System.Net.Mime.MediaTypeNames;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
     internal static class PKGSDeployment
     {

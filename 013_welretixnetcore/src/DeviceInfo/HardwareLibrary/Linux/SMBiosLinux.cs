@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
     /// <summary>
     /// Each getter returns the first line of one file under /sys/class/dmi/id, or null when the

@@ -1,4 +1,4 @@
-using welretix.netcore.DeviceInfo.Reports.JsonClasses;
+using welreTix.netcore.DeviceInfo.Reports.JsonClasses;
 
 using System;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
     /// <summary>
     /// Drives systemctl to bring a unit back up: it enables failed or disabled units, stops running

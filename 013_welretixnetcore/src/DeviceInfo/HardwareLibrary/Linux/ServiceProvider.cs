@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
     /// <summary>
     /// Checks and enables systemd service units through sudo systemctl.

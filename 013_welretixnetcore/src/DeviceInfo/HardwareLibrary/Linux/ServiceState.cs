@@ -1,4 +1,4 @@
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 
 /// <summary>
 /// Service states; NotFound is the default value 0.

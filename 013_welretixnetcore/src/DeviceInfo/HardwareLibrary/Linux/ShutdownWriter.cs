@@ -1,5 +1,5 @@
-using welretix.netcore.Data;
-using welretix.netcore.Data.DToValueConverter.Generic.ExtendedConverters;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.DToValueConverter.Generic.ExtendedConverters;
 
 using Microsoft.Win32;
 
@@ -8,7 +8,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
     /// <summary>
     /// Writes a timestamp every second and watches for a scheduled shutdown file so that a

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
 {
 public static class X11Installer
 {

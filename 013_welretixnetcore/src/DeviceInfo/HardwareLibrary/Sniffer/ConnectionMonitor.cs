@@ -1,11 +1,11 @@
-using welretix.netcore;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Connections;
-using welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using welreTix.netcore;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Connections;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
 using System;
 using Microsoft.Extensions.Logging;
 using System.Linq;
-using welretix.netcore.DeviceInfo.HardwareLibrary.CapSniffer;
-using welretix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.LibPcap;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.LibPcap;
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer
 {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Management;
 using Microsoft.Extensions.Logging;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 {
     public class FanSpeedInfo
     {

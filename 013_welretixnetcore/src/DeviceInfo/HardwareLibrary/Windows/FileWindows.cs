@@ -1,10 +1,10 @@
 using System;
 using System.IO;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 {
     public class FileWindows : IFileClient
     {

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 {
     public static class GraphicModuleHelper
     {

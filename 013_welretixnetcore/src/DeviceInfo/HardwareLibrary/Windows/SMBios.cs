@@ -1,9 +1,9 @@
-using welretix.netcore;
+using welreTix.netcore;
 using System;
 using System.Collections.Generic;
 using System.Management;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 {
 	public class MemoryDevice
 	{

@@ -1,7 +1,7 @@
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects;
 using System;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 {
     public partial class SpecificUserInteractivity : IUserInteractivity
     {

@@ -1,4 +1,4 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32.SafeHandles;
 using System;
@@ -7,7 +7,7 @@ using System.Management;
 using System.Runtime.InteropServices;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.HardwareMaster.Storages;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 {
     public class TempInfoHelper
     {

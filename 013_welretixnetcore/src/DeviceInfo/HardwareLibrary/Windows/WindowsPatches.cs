@@ -1,4 +1,4 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Management; //for WMI
 using Microsoft.Extensions.Logging;
 
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 {
     public class WindowsPatches
     {

@@ -1,12 +1,12 @@
-using welretix.netcore;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Collectors;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers.Ssh;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Snmp.Collectors;
-using welretix.netcore.DeviceInfo.Sensor;
-using welretix.netcore.Ssh.Enum;
-using welretix.netcore.Ssh.Models;
-using welretix.netcore.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Collectors;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers.Ssh;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Collectors;
+using welreTix.netcore.DeviceInfo.Sensor;
+using welreTix.netcore.Ssh.Enum;
+using welreTix.netcore.Ssh.Models;
+using welreTix.netcore.WebAPI;
 using welreTix.netcore.Data.Vault;
 using static System.Collections.Specialized.BitVector32;
 

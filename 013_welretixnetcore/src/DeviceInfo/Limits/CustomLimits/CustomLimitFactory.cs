@@ -4,16 +4,16 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using welretix.netcore;
-using welretix.netcore.WebAPI;
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Common;
+using welreTix.netcore;
+using welreTix.netcore.WebAPI;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Common;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Snmp.Readers;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Readers;
 using Newtonsoft.Json;
 using static System.Collections.Specialized.BitVector32;
-using welretix.netcore.Data.AttributesForId;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data.AttributesForId;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Data.Custom;
 using welreTix.netcore.Data.Vault;
 
@@ -83,7 +83,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
             var subject = "Warnung: " + (!string.IsNullOrEmpty(name) ? name : "") + " " + command + (existsValueString ? "erreicht" : warnLimitList.CurrentCase.HasValue ? warnLimitList.CurrentCase.Value ==1 ?  "unterschreitet" :  warnLimitList.CurrentCase.Value ==4 ? "überschreitet" : "erreicht" :"überschreitet  den vorkonfigurierten Grenzwert:" + warnLimitsDto.Level.ToString() + "(" + (existsValueString ? warnLimitsDto.ValueString: warnLimitsDto.Value.ToString()) + ")");
             // Numeric values are rounded for display; e.g. a CurrentValue of 87.6 shows as 88.
             var description = "Die Auslastung beträgt aktuell  " + (existsValueString ? warnLimitsDto.ValueString : Math.Round((warnLimitList.CurrentValue)).ToString());
-            var code = welretix.netcore.Enum.WarnLimitsEnum.Custom.ToString() +"#" + warnLimitsDto.Level.ToString();
+            var code = welreTix.netcore.Enum.WarnLimitsEnum.Custom.ToString() +"#" + warnLimitsDto.Level.ToString();
             // Priority grows with the warning level, e.g. level 1 gives priority 3, and impact is
             // fixed at 4. The ticket has no device yet: HardwareId stays Guid.Empty until the
             // device overload fills it in.
@@ -371,17 +371,17 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 await Task.Delay(_timeToSetLimit); //in millisec
             }
         }
-        internal void ChangeWanLimits(Guid deviceId, Guid serviceId, welretix.netcore.Enum.ArtOfProgrammingType art, WarnLimitListDto res, bool isAdd)
+        internal void ChangeWanLimits(Guid deviceId, Guid serviceId, welreTix.netcore.Enum.ArtOfProgrammingType art, WarnLimitListDto res, bool isAdd)
         {
             for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
             {
                 if (snmpCustomLimitFactories[j].Id == deviceId)
                 {
-                    if (art == welretix.netcore.Enum.ArtOfProgrammingType.Ssh)
+                    if (art == welreTix.netcore.Enum.ArtOfProgrammingType.Ssh)
                     {
                             snmpCustomLimitFactories[j].SetWarnLimitForSsh(serviceId, res);
                     }
-                    else if (art == welretix.netcore.Enum.ArtOfProgrammingType.SNMP)
+                    else if (art == welreTix.netcore.Enum.ArtOfProgrammingType.SNMP)
                     {
                             snmpCustomLimitFactories[j].SetWarnLimits(serviceId, res);
                     }
@@ -389,18 +389,18 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 }
             }
         }
-        internal void RemovePlan(Guid deviceId, Guid serviceId, welretix.netcore.Enum.ArtOfProgrammingType art)
+        internal void RemovePlan(Guid deviceId, Guid serviceId, welreTix.netcore.Enum.ArtOfProgrammingType art)
         {
             for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
             {
                 if (snmpCustomLimitFactories[j].Id == deviceId)
                 {
-                    if (art == welretix.netcore.Enum.ArtOfProgrammingType.Ssh)
+                    if (art == welreTix.netcore.Enum.ArtOfProgrammingType.Ssh)
                     {
                         snmpCustomLimitFactories[j].RemoveSSHPlan(serviceId);
                         
                     }
-                    else if (art == welretix.netcore.Enum.ArtOfProgrammingType.SNMP)
+                    else if (art == welreTix.netcore.Enum.ArtOfProgrammingType.SNMP)
                     {
                         snmpCustomLimitFactories[j].RemovePlan(serviceId);
                     }
@@ -408,18 +408,18 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 }
             }
         }
-        internal void ChangePlan(Guid deviceId, Guid serviceId, welretix.netcore.Enum.ArtOfProgrammingType art, welreTix.netcore.Data.RemoteObjects.SNMPDevice.TimeModel res)
+        internal void ChangePlan(Guid deviceId, Guid serviceId, welreTix.netcore.Enum.ArtOfProgrammingType art, welreTix.netcore.Data.RemoteObjects.SNMPDevice.TimeModel res)
         {
             for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
             {
                 if (snmpCustomLimitFactories[j].Id == deviceId)
                 {
-                    if (art == welretix.netcore.Enum.ArtOfProgrammingType.Ssh)
+                    if (art == welreTix.netcore.Enum.ArtOfProgrammingType.Ssh)
                     {
                         snmpCustomLimitFactories[j].ChangeSshPlan(serviceId, res);
 
                     }
-                    else if (art == welretix.netcore.Enum.ArtOfProgrammingType.SNMP)
+                    else if (art == welreTix.netcore.Enum.ArtOfProgrammingType.SNMP)
                     {
                         snmpCustomLimitFactories[j].ChangePlan(serviceId, res);
                     }
@@ -427,17 +427,17 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 }
             }
         }
-        internal async Task<string> RemoveUser(Guid deviceId, Guid userId, Guid serviceId, welretix.netcore.Enum.ArtOfProgrammingType art)
+        internal async Task<string> RemoveUser(Guid deviceId, Guid userId, Guid serviceId, welreTix.netcore.Enum.ArtOfProgrammingType art)
         {
             for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
             {
                 if (snmpCustomLimitFactories[j].Id == deviceId)
                 {
-                    if (art == welretix.netcore.Enum.ArtOfProgrammingType.Ssh)
+                    if (art == welreTix.netcore.Enum.ArtOfProgrammingType.Ssh)
                     {
                         return await snmpCustomLimitFactories[j].RemoveSshUser(serviceId, userId);
                     }
-                    else if (art == welretix.netcore.Enum.ArtOfProgrammingType.SNMP)
+                    else if (art == welreTix.netcore.Enum.ArtOfProgrammingType.SNMP)
                     {
                         return await snmpCustomLimitFactories[j].RemoveUser(serviceId, userId);
                     }
@@ -485,7 +485,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 }
             }
         }
-        internal void RemoveService(Guid deviceId, Guid sId, Guid serviceId, welretix.netcore.Enum.ArtOfProgrammingType art)
+        internal void RemoveService(Guid deviceId, Guid sId, Guid serviceId, welreTix.netcore.Enum.ArtOfProgrammingType art)
         {
             for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
             {

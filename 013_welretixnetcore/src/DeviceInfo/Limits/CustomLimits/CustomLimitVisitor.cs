@@ -1,6 +1,6 @@
 namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 {
-    using welretix.netcore.WebAPI;
+    using welreTix.netcore.WebAPI;
     using welreTix.netcore.Data.RemoteObjects.SNMPDevice;
     using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
     using System;
@@ -8,7 +8,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using global::welretix.netcore.Data;
+    using global::welreTix.netcore.Data;
 
     /// <summary>
     /// In this class we visit over claret limit and set the values
@@ -30,7 +30,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
         /// The SNMP factory is always created here, so snmplimit is never null after construction.
         /// SSH factories are added later by Translate and Pause.
         /// </summary>
-        public CustomLimitVisitor(Guid deviceId, string link, EventHandler<welretix.netcore.WebAPI.CreateDeviceTicketDto>? addTiket)
+        public CustomLimitVisitor(Guid deviceId, string link, EventHandler<welreTix.netcore.WebAPI.CreateDeviceTicketDto>? addTiket)
         {
             Id = deviceId;
             snmplimit = new SnmpCustomLimitFactory(deviceId, link);
@@ -148,7 +148,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
         /// and if they don't match it reconnects
         /// </summary>
         /// <param name="devices">the new reportDetails</param>
-        internal async Task Pause(welretix.netcore.Data.DeviceToPing devices)
+        internal async Task Pause(welreTix.netcore.Data.DeviceToPing devices)
         {
             if (devices.DeviceLink != DeviceLink)
             {
@@ -484,22 +484,22 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                     // seen before it have already been applied.
                     switch (services.Arts[i].ArtOfProgrammingType)
                     {
-                        case welretix.netcore.Enum.ArtOfProgrammingType.SNMPV1:
+                        case welreTix.netcore.Enum.ArtOfProgrammingType.SNMPV1:
                             {
                                 if (snmplimit != null)
                                     return await snmplimit.ChangeUser(userId, services, VersionCode.V1);
                             }; break;
-                        case welretix.netcore.Enum.ArtOfProgrammingType.SNMPV2:
+                        case welreTix.netcore.Enum.ArtOfProgrammingType.SNMPV2:
                             {
                                 if (snmplimit != null)
                                     return await snmplimit.ChangeUser(userId, services, VersionCode.V2);
                             }; break;
-                        case welretix.netcore.Enum.ArtOfProgrammingType.SNMPV3:
+                        case welreTix.netcore.Enum.ArtOfProgrammingType.SNMPV3:
                             {
                                 if (snmplimit != null)
                                     return await snmplimit.ChangeUser(userId, services, VersionCode.V3);
                             }; break;
-                        case welretix.netcore.Enum.ArtOfProgrammingType.Ssh:
+                        case welreTix.netcore.Enum.ArtOfProgrammingType.Ssh:
                             {
                                 InsertService(services.Arts[i].ServiceId, services);
                             }; break;
@@ -537,9 +537,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
         /// <param name="serviceId"></param>
         /// <param name="art"></param>
         /// <returns></returns>
-        internal bool RemoveService(Guid sId, Guid serviceId, welretix.netcore.Enum.ArtOfProgrammingType art)
+        internal bool RemoveService(Guid sId, Guid serviceId, welreTix.netcore.Enum.ArtOfProgrammingType art)
         {
-            if (art == welretix.netcore.Enum.ArtOfProgrammingType.Ssh)
+            if (art == welreTix.netcore.Enum.ArtOfProgrammingType.Ssh)
             {
                 for (int i = 0; i < sshlimit.Count; i++)
                 {
@@ -555,7 +555,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 }
 
             }
-            else if (art == welretix.netcore.Enum.ArtOfProgrammingType.SNMP && snmplimit != null)
+            else if (art == welreTix.netcore.Enum.ArtOfProgrammingType.SNMP && snmplimit != null)
             {
                 return snmplimit.RemoveService(sId) && sshlimit.Count != 0;
             }

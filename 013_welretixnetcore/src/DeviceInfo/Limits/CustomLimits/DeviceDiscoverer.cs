@@ -2,8 +2,8 @@ using System.Collections.Concurrent;
 using System.Net;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Messaging;
-using welretix.netcore.Data;
-using welretix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 
 namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits

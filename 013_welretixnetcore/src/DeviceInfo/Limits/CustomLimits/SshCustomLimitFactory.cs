@@ -1,4 +1,4 @@
-using welretix.netcore.WebAPI;
+using welreTix.netcore.WebAPI;
 using System;
 
 namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits

@@ -1,4 +1,4 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.Data.RemoteObjects.SNMPDevice;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
@@ -8,7 +8,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static welretix.netcore.GlobalData;
+using static welreTix.netcore.GlobalData;
 using static System.FormattableString;
 
 namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits

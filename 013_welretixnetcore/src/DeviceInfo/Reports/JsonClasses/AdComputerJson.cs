@@ -1,4 +1,4 @@
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// A directory computer entry; Name is the only non-nullable field.

@@ -1,4 +1,4 @@
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// A directory group entry; Members is a single string rather than a list.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// Directory data grouped into groups, users and computers; only Computer is declared nullable.

@@ -1,7 +1,7 @@
 using System;
 using System.DirectoryServices.AccountManagement;
 
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// A directory user entry; both date fields are null when no value is present.

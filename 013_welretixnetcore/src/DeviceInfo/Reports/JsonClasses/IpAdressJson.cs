@@ -1,5 +1,5 @@
 using System.Net.NetworkInformation;
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// The IPv4 address, subnet mask and IPv6 address of an adapter, all as strings.

@@ -1,4 +1,4 @@
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// Upload and download rates as min, max and average figures, each with a quality value.

@@ -1,8 +1,8 @@
 using System;
 
-using welretix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
 
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// Links a speed measurement to the adapter identified by AdaptorId.

@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// A snapshot of one process; the processor times are nullable, while StartTime is not.

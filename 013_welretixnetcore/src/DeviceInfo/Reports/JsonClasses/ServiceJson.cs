@@ -1,4 +1,4 @@
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses;
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses;
 
 /// <summary>
 /// One installed program from the Uninstall registry keys; InstallDate keeps its default value when

@@ -1,4 +1,4 @@
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// Pairs a sensor zone or disk name with that zone's condensed temperature readings.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace welretix.netcore.DeviceInfo.Reports.JsonClasses
+namespace welreTix.netcore.DeviceInfo.Reports.JsonClasses
 {
     /// <summary>
     /// One usage snapshot; the disk and temperature lists are always set, and they are empty when

@@ -1,9 +1,9 @@
-namespace welretix.netcore.Instance.Hubs.DataConnectors
+namespace welreTix.netcore.Instance.Hubs.DataConnectors
 {
     #region Using
-    using welretix.netcore;
-    using welretix.netcore.Data;
-    using welretix.netcore.DataLogs;
+    using welreTix.netcore;
+    using welreTix.netcore.Data;
+    using welreTix.netcore.DataLogs;
     using Microsoft.Extensions.Logging;
     using Newtonsoft.Json;
     using System;

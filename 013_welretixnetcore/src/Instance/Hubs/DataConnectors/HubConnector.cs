@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 
 
-namespace welretix.netcore.Instance.Hubs.DataConnectors
+namespace welreTix.netcore.Instance.Hubs.DataConnectors
 {
     internal partial class HubConnector
     {

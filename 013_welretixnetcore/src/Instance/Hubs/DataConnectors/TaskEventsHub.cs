@@ -1,7 +1,7 @@
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
-using welretix.netcore.Instance.Hubs.ToastMessage;
-using welretix.netcore.Instance.Report;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Instance.Hubs.ToastMessage;
+using welreTix.netcore.Instance.Report;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using System;
@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Reflection.Emit;
 
-namespace welretix.netcore.Instance.Hubs.DataConnectors
+namespace welreTix.netcore.Instance.Hubs.DataConnectors
 {
     /// <summary>
     /// Pairs a task event with the device it belongs to so one queue can carry events for several

@@ -1,10 +1,10 @@
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects.Signalling;
-using welretix.netcore.Data.RemoteObjects.RemoteEnums;
-using welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent;
-using welretix.netcore.Enum;
-using welretix.netcore;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects.Signalling;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent;
+using welreTix.netcore.Enum;
+using welreTix.netcore;
+using welreTix.netcore.WebAPI;
 using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -17,9 +17,9 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
-using welretix.netcore.Instance.SocketInstance.SocketClient.Commands;
+using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
 
-namespace welretix.netcore.Instance.SocketInstance.SocketClient
+namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 {
     /// <summary>
     /// Holds the channels of one managed device. Message and remote channels are paired, so when

@@ -1,14 +1,14 @@
-using welretix.netcore.Data;
-using welretix.netcore.Data.RemoteObjects;
-using welretix.netcore.Data.RemoteObjects.Signalling;
-using welretix.netcore.Data.RemoteObjects.WebSocketsModel;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.FireWall;
-using welretix.netcore.Enum;
-using welretix.netcore.Instance.SocketInstance.SocketClient.Commands;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.Signalling;
+using welreTix.netcore.Data.RemoteObjects.WebSocketsModel;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.FireWall;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
 using welreTix.netcore.Data.RemoteObjects.WebSocketsModel;
 using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
@@ -21,9 +21,9 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using static welretix.netcore.Data.RemoteObjects.RemoteEnums;
+using static welreTix.netcore.Data.RemoteObjects.RemoteEnums;
 
-namespace welretix.netcore.Instance.SocketInstance.SocketClient
+namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 {
     public class SocketServer
     {

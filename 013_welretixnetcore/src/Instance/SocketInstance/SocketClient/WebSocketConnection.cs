@@ -1,11 +1,11 @@
-using welretix.netcore.Data;
-using welretix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarification;
+using welreTix.netcore.Data;
+using welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarification;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System.Net.WebSockets;
 using System.Text;
-using welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent;
-namespace welretix.netcore.Instance.SocketInstance.SocketClient
+using welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent;
+namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 {
     public class WebSocketConnection
     {

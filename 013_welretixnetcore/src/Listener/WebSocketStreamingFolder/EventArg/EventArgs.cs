@@ -1,8 +1,8 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using System;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Listener.WebSocketStreamingFolder.EventArg
+namespace welreTix.netcore.Listener.WebSocketStreamingFolder.EventArg
 {
     /// <summary>
     /// One raw frame received from a device; Data is not copied by this class.

@@ -4,7 +4,7 @@ using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 using welreTix.netcore.Service.Wiki;
 using welreTix.netcore.TestForGateway.Models;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using System.Net;
 using System.Security.Cryptography;
 using System.Net.NetworkInformation;

@@ -1,12 +1,12 @@
-namespace welretix.netcore.DeviceInfo
+namespace welreTix.netcore.DeviceInfo
 {
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
     using System.Text.RegularExpressions;
-    using welretix.netcore.Data;
-    using welretix.netcore.Interfaces;
+    using welreTix.netcore.Data;
+    using welreTix.netcore.Interfaces;
     
     public partial class DeviceInfo_MacOS : IDeviceInfo
     {

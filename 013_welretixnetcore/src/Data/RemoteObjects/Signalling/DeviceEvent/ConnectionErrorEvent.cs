@@ -1,7 +1,7 @@
 using System;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
+namespace welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
 {
     public class ConnectionErrorEvent
     {

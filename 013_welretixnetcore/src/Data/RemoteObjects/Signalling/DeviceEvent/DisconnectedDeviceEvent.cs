@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
+namespace welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
 {
     public class DisconnectedDeviceEvent
     {

@@ -1,4 +1,4 @@
-namespace welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
+namespace welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
 {
     public class EventWebSocketData
     {

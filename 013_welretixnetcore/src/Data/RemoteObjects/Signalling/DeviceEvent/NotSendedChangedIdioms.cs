@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
+namespace welreTix.netcore.Data.RemoteObjects.Signalling.DeviceEvent
 {
     public class NotSendedChangedIdioms
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling.Exec
+namespace welreTix.netcore.Data.RemoteObjects.Signalling.Exec
 {
     public class ShellCommand
     {

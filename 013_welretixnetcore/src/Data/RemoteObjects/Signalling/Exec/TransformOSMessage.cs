@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.Data.RemoteObjects.Signalling.Exec
+namespace welreTix.netcore.Data.RemoteObjects.Signalling.Exec
 {
     public class TransformOSMessage
     {

@@ -1,6 +1,6 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.LibPcap
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.LibPcap
 {
 	public static class SendQueueExtensions
 	{

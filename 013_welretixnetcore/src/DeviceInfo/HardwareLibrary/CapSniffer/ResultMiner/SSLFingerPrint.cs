@@ -1,5 +1,5 @@
 using System.Net.Http;
-using welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.ServiceBase;
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner
 {

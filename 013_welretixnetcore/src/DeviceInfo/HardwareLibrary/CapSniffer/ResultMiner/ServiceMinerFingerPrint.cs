@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner
 {
     /// <summary>

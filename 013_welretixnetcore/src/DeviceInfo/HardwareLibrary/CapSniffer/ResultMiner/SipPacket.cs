@@ -26,7 +26,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner
             {
                 // The request method is the first space-separated word of the first line.
                 var str = MemoryUtil.ExtractString(stringLines[0].AsMemory(), ' ').ElementAt(0);
-                if (Enum.TryParse<RequestMethods>(str.ToString(), out var mode))
+                if (System.Enum.TryParse<RequestMethods>(str.ToString(), out var mode))
                 {
                     RequestMethod = mode;
                 }

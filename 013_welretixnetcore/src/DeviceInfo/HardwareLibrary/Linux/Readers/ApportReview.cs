@@ -1,7 +1,7 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using System.Collections.Generic;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 {
     /// <summary>
     /// Groups the drive-added reports with the currently connected USB devices.

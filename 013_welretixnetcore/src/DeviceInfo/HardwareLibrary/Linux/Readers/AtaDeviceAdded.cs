@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 {
     /// <summary>
     /// Describes one drive reported as added. Size, StartDrive and the other text fields are stored

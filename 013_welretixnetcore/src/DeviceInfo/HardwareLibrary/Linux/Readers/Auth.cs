@@ -1,4 +1,4 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 
 using welreTix.netcore.Controller.NFC;
 using welreTix.netcore.Data;
@@ -18,7 +18,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 {
     public class Auth
     {       

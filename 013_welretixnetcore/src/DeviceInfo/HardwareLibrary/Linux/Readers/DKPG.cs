@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 {
     public class DKPG
     {

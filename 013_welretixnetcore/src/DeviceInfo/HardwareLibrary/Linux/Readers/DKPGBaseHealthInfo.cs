@@ -1,4 +1,4 @@
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 {
     /// <summary>
     /// Holds a version and a state string; the shown code sets neither.

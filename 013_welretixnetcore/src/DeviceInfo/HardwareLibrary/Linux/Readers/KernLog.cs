@@ -1,9 +1,9 @@
-using welretix.netcore.Data;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.Data;
+using welreTix.netcore.WebAPI;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
-using welretix.netcore.CommandHandling.Device;
+using welreTix.netcore.CommandHandling.Device;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -12,7 +12,7 @@ using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 
 public class KernLog
 {

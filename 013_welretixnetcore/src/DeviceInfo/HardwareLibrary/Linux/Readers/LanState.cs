@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 {
     /// <summary>
     /// One observed network state; ChangedState is true for online, false for offline and null when

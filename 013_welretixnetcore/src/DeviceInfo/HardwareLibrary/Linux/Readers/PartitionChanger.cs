@@ -1,4 +1,4 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
@@ -6,7 +6,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 {
     /// <summary>
     /// Watches /dev for entries whose names start with "sd" and reports them once a second as

@@ -1,6 +1,6 @@
 using System;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 {
     /// <summary>
     /// A time span of one power state; either end may be null.

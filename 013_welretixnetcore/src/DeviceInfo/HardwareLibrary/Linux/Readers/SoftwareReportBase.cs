@@ -1,8 +1,8 @@
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 using System;
 using System.Linq;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 {
     public class SoftwareReportBase
     {

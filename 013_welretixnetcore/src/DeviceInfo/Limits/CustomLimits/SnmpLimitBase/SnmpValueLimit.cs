@@ -1,5 +1,5 @@
-using welretix.netcore.Data;
-using welretix.netcore.WebAPI;
+using welreTix.netcore.Data;
+using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.Data.RemoteObjects.SNMPDevice;
 using welreTix.netcore.DeviceInfo.DeviceBase.DeviceAction;

@@ -1,6 +1,6 @@
 using welreTix.netcore.Data.RemoteObjects.SNMPDevice;
 using System;
-using welretix.netcore.Data;
+using welreTix.netcore.Data;
 
 namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SshLimitBase
 {

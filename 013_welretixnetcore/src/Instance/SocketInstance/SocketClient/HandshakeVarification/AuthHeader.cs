@@ -1,5 +1,5 @@
-using welretix.netcore.Data.RemoteObjects.Signalling;
-using welretix.netcore.Data.RemoteObjects.WebSocketsModel;
+using welreTix.netcore.Data.RemoteObjects.Signalling;
+using welreTix.netcore.Data.RemoteObjects.WebSocketsModel;
 using welreTix.netcore.Enum;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -7,7 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace welretix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarification
+namespace welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarification
 {
     public static class AuthHeader
     {
@@ -781,7 +781,7 @@ namespace welretix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarific
                         var session = fullMessage[2].Replace("Sec-WebSocket-Key2: ", "");
                         // Enum.TryParse accepts both member names and numeric text. Numeric text
                         // that matches no defined member still parses.
-                        if (!string.IsNullOrEmpty(session) && Enum.TryParse(session, out welretix.netcore.Data.RemoteObjects.RemoteEnums.SessionsEnum selectedMode))
+                        if (!string.IsNullOrEmpty(session) && System.Enum.TryParse(session, out welreTix.netcore.Data.RemoteObjects.RemoteEnums.SessionsEnum selectedMode))
                         {
                             result.Session = selectedMode;
                         }

@@ -1,7 +1,7 @@
 using System.Diagnostics;
-using welretix.netcore.Controller.BackgroundControl;
+using welreTix.netcore.Controller.BackgroundControl;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 {
     public static class ProcessUserSearcher
     {

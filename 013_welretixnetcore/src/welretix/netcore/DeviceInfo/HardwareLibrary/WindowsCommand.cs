@@ -1,8 +1,8 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
-using welretix.netcore.Interfaces;
-using welretix.netcore.Data.RemoteObjects;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
+using welreTix.netcore.Interfaces;
+using welreTix.netcore.Data.RemoteObjects;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 {
     public class WindowsCommand : IRemoteCommand
     {

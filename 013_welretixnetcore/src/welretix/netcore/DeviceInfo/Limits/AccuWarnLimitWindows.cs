@@ -1,12 +1,12 @@
-namespace welretix.netcore.DeviceInfo.Limits
+namespace welreTix.netcore.DeviceInfo.Limits
 {
     using System.Collections.Generic;
     using System.Linq;
-    using welretix.netcore.DeviceInfo.HardwareLibrary;
-    using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
-    using welretix.netcore.Data;
-    using welretix.netcore.Enum;
-    using welretix.netcore.Interfaces;
+    using welreTix.netcore.DeviceInfo.HardwareLibrary;
+    using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+    using welreTix.netcore.Data;
+    using welreTix.netcore.Enum;
+    using welreTix.netcore.Interfaces;
 
     /// <summary>
     /// Battery warning limit. ChangeLimitLevel collects charge samples per battery, and IsTicket

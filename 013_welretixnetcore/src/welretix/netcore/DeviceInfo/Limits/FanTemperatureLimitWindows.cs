@@ -1,10 +1,10 @@
-using welretix.netcore.Data;
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welretix.netcore.Enum;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Interfaces;
 
-namespace welretix.netcore.DeviceInfo.Limits
+namespace welreTix.netcore.DeviceInfo.Limits
 {
     public class FanTemperatureLimitWindows : ILimit
     {

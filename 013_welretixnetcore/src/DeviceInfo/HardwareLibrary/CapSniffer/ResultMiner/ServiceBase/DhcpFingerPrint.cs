@@ -1,6 +1,6 @@
-using welretix.netcore.DeviceInfo.HardwareLibrary;
-using welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
-using welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket.DhcpV4;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket.DhcpV4;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -87,7 +87,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                         {
                             // "Any" and unparsable types leave MessageType null, so the record
                             // matches every message type. Parsing ignores case.
-                            if(navigator.Value != "Any" && Enum.TryParse(navigator.Value, true,out DhcpV4MessageType e))
+                            if(navigator.Value != "Any" && System.Enum.TryParse(navigator.Value, true,out DhcpV4MessageType e))
                                 MessageType = e;
                             break;
                         }

@@ -188,7 +188,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
         {
             int? val = null;
             // Returns null unless the enum's underlying type is int.
-            if (typeof(int).IsAssignableFrom(Enum.GetUnderlyingType(typeof(TValue))))
+            if (typeof(int).IsAssignableFrom(System.Enum.GetUnderlyingType(typeof(TValue))))
             {
                 val = (int)(object)value;
             }

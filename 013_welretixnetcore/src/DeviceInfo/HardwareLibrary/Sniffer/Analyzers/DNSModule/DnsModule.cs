@@ -40,7 +40,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.DNSModul
                     }
                     catch (Exception e)
                     {
-                        welretix.netcore.GlobalData.logger.LogError("Dns Module header ex:" + e.Message);
+                        welreTix.netcore.GlobalData.logger.LogError("Dns Module header ex:" + e.Message);
                         // A packet that fails to parse is logged and skipped.
                         return;
                     }
@@ -53,7 +53,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.DNSModul
                         }
                         catch (Exception e)
                         {
-                            welretix.netcore.GlobalData.logger.LogError("Dns Module response ex:" + e.Message);
+                            welreTix.netcore.GlobalData.logger.LogError("Dns Module response ex:" + e.Message);
                             return;
                         }
                         if (dns.AnswerRecords != null && dns.AnswerRecords.Count > 0)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net.NetworkInformation;
-using welretix.netcore;
+using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.ServiceModule

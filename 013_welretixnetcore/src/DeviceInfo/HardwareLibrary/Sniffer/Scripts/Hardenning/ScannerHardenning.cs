@@ -275,7 +275,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
                         {
                             // Enum.Parse throws if Severity is not a ValnEnum name, and the
                             // exception ends the whole Run.
-                            report.Data.Add(new ReportData() { Category = fileInfo.Category, Description = message, Name = fileInfo.Name, Method = fileInfo.Method, Severity = (ValnEnum)Enum.Parse(typeof(ValnEnum), fileInfo.Severity) });
+                            report.Data.Add(new ReportData() { Category = fileInfo.Category, Description = message, Name = fileInfo.Name, Method = fileInfo.Method, Severity = (ValnEnum)System.Enum.Parse(typeof(ValnEnum), fileInfo.Severity) });
                         }
                         else
                         {

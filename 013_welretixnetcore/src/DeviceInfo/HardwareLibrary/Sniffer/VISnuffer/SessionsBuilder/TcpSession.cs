@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
-using welretix.netcore.DeviceInfo.HardwareLibrary.RawSocket;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.RawSocket;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Events;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.VISnuffer.SessionsBuilder.Srv;
 using TcpPacket = welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.VISnuffer.SessionsBuilder.Srv.TcpPacket;
@@ -65,7 +65,7 @@ internal class TcpSessionsBuilder
         _sessions = new Dictionary<TcpSession, TcpRecon>();
     }
 
-    public void HandlePacket(welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket.TcpPacket tcpPacket)
+    public void HandlePacket(welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket.TcpPacket tcpPacket)
     {
         IPPacket parent = (IPPacket)tcpPacket.ParentPacket;
 
@@ -101,7 +101,7 @@ internal class TcpSessionsBuilder
         // Only a flags value of exactly 1 (FIN) or 17 (FIN with ACK) ends the session.
         if (tcpPacket.Flags == 17 || tcpPacket.Flags == 1)
         {
-            foreach (welretix.netcore.DeviceInfo.HardwareLibrary.RawPacket.TcpPacket packetTcp in _sessions[tcpSession].packets)
+            foreach (welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket.TcpPacket packetTcp in _sessions[tcpSession].packets)
             {
                 IPPacket parentIp = (IPPacket)packetTcp.ParentPacket;
                 // Direction is judged by source address alone; any packet not from SourceIp counts

@@ -2,11 +2,11 @@ using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo;
 using System.Management;
-using welretix.netcore.Data;
-using welretix.netcore.Enum;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
 using Newtonsoft.Json;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 {
 
     /// <summary>

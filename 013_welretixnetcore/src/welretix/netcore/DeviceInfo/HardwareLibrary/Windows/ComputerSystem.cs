@@ -2,13 +2,13 @@ using System.Collections.Generic;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.DirectoryServices.ActiveDirectory;
-using welretix.netcore.Enum;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
-using welretix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 
-namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
+namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 {
     public class ComputerSystem
     {
@@ -17,16 +17,16 @@ namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
         /// </summary>
         [DllImport("user32.dll")]
         public static extern int GetSystemMetrics(int nIndex);
-        public welretix.netcore.Enum.BootState ChassisBootupState { get; set; }
+        public welreTix.netcore.Enum.BootState ChassisBootupState { get; set; }
         public string DnsHostName { get; set; }
         public string SystemType { get; set; }
-        public welretix.netcore.Enum.PcRole PcType { get; set; }
-        public welretix.netcore.Enum.Role DomainRole { get; set; }
+        public welreTix.netcore.Enum.PcRole PcType { get; set; }
+        public welreTix.netcore.Enum.Role DomainRole { get; set; }
         public string DomainName { get; set; }
         public string Manufacturer { get; set; }
         public string Model { get; set; }
         public string MotherBoardManufacturer { get; set; }
-        public welretix.netcore.Enum.ThermalState ThermalState { get; set; }
+        public welreTix.netcore.Enum.ThermalState ThermalState { get; set; }
         public int AvailableTouchpoints { get; set; }
         public List<InputDevice> AvailableInputDevices { get; set; }
         public List<GraphicModule> GraphicModules { get; set; }
@@ -83,22 +83,22 @@ namespace welretix.netcore.DeviceInfo.HardwareLibrary.Windows
                                 // The casts unbox, so the property must arrive as a ushort. Any
                                 // other type throws, and the outer catch then returns the object
                                 // with the fields below this point unset.
-                                computerSystem.ChassisBootupState = (welretix.netcore.Enum.BootState)(ushort)oChassisBootupState;
+                                computerSystem.ChassisBootupState = (welreTix.netcore.Enum.BootState)(ushort)oChassisBootupState;
                             }
                             object oPcType = GlobalData.GetManagementObjectProperty(mObj, "PCSystemType");
                             if (oPcType != null)
                             {
-                                computerSystem.PcType = (welretix.netcore.Enum.PcRole)(ushort)oPcType;
+                                computerSystem.PcType = (welreTix.netcore.Enum.PcRole)(ushort)oPcType;
                             }               
                             object oDomainRole = GlobalData.GetManagementObjectProperty(mObj, "DomainRole");
                             if (oDomainRole != null)
                             {
-                                computerSystem.DomainRole = (welretix.netcore.Enum.Role)(ushort)oDomainRole;
+                                computerSystem.DomainRole = (welreTix.netcore.Enum.Role)(ushort)oDomainRole;
                             }
                             object oThermalState = GlobalData.GetManagementObjectProperty(mObj, "ThermalState");
                             if (oThermalState != null)
                             {
-                                computerSystem.ThermalState = (welretix.netcore.Enum.ThermalState)(ushort)oThermalState;
+                                computerSystem.ThermalState = (welreTix.netcore.Enum.ThermalState)(ushort)oThermalState;
                             }
 
                             // The hard cast throws if the property is not a string. Null becomes
