@@ -1,7 +1,7 @@
 namespace welreTix.netcore.Data
 {
     /// <summary>
-    /// Kind of record an attachment belongs to.
+    /// What an attachment belongs to (same members and order as the ClientDto version).
     /// </summary>
     public enum AttachmentReferenceClass
     {

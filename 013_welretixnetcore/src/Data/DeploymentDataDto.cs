@@ -1,4 +1,5 @@
 using System;
+using welreTix.netcore.Data.ClientDto;
 using System.Text.Json.Serialization;
 
 namespace welreTix.netcore.Data

@@ -1,4 +1,5 @@
 using System;
+using welreTix.netcore.Data.ClientDto;
 
 namespace welreTix.netcore.Data
 {

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using StaticTools;
 using welreTix.netcore.Interfaces;
 using NLog;
-using static welreTix.netcore.Enum.FirewallEnum;
 using welreTix.netcore.Enum;
-using Ticket = welreTix.netcore.Enum.SignallingEnum.Ticket;
 
 namespace welreTix.netcore.Data
 {

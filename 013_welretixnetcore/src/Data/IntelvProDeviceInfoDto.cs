@@ -1,5 +1,3 @@
-using CoreComponents.Support;
-using welreTix.netcore.RemoteObjects.Dto;
 using welreTix.netcore.Enum;
 using System;
 using System.Text.Json.Serialization;

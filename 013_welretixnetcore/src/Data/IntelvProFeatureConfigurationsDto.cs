@@ -1,4 +1,3 @@
-using welreTix.netcore.RemoteObjects.Dto;
 using System;
 using System.Text.Json.Serialization;
 

@@ -1,4 +1,3 @@
-using welreTix.netcore.RemoteObjects.Dto;
 using System;
 
 namespace welreTix.netcore.Data

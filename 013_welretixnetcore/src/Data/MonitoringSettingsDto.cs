@@ -1,4 +1,3 @@
-using CoreComponents.Support;
 using System;
 
 namespace welreTix.netcore.Data

@@ -463,7 +463,7 @@ namespace welreTix.netcore.Controller.Gateway
             return (freshHash, sizeBefore, false);
         }
         private static TEnum? ReadWindowsAdsEnum<TEnum>(string filePath, string streamName)
-            where TEnum : struct, Enum
+            where TEnum : struct, System.Enum
         {
             // "path:stream" is the NTFS syntax for an alternate data stream. A missing stream or
             // unparsable text gives null.

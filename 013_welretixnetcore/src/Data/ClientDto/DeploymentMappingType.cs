@@ -7,7 +7,7 @@ namespace welreTix.netcore.Data.ClientDto
     /// </summary>
     public enum DeploymentMappingType
     {
-        Script, iDSPlayer, Office365,CloudBackup,Other, NotePad, WindowsPatch
+        Script, iDSPlayer, Office365,CloudBackup,Other, NotePad, WindowsPatch, WindowsFeature, IntelPatch, FujitsuPatch, zalriZaAgent, zalriZaPackage
     }
 
 

@@ -1,4 +1,3 @@
-using welreTix.netcore.Data.RegistryNonStatic;
 
 namespace welreTix.netcore.Data.ObjectConverter
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using welretix.timetracking.Lib;
 
 namespace welreTix.netcore.Data.RemoteObjects
 {

@@ -1,4 +1,3 @@
-using welreTix.netcore.Listener.WebSocketListener;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

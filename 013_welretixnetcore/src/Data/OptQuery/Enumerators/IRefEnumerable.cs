@@ -1,5 +1,3 @@
-using welreTix.netcore.Data.OptQuery.Attributes;
-using welreTix.netcore.Data.OptQuery.Core;
 
 
 namespace welreTix.netcore.Data.OptQuery.Enumerators

@@ -1,0 +1,12 @@
+namespace welreTix.netcore.Enum
+{
+    /// <summary>
+    /// Network an adapter is connected to.
+    /// </summary>
+    public enum NetworkCategory
+    {
+        LAN,
+        WAN,
+        Unknown
+    }
+}

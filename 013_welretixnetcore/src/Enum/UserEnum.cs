@@ -1,0 +1,12 @@
+namespace welreTix.netcore.Enum
+{
+    /// <summary>
+    /// Logon state of a user.
+    /// </summary>
+    public enum UserEnum
+    {
+        Login,
+        Logout,
+        NotExists
+    }
+}
