@@ -5,6 +5,7 @@ namespace welreTix.netcore.Data
     /// </summary>
     public class WarnLimit
     {
+        public Guid Id { get; set; }
         public int Level { get; set; }
         public double Value { get; set; }
     }

@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+
+namespace welreTix.netcore.Interfaces
+{
+    /// <summary>
+    /// One report kind of the report factory; it gives its content as JSON.
+    /// </summary>
+    public interface IReport
+    {
+        string GetReportJson();
+        Task<string> GetReportJsonAsync();
+    }
+}
