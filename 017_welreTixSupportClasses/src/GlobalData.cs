@@ -1,4 +1,5 @@
 using welreTix.SupportClasses;
+using welreTix.netcore.Data.ObjectConverter;
 namespace welreTix.SupportClasses;
 public static class GlobalData
 {
