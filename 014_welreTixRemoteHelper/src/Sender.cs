@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR.Client;
-using Microsoft.IO;
 using System.Net.WebSockets;
 using System.Reflection.Metadata.Ecma335;
 using System.Net.Http;
@@ -17,7 +16,6 @@ using System.Net.Sockets;
 using System.Runtime.Loader;
 using System.Security.Cryptography;
 using System.Text.Unicode;
-using K4os.Compression.LZ4;
 
 
 

@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR.Client;
-using Microsoft.IO;
 using System.Net.WebSockets;
 using System.Reflection.Metadata.Ecma335;
 using System.Net.Http;
@@ -21,7 +20,6 @@ using System.Runtime.Loader;
 using System.Security.Cryptography;
 using System.Text.Unicode;
 using System.Threading;
-using K4os.Compression.LZ4;
 
 namespace welreTix.RemoteHelper;
 

@@ -1,4 +1,4 @@
-using welreTix.RemoteHelper.Marshalled.LinuxMarshalled.LibX11;
+using static welreTix.RemoteHelper.Marshalled.LinuxMarshalled.LibX11;
 using System.Drawing;
 
 namespace welreTix.RemoteHelper.Classes

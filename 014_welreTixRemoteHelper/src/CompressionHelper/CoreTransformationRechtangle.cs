@@ -1,4 +1,3 @@
-using XnaFan.ImageComparison;
 
 namespace welreTix.RemoteHelper.CompressionHelper
 {

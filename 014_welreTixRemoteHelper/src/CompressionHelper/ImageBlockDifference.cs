@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using XnaFan.ImageComparison;
 
 namespace welreTix.RemoteHelper.CompressionHelper
 {

@@ -1,4 +1,3 @@
-using ScreenShotDemo;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;

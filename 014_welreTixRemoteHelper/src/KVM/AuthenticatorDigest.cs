@@ -42,7 +42,7 @@ public class AuthenticatorDigest : Authenticator
     /// <summary>
     /// Perform Authentication with the AMT FW
     /// </summary>
-    public async override Task<AuthenticationResult> Authenticate()
+    public async Task<AuthenticationResult> Authenticate()
     {
         if (AuthType.DIGEST2 == m_digestType)
         {

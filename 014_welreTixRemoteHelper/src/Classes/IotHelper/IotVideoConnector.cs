@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using welreTix.RemoteHelper.Classes.SignalClasses.IOT;
 using welreTix.RemoteHelper.Helper;
 using Newtonsoft.Json;
 

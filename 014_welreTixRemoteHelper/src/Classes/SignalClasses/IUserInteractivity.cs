@@ -33,7 +33,7 @@ public interface IUserInteractivity
     void SendMouseEventRight(int positionX, int positionY, bool? mouseUp);
     void Tapped(double x, double y, bool start);
     void SendTappedMove(double x, double y);
-    ClipboardClassEnum? IsClipBoardsAvaliable(ClipboardClassEnum[] classes);
+    ClipBoardEnum? IsClipBoardsAvaliable(ClipBoardEnum[] classes);
     byte[] GetClipBoardData(uint code);
     bool SetTextToClipboard(byte[] text, IntPtr ptr);
     bool Close();

@@ -42,7 +42,7 @@ public interface ISpecialUserLinuxInterActivity
     /// <summary>
     /// The result is nullable, so callers must handle null.
     /// </summary>
-    public ClipboardClassEnum? IsClipBoardsAvaliable(ClipboardClassEnum[] classes);
+    public ClipBoardEnum? IsClipBoardsAvaliable(ClipBoardEnum[] classes);
 
     // Marshalled type for scrolling on the screen
     public void MouseScroll(int value, bool isVertical);
