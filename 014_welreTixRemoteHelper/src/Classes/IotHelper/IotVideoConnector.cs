@@ -114,7 +114,7 @@ namespace welreTix.RemoteHelper.Classes.IotHelper
         {
             if (sender != null)
             {
-                var video = e;
+                var video = (NewImageReceived)sender;
                 _videoSrc = video.Image;
                 this.Quality = video.Quality;
             }

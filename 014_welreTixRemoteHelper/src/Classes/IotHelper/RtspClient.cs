@@ -67,7 +67,7 @@ namespace welreTix.RemoteHelper.Classes.IotHelper
             using (var rtspClient = new RtspClientCreator.RtspClient(new ConnectionParameters(uri, networkCredential)))
             {
                 int count = 0;
-                bool? isElapsed = false;
+                bool? isElapsed = null;
                 Task? endtask = null;
                 var timer = new System.Timers.Timer();
                 timer.Interval=10000;
@@ -93,6 +93,8 @@ namespace welreTix.RemoteHelper.Classes.IotHelper
                     try
                     {
                         endtask=rtspClient.ConnectAsync(_token.Token);
+                        await endtask;
+                        _connected = true;
                         if (isElapsed == null)
                         {
                             isElapsed = true;

@@ -5,13 +5,13 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
 {
     public class PemLib
     {
-        [DllImport("pam.so")]
+        [DllImport("libpam.so.0")]
         private static extern int pam_authenticate(IntPtr pamh, int flags);
 
-        [DllImport("pam.so")]
+        [DllImport("libpam.so.0")]
         private static extern int pam_start(string service, string user, IntPtr pamConv, out IntPtr pamh);
 
-        [DllImport("pam.so")]
+        [DllImport("libpam.so.0")]
         private static extern int pam_end(IntPtr pamh, int status);
 
         private const int PamSuccess = 0;
