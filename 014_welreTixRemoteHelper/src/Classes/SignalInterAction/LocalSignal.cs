@@ -247,15 +247,14 @@ namespace welreTix.RemoteHelper.Classes.SignalInterAction
                                                                 {
                                                                     continue;
                                                                 }
-
-                                                                if (received.MessageType == WebSocketMessageType.Text)
-                                                                {
-                                                                    Received?.Invoke(new object(), new Classes.Events.DataFrameEventArgs() { Data = stream.ToArray() });
-                                                                }
-                                                                else
-                                                                {
-                                                                    ReceivedClipboard?.Invoke(null, new Classes.Events.DataFrameEventArgs() { Data = stream.ToArray() });
-                                                                }
+                                                            }
+                                                            if (received.MessageType == WebSocketMessageType.Text)
+                                                            {
+                                                                Received?.Invoke(new object(), new Classes.Events.DataFrameEventArgs() { Data = stream.ToArray() });
+                                                            }
+                                                            else
+                                                            {
+                                                                ReceivedClipboard?.Invoke(null, new Classes.Events.DataFrameEventArgs() { Data = stream.ToArray() });
                                                             }
                                                         }
                                                         break;
@@ -309,7 +308,7 @@ namespace welreTix.RemoteHelper.Classes.SignalInterAction
                                             }
                                         } while (!received.EndOfMessage);
                                         received = null;
-                                    } while (_source.IsCancellationRequested);
+                                    } while (!_source.IsCancellationRequested);
                                 });
                             }
                             return _isConnected.Value;
@@ -386,6 +385,7 @@ namespace welreTix.RemoteHelper.Classes.SignalInterAction
                 }
                 if (receivedMessage == "connected")
                 {
+                    _source = new CancellationTokenSource();
                     _isConnected = true;
                     return;
                 }

@@ -28,7 +28,6 @@ namespace welreTix.RemoteHelper.Helper.Tcp
                     while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
                     {
                         var data = Encoding.ASCII.GetString(bytes, 0, i);
-                        data = data.ToUpper();
 
                         var obj = GetObject(data);
                         if (obj != null)

@@ -1,0 +1,67 @@
+using System.Diagnostics;
+using System.Text;
+using welreTix.RemoteHelper.Classes.SignalClasses;
+using welreTix.RemoteHelper.Classes.SignalInterAction;
+using welreTix.RemoteHelper.Enums;
+
+namespace welreTix.Tests.Remote;
+
+public class SignallingTests
+{
+    [Fact]
+    public async Task StartedAs013StartsIt_AnswersThePeerWithItsRoom_AndEndsWhenThePeerCloses()
+    {
+        using var peer = new LocalPeer();
+        Guid deviceId = Guid.NewGuid(), ticketId = Guid.NewGuid();
+        // 013 RemoteController on Linux: every key with two dashes; -wkm 1 = url is a local peer.
+        string dll = Path.Combine(AppContext.BaseDirectory, "welreTix.remote.dll");
+        string args = $"\"{dll}\" --deviceId {deviceId} --ticketId {ticketId} --wkm 1 --userId {Guid.NewGuid()} --isReconnect False "
+            + $"--url 127.0.0.1 --session ForeGround --transfer False --port {peer.Port}";
+        using Process helper = Process.Start(new ProcessStartInfo("dotnet", args) { UseShellExecute = false, RedirectStandardOutput = true });
+        try
+        {
+            byte[] room = await peer.AcceptAsync().WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.Equal(deviceId, new Guid(room.AsSpan(0, 16)));
+            Assert.Equal(ticketId, new Guid(room.AsSpan(16, 16)));
+            Assert.Equal((int)SessionsEnum.ForeGround, BitConverter.ToInt32(room, 32));
+
+            await Task.Delay(500);
+            await peer.SendAsync(Encoding.UTF8.GetBytes("bye"), 8);
+            Assert.True(helper.WaitForExit(20000));
+            Assert.Equal(0, helper.ExitCode);
+        }
+        finally
+        {
+            if (!helper.HasExited) helper.Kill();
+        }
+    }
+
+    [Fact]
+    public async Task InSession_EveryFramedMessageArrives_AndTheAnswerReachesThePeer()
+    {
+        using var peer = new LocalPeer();
+        var signal = new LocalSignal("127.0.0.1", peer.Port, Guid.NewGuid());
+        var received = new List<string>();
+        signal.Received += async (s, e) =>
+        {
+            received.Add(Encoding.UTF8.GetString(e.Data));
+            await signal.Send(Encoding.UTF8.GetBytes("re:" + Encoding.UTF8.GetString(e.Data)));
+        };
+        Task<bool?> init = signal.Init("127.0.0.1", new Room { DeviceId = Guid.NewGuid(), TicketId = Guid.NewGuid() }, SessionsEnum.Background);
+        await peer.AcceptAsync().WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.True(await init.WaitAsync(TimeSpan.FromSeconds(10)));
+
+        // Framed as LocalSignal.Send frames: total length (with these 4 bytes), little-endian.
+        foreach (string message in new[] { "first", "second" })
+        {
+            byte[] payload = Encoding.UTF8.GetBytes(message);
+            await peer.SendAsync(BitConverter.GetBytes(payload.Length + 4).Concat(payload).ToArray());
+            byte[] answer = await peer.ReceiveAsync();
+            Assert.Equal(answer.Length, BitConverter.ToInt32(answer, 0));
+            Assert.Equal("re:" + message, Encoding.UTF8.GetString(answer, 4, answer.Length - 4));
+        }
+        Assert.Equal(new[] { "first", "second" }, received);
+        await signal.Stop("end");
+    }
+}
