@@ -1,6 +1,7 @@
 using System;
+using welreTix.netcore.Data.ClientDto;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// File locations of a deployment package, with separate path and file name per architecture.
