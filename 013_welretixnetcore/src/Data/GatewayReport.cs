@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using StaticTools;
-using welretix.netcore.Interfaces;
+using welreTix.netcore.Interfaces;
 using NLog;
-using static welretix.netcore.Enum.FirewallEnum;
-using welretix.netcore.Enum;
-using Ticket = welretix.netcore.Enum.SignallingEnum.Ticket;
+using welreTix.netcore.Enum;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     public class GatewayReport : IReportRespository
     {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using welreTix.RemoteHelper.Classes.SignalClasses.IOT;
 using welreTix.RemoteHelper.Helper;
 using Newtonsoft.Json;
 
@@ -115,7 +114,7 @@ namespace welreTix.RemoteHelper.Classes.IotHelper
         {
             if (sender != null)
             {
-                var video = e;
+                var video = (NewImageReceived)sender;
                 _videoSrc = video.Image;
                 this.Quality = video.Quality;
             }
