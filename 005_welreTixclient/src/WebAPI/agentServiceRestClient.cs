@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using welreTix.client.ServiceModels;
 using welreTix.client.Models;
 using welreTix.client.Controller;
+using welreTix.netcore.Controller;
 
 namespace welreTix.client.WebAPI
 {

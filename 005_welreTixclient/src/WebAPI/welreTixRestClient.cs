@@ -1,4 +1,5 @@
 using welreTix.client.Controller;
+using welreTix.netcore.Controller;
 using welreTix.client.ServiceModels;
 using welreTix.client.ViewModel;
 using Newtonsoft.Json;
