@@ -12,7 +12,7 @@ using welreTix.client.WebAPI;
 namespace welreTix.client.ViewModel
 {
     /// <summary>
-    /// The side panel: signs in, loads the UI settings and the device's tickets page by page, and
+    /// The side panel: signs in, loads the UI settings, the terms and the device's tickets page by page, and
     /// starts the ticket and event polling.
     /// </summary>
     public class MainViewModel : ObservableObject
@@ -48,6 +48,8 @@ namespace welreTix.client.ViewModel
             if (await welreTixRestClient.InitRestClient())
             {
                 GlobalData.UiSettings = await GlobalData.Connection.GetClientUiSettings() ?? GlobalData.UiSettings;
+                // The terms the software panels ask the user to accept first.
+                GlobalData.CurrentAGB = await GlobalData.Connection.GetAgbData();
                 await IncrementalTicketList.Initialize();
             }
             TicketController.Start();
