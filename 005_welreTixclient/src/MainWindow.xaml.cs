@@ -19,6 +19,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using IncrementalLoadingTest.ISupportIncrementalLoading;
 using WinForms = System.Windows.Forms;
+using DeviceTaskEventSubType = welreTix.netcore.Enum.DeviceTaskEventSubType;
 
 namespace welreTix.client
 {

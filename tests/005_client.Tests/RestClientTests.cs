@@ -1,6 +1,7 @@
 using NLog;
 using welreTix.client.Controller;
 using welreTix.client.ServiceModels;
+using DeviceTaskEventSubType = welreTix.netcore.Enum.DeviceTaskEventSubType;
 using welreTix.client.WebAPI;
 using welreTix.Tests;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using welreTix.netcore.Enum;
 
 namespace welreTix.client.ServiceModels
 {
