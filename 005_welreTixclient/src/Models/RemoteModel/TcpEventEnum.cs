@@ -4,7 +4,7 @@ namespace welreTix.client.Models.RemoteModel
 {
     /// <summary>
     /// Serialized as numbers, so each value matches the one the local agent and the other helpers
-    /// use (012, 015); HideTrayIcon follows RebootWindow.
+    /// use (013, 012, 015); HideTrayIcon takes the next value after the agent's LoggedOff (29).
     /// </summary>
     public enum TcpEventEnum
     {
@@ -36,7 +36,7 @@ namespace welreTix.client.Models.RemoteModel
         intelTDT = 25,
         GetUiSettings = 26,
         RebootWindow = 27,
-        HideTrayIcon = 28,
+        HideTrayIcon = 30,
 
         Ended = 251,
         BlockScreen = 256,
