@@ -1,6 +1,5 @@
 using NLog;
 using System;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using welreTix.client.Helper;
@@ -28,7 +27,7 @@ namespace welreTix.client
             GlobalData.InitGlobalData();
             RegistryHelper.GetIdsForDevice();
 
-            Task.Run(() => TcpMethods.TcpListener(10003));
+            TcpMethods.TcpListener(10003);
 
             var mainWindow = new MainWindow() { DataContext = ViewModelLocator.Current.Main };
             mainWindow.taskbaricon.IconSource = new BitmapImage(new Uri("pack://application:,,,/galriNor_client.png"));

@@ -20,16 +20,8 @@ public class TcpMethodsTests
         TcpMethods.TcpEvent += handler;
         try
         {
-            Task.Run(() => TcpMethods.TcpListener(port));
-            bool sent = false;
-            for (int i = 0; i < 50 && !sent; i++)
-            {
-                sent = TcpMethods.SendMessageTcp(port, TcpMethods.ConvertToJson(new TcpEventClass() { TcpEnum = TcpEventEnum.HideTrayIcon, Data = "True" }));
-                if (!sent)
-                {
-                    await Task.Delay(100);
-                }
-            }
+            TcpMethods.TcpListener(port);
+            Assert.True(TcpMethods.SendMessageTcp(port, TcpMethods.ConvertToJson(new TcpEventClass() { TcpEnum = TcpEventEnum.HideTrayIcon, Data = "True" })));
 
             var tcpEvent = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
             // The listener upper-cases what it receives, as MainWindow's "TRUE"/"FALSE" checks expect.

@@ -4,6 +4,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using welreTix.client.Models.RemoteModel;
 
 namespace welreTix.client.Helper
@@ -21,13 +23,30 @@ namespace welreTix.client.Helper
         /// </summary>
         public static event EventHandler TcpEvent;
 
+        /// <summary>
+        /// Starts listening and returns; messages are read in the background and TcpEvent is raised
+        /// in the synchronization context of the caller, so App's call delivers them on the UI
+        /// thread, where MainWindow's handler touches its controls.
+        /// </summary>
         public static void TcpListener(int port)
         {
+            var context = SynchronizationContext.Current;
             try
             {
                 var server = new TcpListener(IPAddress.Parse("127.0.0.1"), port);
                 server.Start();
+                Task.Run(() => Listen(server, context));
+            }
+            catch (SocketException ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+        }
 
+        private static void Listen(TcpListener server, SynchronizationContext context)
+        {
+            try
+            {
                 while (true)
                 {
                     using (var client = server.AcceptTcpClient())
@@ -39,7 +58,14 @@ namespace welreTix.client.Helper
                         var obj = GetObject(data);
                         if (obj != null)
                         {
-                            TcpEvent?.Invoke(obj, EventArgs.Empty);
+                            if (context != null)
+                            {
+                                context.Post(_ => TcpEvent?.Invoke(obj, EventArgs.Empty), null);
+                            }
+                            else
+                            {
+                                TcpEvent?.Invoke(obj, EventArgs.Empty);
+                            }
                         }
                     }
                 }
