@@ -80,6 +80,28 @@ namespace welreTix.netcore
         /// </summary>
         public static welreTix.netcore.Data.DeviceManagerDataDto DeviceManagerData { get; set; }
         public static string DiscoveryScriptSource { get; set; }
+        /// <summary>
+        /// Base address of the backend for the hubs: the one the REST client was set up with.
+        /// </summary>
+        public static string sAppUrl => hardwareRestClient?.GetRestClientUrl();
+        /// <summary>
+        /// Activation state and gateway configurations of this device.
+        /// </summary>
+        public static welreTix.netcore.Data.Dto.Gateway.MoSiConfiguration CurrentMoSiConfiguration { get; set; } = new welreTix.netcore.Data.Dto.Gateway.MoSiConfiguration();
+        /// <summary>
+        /// VPN id of the deployment being run (or its WakeBeforeDeployment value).
+        /// </summary>
+        public static string IntraID { get; set; }
+        /// <summary>
+        /// The operating systems as CurrentOS holds them (GlobalData.OS.Windows ...).
+        /// </summary>
+        public static class OS
+        {
+            public const OSType Windows = OSType.Windows;
+            public const OSType Linux = OSType.Linux;
+            public const OSType Mac = OSType.Mac;
+            public const OSType MacOS = OSType.MacOS;
+        }
         public static string LastIp { get; set; }
         public static welreTix.netcore.SocketInstance.ConnectionsMediator Connection { get; set; }
         public static List<WebSocketDevices> DevicesToSearch { get; internal set; }
