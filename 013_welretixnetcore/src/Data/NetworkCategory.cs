@@ -1,4 +1,4 @@
-namespace welreTix.netcore.Enum
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Network an adapter is connected to.
