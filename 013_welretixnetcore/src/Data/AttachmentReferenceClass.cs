@@ -1,7 +1,7 @@
 namespace welreTix.netcore.Data
 {
     /// <summary>
-    /// What an attachment belongs to (same members and order as the ClientDto version).
+    /// Kind of record an attachment belongs to.
     /// </summary>
     public enum AttachmentReferenceClass
     {

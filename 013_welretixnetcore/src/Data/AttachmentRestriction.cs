@@ -1,7 +1,7 @@
 namespace welreTix.netcore.Data
 {
     /// <summary>
-    /// Who may see an attachment (same members and order as the ClientDto version).
+    /// Who may see an attachment; None means it has no limit.
     /// </summary>
     public enum AttachmentRestriction
     {
