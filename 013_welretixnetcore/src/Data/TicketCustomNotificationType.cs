@@ -24,6 +24,7 @@ namespace welreTix.netcore.Data
         SPD,
         ActionButtonId,
         ManAnDeviceBatteryWarning,
-        ManAnDeviceConnectionWarning
+        ManAnDeviceConnectionWarning,
+        vPro
     }
 }
