@@ -8,6 +8,9 @@ namespace welreTix.netcore.Interfaces
     public interface IReport
     {
         string GetReportJson();
-        Task<string> GetReportJsonAsync();
+        /// <summary>
+        /// Reports without an asynchronous form give their JSON as it is.
+        /// </summary>
+        Task<string> GetReportJsonAsync() => Task.FromResult(GetReportJson());
     }
 }
