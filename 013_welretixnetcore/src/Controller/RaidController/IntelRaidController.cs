@@ -281,8 +281,7 @@ public class IntelRaidController : IRaidController
                                             Description = controllerStatus ?? "",
                                             WarningType = "DeviceRaidController" + rcItem.SerialNumber,
                                         },
-                                        TicketCustomNotificationType.RaidWatcher,
-                                        "");
+                                        TicketCustomNotificationType.RaidWatcher);
 
                                     var _comment = new CreateCommentDto
                                     {

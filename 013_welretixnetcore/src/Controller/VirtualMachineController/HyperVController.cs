@@ -12,7 +12,6 @@ using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.Management.Infrastructure;
 using Newtonsoft.Json;
-using VirtualMachineDevice = welreTix.netcore.Data.VirtualMachineDevice;
 
 namespace welreTix.netcore.Controller.VirtualMachineController;
 
@@ -676,6 +675,22 @@ public class HyperVController : IVirtualMachineController
 
             return false;
         }
+
+        return true;
+    }
+
+    public Task<bool> CheckForVirtualMachine()
+    {
+        _logger.LogInformation($"CheckForVirtualMachine wurde aufgerufen.");
+        return Task.FromResult(true);
+    }
+
+    /// <summary>
+    /// A Hyper-V machine's serial number here is its GUID (see GetVms), which is not set by the agent.
+    /// </summary>
+    public bool SetSerialnumberVm(string vmName)
+    {
+        _logger.LogInformation($"SetSerialnumberVm HyperV für VM: {vmName}");
 
         return true;
     }

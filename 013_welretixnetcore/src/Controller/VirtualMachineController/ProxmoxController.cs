@@ -273,6 +273,27 @@ namespace welreTix.netcore.Controller.VirtualMachineController
             _logger.LogInformation($"SuspendVmProxmox: {cmdResult}");
             return cmdResult.Contains("ERROR");
         }
+        public bool SaveVm(string vmID)
+        {
+            string cmdResult = ExecuteCommand($"qm suspend {ShellQuote(vmID)} --todisk 1");
+            _logger.LogInformation($"SaveVmProxmox: {cmdResult}");
+            return cmdResult.Contains("ERROR");
+        }
+        public bool RemoveCheckpointVm(string vmID, string snapShotName)
+        {
+            string cmdResult = ExecuteCommand($"qm delsnapshot {ShellQuote(vmID)} {ShellQuote(snapShotName)}");
+            _logger.LogInformation($"RemoveCheckpointVmProxmox: {cmdResult}");
+            return cmdResult.Contains("ERROR");
+        }
+        public bool SetSerialnumberVm(string vmID)
+        {
+            return !string.IsNullOrEmpty(SetSerialNumber(vmID));
+        }
+        public Task<bool> CheckForVirtualMachine()
+        {
+            _logger.LogInformation($"CheckForVirtualMachine wurde aufgerufen.");
+            return Task.FromResult(true);
+        }
         public async void WriteLiveStateToDataBase()
         {
             var input = new InsertOrUpdateDeviceVirtualControllerInfoDto();

@@ -95,10 +95,10 @@ namespace welreTix.netcore.Controller.DownloadPackageController.Helper
             }
 
             return new DownloadPackageOptions(
-                installRoot: installRoot,
-                hashFileName: hashFileName,
-                packageType: packageType,
-                tempFolderName: "temp"); 
+                InstallRoot: installRoot,
+                StateFilePath: hashFileName,
+                DownloadType: packageType,
+                TempSubFolder: "temp"); 
         }
 
         /// <summary>
