@@ -1,6 +1,5 @@
 using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
 using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
-using welreTix.netcore.RDPWrapper;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using RestSharp;
@@ -750,6 +749,18 @@ namespace welreTix.netcore.Controller
             }
             else
                 StartedMessage = "null";
+        }
+
+        /// <summary>
+        /// Starts the remote helper for the room the service was set up with.
+        /// </summary>
+        private bool StartProccess()
+        {
+            if (_roomService == null)
+            {
+                return false;
+            }
+            return StartProcess(_roomService.DeviceId, _roomService.TaskId, _roomService.UserId, _roomService.Url, _roomService.Port, _roomService.Sessions);
         }
 
         /// <summary>
