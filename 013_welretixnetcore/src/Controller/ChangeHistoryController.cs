@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using static welreTix.netcore.POS.PrintJob;
 
 namespace welreTix.netcore.Controller
 {
