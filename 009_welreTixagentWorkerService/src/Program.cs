@@ -146,9 +146,9 @@ namespace welreTix.agent_WorkerService
                         services.AddSingleton<IMultiInstanceProcessService>(sp => sp.GetRequiredService<MultiInstanceProcessService>());
                         services.AddSingleton<ITrackedProcessService>(sp => sp.GetRequiredService<MultiInstanceProcessService>());
                         services.AddSingleton<IProcessLaunchModeService>(sp => sp.GetRequiredService<MultiInstanceProcessService>());
-                        // The JSON path uses GlobalData.PATH_TRANSFER_DOWNLOADLOCATION at first
+                        // The JSON path uses GlobalData.PATH_AGENT_DEPLOYMENTS at first
                         // resolve, after startup has set GlobalData.
-                        services.AddSingleton<IManagedProcessStore>(sp => new JsonManagedProcessStore(Path.Combine(GlobalData.PATH_TRANSFER_DOWNLOADLOCATION, "managed-processes.json"), sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<JsonManagedProcessStore>>()));
+                        services.AddSingleton<IManagedProcessStore>(sp => new JsonManagedProcessStore(Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "managed-processes.json"), sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<JsonManagedProcessStore>>()));
                         services.AddSingleton<ManagedProcessSupervisor>();
                         // The supervisor is registered as a singleton and then as a hosted service
                         // through that singleton, so the running loop and any injected user share
