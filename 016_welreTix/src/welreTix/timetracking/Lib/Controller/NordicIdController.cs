@@ -1,6 +1,8 @@
 using melraLor.timetracker.Controller;
 using welreTix.timetracking.Lib.Data;
 using welreTix.timetracking.Lib.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using NurApiDotNet;
 using System;
@@ -152,7 +154,7 @@ namespace welreTix.timetracking.Lib.Controller
                         // First sighting at this location: the server decides whether this read is
                         // an entry or an exit.
                         var result = new AutomaticAttendanceTrackingModel() { TrackingId = tagEpc, TimeStamp = DateTimeOffset.Now };
-                        var res = GlobalData.welreTixRestClient.GetAttendance(result, this);
+                        var res = GlobalData.welretixRestClient.GetAttendance(result, this);
                         if (res != null)
                         {
                             var newVerifiedTag = new VerifiedTag() { TagAvailable = res.Entry == true ? true : false, TagLocation = ReaderMapping.LocationID, TagId = tagEpc, TagTrackingTime = res.TimeStamp };

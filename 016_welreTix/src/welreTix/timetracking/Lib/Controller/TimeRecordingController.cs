@@ -2,6 +2,8 @@ using melraLor.timetracker.Controller;
 using melraLor.timetracker.Data;
 using welreTix.timetracking.Lib.Data;
 using welreTix.timetracking.Lib.WebAPI;
+using welreTix.netcore;
+using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -51,7 +53,7 @@ namespace welreTix.timetracking.Lib.Controller
         {
             _logger = logger;
             GlobalData.hardwareRestClient = new HardwareRestClient(logger);
-            GlobalData.welreTixRestClient = new welreTixRestClient(logger);
+            GlobalData.welretixRestClient = new welretixRestClient(logger);
         }
 
         /// <summary>
@@ -75,7 +77,7 @@ namespace welreTix.timetracking.Lib.Controller
                 {
                     // The call dereferences BasicDevice for every report, so a report with a null
                     // BasicDevice throws here and is caught.
-                    var returnData = await GlobalData.welreTixRestClient.GetReaderReferenceMappings(GatewayReports.Select(c => c.BasicDevice.DeviceId).ToList());
+                    var returnData = await GlobalData.welretixRestClient.GetReaderReferenceMappings(GatewayReports.Select(c => c.BasicDevice.DeviceId).ToList());
                     AttendanceLocationReferenceMappings = returnData;
                     if (AttendanceLocationReferenceMappings != null && AttendanceLocationReferenceMappings.Count > 0)
                     {
@@ -134,7 +136,7 @@ namespace welreTix.timetracking.Lib.Controller
                 var returnData = VerifiedTagsWorkerCache.Select(x => new ChachedAutomaticAttendanceTrackingModel() { DeviceId = x.TagReaderId, LocationId = x.TagLocation, TrackingId = x.TagId, TimeStamp = x.TagTrackingTime }).ToList();
                 // A null result means the upload failed, so the batch is moved to the offline
                 // cache to be resent.
-                var returnList = GlobalData.welreTixRestClient.WriteAttendanceListInDatabaseByGateway(returnData);
+                var returnList = GlobalData.welretixRestClient.WriteAttendanceListInDatabaseByGateway(returnData);
 
                 if (returnList != null)
                 {
@@ -153,7 +155,7 @@ namespace welreTix.timetracking.Lib.Controller
                 // Offline bookings include Entry, because the server cannot classify them at the
                 // time they were made. The batch is cleared only after a non-null reply.
                 var returnData = VerifiedTagsWorkerOfflineCache.Select(x => new ChachedAutomaticAttendanceTrackingModel() { DeviceId = x.TagReaderId, LocationId = x.TagLocation, TrackingId = x.TagId, TimeStamp = x.TagTrackingTime, Entry = x.TagAvailable }).ToList();
-                var res = GlobalData.welreTixRestClient.WriteCacheInDatabase(returnData);
+                var res = GlobalData.welretixRestClient.WriteCacheInDatabase(returnData);
                 if (res != null)
                 {
                     VerifiedTagsWorkerOfflineCache.Clear();
@@ -258,7 +260,7 @@ namespace welreTix.timetracking.Lib.Controller
                     else
                     {
                         var result = new AutomaticAttendanceTrackingModel() { TrackingId = tagItem, TimeStamp = DateTimeOffset.Now };
-                        var res = GlobalData.welreTixRestClient.GetAttendance(result, reader);
+                        var res = GlobalData.welretixRestClient.GetAttendance(result, reader);
                         if (res != null)
                         {
                             var newVerifiedTag = new VerifiedTag() { TagAvailable = res.Entry == true ? true : false, TagLocation = reader.ReaderMapping.LocationID, TagId = tagItem, TagTrackingTime = res.TimeStamp };

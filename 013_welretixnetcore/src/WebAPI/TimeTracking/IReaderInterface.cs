@@ -1,7 +1,6 @@
 using welreTix.timetracking.Lib.Data;
-using welreTix.timetracking.Lib.WebAPI;
+using welreTix.netcore.WebAPI;
 using System.Collections.Generic;
-using static NurApiDotNet.NurApi;
 
 namespace melraLor.timetracker.Controller
 {
@@ -9,7 +8,7 @@ namespace melraLor.timetracker.Controller
     /// Reader abstraction used by TimeRecordingController; ReaderData and ReaderMapping must be set
     /// by InitReader before GetTags or reconnect is called.
     /// </summary>
-    internal interface IReaderInterface
+    public interface IReaderInterface
     {
         #region Properties
 
