@@ -5,6 +5,9 @@ namespace welreTix.netcore.Data
     /// </summary>
     public class UsbDeviceDataDto
     {
+        public Guid DeviceId { get; set; }
+        public string Manufacturer { get; set; }
+        public bool Connected { get; set; }
         public string UsbDeviceID { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using welreTix.netcore.Data.ClientDto;
 
 namespace welreTix.netcore.WebAPI
 {

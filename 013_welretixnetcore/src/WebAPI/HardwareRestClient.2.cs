@@ -1,7 +1,5 @@
-using HLAPI.Properties;
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
-using welretix.HardwareAgentCore.WebAPI;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.RemoteObjects.BackGroundModels;

@@ -10,13 +10,13 @@ using System.Security.Principal;
 using System.Runtime.CompilerServices;
 using System.Net;
 using welreTix.netcore.WebAPI;
-using welreTix.netcore.Extensions;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.DeviceInfo;
 using welreTix.netcore.Controller;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using EOS = welreTix.netcore.Enum.OSType;
 
 namespace welreTix.netcore.WebAPI
 {
@@ -501,14 +501,18 @@ namespace welreTix.netcore.WebAPI
                 var request = new RestRequest($"api/auth/{LoginEndpoint}", Method.Post);
                 string loggedUserSid = null;
                 // The SID of the current Windows identity goes to the backend as the logged-in
-                // device user in both login variants.
-                loggedUserSid = WindowsIdentity.GetCurrent().User.Value;
+                // device user in both login variants; other systems have no Windows identity and
+                // send none.
+                if (GlobalData.CurrentOS == EOS.Windows)
+                {
+                    loggedUserSid = WindowsIdentity.GetCurrent().User.Value;
+                }
 
                 if (!GlobalData.AuthTokenFromGateway)
                 {
                     var obj = new DeviceLoginChallenge();
                     // AuthHash is set only on Windows; on other systems the challenge is sent with
-                    // DeviceID and user SID alone.
+                    // DeviceID alone.
                     if (GlobalData.CurrentOS == EOS.Windows)
                     {
                         var boardSerial = DeviceInfo_Windows.GetMotherBoardSerialNumber();

@@ -1,6 +1,6 @@
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
-using welreTix.netcore.Utilities;
+using welreTix.netcore.Data.ClientDto;
 using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;

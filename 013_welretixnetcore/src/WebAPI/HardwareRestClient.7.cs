@@ -5,6 +5,7 @@ using welreTix.netcore.Data;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using welreTix.timetracking.Lib.Data;
+using GatewayReport = welreTix.timetracking.Lib.Data.GatewayReport;
 
 namespace welreTix.netcore.WebAPI
 {

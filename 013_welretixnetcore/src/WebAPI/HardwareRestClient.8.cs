@@ -3,9 +3,7 @@ using welreTix.timetracking;
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
-using welreTix.netcore.SignalR;
 
-using welreTix.database;
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
 

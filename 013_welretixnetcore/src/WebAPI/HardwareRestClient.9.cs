@@ -1,4 +1,3 @@
-using welreTix.netcore.Agent;
 using welreTix.netcore.Controller.VirtualMachineController;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data;

@@ -4,7 +4,6 @@ using welreTix.netcore.WebAPI;
 using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
 using welreTix.netcore.WebAPI;
-using welreTix.timetracking.Lib.Data.Agent;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RestSharp;
@@ -31,7 +30,7 @@ public partial class HardwareRestClient
     /// </summary>
     public static AuthResponse CurrentToken;
 
-    readonly private ILogger<HardwareRestClient> _logger;
+    readonly private ILogger<object> _logger;
     internal async Task GetUsersForRemote(ArtOfProgrammingType? type)
     {
         
@@ -74,7 +73,7 @@ public partial class HardwareRestClient
     /// <summary>
     /// The REST client is created in the constructor, so _client is ready before any call.
     /// </summary>
-    public HardwareRestClient(ILogger<HardwareRestClient> logger)  
+    public HardwareRestClient(ILogger<object> logger)  
     {
         _logger = logger;
         InitRestClient();

@@ -6,7 +6,9 @@ using RestSharp;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects.WebSocketsModel;
 using welreTix.netcore.Enum;
 using welreTix.timetracking.Lib.Data;
 
@@ -65,7 +67,7 @@ namespace welreTix.netcore.WebAPI
         /// <summary>
         /// Force login of the device. AuthHash binds it to the board and CPU serials (Windows only,
         /// as in HardwareRestClient.GetAuthToken); DoubleCheckAuthHash covers device id and user
-        /// agent. Null on any failure.
+        /// agent. Null on any failure; a 404 while the gateway is activated throws.
         /// </summary>
         public async Task<TokenResponse> GetAuthToken()
         {
@@ -73,12 +75,7 @@ namespace welreTix.netcore.WebAPI
             var postBody = new CheckDeviceLoginChallenge();
             if (GlobalData.CurrentOS == OSType.Windows)
             {
-                var boardSerial = DeviceInfo_Windows.GetMotherBoardSerialNumber();
-                if (string.IsNullOrWhiteSpace(boardSerial))
-                {
-                    boardSerial = DeviceInfo_Windows.GetSerialNumber();
-                }
-                postBody.AuthHash = SecurityController.GetSha512CompareString(GlobalData.DeviceId, boardSerial, DeviceInfo_Windows.GetCPUSerialNumber());
+                postBody.AuthHash = SecurityController.GetSha512CompareString(GlobalData.DeviceId, SecurityController.GetMotherBoardSerialNumber(), SecurityController.GetCPUSerialNumber());
             }
             postBody.DoubleCheckAuthHash = SecurityController.GetSha512CompareString(GlobalData.DeviceId, UserAgent);
             postBody.DeviceID = GlobalData.DeviceId;

@@ -1,0 +1,9 @@
+namespace welreTix.netcore.Data
+{
+    /// <summary>
+    /// The emergency plan triggers the backend offers this device; passed on as received.
+    /// </summary>
+    public class AvailableEmergencyPlanTriggerDto
+    {
+    }
+}
