@@ -238,7 +238,7 @@ namespace welreTix.netcore.WebAPI
         public async Task<byte[]> GetFile(FileDto file)
         {
             var request = new RestRequest("api/remote/GetFile", Method.Post);
-            request.AddJsonBody(file);
+            request.AddJsonBody(JsonConvert.SerializeObject(file));
             var response = await Send(request);
             if (response == null || response.StatusCode != HttpStatusCode.OK)
             {

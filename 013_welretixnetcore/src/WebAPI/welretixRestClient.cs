@@ -83,7 +83,7 @@ namespace welreTix.netcore.WebAPI
             postBody.MandantId = GlobalData.MandantId ?? Guid.Empty;
             postBody.ResellerId = GlobalData.ResellerId;
             postBody.CustomerId = GlobalData.CustomerId ?? Guid.Empty;
-            request.AddJsonBody(postBody);
+            request.AddJsonBody(JsonConvert.SerializeObject(postBody));
 
             RestResponse response;
             try
@@ -176,7 +176,7 @@ namespace welreTix.netcore.WebAPI
             var request = new RestRequest(route, Method.Post);
             if (body != null)
             {
-                request.AddJsonBody(body);
+                request.AddJsonBody(JsonConvert.SerializeObject(body));
             }
             return Read<T>(await Send(request, client, ct, callerName), callerName);
         }
@@ -255,7 +255,7 @@ namespace welreTix.netcore.WebAPI
         public bool AddTickets(List<TicketDto> tickets)
         {
             var request = new RestRequest($"api/Ticket/addDeviceIncidents?deviceId={GlobalData.DeviceId}", Method.Post);
-            request.AddJsonBody(tickets);
+            request.AddJsonBody(JsonConvert.SerializeObject(tickets));
             try
             {
                 return Done(Send(request).GetAwaiter().GetResult());
@@ -270,7 +270,7 @@ namespace welreTix.netcore.WebAPI
         public async Task<bool> ChangeTicketState(ChanceDeviceTicketStateModel changeState, CancellationToken ct = default)
         {
             var request = new RestRequest("api/Ticket/chanceTicketState", Method.Post);
-            request.AddJsonBody(changeState);
+            request.AddJsonBody(JsonConvert.SerializeObject(changeState));
             return Done(await Send(request, ct: ct));
         }
 
@@ -310,7 +310,7 @@ namespace welreTix.netcore.WebAPI
         public async Task<bool> AddDeviceEvent(TaskEventCreationModel creationModel)
         {
             var request = new RestRequest("api/TaskEvent/addDeviceEvent", Method.Post);
-            request.AddJsonBody(creationModel);
+            request.AddJsonBody(JsonConvert.SerializeObject(creationModel));
             return Done(await Send(request));
         }
 
@@ -320,7 +320,7 @@ namespace welreTix.netcore.WebAPI
         public async Task<bool> AddDeviceExern(TaskEventCreationModel creationModel, string url)
         {
             var request = new RestRequest("api/TaskEvent/addDeviceEvent", Method.Post);
-            request.AddJsonBody(creationModel);
+            request.AddJsonBody(JsonConvert.SerializeObject(creationModel));
             return Done(await Send(request, new RestClientWithToken(url, 40)));
         }
 
