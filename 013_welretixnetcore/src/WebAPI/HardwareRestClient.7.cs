@@ -390,6 +390,32 @@ namespace welreTix.netcore.WebAPI
         }
 
         /// <summary>
+        /// Sends the new addresses of the gateway's slave devices; true when the server took them.
+        /// </summary>
+        public async Task<bool> UpdateSlaves(List<SlaveDeviceDto> slaves)
+        {
+            if (await CheckToken("UpdateSlaves"))
+            {
+                var request = new RestRequest("api/gateway/UpdateSlaves?deviceId=" + GlobalData.DeviceId, Method.Post);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                request.AddJsonBody(JsonConvert.SerializeObject(slaves));
+                request.RequestFormat = DataFormat.Json;
+
+                try
+                {
+                    RestResponse response = await _client.ExecuteAsync(request);
+                    return response.IsSuccessful;
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError("UpdateSlaves Error:" + ex.Message);
+                    return false;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Here a 404 throws when the device is a gateway or is gateway-activated, a wider rule
         /// than the methods above, which check IsGatewayActivated alone.
         /// </summary>
