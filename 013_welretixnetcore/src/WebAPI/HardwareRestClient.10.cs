@@ -30,7 +30,7 @@ namespace welreTix.netcore.WebAPI
         /// <param name="withFullProperties">Indicates whether the full gateway properties should be loaded.</param>
         /// <param name="ct">The cancellation token.</param>
         /// <returns>The list of gateway configurations.</returns>
-        public async Task<List<GatewayConfiguration>> GetGatewayConfigurationsAsync(bool withFullProperties, CancellationToken ct = default)
+        public async Task<List<GatewayConfiguration>> GetGatewayConfigurationsAsync(bool withFullProperties = false, CancellationToken ct = default)
         {
             // Every failure path below returns an empty list instead of null, so callers can
             // enumerate the result without a null check; only cancellation escapes as an
