@@ -1,0 +1,177 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+
+namespace welreTix.Tests.RemoteHostServer;
+
+/// <summary>
+/// 004 is started as 013 starts it, under Mono (and Xvfb where it opens its form), against the
+/// backend stand-in (-url 5 goes to 127.0.0.1:23462). The test plays the RDP host the stand-in
+/// control reaches (127.0.0.2:3389) and the agent's listener on 127.0.0.1:10001.
+/// </summary>
+public class RemoteHostServerTests
+{
+    static readonly string Exe = Path.Combine(AppContext.BaseDirectory, "remoteHostServer", "welreTix.remoteHostServer.exe");
+    static readonly HttpClient Backend = new() { BaseAddress = new Uri("http://127.0.0.1:23462/") };
+    const string PasswordRoute = "api/Remote/Password";
+
+    [Fact]
+    public async Task Session_LogsOnWithServedUser_ExitsWith2WhenConnectionBreaks()
+    {
+        using RSA key = AgentDeviceKey();
+        string encrypted = Convert.ToBase64String(key.Encrypt(Encoding.UTF8.GetBytes("Pa55-word"), RSAEncryptionPadding.Pkcs1));
+        await Hand(new { UserNAme = "tester", UserDomain = "lab", UserPassword = encrypted });
+        long mark = await Backend.GetFromJsonAsync<long>("_stub/mark");
+        TcpListener agent = await Listen(IPAddress.Loopback, 10001);
+        TcpListener rdpHost = await Listen(IPAddress.Parse("127.0.0.2"), 3389);
+        try
+        {
+            Guid ticketId = Guid.NewGuid(), userId = Guid.NewGuid();
+            using Process process = Start(true, "-ticketId", ticketId.ToString(), "-session", "Background", "-url", "5", "-userId", userId.ToString(), "-token", "tok004");
+            try
+            {
+                using TcpClient rdp = await rdpHost.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(60));
+                var reader = new StreamReader(rdp.GetStream());
+                Assert.Equal(@"lab\tester", await reader.ReadLineAsync());
+                Assert.Equal("Pa55-word", await reader.ReadLineAsync());
+                await rdp.GetStream().WriteAsync("OK\n"u8.ToArray());
+                Assert.Equal("{\"TcpEnum\":240,\"Data\":\"true tester\"}", await Report(agent));
+
+                // The connection breaks: the control reports fatal error 7, which goes to the
+                // agent as a logout and ends the process with 2 ("user disconnected" for 013).
+                rdp.Client.Close(0);
+                Assert.Equal("{\"TcpEnum\":240,\"Data\":\"false 7\"}", await Report(agent));
+                Assert.True(process.WaitForExit(30000));
+                Assert.Equal(2, process.ExitCode);
+            }
+            finally
+            {
+                process.Kill(true);
+            }
+            JsonElement request = Assert.Single(await Received(mark));
+            Assert.Equal("GET", request.GetProperty("method").GetString());
+            Assert.Equal($"?taskId={ticketId}&userId={userId}&sessions=Background", request.GetProperty("query").GetString());
+        }
+        finally
+        {
+            agent.Stop();
+            rdpHost.Stop();
+        }
+    }
+
+    [Fact]
+    public async Task NoAccountFromBackend_ExitsWithMinus1()
+    {
+        await Hand(new { }, status: 404);
+        long mark = await Backend.GetFromJsonAsync<long>("_stub/mark");
+        using Process process = Start(false, "-ticketId", Guid.NewGuid().ToString(), "-session", "ForeGround", "-url", "5", "-userId", Guid.NewGuid().ToString(), "-token", "tok004");
+        Assert.True(process.WaitForExit(60000));
+        Assert.Equal(255, process.ExitCode);
+        Assert.Single(await Received(mark));
+    }
+
+    [Fact]
+    public async Task MissingToken_PrintsArgumentsAndAsksNothing()
+    {
+        long mark = await Backend.GetFromJsonAsync<long>("_stub/mark");
+        string ticketId = Guid.NewGuid().ToString(), userId = Guid.NewGuid().ToString();
+        using Process process = Start(false, "-ticketId", ticketId, "-session", "Background", "-url", "5", "-userId", userId);
+        Assert.True(process.WaitForExit(60000));
+        Assert.Equal(0, process.ExitCode);
+        Assert.Equal($"-ticketId,{ticketId},-session,Background,-url,5,-userId,{userId}", process.StandardOutput.ReadToEnd().Trim());
+        Assert.Empty(await Received(mark));
+    }
+
+    /// <summary>
+    /// Under Mono, standard input is closed as under the agent's service, so Main's ReadLine
+    /// returns at once and only the form's thread keeps the process.
+    /// </summary>
+    static Process Start(bool display, params string[] args)
+    {
+        var start = new ProcessStartInfo(display ? "xvfb-run" : "mono") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
+        if (display)
+        {
+            start.ArgumentList.Add("-a");
+            start.ArgumentList.Add("mono");
+        }
+        start.ArgumentList.Add(Exe);
+        foreach (string arg in args)
+        {
+            start.ArgumentList.Add(arg);
+        }
+        Process process = Process.Start(start);
+        process.StandardInput.Close();
+        return process;
+    }
+
+    static async Task Hand(object user, int status = 200)
+    {
+        using HttpResponseMessage response = await Backend.PostAsJsonAsync($"_stub/data/{PasswordRoute}?once=true&status={status}", user);
+        response.EnsureSuccessStatusCode();
+    }
+
+    static async Task<JsonElement[]> Received(long after) =>
+        await Backend.GetFromJsonAsync<JsonElement[]>($"_stub/received?route={PasswordRoute}&after={after}");
+
+    /// <summary>
+    /// Other test runs may hold or send to the agent's port meanwhile: wait for it, and skip
+    /// messages that are not 004's login reports (TcpEnum 240).
+    /// </summary>
+    static async Task<TcpListener> Listen(IPAddress address, int port)
+    {
+        for (int attempt = 0; ; attempt++)
+        {
+            var listener = new TcpListener(address, port);
+            try
+            {
+                listener.Start();
+                return listener;
+            }
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.AddressAlreadyInUse && attempt < 60)
+            {
+                await Task.Delay(1000);
+            }
+        }
+    }
+
+    static async Task<string> Report(TcpListener agent)
+    {
+        while (true)
+        {
+            using TcpClient client = await agent.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(30));
+            string message = await new StreamReader(client.GetStream()).ReadToEndAsync();
+            if (message.Contains("\"TcpEnum\":240"))
+            {
+                return message;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The device key "AgentDeviceKey" in Mono's machine key store, where 004 decrypts with it.
+    /// The agent makes it at registration; where this machine has none yet, it is made here in
+    /// the store's own file form.
+    /// </summary>
+    static RSA AgentDeviceKey()
+    {
+        string container = new Guid(MD5.HashData(Encoding.UTF8.GetBytes("AgentDeviceKey"))).ToString();
+        string file = Path.Combine("/usr/share/.mono/keypairs", $"[1][{container}][-1].xml");
+        RSA rsa = RSA.Create(1024);
+        if (File.Exists(file))
+        {
+            string xml = File.ReadAllText(file);
+            int start = xml.IndexOf("<RSAKeyValue>");
+            rsa.FromXmlString(xml.Substring(start, xml.IndexOf("</RSAKeyValue>") - start + "</RSAKeyValue>".Length));
+        }
+        else
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, $"<KeyPair>\n\t<Properties>\n\t\t<Provider Type=\"1\" />\n\t\t<Container Name=\"{container}\" />\n\t</Properties>\n\t<KeyValue>\n\t\t{rsa.ToXmlString(true)}\n\t</KeyValue>\n</KeyPair>\n");
+        }
+        return rsa;
+    }
+}
