@@ -34,7 +34,13 @@ public class RemoteHostServerTests
             using Process process = Start(true, "-ticketId", ticketId.ToString(), "-session", "Background", "-url", "5", "-userId", userId.ToString(), "-token", "tok004");
             try
             {
-                using TcpClient rdp = await rdpHost.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(60));
+                Task<TcpClient> accept = rdpHost.AcceptTcpClientAsync();
+                await Task.WhenAny(accept, process.WaitForExitAsync()).WaitAsync(TimeSpan.FromSeconds(60));
+                if (process.HasExited)
+                {
+                    Assert.Fail($"ended with {process.ExitCode} before connecting: {process.StandardOutput.ReadToEnd()}");
+                }
+                using TcpClient rdp = await accept;
                 var reader = new StreamReader(rdp.GetStream());
                 Assert.Equal(@"lab\tester", await reader.ReadLineAsync());
                 Assert.Equal("Pa55-word", await reader.ReadLineAsync());
