@@ -1,10 +1,8 @@
 using System.Diagnostics;
 using System.Net;
-using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json;
 
 namespace welreTix.Tests.RemoteHostServer;
 
@@ -13,10 +11,10 @@ namespace welreTix.Tests.RemoteHostServer;
 /// backend stand-in (-url 5 goes to 127.0.0.1:23462). The test plays the RDP host the stand-in
 /// control reaches (127.0.0.2:3389) and the agent's listener on 127.0.0.1:10001.
 /// </summary>
-public class RemoteHostServerTests
+[Collection("backend")]
+public class RemoteHostServerTests(BackendFixture backend)
 {
     static readonly string Exe = Path.Combine(AppContext.BaseDirectory, "remoteHostServer", "welreTix.remoteHostServer.exe");
-    static readonly HttpClient Backend = new() { BaseAddress = new Uri("http://127.0.0.1:23462/") };
     const string PasswordRoute = "api/Remote/Password";
 
     [Fact]
@@ -24,8 +22,8 @@ public class RemoteHostServerTests
     {
         using RSA key = AgentDeviceKey();
         string encrypted = Convert.ToBase64String(key.Encrypt(Encoding.UTF8.GetBytes("Pa55-word"), RSAEncryptionPadding.Pkcs1));
-        await Hand(new { UserNAme = "tester", UserDomain = "lab", UserPassword = encrypted });
-        long mark = await Backend.GetFromJsonAsync<long>("_stub/mark");
+        backend.Hand(PasswordRoute, new { UserNAme = "tester", UserDomain = "lab", UserPassword = encrypted }, once: true);
+        long mark = backend.Mark();
         TcpListener agent = await Listen(IPAddress.Loopback, 10001);
         TcpListener rdpHost = await Listen(IPAddress.Parse("127.0.0.2"), 3389);
         try
@@ -58,9 +56,9 @@ public class RemoteHostServerTests
             {
                 process.Kill(true);
             }
-            JsonElement request = Assert.Single(await Received(mark));
-            Assert.Equal("GET", request.GetProperty("method").GetString());
-            Assert.Equal($"?taskId={ticketId}&userId={userId}&sessions=Background", request.GetProperty("query").GetString());
+            BackendRequest request = Assert.Single(backend.Received(PasswordRoute, mark));
+            Assert.Equal("GET", request.Method);
+            Assert.Equal($"?taskId={ticketId}&userId={userId}&sessions=Background", request.Query);
         }
         finally
         {
@@ -70,26 +68,26 @@ public class RemoteHostServerTests
     }
 
     [Fact]
-    public async Task NoAccountFromBackend_ExitsWithMinus1()
+    public void NoAccountFromBackend_ExitsWithMinus1()
     {
-        await Hand(new { }, status: 404);
-        long mark = await Backend.GetFromJsonAsync<long>("_stub/mark");
+        backend.Hand(PasswordRoute, new { }, status: 404, once: true);
+        long mark = backend.Mark();
         using Process process = Start(false, "-ticketId", Guid.NewGuid().ToString(), "-session", "ForeGround", "-url", "5", "-userId", Guid.NewGuid().ToString(), "-token", "tok004");
         Assert.True(process.WaitForExit(60000));
         Assert.Equal(255, process.ExitCode);
-        Assert.Single(await Received(mark));
+        Assert.Single(backend.Received(PasswordRoute, mark));
     }
 
     [Fact]
-    public async Task MissingToken_PrintsArgumentsAndAsksNothing()
+    public void MissingToken_PrintsArgumentsAndAsksNothing()
     {
-        long mark = await Backend.GetFromJsonAsync<long>("_stub/mark");
+        long mark = backend.Mark();
         string ticketId = Guid.NewGuid().ToString(), userId = Guid.NewGuid().ToString();
         using Process process = Start(false, "-ticketId", ticketId, "-session", "Background", "-url", "5", "-userId", userId);
         Assert.True(process.WaitForExit(60000));
         Assert.Equal(0, process.ExitCode);
         Assert.Equal($"-ticketId,{ticketId},-session,Background,-url,5,-userId,{userId}", process.StandardOutput.ReadToEnd().Trim());
-        Assert.Empty(await Received(mark));
+        Assert.Empty(backend.Received(PasswordRoute, mark));
     }
 
     /// <summary>
@@ -113,15 +111,6 @@ public class RemoteHostServerTests
         process.StandardInput.Close();
         return process;
     }
-
-    static async Task Hand(object user, int status = 200)
-    {
-        using HttpResponseMessage response = await Backend.PostAsJsonAsync($"_stub/data/{PasswordRoute}?once=true&status={status}", user);
-        response.EnsureSuccessStatusCode();
-    }
-
-    static async Task<JsonElement[]> Received(long after) =>
-        await Backend.GetFromJsonAsync<JsonElement[]>($"_stub/received?route={PasswordRoute}&after={after}");
 
     /// <summary>
     /// Other test runs may hold or send to the agent's port meanwhile: wait for it, and skip
