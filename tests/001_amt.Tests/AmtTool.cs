@@ -37,6 +37,8 @@ internal sealed class AmtTool
         }
         info.Environment["INTEL_AMT_STANDIN_DIR"] = _deviceDir;
 
+        // Event-log actions report to the agent's port: hold it against the tests that listen there.
+        using IDisposable agentPort = AgentPortLock.Take();
         using Process process = Process.Start(info);
         process.StandardOutput.ReadToEndAsync();
         if (!process.WaitForExit(90000))

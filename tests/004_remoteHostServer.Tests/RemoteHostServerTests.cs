@@ -24,6 +24,7 @@ public class RemoteHostServerTests(BackendFixture backend)
         string encrypted = Convert.ToBase64String(key.Encrypt(Encoding.UTF8.GetBytes("Pa55-word"), RSAEncryptionPadding.Pkcs1));
         backend.Hand(PasswordRoute, new { UserNAme = "tester", UserDomain = "lab", UserPassword = encrypted }, once: true);
         long mark = backend.Mark();
+        using IDisposable agentPort = AgentPortLock.Take();
         TcpListener agent = await Listen(IPAddress.Loopback, 10001);
         TcpListener rdpHost = await Listen(IPAddress.Parse("127.0.0.2"), 3389);
         try
