@@ -1,6 +1,5 @@
 using welreTix.client.Controller;
 using welreTix.client.Controls;
-using welreTix.client.ControlServices.Authentication;
 using welreTix.client.Helper;
 using welreTix.client.Models.RemoteModel;
 using welreTix.client.ServiceModels;
@@ -20,6 +19,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using IncrementalLoadingTest.ISupportIncrementalLoading;
 using WinForms = System.Windows.Forms;
+using DeviceTaskEventSubType = welreTix.netcore.Enum.DeviceTaskEventSubType;
 
 namespace welreTix.client
 {
