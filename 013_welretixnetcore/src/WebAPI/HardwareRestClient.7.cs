@@ -5,6 +5,7 @@ using welreTix.netcore.Data;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using welreTix.timetracking.Lib.Data;
+using GatewayReport = welreTix.timetracking.Lib.Data.GatewayReport;
 
 namespace welreTix.netcore.WebAPI
 {
@@ -386,6 +387,32 @@ namespace welreTix.netcore.WebAPI
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Sends the new addresses of the gateway's slave devices; true when the server took them.
+        /// </summary>
+        public async Task<bool> UpdateSlaves(List<SlaveDeviceDto> slaves)
+        {
+            if (await CheckToken("UpdateSlaves"))
+            {
+                var request = new RestRequest("api/gateway/UpdateSlaves?deviceId=" + GlobalData.DeviceId, Method.Post);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                request.AddJsonBody(JsonConvert.SerializeObject(slaves));
+                request.RequestFormat = DataFormat.Json;
+
+                try
+                {
+                    RestResponse response = await _client.ExecuteAsync(request);
+                    return response.IsSuccessful;
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError("UpdateSlaves Error:" + ex.Message);
+                    return false;
+                }
+            }
+            return false;
         }
 
         /// <summary>
