@@ -1,0 +1,111 @@
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using Microsoft.Extensions.Logging.Abstractions;
+using welreTix.netcore;
+using welreTix.netcore.Controller;
+using welreTix.netcore.Controller.DownloadPackageController;
+using welreTix.netcore.Data;
+using welreTix.netcore.Enum;
+using welreTix.netcore.SocketInstance;
+using welreTix.netcore.WebAPI;
+using welreTix.Tests;
+
+/// <summary>
+/// Package downloads: the backend stand-in names the package, a local HTTP server serves it, and
+/// 013's download controller puts it into the package's folder under PATH_AGENT_DEPLOYMENTS.
+/// </summary>
+[Collection("backend")]
+public class ControllerTests : IDisposable
+{
+    private readonly BackendFixture _backend;
+    private readonly string _root = Directory.CreateTempSubdirectory("welretix-deployments-").FullName;
+    private readonly HttpListener _packages = new();
+    private readonly int _port = FreePort();
+    private byte[] _zip;
+
+    public ControllerTests(BackendFixture backend)
+    {
+        _backend = backend;
+        GlobalData.CurrentEnviroment = EnviromentState.Test;
+        GlobalData.DeviceId = Guid.NewGuid();
+        GlobalData.CurrentOS = OSType.Linux;
+        GlobalData.DeviceArchitecture = ArchitectureEnum.X64;
+        GlobalData.PATH_AGENT_DEPLOYMENTS = _root;
+        GlobalData.PATH_AGENT_LOCALCACHE = Path.Combine(_root, "LocalDeviceCache.json");
+        HardwareRestClient.CurrentToken = null;
+        GlobalData.hardwareRestClient = new HardwareRestClient(NullLogger<object>.Instance);
+        GlobalData.Connection = new ConnectionsMediator(NullLogger<ConnectionsMediator>.Instance, CancellationToken.None, 0);
+        GlobalData.CurrentLocalCache = new LocalCacheController();
+        GlobalData.CurrentLocalCache.InitLocalCache();
+
+        _packages.Prefixes.Add($"http://127.0.0.1:{_port}/pkg/");
+        _packages.Start();
+        _ = Task.Run(async () =>
+        {
+            while (_packages.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await _packages.GetContextAsync(); } catch { return; }
+                await context.Response.OutputStream.WriteAsync(_zip);
+                context.Response.Close();
+            }
+        });
+    }
+
+    public void Dispose()
+    {
+        _packages.Close();
+        Directory.Delete(_root, true);
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private void ServePackage(string content, string validationHash = null)
+    {
+        using var buffer = new MemoryStream();
+        using (var archive = new ZipArchive(buffer, ZipArchiveMode.Create, true))
+        using (var writer = new StreamWriter(archive.CreateEntry("gateway.txt").Open()))
+        {
+            writer.Write(content);
+        }
+        _zip = buffer.ToArray();
+        _backend.Hand("api/device/GetAgentProduktVersion", new
+        {
+            AgentDownloadPath = $"http://127.0.0.1:{_port}/pkg",
+            AgentMsiName = "gateway.zip",
+            ValidationHash = validationHash ?? Convert.ToHexString(SHA256.HashData(_zip)),
+            PackageType = (int)AgentPackageType.zalriZaGatewayFiles
+        });
+    }
+
+    [Fact]
+    public async Task DownloadPackage_PutsTheServedPackageIntoItsFolder_AndKnowsItUpToDateAfterwards()
+    {
+        var controller = new DownloadPackageController_Linux(new HttpClient(), NullLogger<DownloadPackageController_Linux>.Instance);
+        ServePackage("gateway files v1");
+
+        Assert.True(await controller.VerifyAndDownloadPackage(true, AgentPackageType.zalriZaGatewayFiles));
+        Assert.Equal("gateway files v1", File.ReadAllText(Path.Combine(_root, "gateway", "gateway.txt")));
+
+        Assert.False(await controller.VerifyAndDownloadPackage(true, AgentPackageType.zalriZaGatewayFiles));
+    }
+
+    [Fact]
+    public async Task DownloadPackage_WithAWrongHash_InstallsNothing()
+    {
+        var controller = new DownloadPackageController_Linux(new HttpClient(), NullLogger<DownloadPackageController_Linux>.Instance);
+        ServePackage("tampered", validationHash: new string('a', 64));
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => controller.VerifyAndDownloadPackage(true, AgentPackageType.zalriZaGatewayFiles));
+        Assert.False(File.Exists(Path.Combine(_root, "gateway", "gateway.txt")));
+    }
+}
