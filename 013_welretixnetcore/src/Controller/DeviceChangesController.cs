@@ -1,6 +1,7 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
