@@ -27,10 +27,6 @@ public sealed class MultiInstanceProcessService : IMultiInstanceProcessService, 
     public Task<ProcessOperationResult> StartAsync(string executablePath, string workingDirectory, IReadOnlyCollection<string> arguments, string processName, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        if (!File.Exists(executablePath))
-        {
-            return Task.FromResult(ProcessOperationResult.Failure(ProcessOperationCode.NotRunning, "Executable not found: " + executablePath));
-        }
         ProcessStartInfo startInfo = new(executablePath)
         {
             WorkingDirectory = string.IsNullOrEmpty(workingDirectory) ? Path.GetDirectoryName(executablePath) : workingDirectory,
