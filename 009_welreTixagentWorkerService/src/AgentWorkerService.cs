@@ -128,7 +128,7 @@ namespace welreTix.agent_WorkerService
                     RegisterPreShutdown();
                 });
             }
-            catch (TimeoutException)
+            catch (System.TimeoutException)
             {
                 _logger.LogError("zalriZa.agent OnStart: Timeout while starting host.");
                 throw;
@@ -760,7 +760,7 @@ namespace welreTix.agent_WorkerService
                     source,
                     state);
             }
-            catch (TimeoutException)
+            catch (System.TimeoutException)
             {
                 _logger.LogWarning(
                     "zalriZa.agent {Source}: Timeout while processing PowerState {State}.",
@@ -811,7 +811,7 @@ namespace welreTix.agent_WorkerService
                     "zalriZa.agent {Source}: Host stopped.",
                     source);
             }
-            catch (TimeoutException)
+            catch (System.TimeoutException)
             {
                 _logger.LogWarning(
                     "zalriZa.agent {Source}: Timeout while stopping host.",

@@ -9,6 +9,9 @@ using welreTix.netcore.Controller.DownloadPackageController;
 using welreTix.netcore.Controller.RustDeskController;
 using welreTix.netcore.DeviceInfo;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using welreTix.agent_WorkerService.BackgroudServices.Helpers;
+using Microsoft.Extensions.Configuration;
 using welreTix.netcore.Events;
 using welreTix.netcore.Interfaces;
 using welreTix.netcore;
@@ -19,11 +22,9 @@ using welreTix.agent_WorkerService.BackgroudServices;
 using welreTix.netcore.Interfaces;
 using Lww.Application;
 using Lww.Core.Abstractions;
-using Lww.Core.Configuration;
 using Lww.Core.Models;
 using Lww.Infrastructure.Commands;
 using Lww.Infrastructure.Firewall;
-using Lww.Infrastructure.Network;
 using Lww.Worker;
 using welreTix.netcore.Controller.ProcessService;
 using welreTix.netcore.Controller.ProcessService.MultiInstanceProcess;
@@ -47,9 +48,7 @@ namespace welreTix.agent_WorkerService
             try
             {
                 logger.Info("welreTix.Agent Init started");
-                // The path is built by string concatenation with a backslash, so it only has the
-                // expected form on Windows.
-                GlobalData.ServiceFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\ServiceSecurity";
+                GlobalData.ServiceFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ServiceSecurity");
                 // The assignment file is written only when the folder itself is missing; if the
                 // folder exists without the file, nothing recreates the file here.
                 if (!Directory.Exists(GlobalData.ServiceFolder))
@@ -58,12 +57,16 @@ namespace welreTix.agent_WorkerService
                     dic.CreateSubdirectory("ServiceSecurity");
                     // The seed file holds all-zero GUIDs for Retailer and Customer, so a fresh
                     // install starts with no assignment.
-                    File.WriteAllText(GlobalData.ServiceFolder + @"\SC_Assignment.json", "{ \"Retailer\": \"00000000-0000-0000-0000-000000000000\", \"Customer\": \"00000000-0000-0000-0000-000000000000\"}");
+                    File.WriteAllText(Path.Combine(GlobalData.ServiceFolder, "SC_Assignment.json"), "{ \"Retailer\": \"00000000-0000-0000-0000-000000000000\", \"Customer\": \"00000000-0000-0000-0000-000000000000\"}");
                     logger.Info("ServiceSecurity folder created.");
                 }
 
                 // The registry is read before the host exists, so failures here are logged through
                 // the NLog logger rather than Microsoft.Extensions.Logging.
+                if (!OperatingSystem.IsWindows())
+                {
+                    SetLinuxPaths();
+                }
                 GlobalData.CurrentAgentDeviceMode = GetCurrentInstalledMsiMode(logger);
                 GlobalData.TickTaskDelay = 10000;
                 GlobalData.TickTaskRunning = true;
@@ -111,8 +114,59 @@ namespace welreTix.agent_WorkerService
                 // service started are not part of the first lookup window.
                 GlobalData.LastEventLookup = DateTimeOffset.Now;
                 logger.Info("welreTix.Agent Init finished");
+                using var host = CreateHostBuilder(args).Build();
+
+                // The backend environment is the host's setting "Enviroment" (environment variable
+                // or --Enviroment Local|Preview|Productiv|Test); without it the agent stays on Preview.
+                if (System.Enum.TryParse(host.Services.GetRequiredService<IConfiguration>()["Enviroment"], true, out EnviromentState enviroment))
+                {
+                    GlobalData.CurrentEnviroment = enviroment;
+                }
                 logger.Info("welreTix.Agent Env : " + GlobalData.CurrentEnviroment.ToString());
-                using var host = Host
+
+                // assign logger
+                GlobalData.logger = host.Services.GetRequiredService<ILogger<GlobalData>>();
+
+                // The clients and connection are created before the service loop runs, so hosted
+                // services already find GlobalData.Connection set when they start.
+                await InitClient(
+                    host.Services.GetRequiredService<ILogger<ConnectionsMediator>>(),
+                    host.Services.GetRequiredService<ILogger<HardwareRestClient>>(),
+                    host.Services.GetRequiredService<ILogger<welretixRestClient>>(),
+                    host.Services.GetRequiredService<ILogger<RemoteRestClient>>()
+                );
+
+                // Only an interactive run with a debugger attached runs as a console host;
+                // otherwise ServiceBase.Run expects a service control manager start. Off Windows
+                // there is no service control manager: the host runs directly.
+                if ((Environment.UserInteractive && System.Diagnostics.Debugger.IsAttached) || !OperatingSystem.IsWindows())
+                {
+                    await host.RunAsync();
+                }
+                else
+                {
+                    ServiceBase.Run(new AgentWorkerService(host, host.Services.GetRequiredService<ILogger<AgentWorkerService>>()));
+                }
+            }
+            catch (Exception exception)
+            {
+                logger.Error(exception, "Stopped program because of exception");
+                // The exception is rethrown after logging so the process exits with a failure, and
+                // the finally block still flushes NLog.
+                throw;
+            }
+            finally
+            {
+                NLog.LogManager.Shutdown();
+            }
+        }
+
+        /// <summary>
+        /// The agent's host: NLog logging, the services and the hosted services of the agent.
+        /// </summary>
+        public static IHostBuilder CreateHostBuilder(string[] args)
+        {
+            return Host
                     .CreateDefaultBuilder(args)
                     .ConfigureLogging(logging =>
                     {
@@ -199,6 +253,7 @@ namespace welreTix.agent_WorkerService
                         services.AddHostedService<ActionButtonService>();
                         services.AddHostedService<WebsiteWatcherService>();
                         services.AddHostedService<GatewayWorkerService>();
+                        services.AddHostedService<TimeTrackingService>();
                         services.AddHostedService<MonitorDeploymentsService>();
                         services.AddHostedService<GCIntervalLoopService>();
                         services.AddHostedService<BasicDeviceWatcherService>();
@@ -225,43 +280,60 @@ namespace welreTix.agent_WorkerService
                             return new DownloadPackageController_Windows(http, logger);
                         });
 
-                    })
-                    .Build();
+                        // Off Windows the Linux implementations stand in for the Windows ones (for a
+                        // single resolve the last registration wins).
+                        if (!OperatingSystem.IsWindows())
+                        {
+                            services.AddLinuxFunctionCoreServices();
+                            services.AddSingleton<IDeviceInfo, DeviceInfo_Linux>();
+                            services.AddSingleton<IFileClient, FileLinux>();
+                            services.AddSingleton<IBluetoothButtonConnection, BluetoothButtonConnection_Linux>();
+                            services.AddSingleton<IKeypadConnection, KeypadConnection_Linux>();
+                            services.AddSingleton<IDownloadPackageController>(sp =>
+                            {
+                                var http = sp
+                                    .GetRequiredService<IHttpClientFactory>()
+                                    .CreateClient("rustdesk");
 
-                // assign logger
-                GlobalData.logger = host.Services.GetRequiredService<ILogger<GlobalData>>();
+                                var logger = sp.GetRequiredService<ILogger<DownloadPackageController_Linux>>();
+                                return new DownloadPackageController_Linux(http, logger);
+                            });
+                        }
+                    });
+        }
 
-                // The clients and connection are created before the service loop runs, so hosted
-                // services already find GlobalData.Connection set when they start.
-                await InitClient(
-                    host.Services.GetRequiredService<ILogger<ConnectionsMediator>>(),
-                    host.Services.GetRequiredService<ILogger<HardwareRestClient>>(),
-                    host.Services.GetRequiredService<ILogger<welretixRestClient>>(),
-                    host.Services.GetRequiredService<ILogger<RemoteRestClient>>()
-                );
-
-                // Only an interactive run with a debugger attached runs as a console host;
-                // otherwise ServiceBase.Run expects a service control manager start.
-                if (Environment.UserInteractive && System.Diagnostics.Debugger.IsAttached)
-                {
-                    await host.RunAsync();
-                }
-                else
-                {
-                    ServiceBase.Run(new AgentWorkerService(host, host.Services.GetRequiredService<ILogger<AgentWorkerService>>()));
-                }
-            }
-            catch (Exception exception)
-            {
-                logger.Error(exception, "Stopped program because of exception");
-                // The exception is rethrown after logging so the process exits with a failure, and
-                // the finally block still flushes NLog.
-                throw;
-            }
-            finally
-            {
-                NLog.LogManager.Shutdown();
-            }
+        /// <summary>
+        /// GlobalData sets the agent's paths on Windows only; elsewhere they take the same layout:
+        /// the agent's own files next to the executable, its data in the service folder.
+        /// </summary>
+        private static void SetLinuxPaths()
+        {
+            GlobalData.PATH_AGENT_HOME = AppContext.BaseDirectory;
+            GlobalData.PATH_AGENT_DEPLOYMENTS = GlobalData.ServiceFolder;
+            GlobalData.PATH_AGENT_PNPDATA = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "PnPDeviceLocalData.xml");
+            GlobalData.PATH_AGENT_LOCALCACHE = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "LocalDeviceCache.json");
+            GlobalData.PATH_AGENT_POWERSTATES = Path.Combine(GlobalData.PATH_AGENT_HOME, "PowerStates.xml");
+            GlobalData.PATH_AGENT_POWEREVENTS = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "PowerEvents.xml");
+            GlobalData.PATH_AGENT_LOCALDEPLOYMENTMAPPING = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "LocalTimedDeploymentMapping.xml");
+            GlobalData.PATH_AGENT_MONITOREDDEPLOYMENTS = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "monitored_deployments.json");
+            GlobalData.PATH_AGENT_LASTWINDOWSUPDATES = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "lastwindowsupdates.json");
+            GlobalData.PATH_AGENT_LASTLOOKUP = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "LastLookUp.txt");
+            GlobalData.PATH_AGENT_PROCESSMONITORING = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "LocalProcessMonitoring.xml");
+            GlobalData.PATH_AGENT_SOFTWARE = Path.Combine(GlobalData.PATH_AGENT_HOME, "LocalSoftware.xml");
+            GlobalData.PATH_AGENT_HARDWARE = Path.Combine(GlobalData.PATH_AGENT_HOME, "LocalHardware.xml");
+            GlobalData.PATH_AGENT_SENDEDERRORLOGS = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "DeviceErrorLogsSended.xml");
+            GlobalData.PATH_AGENT_REMOTE = Path.Combine(GlobalData.PATH_AGENT_HOME, "remoteservices", "welreTix.remote");
+            GlobalData.PATH_AGENT_TDT = Path.Combine(GlobalData.PATH_AGENT_HOME, "tdt");
+            GlobalData.PATH_AGENT_TOOLS = Path.Combine(GlobalData.PATH_AGENT_HOME, "tools");
+            GlobalData.PATH_AGENT_PROVIDE = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "WELRETIX_gateway_files");
+            GlobalData.PATH_AGENT_DEPLOYMENTS_ISOCREATOR = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "ISOCreator");
+            GlobalData.PATH_AGENT_DEPLOYMENTS_ZTD = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "zero-touch-deployment");
+            GlobalData.PATH_AGENT_DEPLOYMENTS_GATEWAYFILES = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "gateway");
+            GlobalData.PATH_AGENT_PROVIDE_SHARE = Path.Combine(GlobalData.PATH_AGENT_PROVIDE, "SHARED");
+            GlobalData.PATH_AGENT_PROVIDE_SHARE_FILES = Path.Combine(GlobalData.PATH_AGENT_PROVIDE_SHARE, "FILES");
+            GlobalData.PATH_AGENT_PROVIDE_SHARE_ZTD = Path.Combine(GlobalData.PATH_AGENT_PROVIDE_SHARE, "ZTD");
+            GlobalData.PATH_AGENT_PROVIDE_SHARE_ZTD_DRIVERS = Path.Combine(GlobalData.PATH_AGENT_PROVIDE_SHARE_ZTD, "DRIVERS");
+            GlobalData.PATH_AGENT_PROVIDE_DROPZONE_ZTD = Path.Combine(GlobalData.PATH_AGENT_PROVIDE, "DROPZONE", "ZTD");
         }
 
         private static async Task InitClient(Microsoft.Extensions.Logging.ILogger<ConnectionsMediator> logger, ILogger<HardwareRestClient> hardwareLogger, ILogger<welretixRestClient> zalriZaLogger, ILogger<RemoteRestClient> remoteLogger, CancellationToken cancellationToken = default)

@@ -2,7 +2,6 @@ using welreTix.agent_WorkerService.BackgroudServices.Helpers;
 using welreTix.netcore;
 using welreTix.netcore;
 using welreTix.netcore.Data;
-using welreTix.netcore.Infrastructure.Models.Configuration;
 using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

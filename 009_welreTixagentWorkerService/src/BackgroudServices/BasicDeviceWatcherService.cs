@@ -2,8 +2,6 @@ using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore;
 using welreTix.netcore.Data;
-using welreTix.netcore.Infrastructure.Tables;
-using welreTix.netcore.v1;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using System;

@@ -6,14 +6,10 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Threading.Tasks;
 using welreTix.netcore;
-using welreTix.netcore.Controller.Agent;
 using welreTix.netcore.Data.Dto;
 using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.Data.Enums;
-using welreTix.netcore.Data.Utils;
 using welreTix.netcore.Interfaces;
-using welreTix.netcore.Service.Agent.Helper;
-using welreTix.netcore.Service.Rest;
 using welreTix.netcore.Data.Enums;
 using welreTix.timetracking.Lib;
 

@@ -52,7 +52,6 @@ namespace welreTix.agent_WorkerService.BackgroudServices.Helpers
         public bool IsFullConnected() { return isFullConnected; }
 
 
-        SharpHook.IGlobalHook hook;
         /// <summary>
         /// Does a single read and logs it, then returns. Missing device permission and read errors
         /// are logged as information, not thrown.
@@ -121,6 +120,17 @@ namespace welreTix.agent_WorkerService.BackgroudServices.Helpers
             {
                 _logger.LogInformation("❌ Fehler beim Lesen vom Gerät: " + ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Runs the keypad reader once and gives the first key code of the report read (byte 2 of
+        /// a keyboard report), 0 when no key came.
+        /// </summary>
+        public async Task<int> RunKeypadScriptAsync()
+        {
+            Array.Clear(buffer);
+            await RunVaydeerKeypadReaderAsync();
+            return buffer[2];
         }
 
         /// <summary>

@@ -1,0 +1,45 @@
+using welreTix.netcore;
+using welreTix.netcore.Interfaces;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+namespace welreTix.agent_WorkerService.BackgroudServices
+{
+    /// <summary>
+    /// The main tick: arms the tick task (TriggerTimer(true)), then runs the device core's tick every
+    /// GlobalData.TickTaskDelay while GlobalData.TickTaskRunning; until the device is known the tick
+    /// validates it (login, registration) and starts the report, event and deployment tasks.
+    /// </summary>
+    public class MainTickService : BackgroundService
+    {
+        private readonly ILogger<MainTickService> _logger;
+        private readonly IDeviceInfo_Core _deviceInfoCore;
+
+        public MainTickService(ILogger<MainTickService> logger, IDeviceInfo_Core deviceInfoCore)
+        {
+            _logger = logger;
+            _deviceInfoCore = deviceInfoCore;
+        }
+
+        protected override async Task ExecuteAsync(CancellationToken stoppingToken)
+        {
+            _logger.LogInformation("welreTix.Agent MainTick started.");
+            await _deviceInfoCore.TriggerTimer(true);
+            while (!stoppingToken.IsCancellationRequested)
+            {
+                await Task.Delay(GlobalData.TickTaskDelay, stoppingToken);
+                if (GlobalData.TickTaskRunning)
+                {
+                    try
+                    {
+                        await _deviceInfoCore.TriggerTimer(false);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        _logger.LogError("welreTix.Agent MainTick EX: " + ex);
+                    }
+                }
+            }
+        }
+    }
+}
