@@ -306,7 +306,7 @@ namespace welreTix.agent_WorkerService
         /// GlobalData sets the agent's paths on Windows only; elsewhere they take the same layout:
         /// the agent's own files next to the executable, its data in the service folder.
         /// </summary>
-        private static void SetLinuxPaths()
+        internal static void SetLinuxPaths()
         {
             GlobalData.PATH_AGENT_HOME = AppContext.BaseDirectory;
             GlobalData.PATH_AGENT_DEPLOYMENTS = GlobalData.ServiceFolder;
@@ -336,7 +336,7 @@ namespace welreTix.agent_WorkerService
             GlobalData.PATH_AGENT_PROVIDE_DROPZONE_ZTD = Path.Combine(GlobalData.PATH_AGENT_PROVIDE, "DROPZONE", "ZTD");
         }
 
-        private static async Task InitClient(Microsoft.Extensions.Logging.ILogger<ConnectionsMediator> logger, ILogger<HardwareRestClient> hardwareLogger, ILogger<welretixRestClient> zalriZaLogger, ILogger<RemoteRestClient> remoteLogger, CancellationToken cancellationToken = default)
+        internal static async Task InitClient(Microsoft.Extensions.Logging.ILogger<ConnectionsMediator> logger, ILogger<HardwareRestClient> hardwareLogger, ILogger<welretixRestClient> zalriZaLogger, ILogger<RemoteRestClient> remoteLogger, CancellationToken cancellationToken = default)
         {
             GlobalData.hardwareRestClient = new HardwareRestClient(hardwareLogger);
             GlobalData.welretixRestClient = new welretixRestClient(zalriZaLogger);
