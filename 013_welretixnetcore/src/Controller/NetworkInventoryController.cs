@@ -1,7 +1,6 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Controller.Recognizer;
-using welreTix.netcore.SmartHome.MikroTik.Objects;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;

@@ -124,5 +124,11 @@ namespace welreTix.netcore.Controller
 
             }
         }
+
+        /// <summary>A copy of this entry (the lists are shared).</summary>
+        public RemoteClient CloneEntity()
+        {
+            return (RemoteClient)MemberwiseClone();
+        }
     }
 }

@@ -2,14 +2,12 @@ using System.Net;
 using System.Net.Sockets;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using welreTix.netcore.Controller.FritzBox;
 using welreTix.netcore.Controller.Recognizer.FritzBox;
 using welreTix.netcore.Controller.Recognizer.Level2Level3;
 using welreTix.netcore.Controller.Recognizer.MI;
 using welreTix.netcore.Controller.Recognizer.OnvifDiscovery;
 using welreTix.netcore.Controller.Recognizer.OnvifDiscovery.Models;
 using welreTix.netcore.Controller.Recognizer.SNMP;
-using welreTix.netcore.Controller.Recognizer.SSDP;
 using welreTix.netcore.Controller.Recognizer.UbiniquityDiscovery;
 using welreTix.netcore.Controller.UPNP;
 using welreTix.netcore;
@@ -287,7 +285,7 @@ public class RecognizeElements
                             {
                                 Console.WriteLine("12");
                                 fromMi.IsWithCredentials = true;
-                                if (device.Type != Enum.SnmpDeviceType.Unknown)
+                                if (device.Type != BaseType.None)
                                 {
                                     fromMi.DeviceType = device.Type.ToString();
                                 }
@@ -354,7 +352,7 @@ public class RecognizeElements
                         {
                             fromMi.IsWithCredentials = true;
                             Console.WriteLine("16");
-                            if (device.Type != Enum.SnmpDeviceType.Unknown)
+                            if (device.Type != BaseType.None)
                             {
                                 fromMi.DeviceType = device.Type.ToString();
                             }

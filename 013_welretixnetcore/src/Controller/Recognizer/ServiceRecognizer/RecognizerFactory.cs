@@ -6,6 +6,7 @@ using welreTix.netcore.Data.RemoteObjects.Files;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Messaging;
+using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
 using welreTix.netcore.Enum;
 using System;

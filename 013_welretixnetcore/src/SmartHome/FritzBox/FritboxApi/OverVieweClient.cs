@@ -26,7 +26,7 @@ namespace welreTix.netcore.SmartHome.FritzBox.FritboxApi
         public welreTix.netcore.FritzBox.API.Layer3ForwardingClient _layer3ForwardingClient { get; set; }
         public welreTix.netcore.FritzBox.API.UserInterfaceClient _userInterfaceClient { get; set; }
         public welreTix.netcore.FritzBox.API.LANDevice.WLANConfigurationClient _wLANConfigurationClient { get; set; }
-        public PS.FritzBox.API.LANDevice.WLANConfigurationClient2 _wLANConfigurationClient2 { get; set; }
+        public welreTix.netcore.FritzBox.API.LANDevice.WLANConfigurationClient2 _wLANConfigurationClient2 { get; set; }
         public welreTix.netcore.FritzBox.API.LANDevice.WLANConfigurationClient3 _wLANConfigurationClient3 { get; set; }
         public welreTix.netcore.FritzBox.API.WANDevice.WANDSLInterfaceConfigClient _wANDSLInterfaceConfigClient { get; set; }
         public welreTix.netcore.FritzBox.API.WANDevice.WANConnectionDevice.WANEthernetLinkConfigClient _wANEthernetLinkConfigClient { get; set; }
@@ -506,7 +506,7 @@ namespace welreTix.netcore.SmartHome.FritzBox.FritboxApi
             {
                 // This is the only client built from the PS.FritzBox.API namespace. It is queried
                 // with the same set of calls as the other two WLAN configuration clients.
-                _wLANConfigurationClient2 = new PS.FritzBox.API.LANDevice.WLANConfigurationClient2(_url, 3000, uName, pwd);
+                _wLANConfigurationClient2 = new welreTix.netcore.FritzBox.API.LANDevice.WLANConfigurationClient2(_url, 3000, uName, pwd);
 
             }
             catch

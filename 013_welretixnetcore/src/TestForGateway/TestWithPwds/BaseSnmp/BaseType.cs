@@ -1,7 +1,6 @@
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
-using welreTix.netcore.TestForGateway.Models;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 
@@ -20,7 +19,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
 
         public string Name { get; set; }
 
-        public ServiceRecognizer.SnmpType SnmpType { get; set; }
+        public Controller.Recognizer.ServiceRecognizer.SnmpType SnmpType { get; set; }
 
         /// <summary>
         /// True while a walk is running; GetData waits for it to clear before reading Answers.

@@ -56,6 +56,40 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
 
             return null;
         }
-    
+
+        /// <summary>
+        /// Manufacturing date of the MAC's block: the longest registered prefix (36, 28, then 24 bits)
+        /// that holds the address gives its date; null when no block or no data matches.
+        /// </summary>
+        internal DateTime? GetAge(string macAddress)
+        {
+            if (string.IsNullOrEmpty(macAddress) || _ages.IsEmpty)
+            {
+                return null;
+            }
+            string mac = new string(macAddress.Where(Uri.IsHexDigit).ToArray());
+            if (mac.Length != 12 || !ulong.TryParse(mac, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ulong hwHash))
+            {
+                return null;
+            }
+            foreach (byte mask in _data)
+            {
+                ulong masked = hwHash >> (48 - mask) << (48 - mask);
+                ulong? key = TryToGetData(masked.ToString("X12"), mask);
+                if (key == null)
+                {
+                    continue;
+                }
+                var ages = _ages.Span;
+                for (int i = 0; i < ages.Length; i++)
+                {
+                    if (ages[i].MacNumber == key && ages[i].Mask == mask)
+                    {
+                        return ages[i].Date;
+                    }
+                }
+            }
+            return null;
+        }
     }
 }
