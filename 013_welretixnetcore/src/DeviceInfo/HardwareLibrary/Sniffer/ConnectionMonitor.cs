@@ -1,11 +1,11 @@
 using welreTix.netcore;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Connections;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using PacketDotNet;
 using System;
 using Microsoft.Extensions.Logging;
 using System.Linq;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.LibPcap;
+using SharpPcap;
+using SharpPcap.LibPcap;
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer
 {

@@ -1,4 +1,6 @@
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using PacketDotNet;
+using SharpPcap;
+using SharpPcap.LibPcap;
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.LibPcap
 {
@@ -6,12 +8,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.LibPcap
 	{
         public static bool Add(this SendQueue queue, byte[] packet)
         {
-            // No timestamp is set, so the header's time fields keep their defaults; both lengths
+            // The timestamp is zero; both lengths
             // equal the array length so the whole packet is sent.
-            PcapHeader pcapHeader = new PcapHeader() {
-                PacketLength = (uint)packet.Length,  
-                CaptureLength = (uint)packet.Length
-            };
+            PcapHeader pcapHeader = new PcapHeader(0, 0, (uint)packet.Length, (uint)packet.Length);
             return queue.Add(pcapHeader, packet);
         }
 

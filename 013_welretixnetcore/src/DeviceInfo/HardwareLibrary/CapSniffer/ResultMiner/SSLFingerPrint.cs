@@ -1,5 +1,5 @@
 using System.Net.Http;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using PacketDotNet;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.ServiceBase;
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using PacketDotNet;
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner
 {
     /// <summary>

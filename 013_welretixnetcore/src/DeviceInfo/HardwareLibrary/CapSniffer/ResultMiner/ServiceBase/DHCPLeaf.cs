@@ -97,7 +97,7 @@ internal struct DHCPLeaf
         myFingerPrints = new ReadOnlyMemory<DhcpFingerprint>(fingers.ToArray());
     }
 
-    public int Match(welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket.DhcpV4MessageType? messageType, List<welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket.DhcpV4.DhcpV4Option> options, int timeToLive)
+    public int Match(PacketDotNet.DhcpV4MessageType? messageType, List<PacketDotNet.DhcpV4.DhcpV4Option> options, int timeToLive)
     {
         // -1 means no test matched; it is also returned when the entry has no kept tests.
         int bestValue = -1;

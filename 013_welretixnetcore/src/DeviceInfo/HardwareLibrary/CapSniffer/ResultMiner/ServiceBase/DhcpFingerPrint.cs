@@ -1,6 +1,6 @@
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket.DhcpV4;
+using PacketDotNet;
+using PacketDotNet.DhcpV4;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,12 +11,9 @@ using System.Xml;
 using System.Xml.XPath;
 
 
-using welreTix.Entity;
-using welreTix.Extension;
 
 using Microsoft.Win32;
 
-using PosSnifferService.Packets;
 
 using static System.Formats.Asn1.AsnWriter;
 using static System.Net.WebRequestMethods;

@@ -7,9 +7,7 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Xml.XPath;
 
-using welreTix.Entity;
 
-using PosSnifferService.Packets;
 
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.ServiceBase

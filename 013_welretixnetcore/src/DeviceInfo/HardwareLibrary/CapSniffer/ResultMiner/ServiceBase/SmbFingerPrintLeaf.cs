@@ -8,12 +8,9 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 
 
-using welreTix.Entity;
-using welreTix.Extension;
 
 using Microsoft.Win32;
 
-using PosSnifferService.Packets;
 
 using static System.Formats.Asn1.AsnWriter;
 using static System.Net.WebRequestMethods;

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Xml.XPath;
 
-using welreTix.Entity;
 
-using PosSnifferService.Packets;
 
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.ServiceBase

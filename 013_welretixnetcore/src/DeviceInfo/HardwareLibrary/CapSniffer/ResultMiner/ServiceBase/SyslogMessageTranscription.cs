@@ -2,7 +2,6 @@ using System;
 using System.Security.Claims;
 using System.Text;
 
-using PosSnifferService.Packets;
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.ServiceBase
 {

@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RegistryStuff;
-using welreTix.timetracking.Lib;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.OperatingSystem;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.OperatingSystem.Methods;
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning;
 

@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.VulnScan;
 using welreTix.netcore.Controller.VulnerabilityCheckSOLLALOR.Utilities;
 using System.Management;
 using System.Linq;

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawSocket;
+using PacketDotNet;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Events;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.VISnuffer.SessionsBuilder.Srv;
 using TcpPacket = welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.VISnuffer.SessionsBuilder.Srv.TcpPacket;
@@ -65,7 +64,7 @@ internal class TcpSessionsBuilder
         _sessions = new Dictionary<TcpSession, TcpRecon>();
     }
 
-    public void HandlePacket(welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket.TcpPacket tcpPacket)
+    public void HandlePacket(PacketDotNet.TcpPacket tcpPacket)
     {
         IPPacket parent = (IPPacket)tcpPacket.ParentPacket;
 
@@ -101,7 +100,7 @@ internal class TcpSessionsBuilder
         // Only a flags value of exactly 1 (FIN) or 17 (FIN with ACK) ends the session.
         if (tcpPacket.Flags == 17 || tcpPacket.Flags == 1)
         {
-            foreach (welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket.TcpPacket packetTcp in _sessions[tcpSession].packets)
+            foreach (PacketDotNet.TcpPacket packetTcp in _sessions[tcpSession].packets)
             {
                 IPPacket parentIp = (IPPacket)packetTcp.ParentPacket;
                 // Direction is judged by source address alone; any packet not from SourceIp counts

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawSocket;
+using PacketDotNet;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Events;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.VISnuffer.SessionsBuilder.Srv;
 using UdpPacket = welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.VISnuffer.SessionsBuilder.Srv.UdpPacket;
@@ -80,7 +79,7 @@ internal class UdpStreamBuilder
         _sessions = new Dictionary<UdpSession, UdpRecon>();
     }
 
-    public void HandlePacket(welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket.UdpPacket udpPacket)
+    public void HandlePacket(PacketDotNet.UdpPacket udpPacket)
     {
         // Lookup key only; an existing entry keeps the key created for its first datagram.
         UdpSession udpSession = new UdpSession()

@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-using welreTix.timetracking.Lib.Network.Socket;
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.VISnuffer.SessionsBuilder.Srv;
 
