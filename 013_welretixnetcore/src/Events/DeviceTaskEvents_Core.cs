@@ -617,7 +617,7 @@ namespace welreTix.netcore.Events
                                                 if (await GlobalData.RemoteController
                                                         .RemoteControllerInitialize(SessionsEnum.Background,
                                                                                     GlobalData.DeviceId,
-                                                                                    eventitem.RefTaskId, eventitem.UserId))
+                                                                                    eventitem.RefTaskId, eventitem.UserId, false, false))
                                                 {
                                                     _logger.LogError("try add remote3 true");
                                                     /* Listener App started */

@@ -1,12 +1,10 @@
 using welreTix.netcore;
-using welreTix.netcore.Data.RemoteGroup;
 using welreTix.netcore.Interfaces;
 using welreTix.netcore.Events;
 using welreTix.netcore.Data.RemoteObjects;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;
-using System.Windows.Forms;
 using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace welreTix.netcore.Events

@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using WelreTix.netcore;
 using welreTix.netcore.Data.RemoteObjects.Files;
 using welreTix.netcore.Data.RemoteObjects.Signalling;
 using welreTix.netcore.Enum;

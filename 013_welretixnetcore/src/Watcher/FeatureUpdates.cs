@@ -5,7 +5,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Timers;
 using RestSharp.Authenticators;
-using welreTix.netcore.Settings;
 
 namespace welreTix.netcore.Watcher
 {
