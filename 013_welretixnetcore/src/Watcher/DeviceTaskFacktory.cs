@@ -131,7 +131,7 @@ namespace welreTix.netcore.Watcher
                             GlobalData.logger.LogInformation($"dtp.BasicDeviceUsers == NULL");
                         }
                         GlobalData.logger.LogInformation($"ComInfo _result: {_result.ToString()}");
-                        if (_result == CommunicationInfo.Successful)
+                        if (_result == CommunicationInfo.Ok)
                         {
 
                             var _basicInfo = _com.GetInfo(true, true);
