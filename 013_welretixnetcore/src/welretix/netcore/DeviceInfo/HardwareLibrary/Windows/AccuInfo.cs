@@ -12,7 +12,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
     /// <summary>
     /// Battery data, read from WMI on Windows or from sysfs files on Linux.
     /// </summary>
-    public class AccuInfo
+    public class AccuInfoHelper
     {
         /// <summary>
         /// ID der batterie
