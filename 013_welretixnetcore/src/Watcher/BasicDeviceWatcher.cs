@@ -47,12 +47,12 @@ namespace welreTix.netcore
         }
 
         /// <summary>
-        /// After each heartbeat pass, reloads the devices and their limit requests from the backend,
-        /// so changed devices and limits apply to the next pass.
+        /// After a heartbeat pass (or one heartbeat interval without one), reloads the devices and
+        /// their limit requests from the backend, so changed devices and limits apply to the next pass.
         /// </summary>
         public async Task Watch()
         {
-            await Task.Run(() => gateway.Wait(_token), _token);
+            await Task.Run(() => gateway.Wait(_token, TimeSpan.FromSeconds(GlobalData.PingedDevicesTimeStamp)), _token);
             var devices = await GlobalData.Connection.GetPingDevicesWithAdapters(GlobalData.DeviceId);
             if (devices != null)
             {
@@ -71,7 +71,7 @@ namespace welreTix.netcore
 
             public void Set() => _passed.Set();
 
-            public void Wait(CancellationToken token) => WaitHandle.WaitAny(new[] { _passed, token.WaitHandle });
+            public void Wait(CancellationToken token, TimeSpan timeout) => WaitHandle.WaitAny(new[] { _passed, token.WaitHandle }, timeout);
         }
     }
 }
