@@ -6,9 +6,10 @@ using Microsoft.Extensions.Logging;
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.Terminal
 {
     /// <summary>
-    /// Logs off terminal-services sessions (before a background session takes the device).
+    /// Logs off terminal-services sessions (before a background session takes the device): the
+    /// Windows piece.
     /// </summary>
-    public static class KillSessions
+    public static partial class KillSessions
     {
         private static readonly IntPtr WTS_CURRENT_SERVER_HANDLE = IntPtr.Zero;
 
