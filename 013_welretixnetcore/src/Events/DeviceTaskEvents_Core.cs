@@ -1043,6 +1043,7 @@ namespace welreTix.netcore.Events
                                                     creationModel.TaskEventSubType = (byte)DeviceTaskEventSubType.RequestServicesProcessError;
                                                 }
                                                 addDeviceTask = true;
+                                                await GlobalData.Connection.AddDeviceEvent(creationModel);
                                             });
                                         }
                                     }
