@@ -1,6 +1,4 @@
-using welreTix.netcore.Controller.DataStruct;
 using welreTix.netcore;
-using welreTix.netcore.RestData;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Diagnostics;

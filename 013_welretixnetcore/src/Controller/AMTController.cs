@@ -246,7 +246,7 @@ public static class AMTController
                        {
                            FileName = amtinterimPath,
                            Arguments =
-                               $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials)} {Environment.MachineName} AlarmClock {onTimerConfig}",
+                               $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey")} {Environment.MachineName} AlarmClock {onTimerConfig}",
                            UseShellExecute = false,
                            RedirectStandardOutput = true,
                            CreateNoWindow = true
@@ -306,7 +306,7 @@ public static class AMTController
             {
                 FileName = amtinterimPath,
                 Arguments =
-                    $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials)} {Environment.MachineName} DeleteAlarmClocks",
+                    $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey")} {Environment.MachineName} DeleteAlarmClocks",
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 CreateNoWindow = true
@@ -360,7 +360,7 @@ public static class AMTController
             {
                 FileName = amtinterimPath,
                 Arguments =
-                    $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials)} {Environment.MachineName} SetNextBootSource",
+                    $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey")} {Environment.MachineName} SetNextBootSource",
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 CreateNoWindow = true
@@ -466,7 +466,7 @@ public static class AMTController
                     // containing spaces reaches the helper as a single argument.
                     adminProcess.StartInfo.ArgumentList.Add(isAdmin);
                     adminProcess.StartInfo.ArgumentList.Add(
-                        HardwareLibrary.Utils.DecryptKey(targetInfo.Credentials) ?? string.Empty);
+                        HardwareLibrary.Utils.DecryptKey(targetInfo.Credentials, "AgentDeviceKey") ?? string.Empty);
                     adminProcess.StartInfo.ArgumentList.Add(targetIp.Key);
                     adminProcess.StartInfo.ArgumentList.Add(command);
                     // The storage path is optional; when it is omitted, the helper receives only
@@ -1036,7 +1036,7 @@ public static class AMTController
                        {
                            FileName = acuPath,
                            Arguments = "/Output console ConfigAMT \"" + cfgPath + "\" /DecryptionPassword " +
-                                       HardwareLibrary.Utils.DecryptKey(amtData.XMLCredentials),
+                                       HardwareLibrary.Utils.DecryptKey(amtData.XMLCredentials, "AgentDeviceKey"),
                            UseShellExecute = false,
                            RedirectStandardOutput = true,
                            CreateNoWindow = true
@@ -1108,9 +1108,9 @@ public static class AMTController
                 // The first argument pair is the initial credential set by the XML. The second
                 // pair becomes the account used by every later helper call.
                 if (SetAmtAdminUser("admin",
-                        HardwareLibrary.Utils.DecryptKey(amtData.InitialUserCredentials),
+                        HardwareLibrary.Utils.DecryptKey(amtData.InitialUserCredentials, "AgentDeviceKey"),
                         Environment.MachineName, "deviceadmin", HardwareLibrary.Utils.DecryptKey(
-                            devicePassword.Credentials), false) == false)
+                            devicePassword.Credentials, "AgentDeviceKey"), false) == false)
                 {
                     UnConfigureAMT_OLD();
                     return false;
@@ -1118,7 +1118,7 @@ public static class AMTController
 
                 // The result is ignored, so a failure to open the port still returns true.
                 SetDefaultPort("deviceadmin", HardwareLibrary.Utils.DecryptKey(
-                    devicePassword.Credentials), Environment.MachineName);
+                    devicePassword.Credentials, "AgentDeviceKey"), Environment.MachineName);
             }
         }
         else
@@ -1149,7 +1149,7 @@ public static class AMTController
                 if (devicePassword != null)
                 {
                     var resultSetDefault = SetDefaultPort("admin", HardwareLibrary.Utils.DecryptKey(
-                        devicePassword.Credentials), Environment.MachineName, true);
+                        devicePassword.Credentials, "AgentDeviceKey"), Environment.MachineName, true);
                     if (resultSetDefault)
                     {
                         return true;
@@ -1192,7 +1192,7 @@ public static class AMTController
                 if (devicePassword != null)
                 {
                     var resultSetDefault = SetDefaultPort("admin", HardwareLibrary.Utils.DecryptKey(
-                        devicePassword.Credentials), Environment.MachineName, true);
+                        devicePassword.Credentials, "AgentDeviceKey"), Environment.MachineName, true);
                     if (resultSetDefault)
                     {
                         return true;
@@ -1245,11 +1245,11 @@ public static class AMTController
         int intVersion = GetIntelVersion(amtInfo.Amt);
 
         return (SetAmtAdminUser("admin",
-            HardwareLibrary.Utils.DecryptKey(adminPassword),
+            HardwareLibrary.Utils.DecryptKey(adminPassword, "AgentDeviceKey"),
             Environment.MachineName, "deviceadmin", HardwareLibrary.Utils.DecryptKey(
-                configInfo.Credentials), isPathVersion) && SetDefaultPort("deviceadmin",
+                configInfo.Credentials, "AgentDeviceKey"), isPathVersion) && SetDefaultPort("deviceadmin",
             HardwareLibrary.Utils.DecryptKey(
-                configInfo.Credentials), Environment.MachineName, isPathVersion));
+                configInfo.Credentials, "AgentDeviceKey"), Environment.MachineName, isPathVersion));
     }
 
 
@@ -1270,9 +1270,9 @@ public static class AMTController
         return (SetAmtAdminUser("admin",
             adminPassword,
             Environment.MachineName, "deviceadmin", HardwareLibrary.Utils.DecryptKey(
-                configInfo.Credentials), false) && SetDefaultPort("deviceadmin",
+                configInfo.Credentials, "AgentDeviceKey"), false) && SetDefaultPort("deviceadmin",
             HardwareLibrary.Utils.DecryptKey(
-                configInfo.Credentials), Environment.MachineName));
+                configInfo.Credentials, "AgentDeviceKey"), Environment.MachineName));
     }
 
 
@@ -1477,7 +1477,7 @@ public static class AMTController
                 }
             };
             q.StartInfo.ArgumentList.Add(IsAdmin(isPathVersion));
-            q.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(configData.Credentials) ?? string.Empty);
+            q.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey") ?? string.Empty);
             q.StartInfo.ArgumentList.Add(Environment.MachineName);
             q.StartInfo.ArgumentList.Add("SetWifiProfile");
             q.StartInfo.ArgumentList.Add(wifiProfile.DisplayName ?? string.Empty);
@@ -1540,7 +1540,7 @@ public static class AMTController
                 }
             };
             q.StartInfo.ArgumentList.Add(IsAdmin(isPathVersion));
-            q.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(configData.Credentials) ?? string.Empty);
+            q.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey") ?? string.Empty);
             q.StartInfo.ArgumentList.Add(Environment.MachineName);
             q.StartInfo.ArgumentList.Add("DeleteWifiProfile");
             q.StartInfo.ArgumentList.Add(wifiProfil.DisplayName ?? string.Empty);
@@ -1603,7 +1603,7 @@ public static class AMTController
                            {
                                FileName = amtinterimPath,
                                Arguments = "deviceadmin " +
-                                           HardwareLibrary.Utils.DecryptKey(devicePassword.Credentials) + " " +
+                                           HardwareLibrary.Utils.DecryptKey(devicePassword.Credentials, "AgentDeviceKey") + " " +
                                            Environment.MachineName,
                                UseShellExecute = false,
                                RedirectStandardOutput = true,
@@ -1645,7 +1645,7 @@ public static class AMTController
                                        FileName = amtinterimPath,
                                        Arguments = "admin " +
                                                    HardwareLibrary.Utils.DecryptKey(
-                                                       devicePassword.Credentials) + " " +
+                                                       devicePassword.Credentials, "AgentDeviceKey") + " " +
                                                    Environment.MachineName,
                                        UseShellExecute = false,
                                        RedirectStandardOutput = true,
@@ -1706,7 +1706,7 @@ public static class AMTController
                            {
                                FileName = amtPath,
                                Arguments = "deviceadmin " +
-                                           HardwareLibrary.Utils.DecryptKey(devicePassword.Credentials) + " " +
+                                           HardwareLibrary.Utils.DecryptKey(devicePassword.Credentials, "AgentDeviceKey") + " " +
                                            Environment.MachineName,
                                UseShellExecute = false,
                                RedirectStandardOutput = true,
@@ -1746,7 +1746,7 @@ public static class AMTController
                                        FileName = amtPath,
                                        Arguments = "admin " +
                                                    HardwareLibrary.Utils.DecryptKey(
-                                                       devicePassword.Credentials) + " " +
+                                                       devicePassword.Credentials, "AgentDeviceKey") + " " +
                                                    Environment.MachineName,
                                        UseShellExecute = false,
                                        RedirectStandardOutput = true,
@@ -1989,7 +1989,7 @@ public static class AMTController
                })
         {
             adminProcess.StartInfo.ArgumentList.Add("admin");
-            adminProcess.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(opt.Pwd) ?? string.Empty);
+            adminProcess.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(opt.Pwd, "AgentDeviceKey") ?? string.Empty);
             adminProcess.StartInfo.ArgumentList.Add(Environment.MachineName);
             adminProcess.StartInfo.ArgumentList.Add("SetOCR");
             string ocrTarget = GetUrl(opt.Url, opt.Iso) + (!String.IsNullOrEmpty(opt.Options) ? opt.Options : "");

@@ -1,4 +1,4 @@
-using welreTix.timetracking.Lib.Tables;
+using welreTix.netcore.Data;
 using welreTix.netcore;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.AspNetCore.SignalR.Protocol;

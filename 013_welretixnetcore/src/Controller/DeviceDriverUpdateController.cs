@@ -1,6 +1,4 @@
-using welreTix.netcore.Api;
-using welreTix.netcore.Api.Client;
-using welreTix.netcore.Api.Model;
+using welreTix.netcore.Data;
 using welreTix.netcore;
 using welreTix.netcore.Enum;
 using welreTix.netcore.Models;

@@ -4,11 +4,9 @@ using System.Net.NetworkInformation;
 using System.Runtime.Versioning;
 using welreTix.netcore.Data;
 using welreTix.netcore.Helper;
-using welreTix.netcore.Helper.SystemInformation;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
 using welreTix.netcore.Helper;
-using welreTix.netcore.Timetracking;
 using Microsoft.Extensions.Logging;
 using WUApiLib;
 

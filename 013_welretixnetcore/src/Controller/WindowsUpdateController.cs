@@ -1,7 +1,5 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.Data;
-using welreTix.netcore.Settings;
-using welreTix.netcore.Utils.Logging;
 using Microsoft.Extensions.Logging;
 using Microsoft.VisualBasic.Devices;
 using Newtonsoft.Json;
@@ -1020,7 +1018,7 @@ namespace welreTix.netcore.Controller
                 uninstall ? "Uninstall" : "Install",
                 group.Count,
                 string.Join(" | ", group.Select(x => x.Title)));
-            var updates = new UpdateCollectionClass();
+            UpdateCollection updates = new UpdateCollectionClass();
             foreach (var update in group) updates.Add(update);
             try
             {

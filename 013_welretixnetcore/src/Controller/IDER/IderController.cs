@@ -1,8 +1,5 @@
 using welreTix.netcore;
-using welreTix.netcore.Instance.PowerShellInstance;
 using welreTix.netcore.Instance.SocketInstance;
-using welreTix.netcore.Model.AppModel.SignalR;
-using welreTix.netcore.Services.WebServices;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;

@@ -29,7 +29,7 @@ namespace welreTix.netcore.Controller {
         
         private string extendedDetailsField;
         
-        private SoftwareConfigurationSoftwareConfigurationFile[] filesField;
+        private FilesSoftwareConfigurationFile[] filesField;
         
         private string nameField;
         
@@ -113,7 +113,7 @@ namespace welreTix.netcore.Controller {
         }
         
         [System.Xml.Serialization.XmlArrayItemAttribute("SoftwareConfigurationFile", IsNullable=false)]
-        public SoftwareConfigurationSoftwareConfigurationFile[] Files {
+        public FilesSoftwareConfigurationFile[] Files {
             get {
                 return this.filesField;
             }
