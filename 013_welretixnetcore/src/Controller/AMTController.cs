@@ -229,16 +229,17 @@ public static class AMTController
         IntelvProDeviceConfigurationInfoDto configData,
         bool isPathVersion)
     {
-        // Reads amt.AlarmClock only for its value, which is never used. The read still throws when
-        // amt has not been initialized.
-        var configState = amt.AlarmClock;
+        // Reads amt.AlarmClock only for its value, which is never used; amt stays null unless
+        // InitializeHLAPI has run.
+        var configState = amt?.AlarmClock;
         String amtinterimPath = isPathVersion ? amtPathNew : amtPath;
         if (featureData.OnTimer != null)
         {
-            // Hours and minutes are concatenated without padding or a colon, for example 7:05
-            // gives "2024-3-9T75:00". Month and day are not zero-padded either.
+            // Hours and minutes are two digits with a colon, for example 7:05 gives
+            // "2024-3-9T07:05:00", the form the helper's Convert.ToDateTime reads. Month and day
+            // are not zero-padded.
             string onTimerConfig =
-                $"{DateTime.Now.Year}-{DateTime.Now.Month}-{DateTime.Now.Day}T{(int)featureData.OnTimer?.Hours}{(int)featureData.OnTimer?.Minutes}:00";
+                $"{DateTime.Now.Year}-{DateTime.Now.Month}-{DateTime.Now.Day}T{(int)featureData.OnTimer?.Hours:D2}:{(int)featureData.OnTimer?.Minutes:D2}:00";
 
             using (Process adminProcess = new Process()
                    {
@@ -1981,7 +1982,7 @@ public static class AMTController
                {
                    StartInfo = new ProcessStartInfo()
                    {
-                       FileName = amtPath,
+                       FileName = amtPathNew,
                        UseShellExecute = false,
                        RedirectStandardOutput = true,
                        CreateNoWindow = true
@@ -1992,7 +1993,7 @@ public static class AMTController
             adminProcess.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(opt.Pwd, "AgentDeviceKey") ?? string.Empty);
             adminProcess.StartInfo.ArgumentList.Add(Environment.MachineName);
             adminProcess.StartInfo.ArgumentList.Add("SetOCR");
-            string ocrTarget = GetUrl(opt.Url, opt.Iso) + (!String.IsNullOrEmpty(opt.Options) ? opt.Options : "");
+            string ocrTarget = GetUrl(opt.Url, opt.Iso) + (!String.IsNullOrEmpty(opt.Options) ? " " + opt.Options : "");
             // Target and options are split on spaces into separate arguments, so a URL or ISO name
             // that contains a space is broken apart.
             foreach (string part in ocrTarget.Split(' ', StringSplitOptions.RemoveEmptyEntries))
