@@ -9,7 +9,7 @@ namespace welreTix.netcore.Controller
     /// Looks up, checks and starts Windows services through the service control manager. Any
     /// failure (no such service, no access, no service control manager) gives false.
     /// </summary>
-    public static class ManageServicesController
+    public static partial class ManageServicesController
     {
         public static bool CheckIfServiceExists(string serviceName)
         {
