@@ -29,7 +29,7 @@ namespace welreTix.netcore.Controller {
         
         private string extendedDetailsField;
         
-        private FilesSoftwareConfigurationFile[] filesField;
+        private SoftwareConfigurationSoftwareConfigurationFile[] filesField;
         
         private string nameField;
         
@@ -113,7 +113,7 @@ namespace welreTix.netcore.Controller {
         }
         
         [System.Xml.Serialization.XmlArrayItemAttribute("SoftwareConfigurationFile", IsNullable=false)]
-        public FilesSoftwareConfigurationFile[] Files {
+        public SoftwareConfigurationSoftwareConfigurationFile[] Files {
             get {
                 return this.filesField;
             }
