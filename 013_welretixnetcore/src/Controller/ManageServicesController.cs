@@ -1,26 +1,22 @@
-using Microsoft.Extensions.Logging;
-using System;
-using System.Linq;
 using System.ServiceProcess;
+using Microsoft.Extensions.Logging;
 
 namespace welreTix.netcore.Controller
 {
     /// <summary>
-    /// Looks up, checks and starts Windows services through the service control manager. Any
-    /// failure (no such service, no access, no service control manager) gives false.
+    /// Windows services the agent looks at or restarts (LMS and DSAService for AMT, the services
+    /// the backend has it watch).
     /// </summary>
-    public static partial class ManageServicesController
+    public class ManageServicesController
     {
         public static bool CheckIfServiceExists(string serviceName)
         {
             try
             {
-                return ServiceController.GetServices()
-                    .Any(x => string.Equals(x.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase));
+                return ServiceController.GetServices().Any(x => string.Equals(x.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                GlobalData.logger.LogError("CheckIfServiceExists " + serviceName + ": " + ex.Message);
                 return false;
             }
         }
@@ -29,14 +25,11 @@ namespace welreTix.netcore.Controller
         {
             try
             {
-                using (ServiceController service = new ServiceController(serviceName))
-                {
-                    return service.Status == ServiceControllerStatus.Running;
-                }
+                using var service = new ServiceController(serviceName);
+                return service.Status == ServiceControllerStatus.Running;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                GlobalData.logger.LogError("CheckIfServiceIsRunning " + serviceName + ": " + ex.Message);
                 return false;
             }
         }
@@ -48,22 +41,52 @@ namespace welreTix.netcore.Controller
         {
             try
             {
-                using (ServiceController service = new ServiceController(serviceName))
+                using var service = new ServiceController(serviceName);
+                if (service.Status != ServiceControllerStatus.Running)
                 {
-                    if (service.Status != ServiceControllerStatus.Running &&
-                        service.Status != ServiceControllerStatus.StartPending)
-                    {
-                        service.Start();
-                    }
+                    service.Start();
                     service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(timeoutMilliseconds));
-                    return true;
                 }
+                return true;
             }
             catch (Exception ex)
             {
-                GlobalData.logger.LogError("StartService " + serviceName + ": " + ex.Message);
+                GlobalData.logger?.LogError($"StartService {serviceName}: {ex.Message}");
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Restarts every service the backend has this device watch; true when all of them run again.
+        /// </summary>
+        public static async Task<bool> RestartServicesToWatch()
+        {
+            var services = await GlobalData.Connection.GetServiceToWatch();
+            if (services == null)
+                return false;
+
+            var allRunning = true;
+            foreach (var serviceDto in services.Where(x => x.WatchStatus && !string.IsNullOrWhiteSpace(x.Name)))
+            {
+                try
+                {
+                    using var service = new ServiceController(serviceDto.Name);
+                    if (service.Status != ServiceControllerStatus.Stopped)
+                    {
+                        service.Stop();
+                        service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                    }
+                    service.Start();
+                    service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                }
+                catch (Exception ex)
+                {
+                    GlobalData.logger?.LogError($"RestartServicesToWatch {serviceDto.Name}: {ex.Message}");
+                    allRunning = false;
+                }
+            }
+
+            return allRunning;
         }
     }
 }
