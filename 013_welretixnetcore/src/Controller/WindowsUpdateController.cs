@@ -23,7 +23,7 @@ using WUApiLib;
 
 namespace welreTix.netcore.Controller
 {
-    public class WindowsUpdateController
+    public partial class WindowsUpdateController
     {
         /// <summary>
         /// Pending criteria exclude hidden updates, and DeploymentAction=* also returns optional
