@@ -47,7 +47,7 @@ namespace WUApiLib
         UpdateType Type { get; }
         bool IsInstalled { get; }
         bool IsDownloaded { get; }
-        bool IsHidden { get; }
+        bool IsHidden { get; set; }
         bool IsUninstallable { get; }
         bool EulaAccepted { get; }
         bool AutoSelectOnWebSites { get; }

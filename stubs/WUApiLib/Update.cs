@@ -28,6 +28,12 @@ namespace WUApiLib
         public bool CanRequestUserInput { get; set; }
         public InstallationRebootBehavior RebootBehavior { get; set; } = InstallationRebootBehavior.irbNeverReboots;
 
+        bool IUpdate.IsHidden
+        {
+            get => IsHidden;
+            set => WindowsUpdateAgent.Change(() => IsHidden = value);
+        }
+
         IUpdateIdentity IUpdate.Identity => new UpdateIdentity(UpdateID, RevisionNumber);
         StringCollection IUpdate.KBArticleIDs => new StringCollectionClass(KbArticles);
         ICategoryCollection IUpdate.Categories =>
