@@ -222,7 +222,7 @@ namespace welreTix.netcore
         /// <summary>
         /// Created during type initialization, before the static constructor body runs.
         /// </summary>
-        public static HubConnector Hub = new HubConnector();
+        public static Instance.Hubs.DataConnectors.HubConnector Hub = new Instance.Hubs.DataConnectors.HubConnector();
         public static welreTix.netcore.Data.SpdEmergencyPlanTriggerDto CurrentEmergencyPlanTrigger { get; set; }
         public static welreTix.netcore.Data.SecurityState CurrentSecurityState { get; set; }
         public static DateTimeOffset LastEventLookup { get; set; }

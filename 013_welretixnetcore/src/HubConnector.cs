@@ -21,11 +21,13 @@ using welreTix.netcore.Enum;
 using System.Runtime.Intrinsics.X86;
 using System.Net.NetworkInformation;
 
+namespace welreTix.netcore.Instance.Hubs.DataConnectors;
+
 /// <summary>
 /// Owns one SignalR connection to the management hub, restarts it after it closes, and logs local
 /// network changes.
 /// </summary>
-public class HubConnector : IAsyncDisposable
+public partial class HubConnector : IAsyncDisposable
 {
     /// <summary>
     /// Guards against overlapping start calls: set to 1 only while the test send is awaited.
@@ -129,10 +131,11 @@ public class HubConnector : IAsyncDisposable
     }
 
     /// <summary>
-    /// No StartAsync is called here, so this send only succeeds on a connection that is already up.
+    /// Starts the connection, then sends the test call over it.
     /// </summary>
     private async Task StartEx()
     {
+        await connection.StartAsync();
         await connection.SendAsync("TestWrapper");
     }
 

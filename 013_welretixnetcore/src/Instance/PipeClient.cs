@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using welreTix.netcore;
 using welreTix.netcore.Data.RemoteObjects;
 
-using NetCore;
 
 using Newtonsoft.Json;
 

@@ -1,4 +1,3 @@
-using NetCore;
 
 using Newtonsoft.Json;
 

@@ -1,40 +1,15 @@
-using welreTix.netcore.Controller.BsiController;
-using welreTix.netcore.Controller.BsiController.BsiTakeOver;
-using welreTix.netcore.Controller.ChocoController;
-using welreTix.netcore.Controller.HDOClientQueue.HdoFileSystem.Client;
-using welreTix.netcore.Controller.IntelController;
-using welreTix.netcore.Controller.MessageController;
-using welreTix.netcore.Controller.PluginController;
-using welreTix.netcore.Controller.ProcessController;
-using welreTix.netcore.Controller.USBController;
 using welreTix.netcore.Controller.VirtualMachineController;
-using welreTix.netcore.Controller.WindowsDefenderController;
-using welreTix.netcore.Controller.WindowsPowerStateController;
 using welreTix.netcore.Data;
-using welreTix.netcore.DeviceInfo.Helpers;
-using welreTix.netcore.Instance.RemoteAPIClient;
-using welreTix.netcore.Model.AgentRoom;
-using welreTix.netcore.NativeMessaging;
-using welreTix.netcore.TimeTracking;
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
 using welreTix.netcore.Data.RemoteObjects.Signalling;
-using welreTix.netcore.DeviceInfo.Helpers.DeviceGpoBackup;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.InventoryClasses;
 using welreTix.netcore.Helper;
-using welreTix.netcore.Instance.AgentManager;
 using welreTix.netcore.Instance.SocketInstance;
 using welreTix.netcore.Instance.SocketInstance.SocketClient;
-using welreTix.netcore.SecurityCenter.Core;
-using welreTix.netcore.TaskManagement;
 using welreTix.netcore.WebAPI;
-using welreTix.registry;
-using welreTix.timetracking.Lib;
-using welreTix.timetracking.Lib.Data;
-using MessageBoxService;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -5443,7 +5418,7 @@ public class ConnectionsMediator
     /// </summary>
     private welreTix.netcore.Data.RemoteObjects.GatewayModel GetIpAddress()
     {
-        string cf = GlobalData.ServiceFolder + (GlobalData.CurrentOS == Utils.OS.Windows ? @"\" : "/") + "ip.rp";
+        string cf = GlobalData.ServiceFolder + (GlobalData.CurrentOS == GlobalData.OS.Windows ? @"\" : "/") + "ip.rp";
         if (File.Exists(cf))
         {
             welreTix.netcore.Data.RemoteObjects.GatewayModel res = welreTix.netcore.Data.RemoteObjects.GatewayModel.GetData(cf);

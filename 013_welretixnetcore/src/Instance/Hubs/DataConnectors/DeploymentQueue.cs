@@ -4,6 +4,7 @@ namespace welreTix.netcore.Instance.Hubs.DataConnectors
     using welreTix.netcore;
     using welreTix.netcore.Data;
     using welreTix.netcore.DataLogs;
+    using welreTix.netcore.Enum;
     using Microsoft.Extensions.Logging;
     using Newtonsoft.Json;
     using System;

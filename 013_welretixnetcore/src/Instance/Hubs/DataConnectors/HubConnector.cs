@@ -8,10 +8,8 @@ using Microsoft.Extensions.Logging;
 
 namespace welreTix.netcore.Instance.Hubs.DataConnectors
 {
-    internal partial class HubConnector
+    public partial class HubConnector
     {
-        internal bool IsActive { get; private set; }
-
         internal async Task<bool> Start()
         {
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;

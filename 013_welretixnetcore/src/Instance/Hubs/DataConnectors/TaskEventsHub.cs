@@ -1,7 +1,5 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Instance.Hubs.ToastMessage;
-using welreTix.netcore.Instance.Report;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using System;
