@@ -6,6 +6,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.Extensions.Logging;
 
 namespace welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarification
 {
@@ -464,7 +465,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarific
             {
                 myheaderstring += $"{entry.Key}{entry.Value}\r\n";
             }
-            byte[] sendHeader = Encoding.UTF8.GetBytes(url);
+            byte[] sendHeader = Encoding.UTF8.GetBytes(myheaderstring);
             return sendHeader;
         }
         public static Byte[]? CreateHandshake(string origin, string host, string method, Guid ownId, string key)
