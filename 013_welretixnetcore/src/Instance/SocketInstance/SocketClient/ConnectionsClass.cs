@@ -17,6 +17,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
+using ErrorEventArgs = welreTix.netcore.Data.RemoteObjects.Signalling.ErrorEventArgs;
 using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
 
 namespace welreTix.netcore.Instance.SocketInstance.SocketClient

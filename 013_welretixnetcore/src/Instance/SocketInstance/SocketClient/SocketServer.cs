@@ -21,7 +21,6 @@ using System.Net.Security;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using static welreTix.netcore.Data.RemoteObjects.RemoteEnums;
 
 namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 {
