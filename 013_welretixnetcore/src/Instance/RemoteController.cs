@@ -1,9 +1,7 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
-using welreTix.netcore.Data.RemoteObjects.RemoteDtos;
 using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
-using welreTix.netcore.Data.RemoteObjects.RoomModel;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;

@@ -1,9 +1,10 @@
 namespace welreTix.netcore.DataLogs
 {
     /// <summary>
-    /// Keeps a saved state of the deployment queue (DeploymentQueue holds one).
+    /// Keeps when the deployment queue last received an indexed job (DeploymentQueue holds one).
     /// </summary>
     internal class Memento
     {
+        internal DateTime DateTime { get; set; }
     }
 }
