@@ -10,12 +10,15 @@ using welreTix.netcore.Helper;
 using welreTix.netcore.Instance.SocketInstance;
 using welreTix.netcore.Instance.SocketInstance.SocketClient;
 using welreTix.netcore.WebAPI;
+using welreTix.timetracking.Lib;
+using welreTix.timetracking.Lib.Data;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RestSharp;
 using System.ServiceProcess;
 using GlobalData = welreTix.netcore.GlobalData;
+using GatewayReport = welreTix.timetracking.Lib.Data.GatewayReport;
 
 namespace welreTix.netcore.SocketInstance;
 

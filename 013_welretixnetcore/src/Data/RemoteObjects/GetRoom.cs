@@ -11,6 +11,6 @@ namespace welreTix.netcore.Data.RemoteObjects
         public Guid DeviceId { get; set; }
         public Guid TicketId { get; set; }
         public bool IsReboot { get; set; }
-        public SessionsEnum Session { get; set; }
+        public SessionsEnum? Session { get; set; }
     }
 }
