@@ -27,7 +27,7 @@ namespace welreTix.netcore.SocketInstance;
 /// local socket client _client2. Two flags drive the choice: _isOffline selects the socket path up
 /// front, and IsInit records whether the socket connection is believed to be usable.
 /// </summary>
-public class ConnectionsMediator
+public partial class ConnectionsMediator
 {
     /// <summary>
     /// Cancellation token supplied at construction. Among the calls shown, only

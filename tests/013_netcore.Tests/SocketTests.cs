@@ -1,0 +1,115 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.Data.RemoteObjects;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Instance.Hubs.DataConnectors;
+using welreTix.netcore.Instance.SocketInstance.SocketClient;
+using welreTix.netcore.Listener;
+using welreTix.netcore.WebAPI;
+using welreTix.Tests;
+
+/// <summary>
+/// The agent's links: the development hub of the backend stand-in, the local TCP channel of the
+/// helpers, and the socket link to a gateway.
+/// </summary>
+[Collection("backend")]
+public class SocketTests
+{
+    private readonly BackendFixture _backend;
+
+    public SocketTests(BackendFixture backend)
+    {
+        _backend = backend;
+        GlobalData.CurrentEnviroment = EnviromentState.Test;
+        GlobalData.DeviceId = Guid.NewGuid();
+        GlobalData.ResellerId = Guid.NewGuid();
+        GlobalData.MandantId = Guid.NewGuid();
+        GlobalData.CustomerId = Guid.NewGuid();
+        GlobalData.logger = NullLogger<object>.Instance;
+        HardwareRestClient.CurrentToken = null;
+        GlobalData.hardwareRestClient = new HardwareRestClient(NullLogger<object>.Instance);
+    }
+
+    [Fact]
+    public async Task Hub_ConnectsToTheDevelopmentHub_AndQueuesTheEventTheBackendPushes()
+    {
+        var mark = _backend.Mark();
+        var hub = new HubConnector();
+        Assert.True(await hub.Start(false));
+        Assert.NotEmpty(_backend.WaitReceived("hubs/development/TestWrapper", mark));
+        GlobalData.Taskqueue.Dequeue();
+
+        var taskEventId = Guid.NewGuid();
+        var appId = Guid.NewGuid();
+        Assert.True(_backend.Push("hubs/development", "ReceiveEvent", appId, new { TaskEventId = taskEventId, TaskEventSubType = 3 }) > 0);
+
+        var queued = new List<TaskQueueElement>();
+        for (int i = 0; i < 100 && queued.Count == 0; i++)
+        {
+            await Task.Delay(100);
+            queued.AddRange(GlobalData.Taskqueue.Dequeue());
+        }
+        var element = Assert.Single(queued);
+        Assert.Equal(taskEventId, element.Event.TaskEventId);
+        Assert.Equal(appId, element.DeviceID);
+        await hub.DisposeAsync();
+    }
+
+    [Fact]
+    public async Task TcpListener_HandsTheRebootHelpersAnswerOn()
+    {
+        int port = FreePort();
+        GlobalData.RebootWindowResult = null;
+        new Thread(() => new TcpMethods().TcpListener(port)) { IsBackground = true }.Start();
+        var message = JsonConvert.SerializeObject(new TcpEventClass() { TcpEnum = TcpEventEnum.RebootWindow, Data = "REBOOTCANCELED" });
+
+        for (int i = 0; i < 50 && TcpMethods.SendMessageTcp(port, message).Key != welreTix.netcore.Enum.TcpEnum.Ok; i++)
+            await Task.Delay(100);
+        for (int i = 0; i < 50 && GlobalData.RebootWindowResult == null; i++)
+            await Task.Delay(100);
+
+        Assert.Equal("REBOOTCANCELED", GlobalData.RebootWindowResult);
+    }
+
+    [Fact]
+    public async Task SocketClient_LogsOnToTheGateway_AndGetsTheTaskTheGatewaySends()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var gateway = new ConnectionsClass();
+        var accepted = Task.Run(async () => await gateway.StartReceive(await listener.AcceptSocketAsync(), false));
+        GlobalData.AlternativeIps = new List<string> { "127.0.0.1" };
+        var client = new SocketClients();
+        byte[] received = null;
+        client.GotNewTaskLocal += (sender, args) => received = (byte[])sender;
+
+        Assert.True(await client.Init(port));
+        Assert.True(await accepted);
+        var channel = Assert.Single(gateway.Sockets);
+        Assert.Equal(CommandsType.Standart, channel.Type);
+
+        var task = new TaskEventDto() { TaskEventId = Guid.NewGuid() };
+        Assert.True(await channel.SendObject(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(task)), 4));
+        for (int i = 0; i < 50 && received == null; i++)
+            await Task.Delay(100);
+
+        Assert.NotNull(received);
+        Assert.Equal(task.TaskEventId, JsonConvert.DeserializeObject<TaskEventDto>(Encoding.UTF8.GetString(received)).TaskEventId);
+        listener.Stop();
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+}
