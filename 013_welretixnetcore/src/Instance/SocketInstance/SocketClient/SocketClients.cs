@@ -163,9 +163,12 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
             Buffer.BlockCopy(data, 0, message, 1, data.Length);
             var waiter = new TaskCompletionSource<byte[]>(TaskCreationOptions.RunContinuationsAsynchronously);
             _answers[type] = waiter;
-            using (token.Register(() => waiter.TrySetCanceled()))
+            // An answer is awaited at most as long as the mediator's own socket calls allow (1:10).
+            using (var timeout = CancellationTokenSource.CreateLinkedTokenSource(token))
+            using (timeout.Token.Register(() => waiter.TrySetCanceled()))
             {
-                await _client.SendAsync(new ArraySegment<byte>(message), WebSocketMessageType.Binary, true, token);
+                timeout.CancelAfter(new TimeSpan(0, 1, 10));
+                await _client.SendAsync(new ArraySegment<byte>(message), WebSocketMessageType.Binary, true, timeout.Token);
                 var answer = await waiter.Task;
                 if (answer.Length == 0)
                     return default;
@@ -192,9 +195,18 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
             }
         }
 
+        /// <summary>
+        /// Tells the gateway the id the backend gave this device; no answer is awaited.
+        /// </summary>
         internal async Task SendDeviceIdToGateway(Guid deviceId)
         {
-            await Request<bool>(10, deviceId, _tokenSource.Token);
+            if (_client == null || _client.State != WebSocketState.Open)
+                throw new InvalidOperationException("socket client not connected");
+            var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(deviceId));
+            var message = new byte[data.Length + 1];
+            message[0] = 10;
+            Buffer.BlockCopy(data, 0, message, 1, data.Length);
+            await _client.SendAsync(new ArraySegment<byte>(message), WebSocketMessageType.Binary, true, _tokenSource.Token);
         }
 
         internal async Task<DeviceDto> AddDevice(NewDeviceDto newDevice, CancellationToken token)
