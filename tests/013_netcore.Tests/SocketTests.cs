@@ -9,6 +9,7 @@ using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
 using welreTix.netcore.Instance.Hubs.DataConnectors;
 using welreTix.netcore.Instance.SocketInstance.SocketClient;
+using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
 using welreTix.netcore.Listener;
 using welreTix.netcore.WebAPI;
 using welreTix.Tests;
@@ -77,7 +78,7 @@ public class SocketTests
     }
 
     [Fact]
-    public async Task SocketClient_LogsOnToTheGateway_AndGetsTheTaskTheGatewaySends()
+    public async Task SocketClient_LogsOnToTheGateway_GetsTheTaskTheGatewaySends_AndHandsInReports()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -101,6 +102,9 @@ public class SocketTests
 
         Assert.NotNull(received);
         Assert.Equal(task.TaskEventId, JsonConvert.DeserializeObject<TaskEventDto>(Encoding.UTF8.GetString(received)).TaskEventId);
+
+        Assert.True(await client.InsertNewReports(new List<ReportDto>() { new ReportDto() }, CancellationToken.None));
+        Assert.Single(((StandartSocketCommand)channel).Reports);
         listener.Stop();
     }
 

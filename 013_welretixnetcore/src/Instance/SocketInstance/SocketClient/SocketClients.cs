@@ -26,6 +26,12 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
     public class SocketClients
     {
         private const byte TaskType = 4;
+        /// <summary>
+        /// Message types from here on are requests the gateway answers.
+        /// </summary>
+        internal const byte FirstRequestType = 10;
+        internal const byte SendDeviceIdType = 10;
+        internal const byte InsertNewReportsType = 32;
         private ClientWebSocket _client;
         private CancellationTokenSource _tokenSource = new CancellationTokenSource();
         private readonly ConcurrentDictionary<byte, TaskCompletionSource<byte[]>> _answers = new ConcurrentDictionary<byte, TaskCompletionSource<byte[]>>();
@@ -204,7 +210,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
                 throw new InvalidOperationException("socket client not connected");
             var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(deviceId));
             var message = new byte[data.Length + 1];
-            message[0] = 10;
+            message[0] = SendDeviceIdType;
             Buffer.BlockCopy(data, 0, message, 1, data.Length);
             await _client.SendAsync(new ArraySegment<byte>(message), WebSocketMessageType.Binary, true, _tokenSource.Token);
         }
@@ -316,7 +322,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 
         internal async Task<bool> InsertNewReports(List<ReportDto> reports, CancellationToken token)
         {
-            return await Request<bool>(32, reports, token);
+            return await Request<bool>(InsertNewReportsType, reports, token);
         }
 
         internal async Task<bool> InsertDevicePowerReport(DevicePowerReportDto report, CancellationToken token)

@@ -152,12 +152,33 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient.Commands
 
         /// <summary>
         /// A binary message from the device: its first byte is the message type. A type 0 flips
-        /// the device's work state.
+        /// the device's work state. The id the backend gave the device replaces the one of its
+        /// handshake. Reports the device hands in are kept in Reports until the
+        /// server sends them on; any other request is answered empty (the device gets no data).
         /// </summary>
         protected virtual void Received(byte[] message)
         {
-            if (message.Length > 0 && message[0] == 0)
+            if (message.Length == 0)
+                return;
+            if (message[0] == 0)
+            {
                 WorkStateChanged?.Invoke(this, EventArgs.Empty);
+            }
+            else if (message[0] == SocketClients.SendDeviceIdType)
+            {
+                DeviceId = JsonConvert.DeserializeObject<Guid>(Encoding.UTF8.GetString(message, 1, message.Length - 1));
+            }
+            else if (message[0] == SocketClients.InsertNewReportsType)
+            {
+                var reports = JsonConvert.DeserializeObject<List<ReportDto>>(Encoding.UTF8.GetString(message, 1, message.Length - 1));
+                if (reports != null)
+                    Reports.AddRange(reports);
+                _ = SendObject(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reports != null)), message[0]);
+            }
+            else if (message[0] >= SocketClients.FirstRequestType)
+            {
+                _ = SendObject(new byte[0], message[0]);
+            }
         }
 
         public async Task<bool> SendObject(byte[] data, int type)
