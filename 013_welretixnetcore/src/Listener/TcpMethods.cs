@@ -40,9 +40,24 @@ namespace welreTix.netcore.Listener
                 {
                     using (var client = server.AcceptTcpClient())
                     using (var stream = client.GetStream())
-                    using (var reader = new StreamReader(stream, Encoding.ASCII))
                     {
-                        Handle(reader.ReadToEnd());
+                        // Most senders close after writing; the AMT tools wait for an answer instead,
+                        // so a second of silence also ends a message, and closing is the answer.
+                        stream.ReadTimeout = 1000;
+                        var message = new MemoryStream();
+                        var buffer = new byte[4096];
+                        try
+                        {
+                            int read;
+                            while ((read = stream.Read(buffer, 0, buffer.Length)) != 0)
+                            {
+                                message.Write(buffer, 0, read);
+                            }
+                        }
+                        catch (IOException)
+                        {
+                        }
+                        Handle(Encoding.ASCII.GetString(message.ToArray()));
                     }
                 }
             }
