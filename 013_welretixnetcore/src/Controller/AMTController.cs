@@ -229,16 +229,17 @@ public static class AMTController
         IntelvProDeviceConfigurationInfoDto configData,
         bool isPathVersion)
     {
-        // Reads amt.AlarmClock only for its value, which is never used. The read still throws when
-        // amt has not been initialized.
-        var configState = amt.AlarmClock;
+        // Reads amt.AlarmClock only for its value, which is never used; amt stays null unless
+        // InitializeHLAPI has run.
+        var configState = amt?.AlarmClock;
         String amtinterimPath = isPathVersion ? amtPathNew : amtPath;
         if (featureData.OnTimer != null)
         {
-            // Hours and minutes are concatenated without padding or a colon, for example 7:05
-            // gives "2024-3-9T75:00". Month and day are not zero-padded either.
+            // Hours and minutes are two digits with a colon, for example 7:05 gives
+            // "2024-3-9T07:05:00", the form the helper's Convert.ToDateTime reads. Month and day
+            // are not zero-padded.
             string onTimerConfig =
-                $"{DateTime.Now.Year}-{DateTime.Now.Month}-{DateTime.Now.Day}T{(int)featureData.OnTimer?.Hours}{(int)featureData.OnTimer?.Minutes}:00";
+                $"{DateTime.Now.Year}-{DateTime.Now.Month}-{DateTime.Now.Day}T{(int)featureData.OnTimer?.Hours:D2}:{(int)featureData.OnTimer?.Minutes:D2}:00";
 
             using (Process adminProcess = new Process()
                    {
@@ -246,7 +247,7 @@ public static class AMTController
                        {
                            FileName = amtinterimPath,
                            Arguments =
-                               $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials)} {Environment.MachineName} AlarmClock {onTimerConfig}",
+                               $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey")} {Environment.MachineName} AlarmClock {onTimerConfig}",
                            UseShellExecute = false,
                            RedirectStandardOutput = true,
                            CreateNoWindow = true
@@ -306,7 +307,7 @@ public static class AMTController
             {
                 FileName = amtinterimPath,
                 Arguments =
-                    $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials)} {Environment.MachineName} DeleteAlarmClocks",
+                    $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey")} {Environment.MachineName} DeleteAlarmClocks",
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 CreateNoWindow = true
@@ -360,7 +361,7 @@ public static class AMTController
             {
                 FileName = amtinterimPath,
                 Arguments =
-                    $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials)} {Environment.MachineName} SetNextBootSource",
+                    $"{IsAdmin(isPathVersion)} {HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey")} {Environment.MachineName} SetNextBootSource",
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 CreateNoWindow = true
@@ -466,7 +467,7 @@ public static class AMTController
                     // containing spaces reaches the helper as a single argument.
                     adminProcess.StartInfo.ArgumentList.Add(isAdmin);
                     adminProcess.StartInfo.ArgumentList.Add(
-                        HardwareLibrary.Utils.DecryptKey(targetInfo.Credentials) ?? string.Empty);
+                        HardwareLibrary.Utils.DecryptKey(targetInfo.Credentials, "AgentDeviceKey") ?? string.Empty);
                     adminProcess.StartInfo.ArgumentList.Add(targetIp.Key);
                     adminProcess.StartInfo.ArgumentList.Add(command);
                     // The storage path is optional; when it is omitted, the helper receives only
@@ -1036,7 +1037,7 @@ public static class AMTController
                        {
                            FileName = acuPath,
                            Arguments = "/Output console ConfigAMT \"" + cfgPath + "\" /DecryptionPassword " +
-                                       HardwareLibrary.Utils.DecryptKey(amtData.XMLCredentials),
+                                       HardwareLibrary.Utils.DecryptKey(amtData.XMLCredentials, "AgentDeviceKey"),
                            UseShellExecute = false,
                            RedirectStandardOutput = true,
                            CreateNoWindow = true
@@ -1108,9 +1109,9 @@ public static class AMTController
                 // The first argument pair is the initial credential set by the XML. The second
                 // pair becomes the account used by every later helper call.
                 if (SetAmtAdminUser("admin",
-                        HardwareLibrary.Utils.DecryptKey(amtData.InitialUserCredentials),
+                        HardwareLibrary.Utils.DecryptKey(amtData.InitialUserCredentials, "AgentDeviceKey"),
                         Environment.MachineName, "deviceadmin", HardwareLibrary.Utils.DecryptKey(
-                            devicePassword.Credentials), false) == false)
+                            devicePassword.Credentials, "AgentDeviceKey"), false) == false)
                 {
                     UnConfigureAMT_OLD();
                     return false;
@@ -1118,7 +1119,7 @@ public static class AMTController
 
                 // The result is ignored, so a failure to open the port still returns true.
                 SetDefaultPort("deviceadmin", HardwareLibrary.Utils.DecryptKey(
-                    devicePassword.Credentials), Environment.MachineName);
+                    devicePassword.Credentials, "AgentDeviceKey"), Environment.MachineName);
             }
         }
         else
@@ -1149,7 +1150,7 @@ public static class AMTController
                 if (devicePassword != null)
                 {
                     var resultSetDefault = SetDefaultPort("admin", HardwareLibrary.Utils.DecryptKey(
-                        devicePassword.Credentials), Environment.MachineName, true);
+                        devicePassword.Credentials, "AgentDeviceKey"), Environment.MachineName, true);
                     if (resultSetDefault)
                     {
                         return true;
@@ -1192,7 +1193,7 @@ public static class AMTController
                 if (devicePassword != null)
                 {
                     var resultSetDefault = SetDefaultPort("admin", HardwareLibrary.Utils.DecryptKey(
-                        devicePassword.Credentials), Environment.MachineName, true);
+                        devicePassword.Credentials, "AgentDeviceKey"), Environment.MachineName, true);
                     if (resultSetDefault)
                     {
                         return true;
@@ -1245,11 +1246,11 @@ public static class AMTController
         int intVersion = GetIntelVersion(amtInfo.Amt);
 
         return (SetAmtAdminUser("admin",
-            HardwareLibrary.Utils.DecryptKey(adminPassword),
+            HardwareLibrary.Utils.DecryptKey(adminPassword, "AgentDeviceKey"),
             Environment.MachineName, "deviceadmin", HardwareLibrary.Utils.DecryptKey(
-                configInfo.Credentials), isPathVersion) && SetDefaultPort("deviceadmin",
+                configInfo.Credentials, "AgentDeviceKey"), isPathVersion) && SetDefaultPort("deviceadmin",
             HardwareLibrary.Utils.DecryptKey(
-                configInfo.Credentials), Environment.MachineName, isPathVersion));
+                configInfo.Credentials, "AgentDeviceKey"), Environment.MachineName, isPathVersion));
     }
 
 
@@ -1270,9 +1271,9 @@ public static class AMTController
         return (SetAmtAdminUser("admin",
             adminPassword,
             Environment.MachineName, "deviceadmin", HardwareLibrary.Utils.DecryptKey(
-                configInfo.Credentials), false) && SetDefaultPort("deviceadmin",
+                configInfo.Credentials, "AgentDeviceKey"), false) && SetDefaultPort("deviceadmin",
             HardwareLibrary.Utils.DecryptKey(
-                configInfo.Credentials), Environment.MachineName));
+                configInfo.Credentials, "AgentDeviceKey"), Environment.MachineName));
     }
 
 
@@ -1477,7 +1478,7 @@ public static class AMTController
                 }
             };
             q.StartInfo.ArgumentList.Add(IsAdmin(isPathVersion));
-            q.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(configData.Credentials) ?? string.Empty);
+            q.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey") ?? string.Empty);
             q.StartInfo.ArgumentList.Add(Environment.MachineName);
             q.StartInfo.ArgumentList.Add("SetWifiProfile");
             q.StartInfo.ArgumentList.Add(wifiProfile.DisplayName ?? string.Empty);
@@ -1540,7 +1541,7 @@ public static class AMTController
                 }
             };
             q.StartInfo.ArgumentList.Add(IsAdmin(isPathVersion));
-            q.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(configData.Credentials) ?? string.Empty);
+            q.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(configData.Credentials, "AgentDeviceKey") ?? string.Empty);
             q.StartInfo.ArgumentList.Add(Environment.MachineName);
             q.StartInfo.ArgumentList.Add("DeleteWifiProfile");
             q.StartInfo.ArgumentList.Add(wifiProfil.DisplayName ?? string.Empty);
@@ -1603,7 +1604,7 @@ public static class AMTController
                            {
                                FileName = amtinterimPath,
                                Arguments = "deviceadmin " +
-                                           HardwareLibrary.Utils.DecryptKey(devicePassword.Credentials) + " " +
+                                           HardwareLibrary.Utils.DecryptKey(devicePassword.Credentials, "AgentDeviceKey") + " " +
                                            Environment.MachineName,
                                UseShellExecute = false,
                                RedirectStandardOutput = true,
@@ -1645,7 +1646,7 @@ public static class AMTController
                                        FileName = amtinterimPath,
                                        Arguments = "admin " +
                                                    HardwareLibrary.Utils.DecryptKey(
-                                                       devicePassword.Credentials) + " " +
+                                                       devicePassword.Credentials, "AgentDeviceKey") + " " +
                                                    Environment.MachineName,
                                        UseShellExecute = false,
                                        RedirectStandardOutput = true,
@@ -1706,7 +1707,7 @@ public static class AMTController
                            {
                                FileName = amtPath,
                                Arguments = "deviceadmin " +
-                                           HardwareLibrary.Utils.DecryptKey(devicePassword.Credentials) + " " +
+                                           HardwareLibrary.Utils.DecryptKey(devicePassword.Credentials, "AgentDeviceKey") + " " +
                                            Environment.MachineName,
                                UseShellExecute = false,
                                RedirectStandardOutput = true,
@@ -1746,7 +1747,7 @@ public static class AMTController
                                        FileName = amtPath,
                                        Arguments = "admin " +
                                                    HardwareLibrary.Utils.DecryptKey(
-                                                       devicePassword.Credentials) + " " +
+                                                       devicePassword.Credentials, "AgentDeviceKey") + " " +
                                                    Environment.MachineName,
                                        UseShellExecute = false,
                                        RedirectStandardOutput = true,
@@ -1981,7 +1982,7 @@ public static class AMTController
                {
                    StartInfo = new ProcessStartInfo()
                    {
-                       FileName = amtPath,
+                       FileName = amtPathNew,
                        UseShellExecute = false,
                        RedirectStandardOutput = true,
                        CreateNoWindow = true
@@ -1989,10 +1990,10 @@ public static class AMTController
                })
         {
             adminProcess.StartInfo.ArgumentList.Add("admin");
-            adminProcess.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(opt.Pwd) ?? string.Empty);
+            adminProcess.StartInfo.ArgumentList.Add(HardwareLibrary.Utils.DecryptKey(opt.Pwd, "AgentDeviceKey") ?? string.Empty);
             adminProcess.StartInfo.ArgumentList.Add(Environment.MachineName);
             adminProcess.StartInfo.ArgumentList.Add("SetOCR");
-            string ocrTarget = GetUrl(opt.Url, opt.Iso) + (!String.IsNullOrEmpty(opt.Options) ? opt.Options : "");
+            string ocrTarget = GetUrl(opt.Url, opt.Iso) + (!String.IsNullOrEmpty(opt.Options) ? " " + opt.Options : "");
             // Target and options are split on spaces into separate arguments, so a URL or ISO name
             // that contains a space is broken apart.
             foreach (string part in ocrTarget.Split(' ', StringSplitOptions.RemoveEmptyEntries))
