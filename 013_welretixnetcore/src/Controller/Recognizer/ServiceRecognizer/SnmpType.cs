@@ -1,3 +1,6 @@
+// Files that import welreTix.netcore.Controller.Recognizer name this enum ServiceRecognizer.SnmpType.
+global using ServiceRecognizer = welreTix.netcore.Controller.Recognizer.ServiceRecognizer;
+
 namespace welreTix.netcore.Controller.Recognizer.ServiceRecognizer
 {
     /// <summary>

@@ -19,7 +19,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
 
         public string Name { get; set; }
 
-        public Controller.Recognizer.ServiceRecognizer.SnmpType SnmpType { get; set; }
+        public ServiceRecognizer.SnmpType SnmpType { get; set; }
 
         /// <summary>
         /// True while a walk is running; GetData waits for it to clear before reading Answers.
