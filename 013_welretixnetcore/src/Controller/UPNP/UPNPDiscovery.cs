@@ -119,7 +119,7 @@ namespace welreTix.netcore.Controller.UPNP
                     RootDevice = Read("UDN"),
                     Services = string.Join(";", services),
                     FunctionsUrl = string.Join(";", controls),
-                    CustomProperties = device.Elements().Where(y => !y.HasElements).ToDictionary(y => y.Name.LocalName, y => y.Value)
+                    CustomProperties = device.Elements().Where(y => !y.HasElements).GroupBy(y => y.Name.LocalName).ToDictionary(y => y.Key, y => y.First().Value)
                 };
             }
             catch (Exception)
