@@ -1,12 +1,6 @@
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Vault;
-using welreTix.netcore.FritzBox.FritboxApi;
-using welreTix.netcore.LLPD;
-using welreTix.netcore.Network;
-using welreTix.netcore.Router;
-using welreTix.netcore.Snmp;
-using welreTix.netcore.SSDP;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

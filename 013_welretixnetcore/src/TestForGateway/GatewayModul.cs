@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using welreTix.netcore.Data;
-using welreTix.netcore.FritzBox.FritboxApi;
 using System.Xml.Serialization;
-using welreTix.netcore.Data.Vault.Network;
 using welreTix.netcore.SmartHome.FritzBox.FritboxApi;
 using static System.Net.Mime.MediaTypeNames;
 

@@ -1,8 +1,6 @@
-using welreTix.netcore.Controller.Recognizer.DNS.mDns;
+using Makaretu.Dns;
 using welreTix.netcore.TestForGateway.Models;
 using System.Collections.Concurrent;
-using static welreTix.netcore.Controller.Recognizer.DNS.DnsBase;
-using static welreTix.netcore.Controller.Recognizer.DNS.mDns.ServiceDiscovery;
 
 namespace welreTix.netcore.TestForGateway.CommunicEt;
 

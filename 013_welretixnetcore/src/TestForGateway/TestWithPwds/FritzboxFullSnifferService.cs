@@ -6,8 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using welreTix.netcore.SmartHome.FritzBox.FritboxApi;
 using welreTix.netcore.Controller.Recognizer;
-using welreTix.netcore.FritzBox.FritboxApi;
-using welreTix.netcore.Router;
 using welreTix.netcore.SmartHome.FritzBox;
 using welreTix.netcore.SmartHome.FritzBox.FritboxApi;
 using welreTix.netcore.TestForGateway.Models;

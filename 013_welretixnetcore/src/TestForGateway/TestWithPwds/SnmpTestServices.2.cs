@@ -1,11 +1,8 @@
-using welreTix.netcore.Controller.IResult;
 using welreTix.netcore.Controller.Recognizer;
+using ServiceRecognizer = welreTix.netcore.Controller.Recognizer.ServiceRecognizer;
 using welreTix.netcore.Service;
 using welreTix.netcore.TestForGateway.Models;
-using welreTix.netcore.TestForGateway.Services.ServicesNetwork;
-using welreTix.netcore.TestForGateway.Storage;
 using welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp;
-using welreTix.netcore.Wiki.Base;
 using Newtonsoft.Json;
 using System.IO.Compression;
 using System.Text;

@@ -1,8 +1,7 @@
 using welreTix.netcore;
 using welreTix.netcore.Controller.Recognizer;
-using welreTix.netcore.Controller.ServiceRecognizer;
+using ServiceRecognizer = welreTix.netcore.Controller.Recognizer.ServiceRecognizer;
 using welreTix.netcore.TestForGateway.Models;
-using welreTix.netcore.TestForGateway.TestsWithoutPWD;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;

@@ -1,6 +1,5 @@
-using welreTix.BasicDeviceComunicator.SSHCommunication.SSHConnectorSOLLALOR;
-using welreTix.BasicDeviceComunicator.SSHCommunication.SSHConnectorSOLLALOR.Common;
-using welreTix.BasicDeviceComunicator.SSHCommunication.SSHConnectorSOLLALOR.SshNet;
+using Renci.SshNet;
+using Renci.SshNet.Common;
 using welreTix.netcore.TestOnly.SSHCommunication.SecurePointUTMModels;
 using System;
 using System.Collections.Generic;
@@ -18,7 +17,7 @@ namespace welreTix.netcore.TestOnly.SSHCommunication
     /// </summary>
     public class Comunicator
     {
-       CommandAsyncResult _results;
+       IAsyncResult _results;
         private string _eventText;
         internal event EventHandler Closed;
         public event EventHandler<string> GetErroString;
@@ -374,7 +373,7 @@ namespace welreTix.netcore.TestOnly.SSHCommunication
         /// </summary>
         void GetState(IAsyncResult ar)
         {
-            _results = ar as CommandAsyncResult;
+            _results = ar;
             Task errorsFound = new Task(() =>
             {
                 if (_CREATEcOMMAND.OutputStream.CanRead)

@@ -1,4 +1,5 @@
 using System.Linq;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.ServiceBase;
 
 namespace welreTix.netcore.TestOnly.SSHCommunication.SecurePointUTMModels;
 
