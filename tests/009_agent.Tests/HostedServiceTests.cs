@@ -138,7 +138,6 @@ public class HostedServiceTests : IDisposable
     public async Task WebsiteWatcher_ReportsASiteThatDoesNotAnswer_Once()
     {
         var mark = _backend.Mark();
-        _backend.HandJson("api/Availability/UpdateWebSiteStatus", "{}", 202);
         var site = new WebSiteAppDto() { Id = Guid.NewGuid(), DeviceId = GlobalData.DeviceId, Url = "http://127.0.0.1:9/", IsActiv = true };
         // The device's websites come from its device data (DeviceInfo_Core); the setter is internal.
         typeof(GlobalData).GetProperty(nameof(GlobalData.WebSites)).SetValue(null, new List<WebSiteAppDto>() { site });
