@@ -32,9 +32,11 @@ namespace welreTix.agent_WorkerService.BackgroudServices
                 {
                     try
                     {
-                        await _deviceInfoCore.TriggerTimer(false);
+                        // A tick can wait long (ten minutes after a failed validation); a stop does
+                        // not wait for it.
+                        await _deviceInfoCore.TriggerTimer(false).WaitAsync(stoppingToken);
                     }
-                    catch (System.Exception ex)
+                    catch (System.Exception ex) when (!stoppingToken.IsCancellationRequested)
                     {
                         _logger.LogError("welreTix.Agent MainTick EX: " + ex);
                     }
