@@ -43,6 +43,8 @@ public class HostedServiceTests : IDisposable
         GlobalData.IntervalTaskRunning = false;
         GlobalData.WebsiteTaskRunning = false;
         GlobalData.DeploymentMonitoringTaskRunning = false;
+        GlobalData.DeploymentTaskRunning = false;
+        SetInternal(nameof(GlobalData.IsGatewayDevice), false);
         _host.Dispose();
     }
 
@@ -52,6 +54,11 @@ public class HostedServiceTests : IDisposable
         await service.StartAsync(CancellationToken.None);
         return service;
     }
+
+    /// <summary>
+    /// GlobalData values the agent takes from its device data (internal setters).
+    /// </summary>
+    private static void SetInternal(string name, object value) => typeof(GlobalData).GetProperty(name).SetValue(null, value);
 
     private static void WaitFor(Func<bool> condition)
     {
@@ -139,8 +146,7 @@ public class HostedServiceTests : IDisposable
     {
         var mark = _backend.Mark();
         var site = new WebSiteAppDto() { Id = Guid.NewGuid(), DeviceId = GlobalData.DeviceId, Url = "http://127.0.0.1:9/", IsActiv = true };
-        // The device's websites come from its device data (DeviceInfo_Core); the setter is internal.
-        typeof(GlobalData).GetProperty(nameof(GlobalData.WebSites)).SetValue(null, new List<WebSiteAppDto>() { site });
+        SetInternal(nameof(GlobalData.WebSites), new List<WebSiteAppDto>() { site });
         GlobalData.WebsitesToWatch = null;
         GlobalData.WebsiteTaskDelay = 100;
         GlobalData.WebsiteTaskRunning = true;
@@ -167,5 +173,34 @@ public class HostedServiceTests : IDisposable
         await service.StopAsync(CancellationToken.None);
 
         Assert.NotNull(GlobalData.MonitoredDeployments);
+    }
+
+    [Fact]
+    public async Task CheckForDeployments_PollsTheDeploymentsOfTheDevice()
+    {
+        var mark = _backend.Mark();
+        GlobalData.DeploymentTaskDelay = 100;
+        GlobalData.DeploymentTaskRunning = true;
+
+        var service = await Start<CheckForDeploymentsService>();
+        var polls = _backend.WaitReceived("api/device/GetDeploymentMappings", mark);
+        await service.StopAsync(CancellationToken.None);
+
+        Assert.NotEmpty(polls);
+    }
+
+    [Fact]
+    public async Task GatewayWorker_RunsTheGatewayCycle_OnAGateway()
+    {
+        Directory.CreateDirectory(GlobalData.PATH_AGENT_DEPLOYMENTS);
+        if (Directory.Exists(GlobalData.PATH_AGENT_PROVIDE))
+            Directory.Delete(GlobalData.PATH_AGENT_PROVIDE, true);
+        SetInternal(nameof(GlobalData.IsGatewayDevice), true);
+
+        var service = await Start<GatewayWorkerService>();
+        WaitFor(() => Directory.Exists(GlobalData.PATH_AGENT_PROVIDE_SHARE_FILES));
+        await service.StopAsync(CancellationToken.None);
+
+        Assert.True(Directory.Exists(GlobalData.PATH_AGENT_PROVIDE_SHARE_FILES));
     }
 }
