@@ -7,6 +7,7 @@ using welreTix.netcore;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Controller.PoliciesHelper;
 using welreTix.netcore.Data;
+using welreTix.netcore.Data.ClientDto;
 using welreTix.netcore.Properties;
 using welreTix.netcore.WebAPI;
 using System.Collections.Generic;

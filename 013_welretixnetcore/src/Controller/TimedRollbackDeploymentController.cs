@@ -25,7 +25,7 @@ namespace welreTix.netcore.Controller
         {
             _localTimedMapping = LoadDeploymentMappingLocal();
            
-            if (_localTimedMapping != null && _localTimedMapping.Type == welreTix.netcore.Data.DeploymentMappingDto.DeploymentTypes.TimedRollback)
+            if (_localTimedMapping != null && _localTimedMapping.HasTimedRollback)
             {
                 bool scriptSuccess = false;
                 string scriptTicketComment = string.Empty;

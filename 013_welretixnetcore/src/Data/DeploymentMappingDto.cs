@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using welreTix.netcore.Data.ClientDto;
 
 namespace welreTix.netcore.Data
@@ -45,5 +46,49 @@ namespace welreTix.netcore.Data
         public DateTime? RollbackTimestamp { get; set; }
         public bool HasTimedRollback { get; set; }
         public bool RollbackIsDeployed { get; set; } 
+
+        /// <summary>
+        /// Step the agent is at with this mapping (null: not started); LastStatus keeps the one before.
+        /// </summary>
+        public DeploymentMappingStatusEnum? Status { get; set; }
+        public DeploymentMappingStatusEnum? LastStatus { get; set; }
+        /// <summary>
+        /// Package data of the mapping: Content holds its named values (FileName, CheckForLogin,
+        /// WakeBeforeDeployment...), Additional the package folder.
+        /// </summary>
+        public DeploymentMappingDto MappingData { get; set; }
+        public List<DeploymentDataSettingParameterDto> Content { get; set; }
+        public string Additional { get; set; }
+        /// <summary>
+        /// Conditions the device must meet before a NullPendingTimeout mapping runs.
+        /// </summary>
+        public List<DeploymentDataSettingParameterDto> Conditions { get; set; }
+        public string VPNID { get; set; }
+        public DateTime? FirstExecutionExpiration { get; set; }
+        public Guid? TaskId { get; set; }
+
+        /// <summary>
+        /// Steps the agent goes through with a mapping; the order is the backend's.
+        /// </summary>
+        public enum DeploymentMappingStatusEnum
+        {
+            Running,
+            Rebooting,
+            NullPendingTimeout,
+            MsiInstall,
+            RdpInstall,
+            RdpAppInstall,
+            D2DAdapterInstall,
+            RustDeskInstall,
+            RustDeskRemoteControl,
+            RustDeskRestart,
+            InstallAlwaysOnSoft,
+            InstallCustomScript,
+            ExecuteMsiScript,
+            ExecuteShellScript,
+            ProcessCustomAgent,
+            WindowsUpdateCheck,
+            WindowsUpdateInstall
+        }
     }
 }

@@ -1,6 +1,7 @@
 using welreTix.netcore;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
+using welreTix.netcore.Data.ClientDto;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Properties;
 using welreTix.netcore.WebAPI;
@@ -121,9 +122,10 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
             return currentDeployment.DeploymentMapping.DeploymentTimeStamp;
         }
 
-        public void SetIsDeployed(bool? value)
+        public bool SetIsDeployed(bool? value)
         {
             currentDeployment.DeploymentMapping.IsDeployed = value;
+            return value == true;
         }
 
         public void SetRolloutIsDeployed(bool value)
@@ -176,6 +178,251 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
         public void SetCurrentRetryIncrement()
         {
             currentDeployment.DeploymentMapping.ReTrys = currentDeployment.DeploymentMapping.ReTrys + 1;
+        }
+        #endregion
+
+        //------------------------------------------------------------------------
+        //-- Package process of the current deployment (MsiScript, ShellScript, RdpInstall...)
+        //------------------------------------------------------------------------
+        #region PackageProcess
+
+        /// <summary>
+        /// Folder the package files of the current deployment lie in.
+        /// </summary>
+        public string CurrentActivePackagePath { get; set; }
+
+        /// <summary>
+        /// Mappings the backend reports as running for the devices of GetMachineIDList.
+        /// </summary>
+        public List<DeploymentMappingDto> RunningDeploymentMappingList { get; set; } = new List<DeploymentMappingDto>();
+
+        private string _currentValuesContent = string.Empty;
+        private KeyValuePair<string, string>[] _currentValues = new KeyValuePair<string, string>[0];
+        private Process _packageProcess;
+
+        public DeploymentMappingDto GetCurrentDeployment()
+        {
+            return currentDeployment?.DeploymentMapping;
+        }
+
+        /// <summary>
+        /// Takes the mapping as the current deployment while none runs; a later one waits for the next check.
+        /// </summary>
+        public void CreateCurrentDeployment(DeploymentMappingDto mapping, DeploymentDataDto deploymentData)
+        {
+            if (mapping == null || currentDeployment != null)
+                return;
+
+            if (deploymentData != null)
+                mapping.DeploymentData = deploymentData;
+
+            SetCurrentDeployment(mapping);
+        }
+
+        /// <summary>
+        /// The devices this agent fetches deployments for.
+        /// </summary>
+        public List<Guid> GetMachineIDList()
+        {
+            return new List<Guid> { GlobalData.DeviceId };
+        }
+
+        /// <summary>
+        /// Kind of package process the current mapping asks for, from its status or the part of its
+        /// config before '@' ("SfpInstall@…"); empty when none.
+        /// </summary>
+        public string GetProcessName()
+        {
+            var mapping = currentDeployment?.DeploymentMapping;
+            if (mapping == null)
+                return string.Empty;
+
+            switch (mapping.Status)
+            {
+                case DeploymentMappingDto.DeploymentMappingStatusEnum.ExecuteMsiScript:
+                    return "MsiScript";
+                case DeploymentMappingDto.DeploymentMappingStatusEnum.ExecuteShellScript:
+                case DeploymentMappingDto.DeploymentMappingStatusEnum.InstallCustomScript:
+                    return "ShellScript";
+                case DeploymentMappingDto.DeploymentMappingStatusEnum.RdpInstall:
+                case DeploymentMappingDto.DeploymentMappingStatusEnum.RdpAppInstall:
+                    return "RdpInstall";
+            }
+
+            if (!string.IsNullOrEmpty(mapping.DeploymentConfig) && mapping.DeploymentConfig.Contains('@'))
+            {
+                var processName = mapping.DeploymentConfig.Split('@')[0];
+                if (processName == "SfpInstall" || processName == "stpInstall" || processName == "MsiScript" || processName == "ShellScript" || processName == "RdpInstall")
+                    return processName;
+            }
+
+            return string.Empty;
+        }
+
+        public void SetCurrentConfig(string config)
+        {
+            currentDeployment.DeploymentMapping.DeploymentConfig = config;
+        }
+
+        public void SetCurrentValuesContent(string content)
+        {
+            _currentValuesContent = content ?? string.Empty;
+        }
+
+        public void SetCurrentValues(KeyValuePair<string, string>[] values)
+        {
+            _currentValues = values ?? new KeyValuePair<string, string>[0];
+        }
+
+        /// <summary>
+        /// True while the package process started for the current deployment still runs.
+        /// </summary>
+        public bool CheckOpenDeployment()
+        {
+            return _packageProcess != null && !HasExited(_packageProcess);
+        }
+
+        public WindowsDeploymentControllerHelper.ProcessStatus CheckProcessStatus()
+        {
+            if (_packageProcess == null)
+                return WindowsDeploymentControllerHelper.ProcessStatus.Down;
+
+            if (!HasExited(_packageProcess))
+                return WindowsDeploymentControllerHelper.ProcessStatus.Working;
+
+            return _packageProcess.ExitCode == 0 ? WindowsDeploymentControllerHelper.ProcessStatus.Done : WindowsDeploymentControllerHelper.ProcessStatus.Error;
+        }
+
+        private static bool HasExited(Process process)
+        {
+            try
+            {
+                return process.HasExited;
+            }
+            catch (InvalidOperationException)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Name of the package file: the mapping's "FileName" value, else its config.
+        /// </summary>
+        private string GetPackageFileName()
+        {
+            var mapping = currentDeployment?.DeploymentMapping;
+            var fileName = mapping?.MappingData?.Content?.FirstOrDefault(x => x.Name == "FileName")?.Value
+                ?? mapping?.Content?.FirstOrDefault(x => x.Name == "FileName")?.Value;
+
+            return string.IsNullOrEmpty(fileName) ? mapping?.DeploymentConfig : fileName;
+        }
+
+        /// <summary>
+        /// Starts the package of the current deployment from CurrentActivePackagePath: an .msi through
+        /// msiexec, a .ps1 through PowerShell, a .sh through the shell, anything else as it is; the
+        /// current values go on as "Key=Value" arguments after the values content.
+        /// </summary>
+        public bool ExecuteStartCommand()
+        {
+            try
+            {
+                var fileName = GetPackageFileName();
+                if (string.IsNullOrEmpty(fileName))
+                {
+                    _logger.LogError("ExecuteStartCommand: no package file");
+                    return false;
+                }
+
+                var folder = string.IsNullOrEmpty(CurrentActivePackagePath) ? GlobalData.PATH_AGENT_DEPLOYMENTS : CurrentActivePackagePath.Replace('\\', Path.DirectorySeparatorChar);
+                var filePath = Path.Combine(folder, fileName);
+
+                var arguments = new List<string>();
+                if (!string.IsNullOrWhiteSpace(_currentValuesContent))
+                    arguments.Add(_currentValuesContent);
+                arguments.AddRange(_currentValues.Select(x => x.Key + "=" + x.Value));
+
+                var startInfo = new ProcessStartInfo { UseShellExecute = false, CreateNoWindow = true };
+                var extension = Path.GetExtension(filePath).ToLower();
+                if (extension == ".msi")
+                {
+                    startInfo.FileName = "msiexec";
+                    startInfo.Arguments = "/quiet /i \"" + filePath + "\" " + string.Join(" ", arguments);
+                }
+                else if (extension == ".ps1")
+                {
+                    startInfo.FileName = RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "powershell" : "pwsh";
+                    startInfo.Arguments = "-NoProfile -ExecutionPolicy Bypass -File \"" + filePath + "\" " + string.Join(" ", arguments);
+                }
+                else if (extension == ".sh")
+                {
+                    startInfo.FileName = "/bin/sh";
+                    startInfo.Arguments = "\"" + filePath + "\" " + string.Join(" ", arguments);
+                }
+                else
+                {
+                    startInfo.FileName = filePath;
+                    startInfo.Arguments = string.Join(" ", arguments);
+                }
+
+                _logger.LogInformation("ExecuteStartCommand " + startInfo.FileName + " " + startInfo.Arguments);
+
+                _packageProcess = Process.Start(startInfo);
+                return _packageProcess != null;
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("ExecuteStartCommand " + ex);
+                _packageProcess = null;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Fetches the package file of the current deployment again (from the mapping's Additional
+        /// location) into the deployments folder; true when it is there.
+        /// </summary>
+        public async Task<bool> GetErrorMsiPackage()
+        {
+            var mapping = currentDeployment?.DeploymentMapping;
+            var fileName = GetPackageFileName();
+            var source = mapping?.MappingData?.Additional ?? mapping?.Additional;
+
+            if (string.IsNullOrEmpty(fileName))
+                return false;
+
+            var localFile = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, fileName);
+            if (string.IsNullOrEmpty(source))
+                return File.Exists(localFile);
+
+            var sourceFile = source.EndsWith("/") || source.EndsWith("\\") ? source + fileName : source + "/" + fileName;
+            return await DownloadOrCopyCustomFile(sourceFile, fileName, GlobalData.PATH_AGENT_DEPLOYMENTS + Path.DirectorySeparatorChar) && File.Exists(localFile);
+        }
+
+        /// <summary>
+        /// First run of a package deployment: fetch the package, mark the mapping deployed (or not)
+        /// and start it.
+        /// </summary>
+        public async Task InitializeDeployment()
+        {
+            var fetched = await GetErrorMsiPackage();
+            SetIsDeployed(fetched ? true : false);
+
+            if (fetched)
+            {
+                CurrentActivePackagePath = GlobalData.PATH_AGENT_DEPLOYMENTS;
+                if (!ExecuteStartCommand())
+                    SetIsDeployed(false);
+            }
+
+            await GlobalData.Connection.UpdateDeploymentMapping(GetDeploymentMapping());
+        }
+
+        /// <summary>
+        /// The gateway side of this agent, asked whether a running deployment must wait for it.
+        /// </summary>
+        public DeploymentGatewayAgent GetAgent()
+        {
+            return new DeploymentGatewayAgent();
         }
         #endregion
 

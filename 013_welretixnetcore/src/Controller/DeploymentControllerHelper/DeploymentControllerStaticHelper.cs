@@ -6,7 +6,6 @@ using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.ServiceProcess;
 using System.Text;
-using System.Windows.Forms;
 using welreTix.netcore;
 using Microsoft.Extensions.Logging;
 

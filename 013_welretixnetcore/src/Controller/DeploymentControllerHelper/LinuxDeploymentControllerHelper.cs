@@ -13,7 +13,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
         }
 
         public override Task<DeploymentProcessResult> RunPowershellScript(byte[] scriptFile, DeploymentDataSettingDto settingDto, string scriptName, DeploymentScriptReturnValueType ReturnValueType, bool inUserSession, bool isDeinstall,
-            bool hasReporting, Guid? ticketId)
+            bool hasReporting, Guid? ticketId, List<DeploymentDataSettingParameterDto> additionalparameters = null)
         {
             return null;
         }

@@ -1,4 +1,3 @@
-using HLAPI.ManagementClasses.Win32;
 using welreTix.netcore.Controller;
 using welreTix.netcore;
 using welreTix.netcore.Data;
@@ -22,6 +21,18 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
 {
     public class WindowsDeploymentControllerHelper : AbstractDeploymentControllerHelper
     {
+        /// <summary>
+        /// State of the package process of a deployment: not started, running, ended with an error
+        /// code, ended well.
+        /// </summary>
+        public enum ProcessStatus
+        {
+            Down,
+            Working,
+            Error,
+            Done
+        }
+
         public WindowsDeploymentControllerHelper(ILogger<object> logger) : base(logger)
         {
 
