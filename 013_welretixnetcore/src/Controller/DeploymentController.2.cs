@@ -6,15 +6,11 @@ using welreTix.netcore.Data;
 using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.Data.Enums;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Info;
 using welreTix.netcore.SocketInstance;
-using welreTix.netcore.Update_Controller.Intel;
-using welreTix.netcore.Update_Controller.MS;
 using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Controller.ChocoManagementController;
 using welreTix.netcore.Controller.DeploymentControllerHelper;
-using welreTix.netcore.Controller.GatewayFolderController;
 using welreTix.netcore.Controller.Information;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Vault;
@@ -86,7 +82,7 @@ namespace welreTix.netcore.Controller
                     // malformed line 0 makes Guid.Parse throw FormatException.
                     var updateUrlSplit = job.RemoteAdress.Split(Environment.NewLine);
                     WindowsUpdateDelayData windowsUpdateDelayData;
-                    WindowsUpdateController windowsUpdateController = new WindowsUpdateController();
+                    WindowsUpdateController windowsUpdateController = new WindowsUpdateController(_logger);
                         // LastDelayDate is stamped in UTC when the job is processed, so the delay
                         // window is counted from this moment.
                         windowsUpdateDelayData = new WindowsUpdateDelayData()
@@ -108,8 +104,8 @@ namespace welreTix.netcore.Controller
                     {
                         CreateCommentDto createCommentDto = new CreateCommentDto()
                         {
-                            Text = sendComment,
-                            TaskId = job.CurrentTaskId,
+                            Content = sendComment,
+                            ReferenceId = job.CurrentTaskId,
                         };
                         await GlobalData.Connection.SendTicketComment(createCommentDto);
                     }
@@ -139,7 +135,7 @@ namespace welreTix.netcore.Controller
                         UpdateDescription = updateUrlSplitv2[2],
                         UpdateId = Guid.Parse(updateUrlSplitv2[0]),
                     };
-                    windowsUpdateController = new WindowsUpdateController();
+                    windowsUpdateController = new WindowsUpdateController(_logger);
                     await windowsUpdateController.IngoreUpdatesAsync(windowsUpdateIgnoreData);
                     _logger.LogInformation($"Update {windowsUpdateIgnoreData.UpdateName} has been ignored");
                     SetIsDeployed(true);
@@ -149,8 +145,8 @@ namespace welreTix.netcore.Controller
                     {
                         CreateCommentDto createCommentDto = new CreateCommentDto()
                         {
-                            Text = sendComment2,
-                            TaskId = job.CurrentTaskId,
+                            Content = sendComment2,
+                            ReferenceId = job.CurrentTaskId,
                         };
                         await GlobalData.Connection.SendTicketComment(createCommentDto);
                     }
@@ -170,7 +166,7 @@ namespace welreTix.netcore.Controller
                 case welreTix.netcore.Data.Enums.DeploymentDataDtoTyp.WindowsUpdateRestart:
                     // RemoteAdress is used whole as the update name here, without any line
                     // splitting.
-                    windowsUpdateController = new WindowsUpdateController();
+                    windowsUpdateController = new WindowsUpdateController(_logger);
                     var restartUpdateData = new WindowsUpdateRestartData()
                     {
                         UpdateName = job.RemoteAdress,
@@ -637,7 +633,7 @@ namespace welreTix.netcore.Controller
                     
                     // Clears the current deployment so the next job can be taken. This is reached
                     // only when no earlier step threw.
-                    await deploymentHelper.SetCurrentDeployment(null);
+                    deploymentHelper.SetCurrentDeployment(null);
                     break;
                 case welreTix.netcore.Data.Enums.DeploymentDataDtoTyp.ProcessStop:
                     // RemoteAdress line 3 holds the process name(s) and line 5 the comment. At
@@ -868,7 +864,7 @@ namespace welreTix.netcore.Controller
                     // with the task id, so the console can link the result to the ticket.
                     OcrDataResult ocrDataResult = new OcrDataResult()
                     {
-                        DeviceTyp = (DeviceTyp)deviceData.DeviceTyp,
+                        DeviceTyp = (DeviceType)deviceData.DeviceTyp,
                         DeviceManufacturer = deviceData.DeviceManufacturer,
                         DeviceModel = deviceData.DeviceModel,
                         DeviceSerialNumber = deviceData.DeviceSerialNumber,
@@ -883,8 +879,8 @@ namespace welreTix.netcore.Controller
                     // received here but not used further.
                     new ManageCustomerAssignedValues(_logger).UpdateCustomerAssignedValues(ocrReturnValues, out changedCustomerId);
 
-                    // Awaited before the flag is set, so the current deployment is cleared first.
-                    await deploymentHelper.SetCurrentDeployment(null);
+                    // Cleared before the flag is set.
+                    deploymentHelper.SetCurrentDeployment(null);
 
                     SetIsDeployed(true);
                     break;
@@ -976,7 +972,7 @@ namespace welreTix.netcore.Controller
 
                     OcrDataResult ocrDataResult2 = new OcrDataResult()
                     {
-                        DeviceTyp = (DeviceTyp)deviceData2.DeviceTyp,
+                        DeviceTyp = (DeviceType)deviceData2.DeviceTyp,
                         DeviceManufacturer = deviceData2.DeviceManufacturer,
                         DeviceModel = deviceData2.DeviceModel,
                         DeviceSerialNumber = deviceData2.DeviceSerialNumber,
@@ -987,8 +983,7 @@ namespace welreTix.netcore.Controller
                     // customer values.
                     await GlobalData.Connection.SendDeviceUsageLimitsUpdate(ocrDataResult2, ct);
 
-                    // Not awaited, so the flag below can be set before the deployment is cleared.
-                    _ = deploymentHelper.SetCurrentDeployment(null);
+                    deploymentHelper.SetCurrentDeployment(null);
 
                     
                     SetIsDeployed(true);

@@ -7,7 +7,6 @@ using System.Data.Common;
 using System.Management;
 using System.Text.Json;
 using System.Threading.Tasks;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 
 namespace welreTix.netcore.Controller
 {

@@ -7,14 +7,10 @@ using welreTix.netcore.Data;
 using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.Data.Enums;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Info;
 using welreTix.netcore.SocketInstance;
-using welreTix.netcore.Update_Controller.Intel;
 using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller.ChocoManagementController;
 using welreTix.netcore.Controller.DeploymentControllerHelper;
-using welreTix.netcore.Controller.GatewayFolderController;
-using welreTix.netcore.Controller.Information;
 using welreTix.netcore.Data;
 
 namespace welreTix.netcore.Controller;
@@ -25,7 +21,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using Data.Enums;
 using ManagementConsoleController;
-using welreTix.netcore.Update_Controller.MS;
 using ResellerSoftwareChoco;
 using welreTix.netcore.Controller;
 
@@ -93,8 +88,7 @@ public partial class DeploymentController
         var productName = "Windows Defender";
         var typeContent = "FastScan";
 
-        WindowsSecurityController wsc = new WindowsSecurityController();
-        wsc.WindowsSecurityCheck(productName, typeContent, async instResult => {
+        _ = WindowsSecurityController.InitializeWindowsSecurityFastScan(new Progress<string>(async instResult => {
 
             await Task.Delay(2000, ct);
             
@@ -135,7 +129,7 @@ public partial class DeploymentController
             }
 
             deploymentHelper.SetCurrentDeployment(null);
-        });
+        }));
     }
 
     // WindowsSecurityFullScan
@@ -143,8 +137,7 @@ public partial class DeploymentController
         var productName = "Windows Defender";
         var typeContent = "FullScan";
 
-        WindowsSecurityController wsc = new WindowsSecurityController();
-        wsc.WindowsSecurityCheck(productName, typeContent, async instResult => {
+        _ = WindowsSecurityController.InitializeWindowsSecurityFullScan(new Progress<string>(async instResult => {
             await Task.Delay(2000, ct);
 
            
@@ -185,6 +178,6 @@ public partial class DeploymentController
             }
 
             deploymentHelper.SetCurrentDeployment(null);
-        });
+        }));
     }
 }

@@ -52,5 +52,14 @@ namespace welreTix.netcore.Data
         /// </summary>
         public string AcceptedErrorCodes { get; set; }
         public bool IsPublishedInSoftwareCataloge { get; set; }
+        /// <summary>
+        /// A job of DeployAsync: its kind, its payload lines (RemoteAdress, Content; the layout
+        /// depends on the kind), the ticket it reports to and the reseller it runs for (null: none).
+        /// </summary>
+        public welreTix.netcore.Data.Enums.DeploymentDataDtoTyp DeploymentTyp { get; set; }
+        public string RemoteAdress { get; set; }
+        public string Content { get; set; }
+        public Guid CurrentTaskId { get; set; }
+        public Guid? ResellerId { get; set; }
     }
 }

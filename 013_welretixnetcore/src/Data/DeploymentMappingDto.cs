@@ -66,6 +66,11 @@ namespace welreTix.netcore.Data
         public string VPNID { get; set; }
         public DateTime? FirstExecutionExpiration { get; set; }
         public Guid? TaskId { get; set; }
+        /// <summary>
+        /// The ticket the workflow steps of the mapping run on, and those steps in order.
+        /// </summary>
+        public Guid? DeploymentTicket { get; set; }
+        public List<welreTix.netcore.Client.Data.WorkflowStepsResponse> klappsWorkflowStepsList { get; set; }
 
         /// <summary>
         /// Steps the agent goes through with a mapping; the order is the backend's.
