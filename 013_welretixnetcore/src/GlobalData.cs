@@ -93,6 +93,18 @@ namespace welreTix.netcore
         /// </summary>
         public static string IntraID { get; set; }
         /// <summary>
+        /// Facts of this machine that deployment conditions are checked against.
+        /// </summary>
+        public static MachineInfo CurrentMachineInfo { get; set; } = new MachineInfo();
+        /// <summary>
+        /// Attendance bookings of this gateway's time-tracking terminals on their way to the backend.
+        /// </summary>
+        public static welreTix.netcore.TimeTracking.TimeTrackingResponseHelper TimeTrackingResponseHelper { get; set; } = new welreTix.netcore.TimeTracking.TimeTrackingResponseHelper();
+        /// <summary>
+        /// Devices of this device's customer, as the last deployment fetched them.
+        /// </summary>
+        public static List<DeviceDto> DevicesList { get; set; }
+        /// <summary>
         /// The operating systems as CurrentOS holds them (GlobalData.OS.Windows ...).
         /// </summary>
         public static class OS

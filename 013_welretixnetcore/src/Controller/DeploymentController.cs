@@ -3,28 +3,21 @@ using welreTix.netcore.Data;
 using welreTix.netcore.Data.Dto;
 using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.Data.RemoteObjects;
-using welreTix.netcore.DeviceInfo.AMTLibrary;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Enum;
 using welreTix.netcore.Interfaces;
 using welreTix.netcore.Services;
-using welreTix.netcore.Services.RustDesk;
-using welreTix.netcore.Services.WebSocket;
 using welreTix.netcore.Controller.DeploymentControllerHelper;
 using welreTix.netcore.Data;
-using welreTix.netcore.Data.DiskKeyManager;
 using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.Vault;
 using welreTix.netcore.Interfaces;
 using welreTix.netcore.Ldap;
-using welreTix.netcore.UtilsCustomAgent.UpdateSynologySoftware;
 using Microsoft.Extensions.Logging;
 using Microsoft.SqlServer.Server;
 using Newtonsoft.Json;
 using Org.BouncyCastle.Asn1.Ocsp;
 using RestSharp;
-using SecPrelogonLibrary;
-using SilentInstaller.Service;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.DirectoryServices;
@@ -309,7 +302,7 @@ namespace welreTix.netcore.Controller
 
             if (!_isInterimTest)
             {
-                await GlobalData.GatewaySocket.ChangeState(welreTix.netcore.Data.RemoteObjects.WebSocketsModel.StopGatewayEnum.OnChangeGateway);
+                await GlobalData.GatewaySocket.ChangeState(welreTix.netcore.Data.RemoteObjects.WebSocketsModel.StopGatewayEnum.OnChangeGateway, GlobalData.LastIp);
             }
 
             if (_isFirst)
@@ -882,6 +875,18 @@ namespace welreTix.netcore.Controller
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Reports the mapping's new status to the backend; a deployed mapping with a timed rollback
+        /// is kept locally until its rollback is due (TimedRollbackDeploymentController).
+        /// </summary>
+        private async Task ChangeStatusDeploymentMapping(DeploymentMappingDto mappingData)
+        {
+            await GlobalData.Connection.UpdateDeploymentMapping(mappingData);
+
+            if (mappingData.HasTimedRollback && mappingData.IsDeployed == true)
+                SaveDeploymentMappingLocal(mappingData);
         }
 
         private async Task ResetNotValidDeployment(bool resetTicket, CancellationToken ct = default)
