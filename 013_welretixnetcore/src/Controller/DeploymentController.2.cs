@@ -26,6 +26,7 @@ namespace welreTix.netcore.Controller
         public DeploymentController(ILoggerService loggerService)
         {
             _logger = loggerService.CreateLogger<DeploymentController>();
+            deploymentHelper = CreateDeploymentHelper(_logger);
 
             //Always loaded, because there can only be one chocoController
             if (firewallController == null)

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using welreTix.netcore.Controller.ChocoManagementController;
+using welreTix.netcore.Controller.DeploymentControllerHelper;
 using welreTix.netcore.Data;
 
 namespace welreTix.netcore.Controller
@@ -32,7 +33,17 @@ namespace welreTix.netcore.Controller
         private string _UID;
         private string _token;
 
-        private bool SetIsDeployed(bool? value)
+        /// <summary>
+        /// The deployment helper of the operating system the agent runs on.
+        /// </summary>
+        private static AbstractDeploymentControllerHelper CreateDeploymentHelper(ILogger<object> logger)
+        {
+            return GlobalData.CurrentOS == welreTix.netcore.Enum.OSType.Linux
+                ? new LinuxDeploymentControllerHelper(logger)
+                : new WindowsDeploymentControllerHelper(logger);
+        }
+
+                private bool SetIsDeployed(bool? value)
         {
             return deploymentHelper.SetIsDeployed(value);
         }

@@ -67,7 +67,7 @@ namespace welreTix.netcore.Controller
             _rustDeskController = rustDeskController;
             _timetrackingHelper = timetrackingHelper;
             _gatewayHelper = IgatewayHelper;
-            deploymentHelper = new WindowsDeploymentControllerHelper(logger);
+            deploymentHelper = CreateDeploymentHelper(logger);
             deploymentHelper.SetCurrentDeployment(null);
             _systemOperationHelper = systemOperationHelper;
         }

@@ -1,6 +1,7 @@
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using Readers = welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using Microsoft.Extensions.Logging;
 using welreTix.netcore.Data;
 
