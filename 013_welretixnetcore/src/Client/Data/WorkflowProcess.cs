@@ -4,7 +4,7 @@ namespace welreTix.netcore.Client.Data
 {
     /// <summary>
     /// Performs one step of a deployment's workflow on its ticket: the step is written to the
-    /// ticket as a comment by the user the token belongs to.
+    /// ticket as a comment (the token is the workflow's own, not needed for the device's ticket).
     /// </summary>
     public class WorkflowProcess
     {
@@ -16,7 +16,6 @@ namespace welreTix.netcore.Client.Data
             var comment = await GlobalData.Connection.SendTicketComment(new CreateCommentDto
             {
                 ReferenceId = ticketId.Value,
-                Username = token,
                 Content = $"Workflow step {stepNumber}"
             });
 

@@ -5,9 +5,8 @@ using welreTix.netcore.Data;
 namespace welreTix.netcore.Controller.ChocoManagementController
 {
     /// <summary>
-    /// Finds, installs and removes Chocolatey packages through choco.exe. With a reseller the
-    /// reseller's source (the "welreTix-&lt;ResellerId&gt;" source registered in choco) is asked
-    /// first.
+    /// Finds, installs and removes Chocolatey packages through choco.exe, from the sources choco is
+    /// set up with; a reseller only shows in the log.
     /// </summary>
     public class ChocoController
     {
@@ -26,7 +25,7 @@ namespace welreTix.netcore.Controller.ChocoManagementController
             var packages = new List<ChocoPackage>();
             foreach (var packageName in packageNames.Where(x => !string.IsNullOrWhiteSpace(x)).Select(x => x.Trim()))
             {
-                var (exitCode, output) = await RunChocoAsync(new[] { "search", packageName, "--exact", "--limit-output" }.Concat(SourceArguments(reseller)), ct);
+                var (exitCode, output) = await RunChocoAsync(new[] { "search", packageName, "--exact", "--limit-output" }, ct);
                 if (exitCode != 0)
                     continue;
 
@@ -46,7 +45,8 @@ namespace welreTix.netcore.Controller.ChocoManagementController
 
         public async Task<bool> ExecuteChocoInstallerAsync(string packageName, CancellationToken ct, Reseller reseller = null)
         {
-            var (exitCode, _) = await RunChocoAsync(new[] { "install", packageName, "-y", "--no-progress" }.Concat(SourceArguments(reseller)), ct);
+            _logger.LogInformation($"choco install {packageName} for reseller {reseller?.ResellerId}");
+            var (exitCode, _) = await RunChocoAsync(new[] { "install", packageName, "-y", "--no-progress" }, ct);
             return exitCode == 0;
         }
 
@@ -54,14 +54,6 @@ namespace welreTix.netcore.Controller.ChocoManagementController
         {
             var (exitCode, _) = await RunChocoAsync(new[] { "uninstall", packageName, "-y" }, ct);
             return exitCode == 0;
-        }
-
-        private static IEnumerable<string> SourceArguments(Reseller reseller)
-        {
-            if (reseller?.ResellerId == null)
-                return Enumerable.Empty<string>();
-
-            return new[] { "--source", "welreTix-" + reseller.ResellerId.Value };
         }
 
         private async Task<(int exitCode, string output)> RunChocoAsync(IEnumerable<string> arguments, CancellationToken ct)

@@ -1,49 +1,47 @@
-using System.Diagnostics;
+using Microsoft.Win32;
+using System.Runtime.InteropServices;
 
 namespace welreTix.netcore.Controller
 {
     /// <summary>
-    /// Securepoint Antivirus Pro on this device: runs its command-line scan and hands the scan
-    /// report to the callback ("VIRUS FOUND!" marks a find).
+    /// Securepoint Antivirus Pro on this device, as Windows lists its installed programs.
     /// </summary>
     public class SecurePointAntivirusProController
     {
-        private static readonly string[] ScannerPaths =
-        {
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Securepoint", "Securepoint Antivirus Pro", "scancl.exe"),
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), "Securepoint", "Securepoint Antivirus Pro", "scancl.exe")
-        };
+        private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+        private const string UninstallKey32 = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
 
-        public void CheckIsApplicationInstalled(Func<string, Task> scanCompleted)
+        /// <summary>
+        /// Hands the callback what the device reports about the program: its name and version, or
+        /// that it is not installed.
+        /// </summary>
+        public void CheckIsApplicationInstalled(Func<string, Task> resultReady)
         {
-            var scanner = ScannerPaths.FirstOrDefault(File.Exists);
-            if (scanner == null)
+            var installed = RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? FindInstalled() : null;
+
+            _ = resultReady(installed == null
+                ? "Securepoint Antivirus Pro is not installed."
+                : "Securepoint Antivirus Pro is installed: " + installed);
+        }
+
+        private static string FindInstalled()
+        {
+            foreach (var keyPath in new[] { UninstallKey, UninstallKey32 })
             {
-                _ = scanCompleted("Securepoint Antivirus Pro is not installed.");
-                return;
+                using var uninstall = Registry.LocalMachine.OpenSubKey(keyPath, false);
+                if (uninstall == null)
+                    continue;
+
+                foreach (var name in uninstall.GetSubKeyNames())
+                {
+                    using var program = uninstall.OpenSubKey(name, false);
+                    var displayName = program?.GetValue("DisplayName") as string;
+                    if (displayName != null && displayName.Contains("Securepoint Antivirus", StringComparison.OrdinalIgnoreCase))
+                        return $"{displayName} {program.GetValue("DisplayVersion")}".Trim();
+                }
             }
 
-            _ = Task.Run(async () =>
-            {
-                string report;
-                try
-                {
-                    var startInfo = new ProcessStartInfo(scanner) { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true };
-                    startInfo.ArgumentList.Add("--allhard");
-                    using var process = Process.Start(startInfo);
-                    report = await process.StandardOutput.ReadToEndAsync();
-                    await process.WaitForExitAsync();
-                    // The scanner ends with 1 when it found something.
-                    if (process.ExitCode == 1 && !report.Contains("VIRUS FOUND!"))
-                        report = "VIRUS FOUND!" + Environment.NewLine + report;
-                }
-                catch (Exception ex)
-                {
-                    report = "Securepoint scan failed: " + ex.Message;
-                }
-
-                await scanCompleted(report);
-            });
+            return null;
         }
     }
 }
