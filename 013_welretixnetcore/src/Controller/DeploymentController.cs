@@ -240,7 +240,8 @@ namespace welreTix.netcore.Controller
                 await GlobalData.TimeTrackingResponseHelper.FetchTimeTrackingRequests(ct);
             }
 
-            if (File.Exists(Path.Combine(GlobalData.PATH_AGENT_HOME, "websocket.cert")))
+            // Without a gateway socket server on this device there is nothing to start or hand over.
+            if (GlobalData.GatewaySocket != null && File.Exists(Path.Combine(GlobalData.PATH_AGENT_HOME, "websocket.cert")))
             {
                 if (!await GlobalData.GatewaySocket.StartConnect("wss", 433))
                 {
@@ -275,7 +276,7 @@ namespace welreTix.netcore.Controller
                     GlobalData.IsGateway = true;
                 }
             }
-            else
+            else if (GlobalData.GatewaySocket != null)
             {
                 if (!await GlobalData.GatewaySocket.StartConnect("ws", 80))
                 {
@@ -300,7 +301,7 @@ namespace welreTix.netcore.Controller
             
             _gatewayHelper.FetchTerminalConfig();
 
-            if (!_isInterimTest)
+            if (!_isInterimTest && GlobalData.GatewaySocket != null)
             {
                 await GlobalData.GatewaySocket.ChangeState(welreTix.netcore.Data.RemoteObjects.WebSocketsModel.StopGatewayEnum.OnChangeGateway, GlobalData.LastIp);
             }

@@ -114,7 +114,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
 
         public bool? GetIsDeployed()
         {
-            return currentDeployment.DeploymentMapping.IsDeployed;
+            return currentDeployment?.DeploymentMapping?.IsDeployed;
         }
 
         public DateTime? GetDeploymentTimeStamp()
@@ -135,7 +135,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
 
         public DeploymentMappingDto GetDeploymentMapping()
         {
-            return currentDeployment.DeploymentMapping;
+            return currentDeployment?.DeploymentMapping;
         }
 
         public bool GetIsDeinstall()

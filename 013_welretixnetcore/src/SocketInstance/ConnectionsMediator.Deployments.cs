@@ -2,21 +2,20 @@ using System.Text;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.Interfaces;
-using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;
 
-namespace welreTix.netcore
+namespace welreTix.netcore.SocketInstance
 {
     /// <summary>
-    /// The deployment queries of the deployment controller, on the connection: mappings of the
-    /// devices this agent deploys for, filtered by their status, and the job calls of DeployAsync.
+    /// The deployment queries of the deployment controller: mappings of the devices this agent
+    /// deploys for, filtered by their status, and the job calls of DeployAsync.
     /// </summary>
-    public static class ConnectionsMediatorDeployments
+    public partial class ConnectionsMediator
     {
         /// <summary>
         /// The REST client for a gateway configuration (the device's own one for all of them).
         /// </summary>
-        public static HardwareRestClient GetClientWithConfigurationType(this ConnectionsMediator connection, GatewayConfigurationType configurationType)
+        public HardwareRestClient GetClientWithConfigurationType(GatewayConfigurationType configurationType)
         {
             return GlobalData.hardwareRestClient;
         }
@@ -25,7 +24,7 @@ namespace welreTix.netcore
         /// All mappings of the given devices; with onlyOpen those not yet deployed. Null when the
         /// backend answered for none of them.
         /// </summary>
-        public static async Task<List<DeploymentMappingDto>> GetDeploymentMapping(this ConnectionsMediator connection, List<Guid> machineIds, bool onlyOpen, CancellationToken ct = default)
+        public async Task<List<DeploymentMappingDto>> GetDeploymentMapping(List<Guid> machineIds, bool onlyOpen, CancellationToken ct = default)
         {
             List<DeploymentMappingDto> mappings = null;
             foreach (var machineId in machineIds)
@@ -54,24 +53,24 @@ namespace welreTix.netcore
         /// The next mapping to deploy: not deployed, not started (or waiting for its conditions),
         /// lowest Index first.
         /// </summary>
-        public static async Task<DeploymentMappingDto> GetWaitingDeploymentMapping(this ConnectionsMediator connection, List<Guid> machineIds, CancellationToken ct = default)
+        public async Task<DeploymentMappingDto> GetWaitingDeploymentMapping(List<Guid> machineIds, CancellationToken ct = default)
         {
-            var mappings = await connection.GetDeploymentMapping(machineIds, true, ct);
+            var mappings = await GetDeploymentMapping(machineIds, true, ct);
 
             return mappings?.Where(x => x.IsDeployed == null && (x.Status == null || x.Status == DeploymentMappingDto.DeploymentMappingStatusEnum.NullPendingTimeout))
                 .OrderBy(x => x.Index).FirstOrDefault();
         }
 
-        public static async Task<List<DeploymentMappingDto>> GetRunningDeploymentMapping(this ConnectionsMediator connection, List<Guid> machineIds, CancellationToken ct = default)
+        public async Task<List<DeploymentMappingDto>> GetRunningDeploymentMapping(List<Guid> machineIds, CancellationToken ct = default)
         {
-            var mappings = await connection.GetDeploymentMapping(machineIds, false, ct);
+            var mappings = await GetDeploymentMapping(machineIds, false, ct);
 
             return mappings?.Where(x => x.Status == DeploymentMappingDto.DeploymentMappingStatusEnum.Running).ToList();
         }
 
-        public static async Task<DeploymentMappingDto> GetRunningDeploymentMappingByMappingId(this ConnectionsMediator connection, Guid mappingId, CancellationToken ct = default)
+        public async Task<DeploymentMappingDto> GetRunningDeploymentMappingByMappingId(Guid mappingId, CancellationToken ct = default)
         {
-            var mappings = await connection.GetDeploymentMapping(new List<Guid> { GlobalData.DeviceId }, false, ct);
+            var mappings = await GetDeploymentMapping(new List<Guid> { GlobalData.DeviceId }, false, ct);
 
             return mappings?.FirstOrDefault(x => x.MappingID == mappingId);
         }
@@ -79,9 +78,9 @@ namespace welreTix.netcore
         /// <summary>
         /// The mapping as the backend holds it now, with its current conditions; null once it is gone.
         /// </summary>
-        public static async Task<DeploymentMappingDto> GetDeploymentMappingConditions(this ConnectionsMediator connection, DeploymentMappingDto mapping, CancellationToken ct = default)
+        public async Task<DeploymentMappingDto> GetDeploymentMappingConditions(DeploymentMappingDto mapping, CancellationToken ct = default)
         {
-            var mappings = await connection.GetDeploymentMapping(new List<Guid> { mapping.DeviceID == Guid.Empty ? GlobalData.DeviceId : mapping.DeviceID }, false, ct);
+            var mappings = await GetDeploymentMapping(new List<Guid> { mapping.DeviceID == Guid.Empty ? GlobalData.DeviceId : mapping.DeviceID }, false, ct);
 
             return mappings?.FirstOrDefault(x => x.MappingID == mapping.MappingID);
         }
@@ -89,7 +88,7 @@ namespace welreTix.netcore
         /// <summary>
         /// True when the mapping names a package (its package data or a package id).
         /// </summary>
-        public static Task<bool> CheckDeploymentPackage(this ConnectionsMediator connection, DeploymentMappingDto mapping)
+        public Task<bool> CheckDeploymentPackage(DeploymentMappingDto mapping)
         {
             return Task.FromResult(mapping != null && (mapping.MappingData != null || mapping.DeploymentData != null || mapping.DeploymentDataID != Guid.Empty));
         }
@@ -97,9 +96,9 @@ namespace welreTix.netcore
         /// <summary>
         /// The mapping with its package data (MappingData) as the backend holds it; null without.
         /// </summary>
-        public static async Task<DeploymentMappingDto> GetDeploymentMappingToMsiPackage(this ConnectionsMediator connection, DeploymentMappingDto mapping, CancellationToken ct = default)
+        public async Task<DeploymentMappingDto> GetDeploymentMappingToMsiPackage(DeploymentMappingDto mapping, CancellationToken ct = default)
         {
-            var current = await connection.GetDeploymentMappingConditions(mapping, ct);
+            var current = await GetDeploymentMappingConditions(mapping, ct);
 
             return current?.MappingData != null ? current : null;
         }
@@ -107,7 +106,7 @@ namespace welreTix.netcore
         /// <summary>
         /// The company this device belongs to, as the gateways know it (customer, else reseller).
         /// </summary>
-        public static string GetCompanyMarker(this ConnectionsMediator connection)
+        public string GetCompanyMarker()
         {
             return (GlobalData.CustomerId ?? GlobalData.ResellerId).ToString();
         }
@@ -116,7 +115,7 @@ namespace welreTix.netcore
         /// Hands the gateways connected to this device a task outside their schedule (message and
         /// company in the task text); the answers are not waited for.
         /// </summary>
-        public static Task SendToGateways_OutofSchedule(this ConnectionsMediator connection, string message, string companyMarker, CancellationToken ct = default)
+        public Task SendToGateways_OutofSchedule(string message, string companyMarker, CancellationToken ct = default)
         {
             var connections = GlobalData.GatewaySocket?.Connections?.Where(x => x.Sockets != null && x.Sockets.Count > 0).ToList();
             if (connections == null)
@@ -136,9 +135,9 @@ namespace welreTix.netcore
             return Task.CompletedTask;
         }
 
-        public static async Task<DeviceInfoProvider.DevicesResult> GetDevices(this ConnectionsMediator connection)
+        public async Task<DeviceInfoProvider.DevicesResult> GetDevices()
         {
-            var devices = await connection.GetMatchingDevices(new DeviceDto
+            var devices = await GetMatchingDevices(new DeviceDto
             {
                 ResellerId = GlobalData.ResellerId,
                 CustomerId = GlobalData.CustomerId,
@@ -150,7 +149,7 @@ namespace welreTix.netcore
                 : new DeviceInfoProvider.DevicesResult { Result = DeviceInfoProvider.ResultType.Success, DeviceList = devices };
         }
 
-        public static async Task<DeviceDto> GetLdapImportNeedingSourceDevice(this ConnectionsMediator connection, CancellationToken ct = default)
+        public async Task<DeviceDto> GetLdapImportNeedingSourceDevice(CancellationToken ct = default)
         {
             try
             {
@@ -165,7 +164,7 @@ namespace welreTix.netcore
         /// <summary>
         /// The reseller assignment of this device as the agent holds it.
         /// </summary>
-        public static Task<Reseller> GetResellerData(this ConnectionsMediator connection)
+        public Task<Reseller> GetResellerData()
         {
             return Task.FromResult(new Reseller
             {
@@ -176,7 +175,7 @@ namespace welreTix.netcore
             });
         }
 
-        public static async Task<List<ServiceDto>> GetStartServices(this ConnectionsMediator connection, ServiceStartup startup)
+        public async Task<List<ServiceDto>> GetStartServices(ServiceStartup startup)
         {
             try
             {
@@ -191,17 +190,17 @@ namespace welreTix.netcore
         /// <summary>
         /// The backend can be reached: the socket connection is up or the REST client holds a token.
         /// </summary>
-        public static bool IsConnected(this ConnectionsMediator connection)
+        public bool IsConnected()
         {
-            return connection.IsInit || HardwareRestClient.CurrentToken != null;
+            return IsInit || HardwareRestClient.CurrentToken != null;
         }
 
         /// <summary>
         /// A ticket state as the device's ticket state change (Finished: Done, Error: Error).
         /// </summary>
-        public static async Task<bool> SendTicketState(this ConnectionsMediator connection, TicketStateData stateData)
+        public async Task<bool> SendTicketState(TicketStateData stateData)
         {
-            return await connection.ChangeTicketState(new ChanceDeviceTicketStateModel
+            return await ChangeTicketState(new ChanceDeviceTicketStateModel
             {
                 TaskId = stateData.TaskId,
                 ChangedTaskState = stateData.TaskState == (int)TaskState.Finished ? ChangedTicketState.Done
@@ -210,7 +209,7 @@ namespace welreTix.netcore
             });
         }
 
-        public static async Task<bool> SendDevicePackageProcessTaskTask(this ConnectionsMediator connection, string taskName, PackageProcessSaveDto processSave)
+        public async Task<bool> SendDevicePackageProcessTaskTask(string taskName, PackageProcessSaveDto processSave)
         {
             try
             {
@@ -222,7 +221,7 @@ namespace welreTix.netcore
             }
         }
 
-        public static async Task<bool> SendDevicePackageProcessTaskResult(this ConnectionsMediator connection, PackageProcessSaveDto processSave)
+        public async Task<bool> SendDevicePackageProcessTaskResult(PackageProcessSaveDto processSave)
         {
             try
             {
@@ -234,7 +233,7 @@ namespace welreTix.netcore
             }
         }
 
-        public static async Task<OcrDataResult> SendDeviceUsageLimitsUpdate(this ConnectionsMediator connection, OcrDataResult ocrData, CancellationToken ct = default)
+        public async Task<OcrDataResult> SendDeviceUsageLimitsUpdate(OcrDataResult ocrData, CancellationToken ct = default)
         {
             try
             {
