@@ -1,7 +1,6 @@
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
-using welreTix.netcore.TestForGateway.Models;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 
