@@ -6,6 +6,7 @@ using welreTix.netcore;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Enums;
+using welreTix.netcore.Interfaces;
 using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;
 using welreTix.Tests;
@@ -32,11 +33,56 @@ public class DeploymentTests : IDisposable
         GlobalData.hardwareRestClient = new HardwareRestClient(NullLogger<object>.Instance);
         GlobalData.welretixRestClient = new welretixRestClient(NullLogger<object>.Instance);
         GlobalData.Connection ??= new ConnectionsMediator(NullLogger<ConnectionsMediator>.Instance, CancellationToken.None, 80);
+        GlobalData.GatewaySocket = null;
     }
 
     public void Dispose() => Directory.Delete(_dir, true);
 
     private static string Unescaped(BackendRequest request) => request.Body.Replace("\\\"", "\"");
+
+    private sealed class NoGateway : IGatewayHelper
+    {
+        public void Start(CancellationToken cancellationToken) { }
+        public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+        public void RequestImmediateGatewayCycle() { }
+        public void FetchTerminalConfig() { }
+    }
+
+    /// <summary>
+    /// A package deployment the backend assigns: the agent takes it as its current deployment,
+    /// reports it running, fetches the package from the place the mapping names, starts it (a
+    /// shell script here) and reports it deployed.
+    /// </summary>
+    [Fact]
+    public async Task AssignedPackageDeployment_IsFetched_Run_AndReportedDeployed()
+    {
+        var mark = _backend.Mark();
+        var marker = Path.Combine(_dir, "installed.txt");
+        _backend.HandBytes("files/install.sh", System.Text.Encoding.UTF8.GetBytes("echo installed > \"$(dirname \"$0\")/installed.txt\"\n"));
+        var mapping = new DeploymentMappingDto
+        {
+            MappingID = Guid.NewGuid(),
+            DeviceID = GlobalData.DeviceId,
+            Status = DeploymentMappingDto.DeploymentMappingStatusEnum.RdpInstall,
+            DeploymentConfig = "RdpInstall@install.sh",
+            Additional = BackendFixture.Url + "files/",
+            Content = new List<DeploymentDataSettingParameterDto> { new DeploymentDataSettingParameterDto { Name = "FileName", Value = "install.sh" } },
+            DeploymentTicketId = Guid.NewGuid()
+        };
+        _backend.Hand("api/device/GetDeploymentMappings", new[] { mapping });
+        var controller = new DeploymentController(NullLogger<object>.Instance, null, null, null, null, null, new NoGateway()) { CheckDeploymentCounter = 100 };
+
+        await controller.CheckForDeployments();
+
+        for (var i = 0; i < 100 && !File.Exists(marker); i++)
+            await Task.Delay(100);
+        Assert.Equal("installed", File.ReadAllText(marker).Trim());
+        var updates = _backend.Received("api/device/UpdateDeploymentMapping", mark).Select(Unescaped).ToList();
+        Assert.All(updates, x => Assert.Contains(mapping.MappingID.ToString(), x));
+        Assert.Contains($"\"Status\":{(int)DeploymentMappingDto.DeploymentMappingStatusEnum.Running}", updates.First());
+        Assert.Contains("\"IsDeployed\":true", updates.Last());
+        _backend.Drop("api/device/GetDeploymentMappings");
+    }
 
     /// <summary>A PowerShell rollback script deployment as the agent keeps it until its rollback is due.</summary>
     private DeploymentMappingDto KeepTimedMapping(DateTime rollbackTimestamp)

@@ -228,14 +228,22 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
         }
 
         /// <summary>
-        /// Kind of package process the current mapping asks for, from its status or the part of its
-        /// config before '@' ("SfpInstall@…"); empty when none.
+        /// Kind of package process the current mapping asks for: the part of its config before '@'
+        /// ("RdpInstall@…", "MsiScript@…"), else its first status; empty when none. The config
+        /// comes first because the status turns to Running once the deployment starts.
         /// </summary>
         public string GetProcessName()
         {
             var mapping = currentDeployment?.DeploymentMapping;
             if (mapping == null)
                 return string.Empty;
+
+            if (!string.IsNullOrEmpty(mapping.DeploymentConfig) && mapping.DeploymentConfig.Contains('@'))
+            {
+                var processName = mapping.DeploymentConfig.Split('@')[0];
+                if (processName == "SfpInstall" || processName == "stpInstall" || processName == "MsiScript" || processName == "ShellScript" || processName == "RdpInstall")
+                    return processName;
+            }
 
             switch (mapping.Status)
             {
@@ -247,13 +255,6 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                 case DeploymentMappingDto.DeploymentMappingStatusEnum.RdpInstall:
                 case DeploymentMappingDto.DeploymentMappingStatusEnum.RdpAppInstall:
                     return "RdpInstall";
-            }
-
-            if (!string.IsNullOrEmpty(mapping.DeploymentConfig) && mapping.DeploymentConfig.Contains('@'))
-            {
-                var processName = mapping.DeploymentConfig.Split('@')[0];
-                if (processName == "SfpInstall" || processName == "stpInstall" || processName == "MsiScript" || processName == "ShellScript" || processName == "RdpInstall")
-                    return processName;
             }
 
             return string.Empty;
