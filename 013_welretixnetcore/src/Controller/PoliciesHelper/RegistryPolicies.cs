@@ -67,6 +67,28 @@ namespace welreTix.netcore.Controller.PoliciesHelper
             SetPolicy(SessionManagerPower, "HiberbootEnabled", 0, isDeinstall);
         }
 
+        /// <summary>
+        /// Shows (or hides again) the tray icon of the named application outside the overflow area,
+        /// for every user profile that lists it (Control Panel\NotifyIconSettings, IsPromoted).
+        /// </summary>
+        public static void SetTrayIconForAppVisibleRegistry(bool visible, string appName)
+        {
+            foreach (var sid in Registry.Users.GetSubKeyNames())
+            {
+                using var iconSettings = Registry.Users.OpenSubKey(sid + @"\Control Panel\NotifyIconSettings", true);
+                if (iconSettings == null)
+                    continue;
+
+                foreach (var iconId in iconSettings.GetSubKeyNames())
+                {
+                    using var icon = iconSettings.OpenSubKey(iconId, true);
+                    var executablePath = icon?.GetValue("ExecutablePath") as string;
+                    if (executablePath != null && Path.GetFileNameWithoutExtension(executablePath).Equals(appName, StringComparison.OrdinalIgnoreCase))
+                        icon.SetValue("IsPromoted", visible ? 1 : 0, RegistryValueKind.DWord);
+                }
+            }
+        }
+
         private static bool CheckPolicy(string keyPath, string valueName, int policyValue, bool isDeinstall)
         {
             using var key = Registry.LocalMachine.OpenSubKey(keyPath, false);
