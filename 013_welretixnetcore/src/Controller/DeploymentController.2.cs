@@ -101,7 +101,7 @@ namespace welreTix.netcore.Controller
                     SetIsDeployed(true);
 
                     var sendComment = updateUrlSplit[3];
-                    if (!string.IsNullOrEmpty(commentText))
+                    if (!string.IsNullOrEmpty(sendComment))
                     {
                         CreateCommentDto createCommentDto = new CreateCommentDto()
                         {
@@ -142,7 +142,7 @@ namespace welreTix.netcore.Controller
                     SetIsDeployed(true);
 
                     var sendComment2 = updateUrlSplitv2[3];
-                    if (!string.IsNullOrEmpty(commentText))
+                    if (!string.IsNullOrEmpty(sendComment2))
                     {
                         CreateCommentDto createCommentDto = new CreateCommentDto()
                         {
@@ -213,7 +213,7 @@ namespace welreTix.netcore.Controller
                         var startServiceDescription = "Start Dienst ausgeführt:" + Environment.NewLine + serviceString;
 
                         var sendCommentVA = job.RemoteAdress;
-                        if (!string.IsNullOrEmpty(commentText))
+                        if (!string.IsNullOrEmpty(sendCommentVA))
                         {
                             startServiceDescription += Environment.NewLine + Environment.NewLine + "Kommentar:" +
                                                        Environment.NewLine + sendCommentVA;
@@ -273,7 +273,7 @@ namespace welreTix.netcore.Controller
                         var startServiceDescription = "Stop Dienst ausgeführt:" + Environment.NewLine + serviceString;
 
                         var sendCommentVA = job.RemoteAdress;
-                        if (!string.IsNullOrEmpty(commentText))
+                        if (!string.IsNullOrEmpty(sendCommentVA))
                         {
                             startServiceDescription += Environment.NewLine + Environment.NewLine + "Kommentar:" +
                                                        Environment.NewLine + sendCommentVA;
@@ -674,7 +674,7 @@ namespace welreTix.netcore.Controller
                     }
 
                     var sendCommentP = apps[5];
-                    if (!string.IsNullOrEmpty(commentText))
+                    if (!string.IsNullOrEmpty(sendCommentP))
                     {
                         FoundProcesses += Environment.NewLine + Environment.NewLine + "Kommentar:" +
                                                    Environment.NewLine + sendCommentP;
