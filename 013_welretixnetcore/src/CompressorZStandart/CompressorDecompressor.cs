@@ -1,4 +1,4 @@
-using welreTix.netcore.CompressorZStandart.BaseClasses;
+using ZstdNet;
 using System;
 
 namespace welreTix.netcore.CompressorZStandart
