@@ -8,13 +8,13 @@ using System.Text.RegularExpressions;
 
 namespace welreTix.netcore.Controller
 {
-    public class MountDirectoryController_OLD
+    public class MountDirectoryController
     {
         private readonly ILogger<object> _logger;
         static bool DownloadAndExtractZipFileIsRunning = false;
         public bool checkingDropzone { get; set; }
 
-        public MountDirectoryController_OLD(ILogger<object> logger)
+        public MountDirectoryController(ILogger<object> logger)
         {
             _logger = logger;
         }
@@ -29,7 +29,7 @@ namespace welreTix.netcore.Controller
             await DownloadAndExtractZipFile();
             return;
         }
-        private async Task StartHandleProvideFiles()
+        public async Task StartHandleProvideFiles()
         {
             if (GlobalData.IsGatewayDevice)
             {

@@ -252,13 +252,13 @@ namespace welreTix.netcore.DeviceInfo
                             HeartBeatRhythm = (int)GlobalData.MonitoringSettings.HeartBeat,
                             HeartBeat = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                             IsRemoteAvailable = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.IsRemoteRunning(),
-                            BatteryInfo = AccuInfoHelper.GetBatteryInfo(),
+                            BatteryInfo = GlobalData.CurrentOS == OSType.Linux ? welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.AccuInfoHelper.GetBatteryInfo() : welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.AccuInfo.GetBatteryInfo(),
                             DeviceLocation = await GeoLocationController.GetGeoLocation()
                         }))
                         {
                             // On a failed initial heartbeat the rhythm is forced to 60 s. The
                             // error is logged only when the rhythm actually changes.
-                            int? lastResponseStatus = GlobalData.LastHeartBeatResponseStatus;
+                            int? lastResponseStatus = (int?)GlobalData.LastHeartBeatResponseStatus;
                             if ((GlobalData.MonitoringSettings.HeartBeat ?? 0) != 60)
                             {
                                 _logger.LogError("Write HeartBeat failed.");
@@ -292,7 +292,7 @@ namespace welreTix.netcore.DeviceInfo
                             // A null response is treated as an empty configuration list. For
                             // timetracking devices a TimeTracking entry is added if the server did
                             // not send one.
-                            List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration> gwConfigs = await GlobalData.hardwareRestClient.GetGatewayConfigurationsAsync() ?? new List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration>();
+                            List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration> gwConfigs = await GlobalData.hardwareRestClient.GetGatewayConfigurationsAsync(true) ?? new List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration>();
 
                             if(GlobalData.IsTimetrackingDevice)
                             {
@@ -474,7 +474,7 @@ namespace welreTix.netcore.DeviceInfo
                         GlobalData.CurrentSpdController = new SpdController(_logger);
                         GlobalData.CurrentSpdController.InitSpdEventwatcher(false);
 
-                        await AMTController.CheckForAMT(force: false);
+                        await AMTController.CheckForAMT(false);
 
 
                         try

@@ -1135,7 +1135,7 @@ namespace welreTix.netcore.DeviceInfo
 
 
 
-        Reseller IDeviceInfo.GetCustomerRessellerCustomerGroupMandantGuids()
+        public Reseller GetCustomerRessellerCustomerGroupMandantGuids()
         {
             return null;
         }
@@ -1964,6 +1964,11 @@ namespace welreTix.netcore.DeviceInfo
 
         public void DeleteAutoAutomateItFromRegistry()
         {
+        }
+
+        public void DeletePManagementFromRegistry()
+        {
+            LinuxUtils.RemoveData("SoftwareServiceClient", "PManagement");
         }
 
         public async Task<bool> SendHeartBeat()

@@ -65,25 +65,29 @@ namespace welreTix.netcore.Data.RemoteObjects.BackGroundModels
         }
 
         /// <summary>
-        /// The session the remote helper is started in: the first session with a user, with its
-        /// state (true = active) and whether it is remote.
+        /// The sessions with a user, each with its state (true = active), whether it is remote, and its type
+        /// (true = remote); null when they cannot be read.
         /// </summary>
-        public static FullSessionInfo GetFullInfo(SessionsEnum session)
+        public static List<FullSessionInfo> GetFullInfo(SessionsEnum? session)
         {
             var sessions = GetSessions();
-            var first = sessions?.FirstOrDefault();
-            if (first == null)
+            if (sessions == null)
             {
                 return null;
             }
-            bool active = OperatingSystem.IsWindows() ? CheckSession(first.Name) : GetSessLinux(first.SessionId.ToString()) == 2;
-            return new FullSessionInfo
+            return sessions.Select(x =>
             {
-                SessionId = first.SessionId,
-                Name = first.Name,
-                State = active,
-                IsRemote = first.IsRdp || (!OperatingSystem.IsWindows() && GetSessLinux(first.SessionId.ToString()) == 5)
-            };
+                bool active = OperatingSystem.IsWindows() ? CheckSession(x.Name) : GetSessLinux(x.SessionId.ToString()) == 2;
+                bool remote = x.IsRdp || (!OperatingSystem.IsWindows() && GetSessLinux(x.SessionId.ToString()) == 5);
+                return new FullSessionInfo
+                {
+                    SessionId = x.SessionId,
+                    Name = x.Name,
+                    State = active,
+                    IsRemote = remote,
+                    Type = remote
+                };
+            }).ToList();
         }
 
         /// <summary>

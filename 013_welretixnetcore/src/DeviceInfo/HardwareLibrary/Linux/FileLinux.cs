@@ -1,4 +1,3 @@
-using welreTix.netcore.Classes;
 using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 using System;

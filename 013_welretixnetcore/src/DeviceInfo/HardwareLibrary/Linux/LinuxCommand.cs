@@ -1461,8 +1461,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             if (_userName != null)
             {
                 RSALinuxProvider rs = new RSALinuxProvider("AgentDeviceKey");
-                var p = rs.DecryptData(Encoding.UTF8.GetBytes(_pwd));
-                return StartOnTTY(file, arg0, p, _userName);
+                var pass = rs.DecryptData(Encoding.UTF8.GetBytes(_pwd));
+                return StartOnTTY(file, arg0, pass, _userName);
 
             }
             var psi = new ProcessStartInfo

@@ -1,5 +1,4 @@
 using welreTix.netcore.Data;
-using welreTix.netcore.Data.DToValueConverter.Generic.ExtendedConverters;
 
 using Microsoft.Win32;
 

@@ -3,7 +3,6 @@ using welreTix.netcore.WebAPI;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
-using welreTix.netcore.CommandHandling.Device;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -101,7 +100,7 @@ public class KernLog
                         HardwareId = GlobalData.DeviceId,
                         Name = "Single USB device monitoring status changed (" + usbItem.UsbDeviceInfo.Name + ")",
                         Description = usbItem.UsbDeviceInfo.Name + " was removed."
-                    }, TicketCustomNotificationType.USBWatcher, "");
+                    }, TicketCustomNotificationType.USBWatcher);
                 }
 
                 if (GlobalData.ActualUsbSettings.AllChangesIncident)
@@ -114,7 +113,7 @@ public class KernLog
                             Name = "Global USB device monitoring Status Changed (" + usbItem.UsbDeviceInfo.Name + ")",
                             Description = $"{usbItem.UsbDeviceInfo.Name} was {usbItem.DeviceHistoryItem.HistoryItemChangeType}."
 
-                        }, TicketCustomNotificationType.USBWatcher, "");
+                        }, TicketCustomNotificationType.USBWatcher);
                     }
                     else if (attentionDevice.WhiteListed == false)
                     {
@@ -124,7 +123,7 @@ public class KernLog
                             Name = "Global USB device monitoring Status Changed (" + usbItem.UsbDeviceInfo.Name + ")",
                             Description = $"{usbItem.UsbDeviceInfo.Name} was {usbItem.DeviceHistoryItem.HistoryItemChangeType}."
 
-                        }, TicketCustomNotificationType.USBWatcher, "");
+                        }, TicketCustomNotificationType.USBWatcher);
                     }
                 }
 
@@ -140,7 +139,7 @@ public class KernLog
                             Description = $"{usbItem.UsbDeviceInfo.Name} was {usbItem.DeviceHistoryItem.HistoryItemChangeType}."
 
 
-                        }, TicketCustomNotificationType.USBWatcher, "");
+                        }, TicketCustomNotificationType.USBWatcher);
                     }
                     else if (attentionDevice.WhiteListed == false && attentionDevice.DeviceClass == UsbDeviceClass.DISKDRIVE)
                     {
@@ -152,7 +151,7 @@ public class KernLog
                             Description = $"{usbItem.UsbDeviceInfo.Name} was {usbItem.DeviceHistoryItem.HistoryItemChangeType}."
 
 
-                        }, TicketCustomNotificationType.USBWatcher, "");
+                        }, TicketCustomNotificationType.USBWatcher);
                     }
                 }
 
