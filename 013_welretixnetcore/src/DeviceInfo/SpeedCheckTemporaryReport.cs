@@ -309,6 +309,36 @@ namespace welreTix.netcore.DeviceInfo
         }
 
         /// <summary>
+        /// Description of the up interface whose IPv4 network holds the given local address; null when none does.
+        /// </summary>
+        private static string MakeLocalRequest(string ip)
+        {
+            if (!IPAddress.TryParse(ip, out var target) || target.AddressFamily != AddressFamily.InterNetwork)
+            {
+                return null;
+            }
+            byte[] targetBytes = target.GetAddressBytes();
+            foreach (var item in NetworkInterface.GetAllNetworkInterfaces().Where(x => x.OperationalStatus == OperationalStatus.Up))
+            {
+                foreach (var unicast in item.GetIPProperties().UnicastAddresses.Where(x => x.Address.AddressFamily == AddressFamily.InterNetwork && x.IPv4Mask != null))
+                {
+                    byte[] address = unicast.Address.GetAddressBytes();
+                    byte[] mask = unicast.IPv4Mask.GetAddressBytes();
+                    bool same = true;
+                    for (int i = 0; i < 4; i++)
+                    {
+                        same &= (address[i] & mask[i]) == (targetBytes[i] & mask[i]);
+                    }
+                    if (same)
+                    {
+                        return item.Description;
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Binding to the given local address with port 0 makes the connection go out through that
         /// interface. Any failure to connect or write counts as unreachable.
         /// </summary>
