@@ -1,18 +1,11 @@
-using JALTAVELService.Controller;
-using JALTAVELService.Data;
-using JALTAVELService.Data.Dto;
-using JALTAVELService.WebApi;
 using welreTix.netcore.Controller.RustDeskController;
 using welreTix.netcore.Controller.RustDeskController.Models;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Enum;
-using welreTix.netcore.WebAPI.Dto;
-using welreTix.netcore.WebAPI.Dto.Device;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
-using welreTix.netcore.Data.ConfigData;
 using welreTix.netcore.Data.Dto;
 using welreTix.netcore.Enum;
 using Microsoft.Extensions.DependencyInjection;
@@ -37,7 +30,7 @@ namespace welreTix.netcore.WebAPI
         /// <param name="withFullProperties">Indicates whether the full gateway properties should be loaded.</param>
         /// <param name="ct">The cancellation token.</param>
         /// <returns>The list of gateway configurations.</returns>
-        public async Task<List<GatewayConfiguration>> GetGatewayConfigurationsAsync(bool withFullProperties, CancellationToken ct = default)
+        public async Task<List<GatewayConfiguration>> GetGatewayConfigurationsAsync(bool withFullProperties = false, CancellationToken ct = default)
         {
             // Every failure path below returns an empty list instead of null, so callers can
             // enumerate the result without a null check; only cancellation escapes as an
