@@ -7,6 +7,7 @@ using System.ServiceProcess;
 using System.Threading.Tasks;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Controller.PoliciesHelper;
+using welreTix.netcore.Controller.ChocoManagementController;
 using welreTix.netcore.Controller.RustDeskController;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Dto.Gateway;
@@ -292,7 +293,7 @@ namespace welreTix.netcore.DeviceInfo
                             // A null response is treated as an empty configuration list. For
                             // timetracking devices a TimeTracking entry is added if the server did
                             // not send one.
-                            List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration> gwConfigs = await GlobalData.hardwareRestClient.GetGatewayConfigurationsAsync(true) ?? new List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration>();
+                            List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration> gwConfigs = await GlobalData.hardwareRestClient.GetGatewayConfigurationsAsync() ?? new List<welreTix.netcore.Data.Dto.Gateway.GatewayConfiguration>();
 
                             if(GlobalData.IsTimetrackingDevice)
                             {
@@ -410,7 +411,7 @@ namespace welreTix.netcore.DeviceInfo
                                 GlobalData.ActualWarnLimits = warnimitData;
                             }
 
-                            PoliciesHelper.RegistryPolicies.SetTrayIconForAppVisibleRegistry(true, "welreTix.client");
+                            RegistryPolicies.SetTrayIconForAppVisibleRegistry(true, "welreTix.client");
                         }
                         else if (GlobalData.CurrentOS == OSType.Linux)
                         {
@@ -1190,7 +1191,7 @@ namespace welreTix.netcore.DeviceInfo
 
             try
             {
-                fastBootDisabled = PoliciesHelper.RegistryPolicies.SetFastBoot(false);
+                fastBootDisabled = RegistryPolicies.SetFastBoot(false);
             }
             catch (Exception ex)
             {
