@@ -4,6 +4,8 @@ using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Enum;
 using welreTix.netcore.Interfaces;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using AccuInfo = welreTix.netcore.DeviceInfo.HardwareLibrary.AccuInfo;
 
 namespace welreTix.netcore.DeviceInfo.Limits;
 
@@ -37,7 +39,7 @@ public class AccuWarnLimit : ILimit
 
                 foreach (var item in grp)
                 {
-                    var list = item.Select(x => x.EstimatedChargeRemaining).ToList();
+                    var list = item.Select(x => (double)x.EstimatedChargeRemaining).ToList();
 
                     if (GlobalData.AccuUsage.ContainsKey(item.Key))
                     {

@@ -2,7 +2,6 @@ using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Extensions;
 using welreTix.netcore.Interfaces;
 
 namespace welreTix.netcore.DeviceInfo.Limits

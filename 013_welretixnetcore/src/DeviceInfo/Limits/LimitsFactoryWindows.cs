@@ -1,7 +1,6 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Extensions;
 using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;
 using System;

@@ -1,9 +1,7 @@
 using welreTix.netcore;
 using welreTix.netcore.Data;
-using welreTix.netcore.DeviceHandler;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Handler;
 using welreTix.netcore.Interfaces;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 

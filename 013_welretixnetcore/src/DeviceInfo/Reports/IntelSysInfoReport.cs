@@ -11,10 +11,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
             using System.Runtime.InteropServices;
             using System.Threading;
             using System.Threading.Tasks;
-            using System.Windows.Forms;
             using global::welreTix.netcore;
-            using global::welreTix.netcore.Helpers;
-            using global::welreTix.netcore.Repository;
             using Microsoft.Extensions.Logging;
             using Microsoft.Win32;
             using global::welreTix.netcore.Interfaces;

@@ -1,4 +1,3 @@
-using welreTix.netcore.DeviceInfo.Enums;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using welreTix.netcore.Interfaces;
 using Newtonsoft.Json;

@@ -62,7 +62,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
                     }
                     else
                     {
-                        obj.AvarageValue = elements.ToArray().GeometricMean();
+                        obj.AvarageValue = MeanElements.GeometricMean(elements.ToArray());
                     }
                 }
             }
