@@ -1,11 +1,5 @@
 using welreTix.netcore;
 using welreTix.netcore.Data;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Collectors;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers.Ssh;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Collectors;
-using welreTix.netcore.DeviceInfo.Sensor;
-using welreTix.netcore.Ssh.Enum;
-using welreTix.netcore.Ssh.Models;
 using welreTix.netcore.WebAPI;
 using welreTix.netcore.Data.Vault;
 using static System.Collections.Specialized.BitVector32;

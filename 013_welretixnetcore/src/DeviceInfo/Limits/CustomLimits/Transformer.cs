@@ -65,7 +65,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
         /// Mirrors the SSH factory, except the zero-CurrentValue case with ValueString entries
         /// yields a name limit, and the other warn case a value limit; Init failing returns null.
         /// </summary>
-        internal static SnmpLimitBase.ISnmpLimit TransformSnmpLimit(Guid serviceId, string name, string oid, ServiceRecognizer.SnmpType type, string value,
+        internal static SnmpLimitBase.ISnmpLimit TransformSnmpLimit(Guid serviceId, string name, string oid, welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType type, string value,
              int? limitValue, int? reportValue, WarnLimitListDto warn, TimeModel timeplan = null)
         {
             ISnmpLimit? sih = null;
