@@ -39,7 +39,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject
         }
     }
 
-    public static class Win32Interop
+    public static partial class Win32Interop
     {
         private const uint GENERIC_READ = 0x80000000;
         private const uint GENERIC_WRITE = 0x40000000;
