@@ -1,3 +1,4 @@
+using System.Xml.Linq;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using welreTix.netcore.Interfaces;
@@ -27,7 +28,13 @@ namespace welreTix.netcore.DeviceInfo.Reports
             }
             try
             {
-                using var reader = new StringReader(xml);
+                // Rsop knows the registry extension only; the other extensions gpresult lists (security, scripts …)
+                // are left out, as the serializer cannot read an extension type it does not know.
+                var document = XDocument.Parse(xml);
+                XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
+                document.Descendants().Where(y => y.Name.LocalName == "ExtensionData"
+                    && y.Elements().Any(x => x.Name.LocalName == "Extension" && !((string)x.Attribute(xsi + "type") ?? "").EndsWith(":RegistrySettings"))).Remove();
+                using var reader = document.CreateReader();
                 var rsop = (Rsop)new XmlSerializer(typeof(Rsop)).Deserialize(reader);
                 return JsonConvert.SerializeObject(rsop);
             }

@@ -182,6 +182,7 @@ public class Extension
 }
 
 [System.Xml.Serialization.XmlRoot(Namespace = "http://www.microsoft.com/GroupPolicy/Settings")]
+[System.Xml.Serialization.XmlType(Namespace = "http://www.microsoft.com/GroupPolicy/Settings/Registry")]
 public class RegistrySettings : Extension
 {
     /// <summary>
