@@ -39,12 +39,12 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
         }
 
         /// <summary>
-        /// Runs "sudo command args" through /bin/sh and returns stdout and stderr together (empty when the command
-        /// printed nothing).
+        /// Runs "command args" as root through /bin/sh (with sudo unless the agent runs as root) and returns stdout and
+        /// stderr together (empty when the command printed nothing).
         /// </summary>
         public static string? GetSudoPorocess(string command, string? args)
         {
-            return RunShell("sudo " + (string.IsNullOrEmpty(args) ? command : command + " " + args), true);
+            return RunShell((Environment.IsPrivilegedProcess ? "" : "sudo ") + (string.IsNullOrEmpty(args) ? command : command + " " + args), true);
         }
 
         /// <summary>
