@@ -1191,7 +1191,8 @@ namespace welreTix.netcore.DeviceInfo
 
             try
             {
-                fastBootDisabled = RegistryPolicies.SetFastBoot(false);
+                RegistryPolicies.SetFastBoot(false);
+                fastBootDisabled = RegistryPolicies.CheckFastBoot(false);
             }
             catch (Exception ex)
             {
