@@ -253,7 +253,7 @@ namespace welreTix.netcore.DeviceInfo
                             HeartBeatRhythm = (int)GlobalData.MonitoringSettings.HeartBeat,
                             HeartBeat = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                             IsRemoteAvailable = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.IsRemoteRunning(),
-                            BatteryInfo = GlobalData.CurrentOS == OSType.Linux ? welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.AccuInfoHelper.GetBatteryInfo() : welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.AccuInfo.GetBatteryInfo(),
+                            BatteryInfo = AccuInfoHelper.GetBatteryInfo(),
                             DeviceLocation = await GeoLocationController.GetGeoLocation()
                         }))
                         {

@@ -318,7 +318,7 @@ namespace welreTix.netcore.DeviceInfo
                             exists = FanSpeedInfo.GetFansValues().Count > 0;
                             break;
                         case WarnLimitsEnum.AccuLimit:
-                            exists = !string.IsNullOrEmpty(welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.AccuInfo.GetBatteryInfo());
+                            exists = !string.IsNullOrEmpty(AccuInfoHelper.GetBatteryInfo());
                             break;
                     }
                 }
@@ -494,7 +494,7 @@ namespace welreTix.netcore.DeviceInfo
                 HeartBeatRhythm = GlobalData.MonitoringSettings.HeartBeat.GetValueOrDefault(300),
                 HeartBeat = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                 IsRemoteAvailable = welreTix.netcore.DeviceInfo.HardwareLibrary.Utils.IsRemoteRunning(),
-                BatteryInfo = welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.AccuInfo.GetBatteryInfo(),
+                BatteryInfo = AccuInfoHelper.GetBatteryInfo(),
                 DeviceLocation = await GeoLocationController.GetGeoLocation()
             };
         }

@@ -4,8 +4,6 @@ using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Enum;
 using welreTix.netcore.Interfaces;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
-using AccuInfo = welreTix.netcore.DeviceInfo.HardwareLibrary.AccuInfo;
 
 namespace welreTix.netcore.DeviceInfo.Limits;
 

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using welreTix.netcore.Enum;
 using welreTix.netcore.Interfaces;
-using ComputerSystem = welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.ComputerSystem;
 
 namespace welreTix.netcore.DeviceInfo.Reports
 {
@@ -13,8 +12,10 @@ namespace welreTix.netcore.DeviceInfo.Reports
     {
         public string GetReportJson()
         {
-            var system = GlobalData.CurrentOS == OSType.Linux ? ComputerSystem.GetComputerLinuxSystem() : ComputerSystem.GetComputerSystem();
-            return system == null ? null : JsonConvert.SerializeObject(system);
+            var system = GlobalData.CurrentOS == OSType.Linux
+                ? welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.ComputerSystemHelper.GetComputerLinuxSystem()
+                : welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.ComputerSystemHelper.GetComputerSystem();
+            return JsonConvert.SerializeObject(system);
         }
     }
 }
