@@ -577,8 +577,9 @@ namespace welreTix.netcore.DeviceInfo
         {
             try
             {
-                using var baseKey = hive ?? RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view);
-                using var key = baseKey.OpenSubKey(ServiceClientKey);
+                // Only the base key opened here is closed; the given hive stays open.
+                using var opened = hive == null ? RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view) : null;
+                using var key = (hive ?? opened).OpenSubKey(ServiceClientKey);
                 if (key == null)
                 {
                     return null;
