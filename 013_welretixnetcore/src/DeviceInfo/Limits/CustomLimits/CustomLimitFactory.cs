@@ -7,14 +7,10 @@ using Microsoft.Extensions.Logging;
 using welreTix.netcore;
 using welreTix.netcore.WebAPI;
 using welreTix.netcore.Data;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.Common;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Readers;
 using Newtonsoft.Json;
 using static System.Collections.Specialized.BitVector32;
-using welreTix.netcore.Data.AttributesForId;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Data.Custom;
 using welreTix.netcore.Data.Vault;
 
 namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits

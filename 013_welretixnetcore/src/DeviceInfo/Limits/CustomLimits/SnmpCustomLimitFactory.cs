@@ -1229,8 +1229,8 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                                         new IPEndPoint(IPAddress.Parse(DeviceLink), 161), VersionCode.V3,
                                         SNMPV3Security.AuthPriv,
                                         string.IsNullOrEmpty(_users[userStart].UserName) ? "Admin" : _users[userStart].UserName,
-                                        pwd,
-                                        phrase, 6000,
+                                        CreateSecureString(pwd),
+                                        CreateSecureString(phrase), 6000,
                                         (SNMPV3AuthenticationProvider)(_users[userStart].SnmpProvider.HasValue
                                             ? (int)_users[userStart].SnmpProvider.Value
                                             : 1),

@@ -2,8 +2,6 @@ using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.Data.RemoteObjects.SNMPDevice;
-using welreTix.netcore.DeviceInfo.DeviceBase.DeviceAction;
-using welreTix.netcore.DeviceInfo.ExtensionMethods;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using Newtonsoft.Json;
 using System;
