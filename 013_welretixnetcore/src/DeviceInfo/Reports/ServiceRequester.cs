@@ -1,10 +1,8 @@
-using welreTix.netcore.Helpers;
 using welreTix.netcore.Controller.Recognizer.SNMP;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Messaging;
-using welreTix.netcore.Repository;
 
 namespace welreTix.netcore.DeviceInfo.Reports
 {
@@ -15,8 +13,6 @@ namespace welreTix.netcore.DeviceInfo.Reports
     using System.Net.Sockets;
     using System.Threading;
     using System.Threading.Tasks;
-    using static Repository.DataBaseComputer;
-    using static Repository.DataBaseComputer.Constants;
 
     /// <summary>
     /// Collects SNMP discovery replies per address. Each address maps to three flags: index 0 for a
