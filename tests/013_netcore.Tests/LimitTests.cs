@@ -4,6 +4,11 @@ using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.Limits;
 using welreTix.netcore.DeviceInfo.Reports;
 using Newtonsoft.Json.Linq;
+using System.Net;
+using welreTix.netcore.Controller.Recognizer.SNMP;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
+using welreTix.netcore.DeviceInfo.Limits.CustomLimits;
 using welreTix.netcore.Enum;
 
 /// <summary>
@@ -63,5 +68,44 @@ public class LimitTests
         var registry = Assert.Single(computer["ExtensionData"]);
         Assert.Equal("Turn off Autoplay", (string)registry["Extension"]["Policies"][0]["Name"]);
         Assert.Equal("Enabled", (string)registry["Extension"]["Policies"][0]["State"]);
+    }
+}
+
+/// <summary>
+/// A custom SNMP limit on a value the local snmpd gives (DiscoveryTests' SnmpAgentFixture).
+/// </summary>
+public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
+{
+    private readonly SnmpAgentFixture _agent;
+
+    public SnmpLimitTests(SnmpAgentFixture agent)
+    {
+        _agent = agent;
+    }
+
+    [Fact]
+    public void SnmpValueLimit_ReachesTheTierTheAgentsValueIsOver()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        // ifNumber: the agent has at least its loopback interface, and far fewer than 100000.
+        var warn = new WarnLimitListDto
+        {
+            Id = Guid.NewGuid(),
+            WarnLimit = new List<WarnLimitBase>
+            {
+                new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, Value = 1 },
+                new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, Value = 100000 }
+            }
+        };
+        var limit = Transformer.TransformSnmpLimit(Guid.NewGuid(), "interfaces", "1.3.6.1.2.1.2.1.0", ServiceRecognizer.SnmpType.Get, null, 10, 10, warn);
+
+        var answers = Methods.Get(new List<Variable> { new Variable(new ObjectIdentifier(limit.GetOid())) }, "public",
+            new IPEndPoint(IPAddress.Loopback, _agent.Port), VersionCode.V2, SNMPV3Security.NoAuthNoPriv, "Admin", null, null, 3000,
+            SNMPV3AuthenticationProvider.MD5, SNMPV3PrivacyProvider.AES, false);
+
+        Assert.True(limit.CheckValue(answers));
+        var tier = limit.GetCurrentWarnLimit();
+        Assert.Equal(1, tier.Level);
+        Assert.False(limit.IsOnlyValue);
     }
 }
