@@ -1,4 +1,4 @@
-using welreTix.netcore.DeviceInfo.HardwareLibrary.RawPacket;
+using PacketDotNet;
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner;
