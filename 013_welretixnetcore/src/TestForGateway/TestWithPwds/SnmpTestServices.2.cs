@@ -1,5 +1,4 @@
 using welreTix.netcore.Controller.Recognizer;
-using ServiceRecognizer = welreTix.netcore.Controller.Recognizer.ServiceRecognizer;
 using welreTix.netcore.Service;
 using welreTix.netcore.TestForGateway.Models;
 using welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp;

@@ -1,6 +1,5 @@
 using welreTix.netcore;
 using welreTix.netcore.Controller.Recognizer;
-using ServiceRecognizer = welreTix.netcore.Controller.Recognizer.ServiceRecognizer;
 using welreTix.netcore.TestForGateway.Models;
 using Newtonsoft.Json;
 using System;

@@ -1,6 +1,5 @@
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.Controller.Recognizer.SNMP;
-using ServiceRecognizer = welreTix.netcore.Controller.Recognizer.ServiceRecognizer;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 using welreTix.netcore.TestForGateway.Models;
 

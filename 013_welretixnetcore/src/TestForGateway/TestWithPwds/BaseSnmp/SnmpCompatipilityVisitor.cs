@@ -1,7 +1,6 @@
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.Controller.Recognizer.SNMP;
 using SNMP = welreTix.netcore.Controller.Recognizer.SNMP;
-using ServiceRecognizer = welreTix.netcore.Controller.Recognizer.ServiceRecognizer;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 using welreTix.netcore.Service.Wiki;

@@ -1,6 +1,7 @@
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using System.Management;
 using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
