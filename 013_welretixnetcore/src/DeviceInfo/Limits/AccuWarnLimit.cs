@@ -37,7 +37,7 @@ public class AccuWarnLimit : ILimit
 
                 foreach (var item in grp)
                 {
-                    var list = item.Select(x => x.EstimatedChargeRemaining).ToList();
+                    var list = item.Select(x => (double)x.EstimatedChargeRemaining).ToList();
 
                     if (GlobalData.AccuUsage.ContainsKey(item.Key))
                     {

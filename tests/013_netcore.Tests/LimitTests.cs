@@ -1,0 +1,111 @@
+using Microsoft.Extensions.Logging.Abstractions;
+using welreTix.netcore;
+using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo.Limits;
+using welreTix.netcore.DeviceInfo.Reports;
+using Newtonsoft.Json.Linq;
+using System.Net;
+using welreTix.netcore.Controller.Recognizer.SNMP;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
+using welreTix.netcore.DeviceInfo.Limits.CustomLimits;
+using welreTix.netcore.Enum;
+
+/// <summary>
+/// Warn limits evaluated on values the agent reads on this machine.
+/// </summary>
+public class LimitTests
+{
+    private static WarnLimitsDto RamLimit(params double[] thresholds)
+    {
+        return new WarnLimitsDto
+        {
+            Id = Guid.NewGuid(),
+            Type = WarnLimitsEnum.RamWarnlimit,
+            IsActive = true,
+            WarnlimitList = thresholds.Select((x, i) => new WarnLimit { Id = Guid.NewGuid(), Level = i + 1, Value = x }).ToList()
+        };
+    }
+
+    [Fact]
+    public void LinuxRamLimit_RaisesTheLevelOfEveryThresholdTheMemoryUseIsOver_Once()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        GlobalData.RamUsage.Clear();
+        var factory = new LimitsFactoryLinux(80);
+        var low = RamLimit(0.5, 1);
+        var high = RamLimit(99.99);
+
+        factory.Ping();
+        var warnings = factory.GetWarnLimitsToSend(new List<WarnLimitsDto> { low, high });
+
+        // Any running machine uses more than 1 % of its memory and less than 99.99 %.
+        var warning = Assert.Single(warnings);
+        Assert.Equal(low.Id, warning.Id);
+        Assert.Equal(2, warning.CurrentLevel);
+        Assert.InRange(warning.CurrentValue, 1, 100);
+        Assert.Equal(2, low.CurrentLevel);
+
+        // The same level is not sent again.
+        factory.Ping();
+        Assert.Empty(factory.GetWarnLimitsToSend(new List<WarnLimitsDto> { low, high }));
+    }
+
+    [Fact]
+    public void GpoReport_IsBuiltFromTheGpresultFile_WithItsRegistryPolicies()
+    {
+        // gpresult /X output as the session helper leaves it (gpoReport.xml): a registry and a security extension.
+        GlobalData.logger = NullLogger<object>.Instance;
+        GlobalData.GpoReportXmlString = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "gpoReport.xml"));
+
+        var report = JObject.Parse(new GpoWindowsReport().GetReportJson());
+
+        var computer = report["ComputerResults"];
+        Assert.Equal(@"CONTOSO\PC01$", (string)computer["Name"]);
+        Assert.Equal("Default Domain Policy", (string)computer["GPOs"][0]["Name"]);
+        Assert.Equal("{31B2F340-016D-11D2-945F-00C04FB984F9}", (string)computer["GPOs"][0]["Path"]["Identifier"]);
+        Assert.Equal("NT AUTHORITY\\Authenticated Users", (string)computer["SecurityGroups"][0]["Name"]);
+        var registry = Assert.Single(computer["ExtensionData"]);
+        Assert.Equal("Turn off Autoplay", (string)registry["Extension"]["Policies"][0]["Name"]);
+        Assert.Equal("Enabled", (string)registry["Extension"]["Policies"][0]["State"]);
+    }
+}
+
+/// <summary>
+/// A custom SNMP limit on a value the local snmpd gives (DiscoveryTests' SnmpAgentFixture).
+/// </summary>
+public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
+{
+    private readonly SnmpAgentFixture _agent;
+
+    public SnmpLimitTests(SnmpAgentFixture agent)
+    {
+        _agent = agent;
+    }
+
+    [Fact]
+    public void SnmpValueLimit_ReachesTheTierTheAgentsValueIsOver()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        // ifNumber: the agent has at least its loopback interface, and far fewer than 100000.
+        var warn = new WarnLimitListDto
+        {
+            Id = Guid.NewGuid(),
+            WarnLimit = new List<WarnLimitBase>
+            {
+                new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, Value = 1 },
+                new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, Value = 100000 }
+            }
+        };
+        var limit = Transformer.TransformSnmpLimit(Guid.NewGuid(), "interfaces", "1.3.6.1.2.1.2.1.0", ServiceRecognizer.SnmpType.Get, null, 10, 10, warn);
+
+        var answers = Methods.Get(new List<Variable> { new Variable(new ObjectIdentifier(limit.GetOid())) }, "public",
+            new IPEndPoint(IPAddress.Loopback, _agent.Port), VersionCode.V2, SNMPV3Security.NoAuthNoPriv, "Admin", null, null, 3000,
+            SNMPV3AuthenticationProvider.MD5, SNMPV3PrivacyProvider.AES, false);
+
+        Assert.True(limit.CheckValue(answers));
+        var tier = limit.GetCurrentWarnLimit();
+        Assert.Equal(1, tier.Level);
+        Assert.False(limit.IsOnlyValue);
+    }
+}
