@@ -97,7 +97,7 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
                 new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, Value = 100000 }
             }
         };
-        var limit = Transformer.TransformSnmpLimit(Guid.NewGuid(), "interfaces", "1.3.6.1.2.1.2.1.0", ServiceRecognizer.SnmpType.Get, null, 10, 10, warn);
+        var limit = Transformer.TransformSnmpLimit(Guid.NewGuid(), "interfaces", "1.3.6.1.2.1.2.1.0", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, null, 10, 10, warn);
 
         var answers = Methods.Get(new List<Variable> { new Variable(new ObjectIdentifier(limit.GetOid())) }, "public",
             new IPEndPoint(IPAddress.Loopback, _agent.Port), VersionCode.V2, SNMPV3Security.NoAuthNoPriv, "Admin", null, null, 3000,
