@@ -7,6 +7,7 @@ using System.ServiceProcess;
 using System.Threading.Tasks;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Controller.PoliciesHelper;
+using welreTix.netcore.Controller.ChocoManagementController;
 using welreTix.netcore.Controller.RustDeskController;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Dto.Gateway;
@@ -258,7 +259,7 @@ namespace welreTix.netcore.DeviceInfo
                         {
                             // On a failed initial heartbeat the rhythm is forced to 60 s. The
                             // error is logged only when the rhythm actually changes.
-                            int? lastResponseStatus = GlobalData.LastHeartBeatResponseStatus;
+                            int? lastResponseStatus = (int?)GlobalData.LastHeartBeatResponseStatus;
                             if ((GlobalData.MonitoringSettings.HeartBeat ?? 0) != 60)
                             {
                                 _logger.LogError("Write HeartBeat failed.");
@@ -410,7 +411,7 @@ namespace welreTix.netcore.DeviceInfo
                                 GlobalData.ActualWarnLimits = warnimitData;
                             }
 
-                            PoliciesHelper.RegistryPolicies.SetTrayIconForAppVisibleRegistry(true, "welreTix.client");
+                            RegistryPolicies.SetTrayIconForAppVisibleRegistry(true, "welreTix.client");
                         }
                         else if (GlobalData.CurrentOS == OSType.Linux)
                         {
@@ -474,7 +475,7 @@ namespace welreTix.netcore.DeviceInfo
                         GlobalData.CurrentSpdController = new SpdController(_logger);
                         GlobalData.CurrentSpdController.InitSpdEventwatcher(false);
 
-                        await AMTController.CheckForAMT(force: false);
+                        await AMTController.CheckForAMT(false);
 
 
                         try
@@ -1190,7 +1191,8 @@ namespace welreTix.netcore.DeviceInfo
 
             try
             {
-                fastBootDisabled = PoliciesHelper.RegistryPolicies.SetFastBoot(false);
+                RegistryPolicies.SetFastBoot(false);
+                fastBootDisabled = RegistryPolicies.CheckFastBoot(false);
             }
             catch (Exception ex)
             {

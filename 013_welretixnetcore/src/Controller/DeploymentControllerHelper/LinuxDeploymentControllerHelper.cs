@@ -1,6 +1,7 @@
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
+using Readers = welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using Microsoft.Extensions.Logging;
 using welreTix.netcore.Data;
 
@@ -13,7 +14,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
         }
 
         public override Task<DeploymentProcessResult> RunPowershellScript(byte[] scriptFile, DeploymentDataSettingDto settingDto, string scriptName, DeploymentScriptReturnValueType ReturnValueType, bool inUserSession, bool isDeinstall,
-            bool hasReporting, Guid? ticketId)
+            bool hasReporting, Guid? ticketId, List<DeploymentDataSettingParameterDto> additionalparameters = null)
         {
             return null;
         }
