@@ -61,12 +61,12 @@ namespace welreTix.agent_WorkerService
                     logger.Info("ServiceSecurity folder created.");
                 }
 
-                // The registry is read before the host exists, so failures here are logged through
-                // the NLog logger rather than Microsoft.Extensions.Logging.
                 if (!OperatingSystem.IsWindows())
                 {
                     SetLinuxPaths();
                 }
+                // The registry is read before the host exists, so failures here are logged through
+                // the NLog logger rather than Microsoft.Extensions.Logging.
                 GlobalData.CurrentAgentDeviceMode = GetCurrentInstalledMsiMode(logger);
                 GlobalData.TickTaskDelay = 10000;
                 GlobalData.TickTaskRunning = true;
