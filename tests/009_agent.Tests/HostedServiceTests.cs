@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using System.Xml.Serialization;
 using welreTix.agent_WorkerService;
 using welreTix.agent_WorkerService.BackgroudServices;
 using welreTix.netcore;
@@ -202,5 +203,36 @@ public class HostedServiceTests : IDisposable
         await service.StopAsync(CancellationToken.None);
 
         Assert.True(Directory.Exists(GlobalData.PATH_AGENT_PROVIDE_SHARE_FILES));
+    }
+
+    [Fact]
+    public async Task TimedRollback_ReportsTheDueRollback_AndForgetsIt()
+    {
+        var mark = _backend.Mark();
+        var mapping = new DeploymentMappingDto() { MappingID = Guid.NewGuid(), HasTimedRollback = true, RollbackTimestamp = DateTime.UtcNow.AddMinutes(-1), DeploymentConfig = "Script@rollback", CreateNoTicket = true };
+        using (var writer = new StreamWriter(GlobalData.PATH_AGENT_LOCALDEPLOYMENTMAPPING))
+            new XmlSerializer(typeof(List<DeploymentMappingDto>)).Serialize(writer, new List<DeploymentMappingDto>() { mapping });
+        GlobalData.DeploymentTaskDelay = 100;
+        GlobalData.DeploymentTaskRunning = true;
+
+        var service = await Start<CheckForTimedRollbackDeploymentsService>();
+        var updates = _backend.WaitReceived("api/device/UpdateDeploymentMapping", mark);
+        WaitFor(() => !File.Exists(GlobalData.PATH_AGENT_LOCALDEPLOYMENTMAPPING));
+        await service.StopAsync(CancellationToken.None);
+
+        Assert.Contains(mapping.MappingID.ToString(), Assert.Single(updates).Body);
+        Assert.False(File.Exists(GlobalData.PATH_AGENT_LOCALDEPLOYMENTMAPPING));
+    }
+
+    [Fact]
+    public async Task BasicDeviceWatcher_LoadsTheDevicesToWatch()
+    {
+        var mark = _backend.Mark();
+
+        var service = await Start<BasicDeviceWatcherService>();
+        var loads = _backend.WaitReceived("api/device/GetPingDevicesWithAdapters", mark);
+        await service.StopAsync(CancellationToken.None);
+
+        Assert.NotEmpty(loads);
     }
 }
