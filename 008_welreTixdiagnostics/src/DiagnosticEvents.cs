@@ -78,8 +78,8 @@ namespace welreTix.diagnostics
 
             // SpecialFolder.ProgramFiles resolves to the x86 folder in a 32-bit process on 64-bit
             // Windows, so these paths follow the process bitness.
-            string agentUpdateFile = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\WELRETIX\\worker\\agent_log.txt";
-            string updaterUpdateFile = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\WELRETIX\\updater\\updater_log.txt";
+            string agentUpdateFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "WELRETIX", "worker", "agent_log.txt");
+            string updaterUpdateFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "WELRETIX", "updater", "updater_log.txt");
 
 
 

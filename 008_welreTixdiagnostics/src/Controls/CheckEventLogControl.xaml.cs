@@ -1,4 +1,3 @@
-using welreTix.diagnostics.Controller;
 using welreTix.diagnostics.Data;
 using welreTix.diagnostics.WebAPIs;
 using System;

@@ -6,7 +6,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Windows;
 
-using welreTix.diagnostics.Controller;
+using welreTix.netcore.Controller;
 using welreTix.diagnostics.Data;
 
 namespace welreTix.diagnostics.WebAPIs

@@ -1,4 +1,5 @@
-using welreTix.diagnostics.Controller;
+using welreTix.netcore.Controller;
+using welreTix.netcore.WebAPI;
 using welreTix.diagnostics.Data;
 using Newtonsoft.Json;
 using RestSharp;
