@@ -1,6 +1,7 @@
 using System;
+using welreTix.netcore.Data.ClientDto;
 
-namespace welretix.netcore.Data
+namespace welreTix.netcore.Data
 {
     /// <summary>
     /// Links one deployment package to one device, with its deploy state, retry count and rollback

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using welretix.timetracking.Lib;
 
-namespace welretix.netcore.Data.RemoteObjects
+namespace welreTix.netcore.Data.RemoteObjects
 {
     public class UpdateAdaptersOffline
     {
