@@ -1,6 +1,7 @@
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using System.Management;
 using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
@@ -12,7 +13,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
     /// <summary>
     /// Battery data, read from WMI on Windows or from sysfs files on Linux.
     /// </summary>
-    public class AccuInfo
+    public class AccuInfoHelper
     {
         /// <summary>
         /// ID der batterie
