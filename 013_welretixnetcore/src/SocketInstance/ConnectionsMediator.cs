@@ -1370,7 +1370,7 @@ public partial class ConnectionsMediator
     /// are overwritten from GlobalData before anything is sent. A missing CustomerId or GroupId
     /// becomes Guid.Empty.
     /// </summary>
-    public async Task<galrinorTicketDto> SendDeviceIncident(CreateDeviceTicketDto ticketDto, TicketCustomNotificationType notificationType)
+    public async Task<galrinorTicketDto> SendDeviceIncident(CreateDeviceTicketDto ticketDto, TicketCustomNotificationType notificationType, string notificationTypeAddition = "")
     {
         Console.WriteLine("SendDeviceIncident");
         ticketDto.HardwareId = GlobalData.DeviceId;
@@ -1387,7 +1387,7 @@ public partial class ConnectionsMediator
                 {
                     // On the REST path only some of the DTO's fields are passed on. The ids
                     // stamped above are sent only on the socket path.
-                    galriNorTicket = await GlobalData.welretixRestClient.SendDeviceIncident(ticketDto.Name, ticketDto.Description, notificationType, "", ticketDto.WarningType, ticketDto.Priority, ticketDto.Impact);
+                    galriNorTicket = await GlobalData.welretixRestClient.SendDeviceIncident(ticketDto.Name, ticketDto.Description, notificationType, notificationTypeAddition, ticketDto.WarningType, ticketDto.Priority, ticketDto.Impact);
                 }
                 catch
                 {
