@@ -22,11 +22,16 @@ namespace welreTix.netcore
         public static welreTix.netcore.Controller.AMTDeployment CurrentDeployments { get; set; } = null;
         internal static Instance.Hubs.DataConnectors.TaskEventQueue Taskqueue { get; } = new Instance.Hubs.DataConnectors.TaskEventQueue();
 
+        /// <summary>
+        /// Built by the Windows branch of the static constructor; elsewhere on first use, from
+        /// PATH_AGENT_DEPLOYMENTS as the agent has set it by then.
+        /// </summary>
         internal static Instance.Hubs.DataConnectors.DeploymentQueue DeploymentQueue
         {
-            get;
-            set;
+            get => _deploymentQueue ??= new Instance.Hubs.DataConnectors.DeploymentQueue(PATH_AGENT_DEPLOYMENTS);
+            set => _deploymentQueue = value;
         }
+        private static Instance.Hubs.DataConnectors.DeploymentQueue _deploymentQueue;
 
         internal static Instance.Hubs.ConnectionIncidentWorkflow CheckConnection;
 
@@ -468,7 +473,8 @@ namespace welreTix.netcore
             SendTimer = new Timer(SendTimer_Elapsed, null, 0, 60000);
             CurrentSecurityState = new welreTix.netcore.Data.SecurityState();
             // Only the Windows branch sets the PATH_* values, the sensor flags and
-            // DeploymentQueue. On Linux or macOS all of them stay null or false.
+            // DeploymentQueue. On Linux or macOS they stay null or false (DeploymentQueue is then
+            // built on first use).
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 CurrentOS = welreTix.netcore.Enum.OSType.Linux;

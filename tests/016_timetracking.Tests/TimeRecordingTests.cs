@@ -35,7 +35,7 @@ public class TimeRecordingTests
         reader.Start();
         try
         {
-            _backend.Hand("api/gateway/GetSlavesWithIdioms=deviceId=" + GlobalData.DeviceId, new[]
+            _backend.Hand("api/gateway/GetSlavesWithIdioms", new[]
             {
                 new { Id = Guid.NewGuid(), BasicDevice = new { DeviceId = readerId, DeviceLink = "127.0.0.1", BasicDeviceType = BasicDeviceType.NordicIDReader } },
             });

@@ -77,8 +77,8 @@ namespace welreTix.netcore.DeviceInfo
 
         #region Functions from IDeviceInfo
         /// <summary>
-        /// Writes the backup to an empty folder path, not ServiceFolder as InsertNewBackup and
-        /// GetBackup do, and sets NodeId to an empty string.
+        /// Writes the backup to the file client's own folder (the service folder, where
+        /// InsertNewBackup and GetBackup keep it) and sets NodeId to an empty string.
         /// </summary>
         public void SaveData()
         {
@@ -475,7 +475,10 @@ namespace welreTix.netcore.DeviceInfo
                         GlobalData.CurrentSpdController = new SpdController(_logger);
                         GlobalData.CurrentSpdController.InitSpdEventwatcher(false);
 
-                        await AMTController.CheckForAMT(false);
+                        if (GlobalData.CurrentOS == OSType.Windows)
+                        {
+                            await AMTController.CheckForAMT(false);
+                        }
 
 
                         try

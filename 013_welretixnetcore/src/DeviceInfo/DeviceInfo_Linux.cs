@@ -1070,17 +1070,24 @@ namespace welreTix.netcore.DeviceInfo
                 await (_kern).Start();
             }), _cancelationTokenSource.Token);
 
-            await Task.Factory.StartNew(() =>
+            try
             {
-                var result = _auth.GetSessionsData();
-
-                // ShutdownWriter is created only when auth session data is available.
-                if (result != null)
+                await Task.Factory.StartNew(() =>
                 {
-                    _shutdownWriter = new ShutdownWriter();
-                }
+                    var result = _auth.GetSessionsData();
 
-            });
+                    // ShutdownWriter is created only when auth session data is available.
+                    if (result != null)
+                    {
+                        _shutdownWriter = new ShutdownWriter();
+                    }
+
+                });
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("StartReaders: " + ex.Message);
+            }
         }
 
         private void WrapReview(ApportReview? review)

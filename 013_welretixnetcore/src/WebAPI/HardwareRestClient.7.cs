@@ -355,15 +355,14 @@ namespace welreTix.netcore.WebAPI
         }
 
         /// <summary>
-        /// The route is built with "=deviceId=" rather than "?deviceId=", so the id becomes part of
-        /// the path and is not sent as a query parameter.
+        /// The gateway's slave devices with their idioms.
         /// </summary>
         public async Task<List<GatewayReport>?> GetSlavesWithIdioms()
         {
             if (await CheckToken("GetSlavesWithIdioms"))
             {
                 var request = new RestRequest($"api/gateway/GetSlavesWithIdioms" +
-                    $"=deviceId=" + GlobalData.DeviceId, Method.Post);
+                    $"?deviceId=" + GlobalData.DeviceId, Method.Post);
                 request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
 
                 try

@@ -430,6 +430,11 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
         public static string GetKey(string name)
         {
+            if (GlobalData.CurrentOS == OSType.Linux)
+            {
+                return new Linux.RSALinuxProvider(name).LoadKeyString();
+            }
+
             const int PROVIDER_RSA_FULL = 1024;
             CspParameters cspParams = new CspParameters();
             

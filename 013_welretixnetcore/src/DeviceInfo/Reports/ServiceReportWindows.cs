@@ -1,4 +1,6 @@
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using welreTix.netcore.DeviceInfo.Reports.JsonClasses;
+using welreTix.netcore.Enum;
 using welreTix.netcore.Interfaces;
 using Newtonsoft.Json;
 using System.ServiceProcess;
@@ -17,6 +19,11 @@ namespace welreTix.netcore.DeviceInfo.Reports
         /// <returns>eine Liste der Dienste dieses Geräts</returns>
         public List<ServiceJson> SendServiceInformation()
         {
+            if (GlobalData.CurrentOS == OSType.Linux)
+            {
+                return ServiceJson.TransformServices(LinuxUtils.GetProcessOutput("systemctl", "list-units --type=service"));
+            }
+
             // StartMode holds the numeric value of the ServiceStartMode enum, while type and
             // status are sent as their enum names.
             var services = ServiceController.GetServices().Select(item => new ServiceJson

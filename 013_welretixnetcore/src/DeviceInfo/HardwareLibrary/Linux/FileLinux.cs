@@ -49,8 +49,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
         {
             try
             {
-                // Same write as CreateFile, so a missing file is created.
-                System.IO.File.WriteAllText(subPath + "/" + name, value);
+                // Same write as CreateFile, so a missing file is created. As in FileWindows, an
+                // empty subPath is the service folder.
+                System.IO.File.WriteAllText((string.IsNullOrWhiteSpace(subPath) ? GlobalData.ServiceFolder : subPath) + "/" + name, value);
                 return true;
             }
             catch (Exception e)
