@@ -69,6 +69,18 @@ public class HostedServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task Cleanup_SavesTheStateWhereTheNextStartReadsIt()
+    {
+        var saved = Path.Combine(GlobalData.ServiceFolder, "oldservice.txt");
+        File.Delete(saved);
+
+        var service = await Start<CleanupHostedService>();
+        await service.StopAsync(CancellationToken.None);
+
+        Assert.True(File.Exists(saved));
+    }
+
+    [Fact]
     public async Task MainTick_ArmsTheTickTask()
     {
         GlobalData.TickTaskRunning = false;

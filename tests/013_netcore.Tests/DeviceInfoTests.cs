@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo;
+using welreTix.netcore.DeviceInfo.Reports;
 using welreTix.netcore.Enum;
 
 /// <summary>
@@ -74,5 +75,13 @@ public class DeviceInfoTests
         Assert.Contains(limits, x => x.Type == WarnLimitsEnum.RamWarnlimit);
         var disk = Assert.Single(limits, x => x.Type == WarnLimitsEnum.HddWarnlimit && x.HddInfo == rootSource);
         Assert.InRange(disk.CurrentValue, used - 1, used + 1);
+    }
+
+    [Fact]
+    public void ServiceReport_ListsTheServicesOfThisMachine_WithoutTheWindowsServiceManager()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+
+        Assert.NotNull(new ServiceReportWindows().GetReportJson());
     }
 }
