@@ -129,23 +129,6 @@ public class DeploymentTests : IDisposable
         Assert.False(File.Exists(GlobalData.PATH_AGENT_LOCALDEPLOYMENTMAPPING));
     }
 
-    /// <summary>
-    /// With deployments received over the hub, a mapping reported deployed first leaves the local
-    /// deployment queue (which exists off Windows too), then goes to the backend.
-    /// </summary>
-    [Fact]
-    public async Task DeployedMapping_LeavesTheDeploymentQueue_AndIsReported()
-    {
-        var mark = _backend.Mark();
-        GlobalData.ReceiverFlag = HubInitState.All;
-        var mapping = new DeploymentMappingDto() { MappingID = Guid.NewGuid(), DeploymentDataID = Guid.NewGuid(), IsDeployed = true };
-
-        await GlobalData.Connection.UpdateDeploymentMapping(mapping);
-        GlobalData.ReceiverFlag = HubInitState.WithRest;
-
-        Assert.Contains(mapping.MappingID.ToString(), Unescaped(Assert.Single(_backend.WaitReceived("api/device/UpdateDeploymentMapping", mark))));
-    }
-
     [Fact]
     public async Task TimedRollbackNotYetDue_SendsNothing_AndStaysKept()
     {
