@@ -50,7 +50,7 @@ public sealed class SnmpAgentFixture : IDisposable
         _agent.BeginOutputReadLine();
         _agent.BeginErrorReadLine();
 
-        var until = DateTime.UtcNow.AddSeconds(10);
+        var until = DateTime.UtcNow.AddSeconds(30);
         while (true)
         {
             try
