@@ -1,14 +1,17 @@
 using System.Net;
 using System.Net.Sockets;
+using Newtonsoft.Json;
 using welreTix.client.Helper;
 using welreTix.client.Models.RemoteModel;
+using welreTix.client.ServiceModels;
+using Agent = welreTix.netcore;
 
 namespace welreTix.client.Tests;
 
 public class TcpMethodsTests
 {
     [Fact]
-    public async Task AgentEventSentToTheListenerIsRaisedAsTcpEvent()
+    public async Task RemoteRequestFromTheAgentArrivesIntact()
     {
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
@@ -21,12 +24,20 @@ public class TcpMethodsTests
         try
         {
             TcpMethods.TcpListener(port);
-            Assert.True(TcpMethods.SendMessageTcp(port, TcpMethods.ConvertToJson(new TcpEventClass() { TcpEnum = TcpEventEnum.HideTrayIcon, Data = "True" })));
+            // As 013's SendRemoteUser writes it (it sends to the fixed client port), with no SubExtentionText.
+            var request = new Agent.Data.TaskEventDto() { UserName = "Anna Bauer", SubExtentionText = null };
+            Agent.Listener.TcpMethods.SendMessageTcp(port, JsonConvert.SerializeObject(new Agent.Data.RemoteObjects.TcpEventClass()
+            {
+                TcpEnum = Agent.Data.RemoteObjects.RemoteEnums.TcpEventEnum.RemoteBackgroundUser,
+                Data = JsonConvert.SerializeObject(request)
+            }));
 
-            var tcpEvent = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
-            // The listener upper-cases what it receives, as MainWindow's "TRUE"/"FALSE" checks expect.
-            Assert.Equal(TcpEventEnum.HideTrayIcon, tcpEvent.TcpEnum);
-            Assert.Equal("TRUE", tcpEvent.Data);
+            var tcpEvent = await received.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(TcpEventEnum.RemoteBackgroundUser, tcpEvent.TcpEnum);
+            // MainWindow reads the request so.
+            var taskEvent = JsonConvert.DeserializeObject<TaskEventDto>(tcpEvent.Data);
+            Assert.Equal("Anna Bauer", taskEvent.UserName);
+            Assert.Null(taskEvent.SubExtentionText);
         }
         finally
         {

@@ -13,8 +13,7 @@ namespace welreTix.client.Helper
     /// <summary>
     /// Local TCP exchange with the agent: the client listens on 127.0.0.1 (port 10003, where the
     /// updater and agent send client events) and answers on the agent's port 10001. Each message is
-    /// one connection carrying one TcpEventClass as JSON. Received text is upper-cased, as in the
-    /// other helpers' listeners, so flags arrive as "TRUE"/"FALSE".
+    /// one connection carrying one TcpEventClass as JSON (ASCII), read as the agent writes it.
     /// </summary>
     public static class TcpMethods
     {
@@ -53,7 +52,7 @@ namespace welreTix.client.Helper
                     using (var stream = client.GetStream())
                     using (var reader = new StreamReader(stream, Encoding.ASCII))
                     {
-                        var data = reader.ReadToEnd().ToUpper();
+                        var data = reader.ReadToEnd();
 
                         var obj = GetObject(data);
                         if (obj != null)
