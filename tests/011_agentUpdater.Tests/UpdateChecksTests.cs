@@ -28,10 +28,13 @@ public class UpdateChecksTests
         }
     }
 
+    // The solution builds for the runtime these tests run on.
+    private static readonly string Channel = Environment.Version.Major + ".0.5";
+
     [Fact]
     public void RuntimeMetadata_SelectsTheDesktopRuntimeExeOfTheRequiredChannel()
     {
-        var installer = ParseInstaller("9.0.5", "builds.dotnet.microsoft.com", new string('a', 128));
+        var installer = ParseInstaller(Channel, "builds.dotnet.microsoft.com", new string('a', 128));
         var url = (string)installer.GetType().GetField("Url", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(installer);
         Assert.Equal("https://builds.dotnet.microsoft.com/r.exe", url);
     }
@@ -39,9 +42,9 @@ public class UpdateChecksTests
     [Fact]
     public void RuntimeMetadata_OfAnotherChannelOrHostOrHashIsRefused()
     {
-        Assert.Throws<InvalidDataException>(() => ParseInstaller("8.0.5", "builds.dotnet.microsoft.com", new string('a', 128)));
-        Assert.Throws<InvalidDataException>(() => ParseInstaller("9.0.5", "example.org", new string('a', 128)));
-        Assert.Throws<InvalidDataException>(() => ParseInstaller("9.0.5", "builds.dotnet.microsoft.com", "abc"));
+        Assert.Throws<InvalidDataException>(() => ParseInstaller(Environment.Version.Major - 1 + ".0.5", "builds.dotnet.microsoft.com", new string('a', 128)));
+        Assert.Throws<InvalidDataException>(() => ParseInstaller(Channel, "example.org", new string('a', 128)));
+        Assert.Throws<InvalidDataException>(() => ParseInstaller(Channel, "builds.dotnet.microsoft.com", "abc"));
     }
 
     [Fact]

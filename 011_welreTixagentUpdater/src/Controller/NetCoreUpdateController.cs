@@ -4,11 +4,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Versioning;
 
 namespace welreTix.agent_Updater.Controller
 {
     /// <summary>
-    /// Installs .NET 9 when the agent updater starts and refreshes it every 24 hours.
+    /// Installs the .NET desktop runtime the solution builds for when the agent updater starts
+    /// and refreshes it every 24 hours.
     /// New customer installations therefore receive the runtime before supervision starts;
     /// periodic checks keep long-running nodes aligned with Microsoft's current patch.
     /// </summary>
@@ -105,8 +108,10 @@ namespace welreTix.agent_Updater.Controller
             return new Uri(raw, UriKind.Absolute);
         }
 
-        // Major version of the desktop runtime the agent worker requires.
-        public const int RequiredRuntimeMajorVersion = 9;
+        // Major version of the desktop runtime the agent worker requires: the one the solution
+        // builds for, read from the updater's own TargetFramework.
+        public static readonly int RequiredRuntimeMajorVersion = new FrameworkName(
+            typeof(NetCoreUpdateController).Assembly.GetCustomAttribute<TargetFrameworkAttribute>().FrameworkName).Version.Major;
         // Microsoft's release channel for the required major carries a .0 minor version.
         private const int RequiredRuntimeMinorVersion = 0;
         private static string ReleasesUrl => "https://builds.dotnet.microsoft.com/dotnet/release-metadata/" +
@@ -176,8 +181,8 @@ namespace welreTix.agent_Updater.Controller
                         // version.
                         string versionText = line.Substring("Microsoft.WindowsDesktop.App ".Length).Split(' ')[0];
                         Version candidate;
-                        // Only 9.0.x versions count, and among them the highest wins. Example:
-                        // 9.0.1 and 9.0.5 both installed gives 9.0.5.
+                        // Only <required major>.0.x versions count, and among them the highest
+                        // wins. Example: 9.0.1 and 9.0.5 both installed gives 9.0.5.
                         if (Version.TryParse(versionText, out candidate) &&
                             candidate.Major == majorVersion &&
                             candidate.Minor == 0 &&
@@ -557,8 +562,8 @@ namespace welreTix.agent_Updater.Controller
             Newtonsoft.Json.Linq.JObject document = Newtonsoft.Json.Linq.JObject.Parse(json);
             string latestRelease = (string)document["latest-release"];
             Version latestVersion;
-            // Only a latest-release of the form 9.0.x is accepted, so metadata for another channel
-            // can never select an installer.
+            // Only a latest-release of the form <required major>.0.x is accepted, so metadata for
+            // another channel can never select an installer.
             if (!Version.TryParse(latestRelease, out latestVersion) ||
                 latestVersion.Major != RequiredRuntimeMajorVersion ||
                 latestVersion.Minor != RequiredRuntimeMinorVersion)
