@@ -473,8 +473,8 @@ namespace welreTix.netcore
             SendTimer = new Timer(SendTimer_Elapsed, null, 0, 60000);
             CurrentSecurityState = new welreTix.netcore.Data.SecurityState();
             // Only the Windows branch sets the PATH_* values, the sensor flags and
-            // DeploymentQueue. On Linux or macOS they stay null or false (DeploymentQueue is then
-            // built on first use).
+            // DeploymentQueue. Elsewhere 009 sets the PATH_* values at start (SetLinuxPaths), the
+            // sensor flags stay false and DeploymentQueue is built on first use.
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 CurrentOS = welreTix.netcore.Enum.OSType.Linux;

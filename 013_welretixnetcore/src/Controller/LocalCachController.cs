@@ -20,7 +20,7 @@ namespace welreTix.netcore.Controller
         public LocalCacheData ActualDeviceCache { get; private set; }
 
         /// <summary>
-        /// Holds no state, so creating an instance has no side effects.
+        /// Creating an instance has no side effects; InitLocalCache loads the cache.
         /// </summary>
         public LocalCacheController()
         {

@@ -504,8 +504,8 @@ namespace welreTix.netcore.SmartHome.FritzBox.FritboxApi
             Console.WriteLine();
             try
             {
-                // This is the only client built from the PS.FritzBox.API namespace. It is queried
-                // with the same set of calls as the other two WLAN configuration clients.
+                // It is queried with the same set of calls as the other two WLAN configuration
+                // clients.
                 _wLANConfigurationClient2 = new welreTix.netcore.FritzBox.API.LANDevice.WLANConfigurationClient2(_url, 3000, uName, pwd);
 
             }
