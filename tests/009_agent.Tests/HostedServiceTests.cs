@@ -30,6 +30,7 @@ public class HostedServiceTests : IDisposable
         Directory.CreateDirectory(GlobalData.ServiceFolder);
         Program.SetLinuxPaths();
         _host = Program.CreateHostBuilder(Array.Empty<string>()).Build();
+        GlobalData.logger = _host.Services.GetRequiredService<ILogger<GlobalData>>();
         Program.InitClient(
             _host.Services.GetRequiredService<ILogger<ConnectionsMediator>>(),
             _host.Services.GetRequiredService<ILogger<HardwareRestClient>>(),
@@ -81,17 +82,17 @@ public class HostedServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task MainTick_ArmsTheTickTask()
+    public async Task MainTick_TicksTheKnownDevice_SendingWhatChanged()
     {
-        GlobalData.TickTaskRunning = false;
-        GlobalData.TickTaskDelay = 5;
+        var mark = _backend.Mark();
+        GlobalData.CurrentDeviceData = new DeviceDto() { Name = "other" };
+        GlobalData.UpdateDeviceInfo = true;
 
         var service = await Start<MainTickService>();
-        WaitFor(() => GlobalData.TickTaskRunning);
+        var updates = _backend.WaitReceived("api/watcher/UpdateDevice", mark, 60000);
         await service.StopAsync(CancellationToken.None);
 
-        Assert.True(GlobalData.TickTaskRunning);
-        Assert.Equal(10000, GlobalData.TickTaskDelay);
+        Assert.Contains(GlobalData.DeviceId.ToString(), updates.First().Body);
     }
 
     [Fact]
@@ -109,31 +110,36 @@ public class HostedServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task ReportTick_RunsTheReportTimer()
+    public async Task ReportTick_SendsTheReportsOfTheDevice()
     {
-        GlobalData.ReportTick = 0;
+        var mark = _backend.Mark();
+        var deviceInfo = _host.Services.GetRequiredService<welreTix.netcore.Interfaces.IDeviceInfo>();
+        deviceInfo.GetDeviceInfo();
+        deviceInfo.InitializeReportService();
+        GlobalData.ReportTick = -1;
         GlobalData.ReportTaskDelay = 50;
         GlobalData.ReportTaskRunning = true;
 
         var service = await Start<ReportTickService>();
-        WaitFor(() => GlobalData.ReportTick >= 2);
+        var reports = _backend.WaitReceived("api/report/SendReportList", mark, 60000);
         await service.StopAsync(CancellationToken.None);
 
-        Assert.True(GlobalData.ReportTick >= 2);
+        Assert.Contains(GlobalData.DeviceId.ToString(), reports.First().Body);
     }
 
     [Fact]
-    public async Task CheckForDeviceEvents_PollsTheDeviceEvents()
+    public async Task CheckForDeviceEvents_AnswersTheEventHanded()
     {
         var mark = _backend.Mark();
+        _backend.Hand("api/TaskEvent/getLastDeviceEventList", new[] { new { TaskEventId = Guid.NewGuid(), RefTaskId = Guid.NewGuid(), TaskEventSubType = (int)welreTix.netcore.Enum.DeviceTaskEventSubType.RequestRemoteAccess, Creationdate = DateTimeOffset.Now } }, once: true);
         GlobalData.EventTaskDelay = 100;
         GlobalData.EventTaskRunning = true;
 
         var service = await Start<CheckForDeviceEventsService>();
-        var polls = _backend.WaitReceived("api/TaskEvent/getLastDeviceEventList", mark);
+        var answers = _backend.WaitReceived("api/TaskEvent/addDeviceEvent", mark);
         await service.StopAsync(CancellationToken.None);
 
-        Assert.NotEmpty(polls);
+        Assert.Contains("\"TaskEventSubType\":" + (int)welreTix.netcore.Enum.DeviceTaskEventSubType.RequestRemoteAccessStarted, answers.First().Body);
     }
 
     [Fact]
