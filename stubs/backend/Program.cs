@@ -127,7 +127,8 @@ static bool Alive(int pid)
 /// <summary>
 /// What a route answers when nothing was handed for it, taken from its callers: writes whose
 /// callers count only 202 Accepted as done, GET commands whose callers want 200 without a body,
-/// and POST reads whose callers take 204 as "none". Other GETs answer 204, other writes 200.
+/// POST reads whose callers take 204 as "none", and package files (404 until handed). Other GETs
+/// answer 204, other writes 200.
 /// </summary>
 static class Done
 {
@@ -164,9 +165,12 @@ static class Done
 
     static readonly string[] NoContent = { "api/deploys/FindFirstDeploys", "api/reports/GetBaseDevices", "api/gateway/GetDeploymentMappingsOffline" };
 
+    // Package files the agent downloads (DownloadMsiPackage): one nobody handed is missing.
+    static readonly string[] NotFound = { "Update/*" };
+
     static bool In(string[] routes, string route) =>
         routes.Any(r => r.EndsWith('*') ? Store.Key(route).StartsWith(Store.Key(r[..^1])) : Store.Key(route) == Store.Key(r));
 
     public static int StatusFor(string route, string method) =>
-        In(Accepted, route) ? 202 : In(Ok, route) ? 200 : In(NoContent, route) ? 204 : HttpMethods.IsGet(method) ? 204 : 200;
+        In(Accepted, route) ? 202 : In(Ok, route) ? 200 : In(NoContent, route) ? 204 : In(NotFound, route) ? 404 : HttpMethods.IsGet(method) ? 204 : 200;
 }

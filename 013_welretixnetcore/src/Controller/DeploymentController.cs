@@ -540,15 +540,12 @@ namespace welreTix.netcore.Controller
                                 var loaclDeploymentData = await GlobalData.Connection.GetDeploymentMappingToMsiPackage(deploymentMappingData, ct);
                                 if (loaclDeploymentData != null)
                                 {
-                                    if (deploymentHelper.GetIsDeployed() == false)
-                                    {
-                                        if (!DownloadMsiPackage(loaclDeploymentData.MappingData.Content.FirstOrDefault(x => x.Name == "FileName").Value))
-                                            deploymentHelper.SetIsDeployed(false);
-                                        else
-                                            deploymentHelper.SetIsDeployed(true);
-                                    }
+                                    if (!DownloadMsiPackage(loaclDeploymentData.MappingData.Content.FirstOrDefault(x => x.Name == "FileName").Value))
+                                        deploymentHelper.SetIsDeployed(false);
+                                    else
+                                        deploymentHelper.SetIsDeployed(true);
 
-                                    await ChangeStatusDeploymentMapping(loaclDeploymentData.MappingData).ConfigureAwait(false);
+                                    await ChangeStatusDeploymentMapping(deploymentMappingData).ConfigureAwait(false);
                                 }
                                 else
                                 {
@@ -609,14 +606,11 @@ namespace welreTix.netcore.Controller
                                 var loaclDeploymentData = await GlobalData.Connection.GetDeploymentMappingToMsiPackage(deploymentMappingData, ct);
                                 if (loaclDeploymentData != null)
                                 {
-                                    if (deploymentHelper.GetIsDeployed() == false)
-                                    {
-                                        if (!DownloadMsiPackage(loaclDeploymentData.MappingData.Content.FirstOrDefault(x => x.Name == "FileName").Value))
-                                            deploymentHelper.SetIsDeployed(false);
-                                        else
-                                            deploymentHelper.SetIsDeployed(true);
-                                    }
-                                    await ChangeStatusDeploymentMapping(loaclDeploymentData.MappingData).ConfigureAwait(false);
+                                    if (!DownloadMsiPackage(loaclDeploymentData.MappingData.Content.FirstOrDefault(x => x.Name == "FileName").Value))
+                                        deploymentHelper.SetIsDeployed(false);
+                                    else
+                                        deploymentHelper.SetIsDeployed(true);
+                                    await ChangeStatusDeploymentMapping(deploymentMappingData).ConfigureAwait(false);
                                 }
                                 else
                                 {
@@ -1049,7 +1043,9 @@ namespace welreTix.netcore.Controller
                     return false;
                 }
 
-                var uri = new Uri("https://service-agent.vendor.example/Update/" + msiname);
+                // The Test environment fetches packages from the backend it talks to (the stand-in).
+                var updateUrl = GlobalData.CurrentEnviroment == EnviromentState.Test ? GlobalData.sAppUrl + "Update/" : "https://service-agent.vendor.example/Update/";
+                var uri = new Uri(updateUrl + msiname);
 
                 var webClient = new WebClient();
                 webClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(deploymentHelper.DownloadFileCompleted(msiname, null));

@@ -342,28 +342,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                     arguments.Add(_currentValuesContent);
                 arguments.AddRange(_currentValues.Select(x => x.Key + "=" + x.Value));
 
-                var startInfo = new ProcessStartInfo { UseShellExecute = false, CreateNoWindow = true };
-                var extension = Path.GetExtension(filePath).ToLower();
-                if (extension == ".msi")
-                {
-                    startInfo.FileName = "msiexec";
-                    startInfo.Arguments = "/quiet /i \"" + filePath + "\" " + string.Join(" ", arguments);
-                }
-                else if (extension == ".ps1")
-                {
-                    startInfo.FileName = RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "powershell" : "pwsh";
-                    startInfo.Arguments = "-NoProfile -ExecutionPolicy Bypass -File \"" + filePath + "\" " + string.Join(" ", arguments);
-                }
-                else if (extension == ".sh")
-                {
-                    startInfo.FileName = "/bin/sh";
-                    startInfo.Arguments = "\"" + filePath + "\" " + string.Join(" ", arguments);
-                }
-                else
-                {
-                    startInfo.FileName = filePath;
-                    startInfo.Arguments = string.Join(" ", arguments);
-                }
+                var startInfo = PackageStartInfo(filePath, string.Join(" ", arguments));
 
                 _logger.LogInformation("ExecuteStartCommand " + startInfo.FileName + " " + startInfo.Arguments);
 
@@ -376,6 +355,38 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                 _packageProcess = null;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// How a package file starts: an .msi through msiexec, a .ps1 through PowerShell, a .sh
+        /// through the shell, anything else as it is, with the arguments after it.
+        /// </summary>
+        private static ProcessStartInfo PackageStartInfo(string filePath, string arguments)
+        {
+            var startInfo = new ProcessStartInfo { UseShellExecute = false, CreateNoWindow = true };
+            var extension = Path.GetExtension(filePath).ToLower();
+            if (extension == ".msi")
+            {
+                startInfo.FileName = "msiexec";
+                startInfo.Arguments = "/quiet /i \"" + filePath + "\" " + arguments;
+            }
+            else if (extension == ".ps1")
+            {
+                startInfo.FileName = RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "powershell" : "pwsh";
+                startInfo.Arguments = "-NoProfile -ExecutionPolicy Bypass -File \"" + filePath + "\" " + arguments;
+            }
+            else if (extension == ".sh")
+            {
+                startInfo.FileName = "/bin/sh";
+                startInfo.Arguments = "\"" + filePath + "\" " + arguments;
+            }
+            else
+            {
+                startInfo.FileName = filePath;
+                startInfo.Arguments = arguments;
+            }
+
+            return startInfo;
         }
 
         /// <summary>
@@ -813,7 +824,8 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                 {
                     //Install
                     _logger.LogInformation("DownloadMsiPackage: SUCCESS " + _filename);
-                    CommandForDeployment("msiexec", "/quiet /i \"" + Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, _filename) + "\" " + param_string);
+                    var startInfo = PackageStartInfo(Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, _filename), param_string);
+                    CommandForDeployment(startInfo.FileName, startInfo.Arguments);
                 }
 
             };
@@ -865,7 +877,8 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                 proInfo.UseShellExecute = true;
                 proInfo.Arguments = arguments;
                 proInfo.FileName = command;
-                proInfo.Verb = "runas";
+                // Elevation exists on Windows only; elsewhere the shell refuses the verb.
+                proInfo.Verb = OperatingSystem.IsWindows() ? "runas" : string.Empty;
                 proInfo.CreateNoWindow = true;
 
                 p.StartInfo = proInfo;
