@@ -308,6 +308,7 @@ namespace welreTix.netcore.Controller
 
             if (_isFirst)
             {
+                await GlobalData.DeploymentQueue.Init(ct);
                 var deploymentMapping = deploymentHelper.GetDeploymentMapping();
                 if (deploymentMapping != null)
                 {
@@ -433,7 +434,9 @@ namespace welreTix.netcore.Controller
 
 
 
-                var deploymentMappingData = deploymentHelper.GetCurrentDeployment() ?? await GlobalData.Connection.GetWaitingDeploymentMapping(deploymentHelper.GetMachineIDList(), ct);
+                // Deployments the hub pushed (ReceiveNewDeployments) come first, then those waiting at the backend.
+                var queuedDeployment = deploymentHelper.GetCurrentDeployment() == null ? await GlobalData.DeploymentQueue.GetDeployment() : null;
+                var deploymentMappingData = deploymentHelper.GetCurrentDeployment() ?? queuedDeployment ?? await GlobalData.Connection.GetWaitingDeploymentMapping(deploymentHelper.GetMachineIDList(), ct);
 
                 if (deploymentMappingData is not null)
                 {
@@ -698,6 +701,17 @@ namespace welreTix.netcore.Controller
                         }
                         else if (deploymentHelper.GetIsDeployed() == false)
                         {
+                            deploymentHelper.SetCurrentDeployment(null);
+                        }
+                    }
+                    else if (deploymentMappingData == queuedDeployment && deploymentMappingData.DeploymentData != null)
+                    {
+                        // A pushed job (no package process) runs once; what it settled but left
+                        // current is reported and closed, as the package processes do.
+                        await DeployAsync(deploymentMappingData.DeploymentData, null, ct);
+                        if (deploymentHelper.GetCurrentDeployment() == deploymentMappingData && deploymentHelper.GetIsDeployed() != null)
+                        {
+                            await ChangeStatusDeploymentMapping(deploymentMappingData).ConfigureAwait(false);
                             deploymentHelper.SetCurrentDeployment(null);
                         }
                     }
