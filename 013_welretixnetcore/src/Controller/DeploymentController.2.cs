@@ -380,9 +380,11 @@ namespace welreTix.netcore.Controller
                                : "Choco deinstallation fehlgeschlagen";
                     
                     //Comment for Ticket to TaskId By Deployment
-                    if (!string.IsNullOrEmpty(commentText))
+                    // The comment stands on line 4 of RemoteAdress, as for ChocoInstall.
+                    var sendCommentUninstall = job.RemoteAdress?.Split(Environment.NewLine).ElementAtOrDefault(4);
+                    if (!string.IsNullOrEmpty(sendCommentUninstall))
                     {
-                        chocoUninstallString += Environment.NewLine + commentText;
+                        chocoUninstallString += Environment.NewLine + sendCommentUninstall;
                     }
                     
                     // The state is sent only for a non-empty task id. The Finished or Error state
@@ -718,10 +720,10 @@ namespace welreTix.netcore.Controller
                     else
                     {
                         var startCommentT = string.Empty;    
-                        if (!string.IsNullOrEmpty(commentText))
+                        if (!string.IsNullOrEmpty(sendCommentP))
                         {
                             startCommentT = Environment.NewLine + Environment.NewLine + "Anmerkung vom Techniker:" +
-                                                   Environment.NewLine + commentText;
+                                                   Environment.NewLine + sendCommentP;
                         }
                         // Processes that could not be closed forward the ticket to a technician,
                         // with the names and the optional note in the comment.
@@ -767,20 +769,14 @@ namespace welreTix.netcore.Controller
                     
                     // On success an incident is sent and the ticket state is left unchanged. On
                     // failure the ticket is forwarded to a technician and no incident is sent.
+                    // A printer job carries no note line (Content is the name, RemoteAdress the
+                    // address), so neither carries a technician's note.
                     if (result == true)
                     {
-                        var startComment = string.Empty;
-                        if (!string.IsNullOrEmpty(commentText))
-                        {
-                            startComment = Environment.NewLine + Environment.NewLine + "Anmerkung vom Techniker:" +
-                                           Environment.NewLine + commentText;
-                            // The deployed flag is set only inside the comment check, so a
-                            // successful removal with no comment leaves it unchanged.
-                            SetIsDeployed(true);
-                        }
+                        SetIsDeployed(true);
                             
                         string incidentCommentText =
-                            $"Drucker Deinstallartion erfolgreich" + startComment;
+                            $"Drucker Deinstallartion erfolgreich";
                         _ = GlobalData.Connection.SendDeviceIncident(
                             new CreateDeviceTicketDto
                             {
@@ -795,18 +791,12 @@ namespace welreTix.netcore.Controller
                     }
                     else
                     {
-                        var startComment = string.Empty;    
-                        if (!string.IsNullOrEmpty(commentText))
-                        {
-                            startComment = Environment.NewLine + Environment.NewLine + "Anmerkung vom Techniker:" +
-                                                    Environment.NewLine + commentText;
-                        }
                         ChanceDeviceTicketStateModel changeTicketState4 =
                             new ChanceDeviceTicketStateModel()
                             {
                                 TaskId = deploymentHelper.GetCurrentDeploymentTicketId(),
                                 ChangedTaskState = ChangedTicketState.ForwardedToTechnician,
-                                Comment = startComment,
+                                Comment = string.Empty,
                             };
                         _ = Task.Factory.StartNew(async () =>
                             await GlobalData.Connection.ChangeTicketState(changeTicketState4, default));

@@ -17,10 +17,6 @@ namespace welreTix.netcore.Controller
         private HelperMethods _helperMethods;
         private readonly ProcessHelper processHelper = new ProcessHelper();
         /// <summary>
-        /// The technician's note of the running job.
-        /// </summary>
-        private string commentText;
-        /// <summary>
         /// False once a job stopped early for want of its data.
         /// </summary>
         private bool go = true;
