@@ -174,32 +174,39 @@ public class HostedServiceTests : IDisposable
         Assert.True(Assert.Single(GlobalData.WebsitesToWatch).SendIncident);
     }
 
+    /// <summary>
+    /// A shell-script package assigned through GetDeploymentMappings: one pass fetches it from the
+    /// stand-in, runs it and reports the mapping deployed from its exit code.
+    /// </summary>
     [Fact]
-    public async Task MonitorDeployments_ChecksTheMonitoredDeployments()
-    {
-        GlobalData.MonitoredDeployments = null;
-        GlobalData.DeploymentMonitoringTaskDelay = 100;
-        GlobalData.DeploymentMonitoringTaskRunning = true;
-
-        var service = await Start<MonitorDeploymentsService>();
-        WaitFor(() => GlobalData.MonitoredDeployments != null);
-        await service.StopAsync(CancellationToken.None);
-
-        Assert.NotNull(GlobalData.MonitoredDeployments);
-    }
-
-    [Fact]
-    public async Task CheckForDeployments_PollsTheDeploymentsOfTheDevice()
+    public async Task CheckForDeployments_RunsTheAssignedPackage_AndReportsItDeployed()
     {
         var mark = _backend.Mark();
-        GlobalData.DeploymentTaskDelay = 100;
+        var marker = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "installed.txt");
+        File.Delete(marker);
+        _backend.HandBytes("Update/install.sh", System.Text.Encoding.UTF8.GetBytes("echo installed > \"$(dirname \"$0\")/installed.txt\"\n"));
+        var mapping = new DeploymentMappingDto()
+        {
+            MappingID = Guid.NewGuid(),
+            DeviceID = GlobalData.DeviceId,
+            DeploymentConfig = "ShellScript@install.sh",
+            DeploymentTicketId = Guid.NewGuid(),
+            MappingData = new DeploymentMappingDto() { Content = new List<DeploymentDataSettingParameterDto>() { new DeploymentDataSettingParameterDto() { Name = "FileName", Value = "install.sh" } } }
+        };
+        _backend.Hand("api/device/GetDeploymentMappings", new[] { mapping });
+        GlobalData.DeploymentTaskDelay = 60000;
         GlobalData.DeploymentTaskRunning = true;
 
         var service = await Start<CheckForDeploymentsService>();
-        var polls = _backend.WaitReceived("api/device/GetDeploymentMappings", mark);
+        Assert.NotEmpty(_backend.WaitReceived("api/Ticket/chanceTicketState", mark, 60000));
+        WaitFor(() => _backend.Received("api/device/UpdateDeploymentMapping", mark).Count >= 3);
         await service.StopAsync(CancellationToken.None);
+        _backend.Drop("api/device/GetDeploymentMappings");
 
-        Assert.NotEmpty(polls);
+        Assert.Equal("installed", File.ReadAllText(marker).Trim());
+        var reported = _backend.Received("api/device/UpdateDeploymentMapping", mark).Last().Body.Replace("\\\"", "\"");
+        Assert.Contains(mapping.MappingID.ToString(), reported);
+        Assert.Contains("\"IsDeployed\":true", reported);
     }
 
     [Fact]

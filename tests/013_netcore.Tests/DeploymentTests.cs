@@ -6,6 +6,7 @@ using welreTix.netcore;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.Enums;
+using welreTix.netcore.Instance.Hubs.DataConnectors;
 using welreTix.netcore.Interfaces;
 using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;
@@ -84,6 +85,125 @@ public class DeploymentTests : IDisposable
         _backend.Drop("api/device/GetDeploymentMappings");
     }
 
+    /// <summary>A shell-script package mapping (its file in the mapping's package data) with a ticket.</summary>
+    private static DeploymentMappingDto ShellScriptMapping(string file, DeploymentMappingDto.DeploymentMappingStatusEnum? status = null) => new DeploymentMappingDto
+    {
+        MappingID = Guid.NewGuid(),
+        DeviceID = GlobalData.DeviceId,
+        Status = status,
+        DeploymentConfig = "ShellScript@" + file,
+        DeploymentTicketId = Guid.NewGuid(),
+        MappingData = new DeploymentMappingDto { Content = new List<DeploymentDataSettingParameterDto> { new DeploymentDataSettingParameterDto { Name = "FileName", Value = file } } }
+    };
+
+    private static DeploymentController NewController() => new DeploymentController(NullLogger<object>.Instance, null, null, null, null, null, new NoGateway());
+
+    /// <summary>
+    /// Deployment passes until one took the mapping (reported it running), then waits for its outcome
+    /// (the ticket state); returns the last report of the mapping.
+    /// </summary>
+    private async Task<string> PassUntilReported(DeploymentController controller, DeploymentMappingDto mapping, long mark)
+    {
+        for (var i = 0; i < 150 && _backend.Received("api/Ticket/chanceTicketState", mark).Count == 0; i++)
+        {
+            if (_backend.Received("api/device/UpdateDeploymentMapping", mark).Count == 0)
+                await controller.CheckForDeployments();
+            await Task.Delay(200);
+        }
+        await Task.Delay(500);
+        var update = Unescaped(_backend.Received("api/device/UpdateDeploymentMapping", mark).Last());
+        Assert.Contains(mapping.MappingID.ToString(), update);
+        return update;
+    }
+
+    /// <summary>
+    /// A package the hub pushes (ReceiveNewDeployments) is queued, taken by the next deployment pass,
+    /// fetched from the stand-in, run and reported deployed.
+    /// </summary>
+    [Fact]
+    public async Task PushedPackageDeployment_IsRunByTheNextPass()
+    {
+        var mark = _backend.Mark();
+        var file = $"pushed-{Guid.NewGuid():N}.sh";
+        _backend.HandBytes("Update/" + file, System.Text.Encoding.UTF8.GetBytes("echo pushed > \"$(dirname \"$0\")/pushed.txt\"\n"));
+        var mapping = ShellScriptMapping(file, DeploymentMappingDto.DeploymentMappingStatusEnum.ExecuteShellScript);
+        _backend.Hand("api/device/GetDeploymentMappings", new[] { mapping });
+        var hub = new HubConnector();
+        Assert.True(await hub.Start(false));
+
+        Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { mapping }) > 0);
+        var update = await PassUntilReported(NewController(), mapping, mark);
+        await hub.DisposeAsync();
+        _backend.Drop("api/device/GetDeploymentMappings");
+
+        Assert.Equal("pushed", File.ReadAllText(Path.Combine(_dir, "pushed.txt")).Trim());
+        Assert.Contains("\"IsDeployed\":true", update);
+    }
+
+    /// <summary>A running program under a name of its own and the ProcessStop job that names it.</summary>
+    private (string Name, DeploymentDataDto Job, Process Application) ProcessStopJob()
+    {
+        var name = "wtx" + Random.Shared.Next(100000, 999999);
+        var program = Path.Combine(_dir, name);
+        File.Copy("/bin/sleep", program);
+        File.SetUnixFileMode(program, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        var job = new DeploymentDataDto { DeploymentTyp = DeploymentDataDtoTyp.ProcessStop, RemoteAdress = string.Join(Environment.NewLine, "", "", "", name, "", "") };
+        return (name, job, Process.Start(program, "300"));
+    }
+
+    /// <summary>
+    /// A job the hub pushes (no package, DeploymentData names the job) runs through DeployAsync in
+    /// the next pass, and the pass reports the mapping as the job settled it.
+    /// </summary>
+    [Fact]
+    public async Task PushedJob_RunsThroughDeployAsync_AndIsReported()
+    {
+        var mark = _backend.Mark();
+        var (_, job, started) = ProcessStopJob();
+        using var application = started;
+        var mapping = new DeploymentMappingDto
+        {
+            MappingID = Guid.NewGuid(),
+            DeviceID = GlobalData.DeviceId,
+            DeploymentTicketId = Guid.NewGuid(),
+            DeploymentData = job
+        };
+        var hub = new HubConnector();
+        Assert.True(await hub.Start(false));
+
+        Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { mapping }) > 0);
+        var update = await PassUntilReported(NewController(), mapping, mark);
+        await hub.DisposeAsync();
+
+        Assert.True(application.WaitForExit(10000));
+        Assert.Contains("\"IsDeployed\":true", update);
+    }
+
+    /// <summary>
+    /// A package that fails (exit code not accepted) or is missing at the stand-in is reported
+    /// failed: the ticket goes to Error and the mapping is reported without deploy state.
+    /// </summary>
+    [Theory]
+    [InlineData("echo broken >&2\nexit 3\n")]
+    [InlineData(null)]
+    public async Task BrokenPackageDeployment_IsReportedFailed(string script)
+    {
+        var mark = _backend.Mark();
+        var file = $"broken-{Guid.NewGuid():N}.sh";
+        if (script != null)
+            _backend.HandBytes("Update/" + file, System.Text.Encoding.UTF8.GetBytes(script));
+        var mapping = ShellScriptMapping(file);
+        _backend.Hand("api/device/GetDeploymentMappings", new[] { mapping });
+
+        var update = await PassUntilReported(NewController(), mapping, mark);
+        _backend.Drop("api/device/GetDeploymentMappings");
+
+        Assert.Contains("\"IsDeployed\":null", update);
+        var state = Unescaped(Assert.Single(_backend.Received("api/Ticket/chanceTicketState", mark)));
+        Assert.Contains(mapping.DeploymentTicketId.ToString(), state);
+        Assert.Contains($"\"ChangedTaskState\":{(int)ChangedTicketState.Error}", state);
+    }
+
     /// <summary>A PowerShell rollback script deployment as the agent keeps it until its rollback is due.</summary>
     private DeploymentMappingDto KeepTimedMapping(DateTime rollbackTimestamp)
     {
@@ -154,20 +274,12 @@ public class DeploymentTests : IDisposable
     public async Task ProcessStopJob_EndsTheApplication_AndReportsIt()
     {
         var mark = _backend.Mark();
-        var name = "wtx" + Random.Shared.Next(100000, 999999);
-        var program = Path.Combine(_dir, name);
-        File.Copy("/bin/sleep", program);
-        File.SetUnixFileMode(program, UnixFileMode.UserRead | UnixFileMode.UserExecute);
-        using var application = Process.Start(program, "300");
+        var (name, job, started) = ProcessStopJob();
+        using var application = started;
 
         var controller = new DeploymentController(new NullLoggerService());
         var ticketId = Guid.NewGuid();
         controller.deploymentHelper.SetCurrentDeployment(new DeploymentMappingDto { MappingID = Guid.NewGuid(), DeploymentTicketId = ticketId });
-        var job = new DeploymentDataDto
-        {
-            DeploymentTyp = DeploymentDataDtoTyp.ProcessStop,
-            RemoteAdress = string.Join(Environment.NewLine, "", "", "", name, "", "")
-        };
 
         await controller.DeployAsync(job, null, CancellationToken.None);
 
