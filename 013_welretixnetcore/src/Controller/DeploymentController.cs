@@ -308,6 +308,7 @@ namespace welreTix.netcore.Controller
 
             if (_isFirst)
             {
+                await GlobalData.DeploymentQueue.Init(ct);
                 var deploymentMapping = deploymentHelper.GetDeploymentMapping();
                 if (deploymentMapping != null)
                 {
@@ -433,7 +434,9 @@ namespace welreTix.netcore.Controller
 
 
 
-                var deploymentMappingData = deploymentHelper.GetCurrentDeployment() ?? await GlobalData.Connection.GetWaitingDeploymentMapping(deploymentHelper.GetMachineIDList(), ct);
+                // Deployments the hub pushed (ReceiveNewDeployments) come first, then those waiting at the backend.
+                var queuedDeployment = deploymentHelper.GetCurrentDeployment() == null ? await GlobalData.DeploymentQueue.GetDeployment() : null;
+                var deploymentMappingData = deploymentHelper.GetCurrentDeployment() ?? queuedDeployment ?? await GlobalData.Connection.GetWaitingDeploymentMapping(deploymentHelper.GetMachineIDList(), ct);
 
                 if (deploymentMappingData is not null)
                 {
@@ -540,15 +543,12 @@ namespace welreTix.netcore.Controller
                                 var loaclDeploymentData = await GlobalData.Connection.GetDeploymentMappingToMsiPackage(deploymentMappingData, ct);
                                 if (loaclDeploymentData != null)
                                 {
-                                    if (deploymentHelper.GetIsDeployed() == false)
-                                    {
-                                        if (!DownloadMsiPackage(loaclDeploymentData.MappingData.Content.FirstOrDefault(x => x.Name == "FileName").Value))
-                                            deploymentHelper.SetIsDeployed(false);
-                                        else
-                                            deploymentHelper.SetIsDeployed(true);
-                                    }
+                                    if (!DownloadMsiPackage(loaclDeploymentData.MappingData.Content.FirstOrDefault(x => x.Name == "FileName").Value))
+                                        deploymentHelper.SetIsDeployed(false);
+                                    else
+                                        deploymentHelper.SetIsDeployed(true);
 
-                                    await ChangeStatusDeploymentMapping(loaclDeploymentData.MappingData).ConfigureAwait(false);
+                                    await ChangeStatusDeploymentMapping(deploymentMappingData).ConfigureAwait(false);
                                 }
                                 else
                                 {
@@ -609,14 +609,11 @@ namespace welreTix.netcore.Controller
                                 var loaclDeploymentData = await GlobalData.Connection.GetDeploymentMappingToMsiPackage(deploymentMappingData, ct);
                                 if (loaclDeploymentData != null)
                                 {
-                                    if (deploymentHelper.GetIsDeployed() == false)
-                                    {
-                                        if (!DownloadMsiPackage(loaclDeploymentData.MappingData.Content.FirstOrDefault(x => x.Name == "FileName").Value))
-                                            deploymentHelper.SetIsDeployed(false);
-                                        else
-                                            deploymentHelper.SetIsDeployed(true);
-                                    }
-                                    await ChangeStatusDeploymentMapping(loaclDeploymentData.MappingData).ConfigureAwait(false);
+                                    if (!DownloadMsiPackage(loaclDeploymentData.MappingData.Content.FirstOrDefault(x => x.Name == "FileName").Value))
+                                        deploymentHelper.SetIsDeployed(false);
+                                    else
+                                        deploymentHelper.SetIsDeployed(true);
+                                    await ChangeStatusDeploymentMapping(deploymentMappingData).ConfigureAwait(false);
                                 }
                                 else
                                 {
@@ -704,6 +701,17 @@ namespace welreTix.netcore.Controller
                         }
                         else if (deploymentHelper.GetIsDeployed() == false)
                         {
+                            deploymentHelper.SetCurrentDeployment(null);
+                        }
+                    }
+                    else if (deploymentMappingData == queuedDeployment && deploymentMappingData.DeploymentData != null)
+                    {
+                        // A pushed job (no package process) runs once; what it settled but left
+                        // current is reported and closed, as the package processes do.
+                        await DeployAsync(deploymentMappingData.DeploymentData, null, ct);
+                        if (deploymentHelper.GetCurrentDeployment() == deploymentMappingData && deploymentHelper.GetIsDeployed() != null)
+                        {
+                            await ChangeStatusDeploymentMapping(deploymentMappingData).ConfigureAwait(false);
                             deploymentHelper.SetCurrentDeployment(null);
                         }
                     }
@@ -1049,7 +1057,9 @@ namespace welreTix.netcore.Controller
                     return false;
                 }
 
-                var uri = new Uri("https://service-agent.vendor.example/Update/" + msiname);
+                // The Test environment fetches packages from the backend it talks to (the stand-in).
+                var updateUrl = GlobalData.CurrentEnviroment == EnviromentState.Test ? GlobalData.sAppUrl + "Update/" : "https://service-agent.vendor.example/Update/";
+                var uri = new Uri(updateUrl + msiname);
 
                 var webClient = new WebClient();
                 webClient.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(deploymentHelper.DownloadFileCompleted(msiname, null));
