@@ -322,7 +322,7 @@ namespace welreTix.agent_WorkerService
             GlobalData.PATH_AGENT_SOFTWARE = Path.Combine(GlobalData.PATH_AGENT_HOME, "LocalSoftware.xml");
             GlobalData.PATH_AGENT_HARDWARE = Path.Combine(GlobalData.PATH_AGENT_HOME, "LocalHardware.xml");
             GlobalData.PATH_AGENT_SENDEDERRORLOGS = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "DeviceErrorLogsSended.xml");
-            GlobalData.PATH_AGENT_REMOTE = Path.Combine(GlobalData.PATH_AGENT_HOME, "remoteservices", "welreTix.remote");
+            GlobalData.PATH_AGENT_REMOTE = Path.Combine(GlobalData.PATH_AGENT_HOME, "welreTix.remote.dll");
             GlobalData.PATH_AGENT_TDT = Path.Combine(GlobalData.PATH_AGENT_HOME, "tdt");
             GlobalData.PATH_AGENT_TOOLS = Path.Combine(GlobalData.PATH_AGENT_HOME, "tools");
             GlobalData.PATH_AGENT_PROVIDE = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "WELRETIX_gateway_files");

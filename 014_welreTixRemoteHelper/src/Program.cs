@@ -13,8 +13,8 @@ namespace welreTix.RemoteHelper;
 /// <summary>
 /// Started by the agent (013 RemoteController / RDPServiceController) as
 /// welreTix.remote -deviceId G -ticketId G -wkm N -userId G -isReconnect B -url U -session S -port P -transfer B ...
-/// (on Linux every key has a second dash). -wkm 1 means the url is a peer in the local network
-/// (LocalSignal), otherwise the session runs through WebSocketSignal.
+/// (on Linux every key has a second dash). The session runs through LocalSignal to ws://url:port/;
+/// WebSocketSignal is a placeholder that connects nothing.
 /// </summary>
 public class Program
 {
@@ -25,6 +25,12 @@ public class Program
 
     public static async Task<int> Main(string[] args)
     {
+        if (OperatingSystem.IsLinux())
+        {
+            // Started as "dotnet welreTix.remote.dll" the process is called dotnet; the agent watches
+            // and ends it by this name (PR_SET_NAME).
+            Marshalled.LinuxMarshalled.LibC.prctl(15, "welreTix.remote");
+        }
         Dictionary<string, string> arguments = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
@@ -34,9 +40,7 @@ public class Program
         Room room = new Room { DeviceId = Guid.Parse(arguments["deviceId"]), TicketId = Guid.Parse(arguments["ticketId"]) };
         SessionsEnum session = System.Enum.Parse<SessionsEnum>(arguments["session"], true);
         string url = arguments["url"];
-        ISocket signal = arguments.GetValueOrDefault("wkm") == "1"
-            ? new LocalSignal(url, int.Parse(arguments["port"]), room.DeviceId)
-            : new WebSocketSignal();
+        ISocket signal = new LocalSignal(url, int.Parse(arguments["port"]), room.DeviceId);
 
         TaskCompletionSource ended = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         signal.Stoped += (s, e) => ended.TrySetResult();

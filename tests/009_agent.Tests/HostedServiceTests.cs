@@ -247,4 +247,10 @@ public class HostedServiceTests : IDisposable
 
         Assert.NotEmpty(loads);
     }
+
+    [Fact]
+    public void RemoteHelper_IsBuiltWhereTheLinuxAgentStartsIt()
+    {
+        Assert.True(File.Exists(GlobalData.PATH_AGENT_REMOTE));
+    }
 }

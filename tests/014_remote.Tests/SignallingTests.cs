@@ -3,20 +3,29 @@ using System.Text;
 using welreTix.RemoteHelper.Classes.SignalClasses;
 using welreTix.RemoteHelper.Classes.SignalInterAction;
 using welreTix.RemoteHelper.Enums;
+using welreTix.signalling;
 
 namespace welreTix.Tests.Remote;
 
 public class SignallingTests
 {
+    static SignallingTests()
+    {
+        // The device's ids, which the helper and the signalling stand-in read next to themselves.
+        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "SoftwareServiceClient"),
+            "MandantGuid=3f1c5a0e-0000-4000-8000-000000000001\nCustomerGuid=3f1c5a0e-0000-4000-8000-000000000002\nResellerGuid=3f1c5a0e-0000-4000-8000-000000000003\n");
+    }
+
     [Fact]
-    public async Task StartedAs013StartsIt_AnswersThePeerWithItsRoom_AndEndsWhenThePeerCloses()
+    public async Task StartedAs013StartsIt_AnswersThePeerWithItsRoom_UnderTheNameTheAgentWatches_AndEndsWhenThePeerCloses()
     {
         using var peer = new LocalPeer();
         Guid deviceId = Guid.NewGuid(), ticketId = Guid.NewGuid();
-        // 013 RemoteController on Linux: every key with two dashes; -wkm 1 = url is a local peer.
+        // 013 RemoteController on Linux for a RemoteStarted event: every key with two dashes, url and
+        // port from the room, LinuxCommand's console flag after an empty argument.
         string dll = Path.Combine(AppContext.BaseDirectory, "welreTix.remote.dll");
-        string args = $"\"{dll}\" --deviceId {deviceId} --ticketId {ticketId} --wkm 1 --userId {Guid.NewGuid()} --isReconnect False "
-            + $"--url 127.0.0.1 --session ForeGround --transfer False --port {peer.Port}";
+        string args = $"\"{dll}\" --deviceId {deviceId} --ticketId {ticketId} --wkm 0 --userId {Guid.NewGuid()} --isReconnect False "
+            + $"--url 127.0.0.1 --session NtAdmin --transfer False --port {peer.Port} \"\" --isconsole true";
         using Process helper = Process.Start(new ProcessStartInfo("dotnet", args) { UseShellExecute = false, RedirectStandardOutput = true });
         try
         {
@@ -24,7 +33,9 @@ public class SignallingTests
 
             Assert.Equal(deviceId, new Guid(room.AsSpan(0, 16)));
             Assert.Equal(ticketId, new Guid(room.AsSpan(16, 16)));
-            Assert.Equal((int)SessionsEnum.ForeGround, BitConverter.ToInt32(room, 32));
+            Assert.Equal((int)SessionsEnum.NtAdmin, BitConverter.ToInt32(room, 32));
+            // The agent's watchdog and end event find the helper by this part of its process name.
+            Assert.Contains(Process.GetProcesses(), y => y.Id == helper.Id && y.ProcessName.Contains("welreTix.remote"));
 
             await Task.Delay(500);
             await peer.SendAsync(Encoding.UTF8.GetBytes("bye"), 8);

@@ -60,6 +60,9 @@ namespace welreTix.netcore.Instance
                     IsHasSessions = sessions != null && sessions.Count > 0;
                     break;
 
+                case OSType.Linux:
+                    _command = new DeviceInfo.HardwareLibrary.Linux.LinuxCommand();
+                    break;
             }
         }
 

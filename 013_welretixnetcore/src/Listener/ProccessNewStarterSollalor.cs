@@ -51,7 +51,8 @@ namespace welreTix.netcore.Listener
             {
                 return;
             }
-            if (Process.GetProcessesByName(_processName).Length > 0)
+            // By part of the name, as the controller's watchdog finds it ("welreTix.remote.dll" under dotnet).
+            if (Process.GetProcesses().Any(x => x.ProcessName.Contains(_processName)))
             {
                 return;
             }

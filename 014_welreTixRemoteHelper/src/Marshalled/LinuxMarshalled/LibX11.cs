@@ -69,5 +69,8 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
 
         [DllImport("libc.so.6")]
         public static extern nint getpwuid(uint uid);
+
+        [DllImport("libc.so.6")]
+        public static extern int prctl(int option, string arg2);
     }
 }

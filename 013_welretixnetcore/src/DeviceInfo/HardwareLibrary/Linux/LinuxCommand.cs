@@ -1482,7 +1482,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             psi.ArgumentList.Add("--property=TTYRows=30");
             psi.ArgumentList.Add("--property=StandardOutput=file:/tmp/myout.log");
             psi.ArgumentList.Add("--property=StandardError=file:/tmp/myerr.log");
-            psi.ArgumentList.Add("--property=WorkingDirectory=/opt/welreTix_agent/remoteservices");
+            psi.ArgumentList.Add("--property=WorkingDirectory=" + Path.GetDirectoryName(GlobalData.PATH_AGENT_REMOTE));
             psi.ArgumentList.Add("--");
             psi.ArgumentList.Add(file);
             // The argument string is split on single spaces, so no argument may contain a space.

@@ -1,28 +1,30 @@
+// Stand-in for the signalling server of a local remote session, the other side of 014's LocalSignal
+// (a server the product does not hold): it asks the helper its question, lets it into the room and
+// then carries the session's frames.
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using welreTix.Support;
 
-namespace welreTix.Tests.Remote;
+namespace welreTix.signalling;
 
 /// <summary>
 /// The other end of a local remote session: a WebSocket server on 127.0.0.1 that asks the
-/// helper's question and lets it into the room. Framing is written out here because the helper
+/// helper's question (from the device's ids, the SoftwareServiceClient file next to this program)
+/// and lets it into the room. Framing is written out here because the helper
 /// sends binary room ids in text frames, which .NET's WebSocket rejects as invalid UTF-8.
 /// </summary>
-internal sealed class LocalPeer : IDisposable
+public sealed class LocalPeer : IDisposable
 {
-    private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+    private readonly TcpListener _listener;
     private TcpClient _client;
     private NetworkStream _stream;
     public int Port { get; }
 
-    public LocalPeer()
+    public LocalPeer(int port = 0)
     {
-        // The ids the helper reads next to itself (welreTix.Support.GetMandantResseller).
-        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "SoftwareServiceClient"),
-            "MandantGuid=3f1c5a0e-0000-4000-8000-000000000001\nCustomerGuid=3f1c5a0e-0000-4000-8000-000000000002\nResellerGuid=3f1c5a0e-0000-4000-8000-000000000003\n");
+        _listener = new TcpListener(IPAddress.Loopback, port);
         _listener.Start();
         Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
     }
@@ -47,12 +49,18 @@ internal sealed class LocalPeer : IDisposable
         await _stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: {accept}\r\n\r\n"));
 
         var resseller = new GetMandantResseller();
-        Assert.True(resseller.GetValue());
+        if (!resseller.GetValue())
+        {
+            throw new InvalidOperationException("no device ids (SoftwareServiceClient) next to the stand-in");
+        }
         string question = "GET / m4aremote HTTP / 1.1\r\nConnection: Upgrade\r\nTimeStamp: now\r\n"
             + "Sec-WebSocket-Key: " + resseller.CreateToken() + "\r\nSec-WebSocket-Key1: False\r\n"
             + "Origin: ws://127.0.0.1/\r\nSec-WebSocket-Protocol: remote\r\nSec-WebSocket-Location: 127.0.0.1\r\n";
         await SendAsync(Encoding.UTF8.GetBytes(question));
-        Assert.Equal("remote", Encoding.UTF8.GetString(await ReceiveAsync()));
+        if (Encoding.UTF8.GetString(await ReceiveAsync()) != "remote")
+        {
+            throw new InvalidOperationException("the helper did not answer the question");
+        }
         byte[] room = await ReceiveAsync();
         await SendAsync(Encoding.UTF8.GetBytes("connected"));
         return room;
