@@ -20,12 +20,12 @@ namespace welreTix.remoteHostServer
                 options.Add(args[i], args[i + 1]);
             }
             Guid deviceId = Guid.Empty;
-            // All of these must parse for a lookup to happen. -url is an integer that GetUrl maps
-            // to a base address, and -deviceId is demanded only for
-            // GateWayBackgroundForBasicDevice.
+            // All of these must parse for a lookup to happen. -url is the backend's base address
+            // (as 013 passes it) or an integer that GetUrl maps to one, and -deviceId is demanded
+            // only for GateWayBackgroundForBasicDevice.
             if (options.ContainsKey("-ticketId") && Guid.TryParse(options["-ticketId"], out Guid taskId) && taskId != Guid.Empty &&
                 options.ContainsKey("-session") && Enum.TryParse<SessionsEnum>(options["-session"], out SessionsEnum sessionEnum) &&
-                options.ContainsKey("-url") && int.TryParse(options["-url"], out int url) &&
+                options.ContainsKey("-url") && (int.TryParse(options["-url"], out _) || Uri.IsWellFormedUriString(options["-url"], UriKind.Absolute)) &&
                 options.ContainsKey("-userId") && Guid.TryParse(options["-userId"], out Guid userId) &&
                 options.ContainsKey("-token") && !string.IsNullOrEmpty(options["-token"]) &&
                ((sessionEnum == SessionsEnum.GateWayBackgroundForBasicDevice &&
@@ -34,7 +34,7 @@ namespace welreTix.remoteHostServer
             {
                 // The device id is passed only for the gateway session kind, so every other kind
                 // sends null.
-                User user = User.GetUser(taskId, sessionEnum, url, options["-token"], userId, sessionEnum == SessionsEnum.GateWayBackgroundForBasicDevice ? (Guid?)deviceId : null);
+                User user = User.GetUser(taskId, sessionEnum, options["-url"], options["-token"], userId, sessionEnum == SessionsEnum.GateWayBackgroundForBasicDevice ? (Guid?)deviceId : null);
                 if (user != null)
                 {
                     System.Threading.Thread thr = new System.Threading.Thread(() =>

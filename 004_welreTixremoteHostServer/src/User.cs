@@ -140,9 +140,9 @@ namespace welreTix.remoteHostServer
         /// Returns null on a non-OK status, a transport error or unparseable JSON. The token is
         /// sent as a Bearer header.
         /// </summary>
-        public static User GetUser(Guid taskId, SessionsEnum sessionEnum, int url, string coockie, Guid userId, Guid? devId = null)
+        public static User GetUser(Guid taskId, SessionsEnum sessionEnum, string url, string coockie, Guid userId, Guid? devId = null)
         {
-            var client = new RestClient(GetUrl(url));
+            var client = new RestClient(int.TryParse(url, out int urlNumber) ? GetUrl(urlNumber) : url);
             RestRequest request = null;
             if (sessionEnum == SessionsEnum.GateWayBackgroundForBasicDevice)
             {

@@ -3,12 +3,21 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json.Linq;
+using welreTix.netcore;
+using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
+using welreTix.netcore.Enum;
+using welreTix.netcore.Events;
+using welreTix.netcore.Instance;
+using welreTix.netcore.SocketInstance;
+using welreTix.netcore.WebAPI;
 
 namespace welreTix.Tests.RemoteHostServer;
 
 /// <summary>
 /// 004 is started as 013 starts it, under Mono (and Xvfb where it opens its form), against the
-/// backend stand-in (-url 5 goes to 127.0.0.1:23462). The test plays the RDP host the stand-in
+/// backend stand-in (013's base address http://localhost:23462/, or -url 5). The test plays the RDP host the stand-in
 /// control reaches (127.0.0.2:3389) and the agent's listener on 127.0.0.1:10001.
 /// </summary>
 [Collection("backend")]
@@ -20,13 +29,9 @@ public class RemoteHostServerTests(BackendFixture backend)
     [Fact]
     public async Task Session_LogsOnWithServedUser_ExitsWith2WhenConnectionBreaks()
     {
-        using RSA key = AgentDeviceKey();
-        string encrypted = Convert.ToBase64String(key.Encrypt(Encoding.UTF8.GetBytes("Pa55-word"), RSAEncryptionPadding.Pkcs1));
-        backend.Hand(PasswordRoute, new { UserNAme = "tester", UserDomain = "lab", UserPassword = encrypted }, once: true);
-        long mark = backend.Mark();
         using IDisposable agentPort = AgentPortLock.Take();
-        TcpListener agent = await Listen(IPAddress.Loopback, 10001);
-        TcpListener rdpHost = await Listen(IPAddress.Parse("127.0.0.2"), 3389);
+        var (agent, rdpHost) = await ServeUser();
+        long mark = backend.Mark();
         try
         {
             Guid ticketId = Guid.NewGuid(), userId = Guid.NewGuid();
@@ -40,11 +45,7 @@ public class RemoteHostServerTests(BackendFixture backend)
                     Assert.Fail($"ended with {process.ExitCode} before connecting: {process.StandardOutput.ReadToEnd()}");
                 }
                 using TcpClient rdp = await accept;
-                var reader = new StreamReader(rdp.GetStream());
-                Assert.Equal(@"lab\tester", await reader.ReadLineAsync());
-                Assert.Equal("Pa55-word", await reader.ReadLineAsync());
-                await rdp.GetStream().WriteAsync("OK\n"u8.ToArray());
-                Assert.Equal("{\"TcpEnum\":240,\"Data\":\"true tester\"}", await Report(agent));
+                await LetIn(rdp, agent);
 
                 // The connection breaks: the control reports fatal error 7, which goes to the
                 // agent as a logout and ends the process with 2 ("user disconnected" for 013).
@@ -69,6 +70,49 @@ public class RemoteHostServerTests(BackendFixture backend)
     }
 
     [Fact]
+    public async Task StartedBy013_LogsOnWithServedUser_AndTheEndEventEndsIt()
+    {
+        using IDisposable agentPort = AgentPortLock.Take();
+        var (agent, rdpHost) = await ServeUser();
+        long mark = backend.Mark();
+        // The agent's 013 against the backend stand-in; it starts 004 by this path, here under Xvfb and Mono.
+        GlobalData.CurrentEnviroment = EnviromentState.Test;
+        GlobalData.logger = NullLogger<object>.Instance;
+        GlobalData.PATH_AGENT_LASTLOOKUP = Path.Combine(Path.GetTempPath(), "welreTix.lastlookup." + Guid.NewGuid().ToString("N"));
+        GlobalData.hardwareRestClient = new HardwareRestClient(NullLogger<object>.Instance);
+        GlobalData.remoteRestClient = new RemoteRestClient(NullLogger<object>.Instance);
+        GlobalData.welretixRestClient = new welretixRestClient(NullLogger<object>.Instance);
+        GlobalData.Connection = new ConnectionsMediator(NullLogger<ConnectionsMediator>.Instance, CancellationToken.None, 0);
+        GlobalData.PATH_AGENT_AXHost = Path.Combine(Path.GetTempPath(), "welreTix.remoteHostServer." + Guid.NewGuid().ToString("N"));
+        File.WriteAllText(GlobalData.PATH_AGENT_AXHost, $"#!/bin/sh\nexec xvfb-run -a mono '{Exe}' \"$@\"\n");
+        File.SetUnixFileMode(GlobalData.PATH_AGENT_AXHost, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        try
+        {
+            Guid ticketId = Guid.NewGuid(), userId = Guid.NewGuid();
+            var test = new RemoteController().MakeTest(Guid.NewGuid(), ticketId, userId, SessionsEnum.Background);
+            using TcpClient rdp = await rdpHost.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(60));
+            await LetIn(rdp, agent);
+
+            long ended = backend.Mark();
+            backend.Hand("api/TaskEvent/getLastDeviceEventList", new[] { new { TaskEventId = Guid.NewGuid(), RefTaskId = ticketId, TaskEventSubType = (int)DeviceTaskEventSubType.BackgroundSessionEndConcluded, Creationdate = DateTimeOffset.Now } }, once: true);
+            await new DeviceTaskEvents_Core(NullLogger<DeviceTaskEvents_Core>.Instance).CheckForDeviceEvents();
+
+            Assert.False((await test.WaitAsync(TimeSpan.FromSeconds(60))).Key);
+            BackendRequest finished = Assert.Single(backend.Received("api/TaskEvent/addDeviceEvent", ended));
+            Assert.Equal((int)DeviceTaskEventSubType.BackgroundSessionFinished, JObject.Parse(finished.Body)["TaskEventSubType"].Value<int>());
+            BackendRequest request = Assert.Single(backend.Received(PasswordRoute, mark));
+            Assert.Equal($"?taskId={ticketId}&userId={userId}&sessions=Background", request.Query);
+        }
+        finally
+        {
+            agent.Stop();
+            rdpHost.Stop();
+            File.Delete(GlobalData.PATH_AGENT_AXHost);
+            File.Delete(GlobalData.PATH_AGENT_LASTLOOKUP);
+        }
+    }
+
+    [Fact]
     public void NoAccountFromBackend_ExitsWithMinus1()
     {
         backend.Hand(PasswordRoute, new { }, status: 404, once: true);
@@ -89,6 +133,30 @@ public class RemoteHostServerTests(BackendFixture backend)
         Assert.Equal(0, process.ExitCode);
         Assert.Equal($"-ticketId,{ticketId},-session,Background,-url,5,-userId,{userId}", process.StandardOutput.ReadToEnd().Trim());
         Assert.Empty(backend.Received(PasswordRoute, mark));
+    }
+
+    /// <summary>
+    /// Hands the backend stand-in the user 004 logs on with; listens as the agent and as the RDP
+    /// host.
+    /// </summary>
+    async Task<(TcpListener, TcpListener)> ServeUser()
+    {
+        using RSA key = AgentDeviceKey();
+        string encrypted = Convert.ToBase64String(key.Encrypt(Encoding.UTF8.GetBytes("Pa55-word"), RSAEncryptionPadding.Pkcs1));
+        backend.Hand(PasswordRoute, new { UserNAme = "tester", UserDomain = "lab", UserPassword = encrypted }, once: true);
+        return (await Listen(IPAddress.Loopback, 10001), await Listen(IPAddress.Parse("127.0.0.2"), 3389));
+    }
+
+    /// <summary>
+    /// As the RDP host: 004 logs on with the served user, is let in and reports it to the agent.
+    /// </summary>
+    static async Task LetIn(TcpClient rdp, TcpListener agent)
+    {
+        var reader = new StreamReader(rdp.GetStream());
+        Assert.Equal(@"lab\tester", await reader.ReadLineAsync());
+        Assert.Equal("Pa55-word", await reader.ReadLineAsync());
+        await rdp.GetStream().WriteAsync("OK\n"u8.ToArray());
+        Assert.Equal("{\"TcpEnum\":240,\"Data\":\"true tester\"}", await Report(agent));
     }
 
     /// <summary>

@@ -408,6 +408,8 @@ namespace welreTix.netcore.Instance
                 try
                 {
                     Process.Start();
+                    // Handed on: the BackgroundSessionEndConcluded event ends it.
+                    GlobalData.BackgroundSession = new Controller.RdpController.BackgroundControl.AxHostController(Process);
                 }
                 catch (Exception ex)
                 {
@@ -474,7 +476,7 @@ namespace welreTix.netcore.Instance
             }
             finally
             {
-                if (Process != null) Process.Dispose();
+                if (Process != null && GlobalData.BackgroundSession == null) Process.Dispose();
             }
         }
 
