@@ -60,6 +60,9 @@ namespace welreTix.netcore.Instance
                     IsHasSessions = sessions != null && sessions.Count > 0;
                     break;
 
+                case OSType.Linux:
+                    _command = new DeviceInfo.HardwareLibrary.Linux.LinuxCommand();
+                    break;
             }
         }
 
@@ -405,6 +408,8 @@ namespace welreTix.netcore.Instance
                 try
                 {
                     Process.Start();
+                    // Handed on: the BackgroundSessionEndConcluded event ends it.
+                    GlobalData.BackgroundSession = new Controller.RdpController.BackgroundControl.AxHostController(Process);
                 }
                 catch (Exception ex)
                 {
@@ -471,7 +476,7 @@ namespace welreTix.netcore.Instance
             }
             finally
             {
-                if (Process != null) Process.Dispose();
+                if (Process != null && GlobalData.BackgroundSession == null) Process.Dispose();
             }
         }
 
