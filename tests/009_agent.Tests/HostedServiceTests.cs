@@ -247,4 +247,27 @@ public class HostedServiceTests : IDisposable
 
         Assert.NotEmpty(loads);
     }
+
+    [Fact]
+    public async Task MainTick_StartsFromTheDefaults_OrFromTheStateSavedAtTheLastStop()
+    {
+        File.Delete(Path.Combine(GlobalData.ServiceFolder, "oldservice.txt"));
+        GlobalData.MonitoringSettings = new MonitoringClass();
+        var first = await Start<MainTickService>();
+        await first.StopAsync(CancellationToken.None);
+        Assert.Equal(900, GlobalData.MonitoringSettings.HeartBeat);
+
+        var unsent = new ReportDto() { DeviceId = GlobalData.DeviceId, ReportType = welreTix.netcore.Enum.ReportsType.UsageReport, ReportJson = Guid.NewGuid().ToString() };
+        GlobalData.NotSendedReports = new List<ReportDto>() { unsent };
+        GlobalData.MonitoringSettings.HeartBeat = 20;
+        await (await Start<CleanupHostedService>()).StopAsync(CancellationToken.None);
+        GlobalData.NotSendedReports = new List<ReportDto>();
+        GlobalData.MonitoringSettings = new MonitoringClass();
+
+        var next = await Start<MainTickService>();
+        await next.StopAsync(CancellationToken.None);
+
+        Assert.Contains(GlobalData.NotSendedReports, x => x.ReportJson == unsent.ReportJson);
+        Assert.Equal(20, GlobalData.MonitoringSettings.HeartBeat);
+    }
 }

@@ -1,7 +1,9 @@
 using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json;
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using welreTix.netcore.DeviceInfo.Reports;
 using welreTix.netcore.Enum;
 
@@ -83,5 +85,16 @@ public class DeviceInfoTests
         GlobalData.logger = NullLogger<object>.Instance;
 
         Assert.NotNull(new ServiceReportWindows().GetReportJson());
+    }
+
+    [Fact]
+    public void SoftwareReport_ListsTheInstalledPackagesOfThisMachine()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        var version = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dpkg-query", "-W -f=${Version} dpkg") { RedirectStandardOutput = true }).StandardOutput.ReadToEnd();
+
+        var packages = JsonConvert.DeserializeObject<List<SoftwareReportBase>>(new SoftwareReportLinux().GetReportJson());
+
+        Assert.Equal(version, Assert.Single(packages, x => x.Name == "dpkg").Version);
     }
 }

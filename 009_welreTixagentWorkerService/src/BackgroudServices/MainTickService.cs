@@ -6,7 +6,8 @@ using Microsoft.Extensions.Logging;
 namespace welreTix.agent_WorkerService.BackgroudServices
 {
     /// <summary>
-    /// The main tick: arms the tick task (TriggerTimer(true)), then runs the device core's tick every
+    /// The main tick: takes the state saved at the last stop (or the defaults) and arms the tick task
+    /// (TriggerTimer(true)), then runs the device core's tick every
     /// GlobalData.TickTaskDelay while GlobalData.TickTaskRunning; until the device is known the tick
     /// validates it (login, registration) and starts the report, event and deployment tasks.
     /// </summary>
@@ -21,10 +22,19 @@ namespace welreTix.agent_WorkerService.BackgroudServices
             _deviceInfoCore = deviceInfoCore;
         }
 
+        /// <summary>
+        /// The first start runs before the services registered after this one start, so their first
+        /// pass reads the saved state (the heartbeat rhythm among it).
+        /// </summary>
+        public override async Task StartAsync(CancellationToken cancellationToken)
+        {
+            await _deviceInfoCore.TriggerTimer(true);
+            await base.StartAsync(cancellationToken);
+        }
+
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
             _logger.LogInformation("welreTix.Agent MainTick started.");
-            await _deviceInfoCore.TriggerTimer(true);
             while (!stoppingToken.IsCancellationRequested)
             {
                 await Task.Delay(GlobalData.TickTaskDelay, stoppingToken);

@@ -215,13 +215,23 @@ namespace welreTix.netcore.DeviceInfo
         }
 
         /// <summary>
-        /// On the first start this only arms the tick task with a 10 s delay. Later calls tick once
-        /// a DeviceId exists, or otherwise try validation and run the full startup sequence once.
+        /// On the first start this takes the state saved at the last stop (or the defaults when there
+        /// is none) and arms the tick task with a 10 s delay. Later calls tick once a DeviceId
+        /// exists, or otherwise try validation and run the full startup sequence once.
         /// </summary>
         public async Task TriggerTimer(bool firststart)
         {
             if (firststart)
             {
+                string backup = GetBackup();
+                if (string.IsNullOrEmpty(backup))
+                {
+                    CreateSampleDisign();
+                }
+                else
+                {
+                    InsertNewDesign(JsonConvert.DeserializeObject<OldService>(backup));
+                }
                 GlobalData.TickTaskDelay = 10000;
                 GlobalData.TickTaskRunning = true;                
             }

@@ -1918,13 +1918,14 @@ namespace welreTix.netcore.DeviceInfo
                     else if (e.Logged.HasValue)
                     {
                         //member of admin?
+                        string currentUser = e.Name;
                         if (e.Name != null)
                         {
-                            // The name is replaced by what UserUtils.GetAdminRights returns before
-                            // it is sent as the current user.
-                            e.Name = UserUtils.GetAdminRights(e.Name);
+                            // What UserUtils.GetAdminRights returns for the name is sent as the
+                            // current user; the auth reader keeps the name to match the logout.
+                            currentUser = UserUtils.GetAdminRights(e.Name);
                         }
-                        await GlobalData.Connection.SavePowerState(new DeviceDtoWithPowerState() { DeviceDto = GlobalData.DeviceId, State = (int)DeviceSessionState.Logged, CurrentUser = e.Name ?? "" }, false);
+                        await GlobalData.Connection.SavePowerState(new DeviceDtoWithPowerState() { DeviceDto = GlobalData.DeviceId, State = (int)DeviceSessionState.Logged, CurrentUser = currentUser ?? "" }, false);
 
                         //send hearbeat to update
 

@@ -28,9 +28,12 @@ namespace welreTix.netcore.DeviceInfo.Reports
             // completed task.
             return System.Threading.Tasks.Task.FromResult(GetReportJson());
         }
+        /// <summary>
+        /// The packages of the dpkg status file; null when it can't be read.
+        /// </summary>
         private List<SoftwareReportBase> GetReporstStart()
         {
-            return null;
+            return new DKPG().ReadAllPackages();
         }
     }
 }

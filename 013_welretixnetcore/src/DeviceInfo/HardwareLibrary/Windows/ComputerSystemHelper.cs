@@ -9,7 +9,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
     public static class ComputerSystemHelper
     {
         /// <summary>
-        /// Never returns null; what WMI does not give stays unset.
+        /// Never returns null; what WMI does not give stays unset. The touch fields come from the
+        /// session helper's touch data, once it has been read.
         /// </summary>
         public static HardwareLibrary.ComputerSystem GetComputerSystem()
         {
@@ -37,6 +38,11 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
             catch (Exception ex)
             {
                 GlobalData.logger?.Error("GetComputerSystem: " + ex.Message);
+            }
+            if (GlobalData.CurrentTouchData != null)
+            {
+                computerSystem.AvailableTouchpoints = GlobalData.CurrentTouchData.AvailableTouchPoints;
+                computerSystem.AvailableInputDevices = GlobalData.CurrentTouchData.AvailableInputDevices;
             }
             return computerSystem;
         }

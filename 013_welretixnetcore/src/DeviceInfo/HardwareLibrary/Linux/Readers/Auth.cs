@@ -197,7 +197,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                         // A login is added only when no entry has this name, open or closed, so a
                         // second session of the same user is ignored.
                         if (_loggedUsers.All(y => y.Name != name && !y.LoggedOut.HasValue)) {
-                            var val = new LoggedPortition() { Name = name, Logged = value, SessionsNumber = GetSession(line.Split("New session ")[0]) };
+                            var val = new LoggedPortition() { Name = name, Logged = value, SessionsNumber = GetSession(line.Split("New session ")[1]) };
                             _loggedUsers.Add(val);
                             NewLoggedState?.Invoke(null, val);
                         }
