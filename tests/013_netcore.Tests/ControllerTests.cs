@@ -1,12 +1,17 @@
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
+using System.Xml.Serialization;
 using Microsoft.Extensions.Logging.Abstractions;
 using welreTix.netcore;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Controller.DownloadPackageController;
 using welreTix.netcore.Data;
+using welreTix.netcore.DeviceInfo;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
+using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
 using welreTix.netcore.Enum;
 using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;
@@ -15,6 +20,8 @@ using welreTix.Tests;
 /// <summary>
 /// Package downloads: the backend stand-in names the package, a local HTTP server serves it, and
 /// 013's download controller puts it into the package's folder under PATH_AGENT_DEPLOYMENTS.
+/// User sessions: logins and logouts from the Linux auth log sent to the stand-in, and the touch data
+/// the session helper (010) writes under PATH_AGENT_DEPLOYMENTS.
 /// </summary>
 [Collection("backend")]
 public class ControllerTests : IDisposable
@@ -107,5 +114,51 @@ public class ControllerTests : IDisposable
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => controller.VerifyAndDownloadPackage(true, AgentPackageType.zalriZaGatewayFiles));
         Assert.False(File.Exists(Path.Combine(_root, "gateway", "gateway.txt")));
+    }
+
+    /// <summary>
+    /// The auth reader of DeviceInfo_Linux as its log readers are set up; /var/log/auth.log is the machine's, so the
+    /// lines go straight to the reader's line handling.
+    /// </summary>
+    [Fact]
+    public void AuthLog_ALoginAndThenItsLogout_SendTheStatesLoggedAndThenInactive()
+    {
+        const string route = "api/device/SetPowerStateByDeviceId";
+        GlobalData.logger = NullLogger<object>.Instance;
+        GlobalData.StopPowerEvents = false;
+        var device = new DeviceInfo_Linux(NullLogger<DeviceInfo_Linux>.Instance);
+        typeof(DeviceInfo_Linux).GetMethod("InitHearers", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(device, null);
+        var auth = (Auth)typeof(DeviceInfo_Linux).GetField("_auth", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device);
+        var transform = typeof(Auth).GetMethod("Transform", BindingFlags.NonPublic | BindingFlags.Instance);
+        void Read(string line) => transform.Invoke(auth, new object[] { line, DateTime.Now });
+        var mark = _backend.Mark();
+
+        Read("Dec 13 10:00:00 host sshd[10]: Server listening on 0.0.0.0 port 22.");
+        Read("Dec 13 10:00:01 host systemd-logind[20]: New session 7 of user bob.");
+        var login = Assert.Single(_backend.WaitReceived(route, mark));
+        Read("Dec 13 10:00:05 host sshd[30]: pam_unix(sshd:session): session closed for user bob");
+        Read("Dec 13 10:00:05 host systemd-logind[20]: Removed session 7.");
+        var logout = Assert.Single(_backend.WaitReceived(route, login.Seq));
+
+        Assert.Contains("\"State\":5", login.Body);
+        Assert.Contains("\"State\":6", logout.Body);
+    }
+
+    [Fact]
+    public void TouchData_OfTheSessionHelper_GoesIntoTheComputerSystemOfTheHardwareReport()
+    {
+        GlobalData.CurrentTouchData = null;
+        new UserSessionDataController(NullLogger.Instance).Init();
+
+        using (var writer = new StreamWriter(Path.Combine(_root, "touchData.xml")))
+            new XmlSerializer(typeof(TouchData)).Serialize(writer, new TouchData() { AvailableTouchPoints = 10, AvailableInputDevices = new List<InputDevice>() { new InputDevice() } });
+        var until = DateTime.UtcNow.AddSeconds(30);
+        while (GlobalData.CurrentTouchData == null && DateTime.UtcNow < until)
+            Thread.Sleep(100);
+
+        var system = ComputerSystemHelper.GetComputerSystem();
+
+        Assert.Equal(10, system.AvailableTouchpoints);
+        Assert.Single(system.AvailableInputDevices);
     }
 }
