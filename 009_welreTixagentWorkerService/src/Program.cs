@@ -123,6 +123,10 @@ namespace welreTix.agent_WorkerService
                     GlobalData.CurrentEnviroment = enviroment;
                 }
                 logger.Info("welreTix.Agent Env : " + GlobalData.CurrentEnviroment.ToString());
+                if (System.Net.IPAddress.TryParse(host.Services.GetRequiredService<IConfiguration>()["SnmpDiscoveryAddress"], out var snmpDiscoveryAddress))
+                {
+                    GlobalData.SnmpDiscoveryAddress = snmpDiscoveryAddress;
+                }
 
                 // assign logger
                 GlobalData.logger = host.Services.GetRequiredService<ILogger<GlobalData>>();

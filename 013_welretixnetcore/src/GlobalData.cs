@@ -123,6 +123,11 @@ namespace welreTix.netcore
         public static welreTix.netcore.SocketInstance.ConnectionsMediator Connection { get; set; }
         public static List<WebSocketDevices> DevicesToSearch { get; internal set; }
         public static List<DeviceToPing> BasicDevicesToSearch { get; set; }
+        /// <summary>
+        /// Where the SNMP discovery of basic devices sends its request: the broadcast address, or
+        /// the agent's setting "SnmpDiscoveryAddress".
+        /// </summary>
+        public static IPAddress SnmpDiscoveryAddress { get; set; } = IPAddress.Broadcast;
 
         public static welreTix.netcore.WebAPI.HardwareRestClient hardwareRestClient { get; set; }
         public static welreTix.netcore.WebAPI.welretixRestClient welretixRestClient { get; set; }

@@ -3,7 +3,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using welreTix.netcore.Data.Vault;
+using welreTix.netcore.DeviceInfo.Limits.CustomLimits;
 using welreTix.netcore.Watcher;
+using welreTix.netcore.WebAPI;
 
 namespace welreTix.netcore
 {
@@ -22,11 +24,22 @@ namespace welreTix.netcore
         private readonly CancellationToken _token;
         private readonly ILogger _logger;
         private readonly DeviceTaskFacktory _facktory = new DeviceTaskFacktory();
+        private readonly CustomLimitFactory _limits;
 
         public BasicDeviceWatcher(CancellationToken token, ILogger logger)
         {
             _token = token;
             _logger = logger;
+            // The SNMP/SSH limits of the basic devices; their tickets (one, or a batch as the
+            // sender) go out through the ticket queue.
+            var tickets = new TicketFactory(token);
+            _limits = new CustomLimitFactory(token, (batch, ticket) =>
+            {
+                foreach (var t in ticket != null ? new List<CreateDeviceTicketDto> { ticket } : (List<CreateDeviceTicketDto>)batch)
+                {
+                    tickets.AddNewTicket(t);
+                }
+            });
         }
 
         /// <summary>
@@ -48,7 +61,8 @@ namespace welreTix.netcore
 
         /// <summary>
         /// After a heartbeat pass (or one heartbeat interval without one), reloads the devices and
-        /// their limit requests from the backend, so changed devices and limits apply to the next pass.
+        /// their limit requests from the backend, finds the SNMP version each device answers and
+        /// hands them to the limit checks.
         /// </summary>
         public async Task Watch()
         {
@@ -57,6 +71,8 @@ namespace welreTix.netcore
             if (devices != null)
             {
                 GlobalData.BasicDevicesToSearch = devices;
+                await new DeviceDiscoverer().InitStart(devices);
+                await _limits.TransformDev(devices);
             }
         }
 

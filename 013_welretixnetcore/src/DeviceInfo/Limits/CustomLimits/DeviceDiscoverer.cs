@@ -52,7 +52,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 {
                     // Broadcast to port 161 with community "public" and a 15000 wait. Errors are
                     // swallowed so the next version is still tried.
-                    await Task.Run(async () => await discoverer.DiscoverAsync(VersionCode.V1, new IPEndPoint(IPAddress.Broadcast,161), new OctetString("public"), 15000));
+                    await Task.Run(async () => await discoverer.DiscoverAsync(VersionCode.V1, new IPEndPoint(GlobalData.SnmpDiscoveryAddress, 161), new OctetString("public"), 15000));
                 }
                 catch (Exception ex)
                 {
@@ -60,19 +60,19 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 }
                 // Stops early only when every device has a code and at least one SNMP request.
                 // Otherwise the next version is tried.
-                if (RetriveDevices())
+                if (!RetriveDevices())
                     return;
 
                 _code = VersionCode.V2;
                 try
                 {
-                    await Task.Run(async () => await discoverer.DiscoverAsync(VersionCode.V2, new IPEndPoint(IPAddress.Broadcast, 161), new OctetString("public"), 15000));
+                    await Task.Run(async () => await discoverer.DiscoverAsync(VersionCode.V2, new IPEndPoint(GlobalData.SnmpDiscoveryAddress, 161), new OctetString("public"), 15000));
                 }
                 catch (Exception ex)
                 {
 
                 }
-                if (RetriveDevices())
+                if (!RetriveDevices())
                     return;
 
                 // V3 is the last attempt. Its responders stay queued, because RetriveDevices is
@@ -80,7 +80,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 _code = VersionCode.V3;
                 try
                 {
-                    await Task.Run(async () => await discoverer.DiscoverAsync(VersionCode.V3, new IPEndPoint(IPAddress.Broadcast, 161), new OctetString("public"), 15000));
+                    await Task.Run(async () => await discoverer.DiscoverAsync(VersionCode.V3, new IPEndPoint(GlobalData.SnmpDiscoveryAddress, 161), new OctetString("public"), 15000));
                 }
                 catch (Exception ex)
                 {

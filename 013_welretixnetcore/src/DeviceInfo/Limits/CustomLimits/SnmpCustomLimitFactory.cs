@@ -322,8 +322,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 else
                 {
                     // IsAtWork is set back only on full success. A failed init leaves the flag as
-                    // it was.
+                    // it was; from here on the device's warn limits are read.
                     IsAtWork = true;
+                    HasLimits = true;
                 }
             }
             else
@@ -629,8 +630,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
             if (error == null)
             {
-                // Limits that the new config did not match again (IsNew false) are removed. This
-                // relies on TryToTransform setting IsNew on every limit it does match.
+                // Limits that the new config did not match again (IsNew false) are removed. A limit
+                // built from the config starts as new, and TryToTransform sets IsNew on every
+                // limit it does match.
                 if (_currentTrap.Any(y => !y.IsNew))
                 {
                     var max = _currentTrap.Where(y => !y.IsNew).ToList();

@@ -24,7 +24,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
         public string Oid { get; set; }
         public string Name { get; set; }
         public string? Value { get; set; }
-        public bool IsNew { get; set; }
+        public bool IsNew { get; set; } = true;
         public WarnLimitBase? CurrWarnLimit { get; set; }
         public WarnLimitListDto WarnLimitList { get; set; }
         public bool IsActivState { get; set; }

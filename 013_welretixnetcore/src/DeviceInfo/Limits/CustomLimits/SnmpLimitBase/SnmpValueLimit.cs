@@ -26,7 +26,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
         public string Oid { get; set; }
         public string Name { get; set; }
         public string Value { get; set; }
-        public bool IsNew { get; set; }
+        public bool IsNew { get; set; } = true;
         public int CurrentCount { get; set; }
         public int CurrentWarnLimitCount { get; set; }
         public int CurrentReportCount { get; set; }
