@@ -309,8 +309,6 @@ namespace welreTix.netcore.Controller.Recognizer.ServiceRecognizer
             // give 25/10+1 = 3, and fewer than 10 devices give 1.
             int maxCount = _snmpQueue.Count / 10 + 1;
 
-            List <InternalRepetition> repetition = new();
-
             // Versions are tried in this order. V1 is listed twice, so it gets a second discovery
             // round.
             foreach (var item in new VersionCode[] {VersionCode.V2, VersionCode.V2U , VersionCode.V1, VersionCode.V1, VersionCode.V3 })
@@ -323,16 +321,18 @@ namespace welreTix.netcore.Controller.Recognizer.ServiceRecognizer
                     {
                         for (int j = 0;  j < _snmpQueue.Count; j++)
                         {
-                            if ((object)IPAddress.Parse(_snmpQueue[j].IpAddress) == (object)f[i].iP.Address)
+                            if (IPAddress.Parse(_snmpQueue[j].IpAddress).Equals(f[i].iP.Address))
                             {
-                                if (_snmpQueue[i].Checked)
+                                if (_snmpQueue[j].Checked)
                                 {
                                     break;
                                 }
                                 else
                                 {
-                                    _snmpQueue[i].Checked = true;
-                                    _snmpQueue[i].Add(repetition[i].VersionCode);
+                                    _snmpQueue[j].Checked = true;
+                                    _snmpQueue[j].Add(item);
+                                    // The agent that answered is the device's SNMP service.
+                                    _answers.Add(new ServiceBaseDevices { DeviceId = _snmpQueue[j].DeviceId, Link = _snmpQueue[j].IpAddress, Port = f[i].iP.Port, Art = _snmpQueue[j].Art });
                                     break;
                                 }
                             }
@@ -485,8 +485,9 @@ namespace welreTix.netcore.Controller.Recognizer.ServiceRecognizer
             // during DiscoverAsync are caught. StopDiscovery removes it again, so the next round
             // does not subscribe twice.
             discoverer.AgentFound += Discoverer_AgentFound;
-            // Broadcasts a discovery request to port 161 with the "public" community.
-            await discoverer.DiscoverAsync(version, new IPEndPoint(IPAddress.Broadcast, 161), new OctetString("public"), 12000);
+            // Broadcasts a discovery request to port 161 with the "public" community and listens
+            // 5 s for answers, so a round ends within the 10 s the caller gives each device.
+            await discoverer.DiscoverAsync(version, new IPEndPoint(GlobalData.SnmpDiscoveryAddress, 161), new OctetString("public"), 5000);
 
             // Waits in 100 ms steps until enough agents are queued or the timeout source fires.
             do
