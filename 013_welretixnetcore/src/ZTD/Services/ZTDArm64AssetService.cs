@@ -111,9 +111,10 @@ public static class ZTDArm64AssetService
                 runtimeDirectory,
                 configuration.Arm64ShimArchiveFile,
                 cancellationToken).ConfigureAwait(false);
-            // Explicit MOK and fallback settings take priority over the extracted files.
-            mokFile ??= extractedMokFile;
-            fallbackFile ??= extractedFallbackFile;
+            // Explicit MOK and fallback settings take priority over the extracted files; an empty
+            // setting (the default) takes the extracted one.
+            mokFile = string.IsNullOrWhiteSpace(mokFile) ? extractedMokFile : mokFile;
+            fallbackFile = string.IsNullOrWhiteSpace(fallbackFile) ? extractedFallbackFile : fallbackFile;
         }
 
         if (!string.IsNullOrWhiteSpace(shimFile))
