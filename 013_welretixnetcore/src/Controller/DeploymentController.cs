@@ -226,7 +226,8 @@ namespace welreTix.netcore.Controller
 
         public async Task CheckForDeployments(CancellationToken ct = default)
         {
-            var GatewayConfigurations = GlobalData.CurrentMoSiConfiguration.GatewayConfigurations;
+            // The gateway configurations the agent loaded for this gateway device (none otherwise).
+            var GatewayConfigurations = GlobalData.IsGatewayDevice ? GlobalData.GatewayConfigurations : null;
 
             if (GatewayConfigurations is not null)
             {
@@ -719,9 +720,8 @@ namespace welreTix.netcore.Controller
                 AuthenticationHandler.ProvisionOperationalRoleUser();
             }
 
-            if (GlobalData.CurrentMoSiConfiguration.IsDeviceActivated &&
-                GlobalData.CurrentMoSiConfiguration.GatewayConfigurations != null &&
-                GlobalData.CurrentMoSiConfiguration.GatewayConfigurations.Any(x => x.ConfigurationType == GatewayConfigurationType.TimeTracking))
+            if (GatewayConfigurations != null &&
+                GatewayConfigurations.Any(x => x.ConfigurationType == GatewayConfigurationType.TimeTracking))
             {
                 if (GlobalData.TimeTrackingResponseHelper != null)
                 {
