@@ -1,23 +1,24 @@
 // Stand-in for NurApiDotNet.NurApi, the Nordic ID NUR API that drives a Nordic ID RFID reader over
 // its socket (port 4333). ConnectSocket opens a real TCP connection to the reader's host, and a
-// reader whose host is gone reports itself disconnected. The stand-in has no antenna: the tags a
-// reader at a host has in range are the ones a run hands it with NurApi.SetTagsInRange(host, ...).
+// reader whose host is gone reports itself disconnected. The stand-in has no antenna: the reader's
+// side of the socket says which tags are in range, one line each time they change, the tags
+// separated by spaces as EPC in hex with an optional ":RSSI" (0-100, default 100); an empty line
+// leaves none in range.
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace NurApiDotNet
 {
     public class NurApi : IDisposable
     {
-        private static readonly ConcurrentDictionary<string, Tag[]> TagsInRange = new ConcurrentDictionary<string, Tag[]>();
-
         private TcpClient _socket;
-        private string _host;
+        private Tag[] _tagsInRange = new Tag[0];
+        private readonly StringBuilder _fromReader = new StringBuilder();
         private readonly List<Tag> _idBuffer = new List<Tag>();
         private readonly TagStorage _tagStorage = new TagStorage();
 
@@ -27,15 +28,6 @@ namespace NurApiDotNet
         public event EventHandler<ClientInfoEventArgs> ClientDisconnectedEvent;
 
         public event EventHandler<InventoryStreamEventArgs> InventoryStreamEvent;
-
-        /// <summary>
-        /// Puts the given tags in range of the reader at host (replacing the ones before); no tags
-        /// leaves none in range.
-        /// </summary>
-        public static void SetTagsInRange(string host, params Tag[] tags)
-        {
-            TagsInRange[host] = tags ?? new Tag[0];
-        }
 
         public void ConnectSocket(string host, int port)
         {
@@ -47,7 +39,6 @@ namespace NurApiDotNet
             }
 
             _socket = socket;
-            _host = host;
         }
 
         /// <summary>
@@ -105,10 +96,7 @@ namespace NurApiDotNet
             lock (_idBuffer)
             {
                 _idBuffer.Clear();
-                if (TagsInRange.TryGetValue(_host, out var tags))
-                {
-                    _idBuffer.AddRange(tags);
-                }
+                _idBuffer.AddRange(ReadTagsInRange());
 
                 return new InventoryResponse() { numTagsFound = _idBuffer.Count };
             }
@@ -178,6 +166,34 @@ namespace NurApiDotNet
             {
                 throw new InvalidOperationException("Transport not connected");
             }
+        }
+
+        /// <summary>
+        /// The tags of the last complete line the reader's side sent (those before when it sent none
+        /// since).
+        /// </summary>
+        private Tag[] ReadTagsInRange()
+        {
+            while (_socket.Available > 0)
+            {
+                var buffer = new byte[_socket.Available];
+                int read = _socket.GetStream().Read(buffer, 0, buffer.Length);
+                _fromReader.Append(Encoding.ASCII.GetString(buffer, 0, read));
+            }
+
+            string received = _fromReader.ToString();
+            int end = received.LastIndexOf('\n');
+            if (end >= 0)
+            {
+                _fromReader.Remove(0, end + 1);
+                string line = received.Substring(0, end).Split('\n').Last();
+                _tagsInRange = line.Split(new[] { ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(y => y.Split(':'))
+                    .Select(y => new Tag(Convert.FromHexString(y[0]), y.Length > 1 ? int.Parse(y[1]) : 100))
+                    .ToArray();
+            }
+
+            return _tagsInRange;
         }
 
         private void Close()

@@ -1,7 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Microsoft.Extensions.Logging.Abstractions;
-using NurApiDotNet;
 using welreTix.netcore;
 using welreTix.netcore.WebAPI;
 using welreTix.timetracking.Lib.Controller;
@@ -10,8 +10,8 @@ using welreTix.Tests;
 
 /// <summary>
 /// Time recording on a gateway: the backend stand-in serves the gateway's readers and their
-/// location mappings, a Nordic ID reader stand-in (listening on this machine's port 4333) has the
-/// tags in range.
+/// location mappings, the reader's side of the Nordic ID reader stand-in (listening on this
+/// machine's port 4333) says which tags are in range.
 /// </summary>
 [Collection("backend")]
 public class TimeRecordingTests
@@ -46,14 +46,12 @@ public class TimeRecordingTests
             // The first tag is known (an entry), the second unknown (no booking).
             _backend.Hand("api/Attendance/getAttendance", new { TrackingId = "E2000001", Entry = true, TimeStamp = DateTimeOffset.Now, LocationId = locationId }, once: true);
             _backend.HandJson("api/Attendance/getAttendance", "null", once: true);
-            NurApi.SetTagsInRange("127.0.0.1",
-                new NurApi.Tag(Convert.FromHexString("E2000001"), 90),
-                new NurApi.Tag(Convert.FromHexString("E2000002"), 85),
-                new NurApi.Tag(Convert.FromHexString("E2000003"), 40));
             var mark = _backend.Mark();
 
             var controller = new TimeRecordingController(NullLogger<object>.Instance);
             Assert.True(await controller.InitTimeRecording());
+            using var readerSide = reader.AcceptTcpClient();
+            readerSide.GetStream().Write(Encoding.ASCII.GetBytes("E2000001:90 E2000002:85 E2000003:40\n"));
             controller.HandleTimeTracking();
             // A re-read more than 10 seconds later books the exit; every 10th round hands the
             // bookings to the upload.
@@ -78,7 +76,6 @@ public class TimeRecordingTests
         finally
         {
             reader.Stop();
-            NurApi.SetTagsInRange("127.0.0.1");
         }
     }
 }
