@@ -1,28 +1,35 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Xml.Serialization;
 using welreTix.agent_WorkerService;
 using welreTix.agent_WorkerService.BackgroudServices;
 using welreTix.netcore;
 using welreTix.netcore.Data;
+using welreTix.netcore.Data.Dto.Gateway;
+using welreTix.netcore.Enum;
 using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;
 using welreTix.Tests;
 
 /// <summary>
 /// The agent's hosted services, each taken from the agent's own host (Program.CreateHostBuilder)
-/// with the clients Program sets up, against the backend stand-in (EnviromentState.Test).
+/// with the clients Program sets up, against the backend stand-in (EnviromentState.Test) and, for
+/// the basic devices, a local SNMP agent on port 161.
 /// </summary>
 [Collection("backend")]
-public class HostedServiceTests : IDisposable
+public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixture>
 {
     private readonly BackendFixture _backend;
+    private readonly SnmpPortAgentFixture _snmp;
     private readonly IHost _host;
 
-    public HostedServiceTests(BackendFixture backend)
+    public HostedServiceTests(BackendFixture backend, SnmpPortAgentFixture snmp)
     {
         _backend = backend;
+        _snmp = snmp;
         GlobalData.CurrentEnviroment = EnviromentState.Test;
         GlobalData.DeviceId = Guid.NewGuid();
         HardwareRestClient.CurrentToken = null;
@@ -46,6 +53,8 @@ public class HostedServiceTests : IDisposable
         GlobalData.DeploymentMonitoringTaskRunning = false;
         GlobalData.DeploymentTaskRunning = false;
         SetInternal(nameof(GlobalData.IsGatewayDevice), false);
+        SetInternal(nameof(GlobalData.IsGateway), false);
+        GlobalData.GatewayConfigurations = new List<GatewayConfiguration>();
         _host.Dispose();
     }
 
@@ -237,14 +246,65 @@ public class HostedServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task BasicDeviceWatcher_LoadsTheDevicesToWatch()
+    public async Task BasicDeviceWatcher_ReportsTheSnmpLimitADeviceIsOver()
     {
         var mark = _backend.Mark();
+        // hrSystemProcesses of the local SNMP agent: this machine runs one process at least, far
+        // fewer than 100000.
+        var reached = Guid.NewGuid();
+        var warn = new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = reached, Level = 1, Value = 1 }, new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, Value = 100000 } } };
+        var limit = new SnmpDataWithWarnlimit { Id = Guid.NewGuid(), Type = welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, Oid = "1.3.6.1.2.1.25.1.6.0", Name = "processes", LimitTime = 10, ReportTime = 10, WarnLimitDto = warn };
+        var snmp = new SNMPLimitBase { Id = Guid.NewGuid(), Snmp = new List<SnmpUserData>(), Snmps = new List<SnmpDataWithWarnlimit> { limit } };
+        var device = new DeviceToPing { DeviceId = Guid.NewGuid(), DeviceLink = _snmp.Address.ToString(), DeviceName = "printer", Requests = new ServiceRequestDto { Snmps = new List<SNMPLimitBase> { snmp } } };
+        _backend.HandJson("api/device/GetPingDevicesWithAdapters", JsonConvert.SerializeObject(new[] { device }));
+        GlobalData.SnmpDiscoveryAddress = _snmp.Address;
+        GlobalData.logger = _host.Services.GetRequiredService<ILogger<GlobalData>>();
+        GlobalData.CurrentDeviceData = new DeviceDto();
+        SetInternal(nameof(GlobalData.IsGateway), true);
 
         var service = await Start<BasicDeviceWatcherService>();
-        var loads = _backend.WaitReceived("api/device/GetPingDevicesWithAdapters", mark);
+        var reports = _backend.WaitReceived("api/gateway/InsertWarnLimits", mark, 180000);
         await service.StopAsync(CancellationToken.None);
 
-        Assert.NotEmpty(loads);
+        Assert.Contains(reached.ToString(), reports.First().Body);
+    }
+
+    [Fact]
+    public async Task DeviceEvents_FindTheSnmpServiceOfADevice()
+    {
+        var mark = _backend.Mark();
+        var device = Guid.NewGuid();
+        var text = JsonConvert.SerializeObject(new[] { new ServiceLinksForDevicesBase { DeviceId = device, IpAddress = _snmp.Address.ToString(), Art = ArtOfProgrammingType.SNMP } });
+        _backend.Hand("api/TaskEvent/getLastDeviceEventList", new[] { new { TaskEventId = Guid.NewGuid(), RefTaskId = Guid.NewGuid(), TaskEventSubType = (int)DeviceTaskEventSubType.RequestServicesStarted, Creationdate = DateTimeOffset.Now, SubExtentionText = text, UserName = "tester" } }, once: true);
+        GlobalData.SnmpDiscoveryAddress = _snmp.Address;
+        GlobalData.ReceiverFlag = HubInitState.None;
+        GlobalData.EventTaskDelay = 100;
+        GlobalData.EventTaskRunning = true;
+
+        var service = await Start<CheckForDeviceEventsService>();
+        var posted = _backend.WaitReceived("api/TaskEvent/addDeviceEvent", mark, 60000);
+        await service.StopAsync(CancellationToken.None);
+
+        var answer = JObject.Parse(Assert.Single(posted).Body);
+        Assert.Equal((int)DeviceTaskEventSubType.RequestServicesFinishedSuccessfully, answer["TaskEventSubType"].Value<int>());
+        Assert.Contains(device.ToString(), answer["SubExtentionText"].Value<string>());
+    }
+
+    [Fact]
+    public async Task CheckForDeployments_ForwardsTheTerminalBookings_OfATimeTrackingGateway()
+    {
+        var mark = _backend.Mark();
+        SetInternal(nameof(GlobalData.IsGatewayDevice), true);
+        GlobalData.GatewayConfigurations = new List<GatewayConfiguration> { new GatewayConfiguration { DeviceID = GlobalData.DeviceId, ConfigurationType = GatewayConfigurationType.TimeTracking } };
+        File.WriteAllText(Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "TimeTrackingRequests.json"), "[{\"TrackingId\":\"E2009999\",\"TimeStamp\":\"2026-01-01T08:00:00+00:00\"}]");
+        GlobalData.DeploymentTaskDelay = 100;
+        GlobalData.DeploymentTaskRunning = true;
+
+        var service = await Start<CheckForDeploymentsService>();
+        var bookings = _backend.WaitReceived("api/Attendance/writeAttendanceListInDatabaseByGateway", mark);
+        await service.StopAsync(CancellationToken.None);
+        File.Delete(Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "TimeTrackingRequests.json"));
+
+        Assert.Contains("E2009999", bookings.First().Body);
     }
 }
