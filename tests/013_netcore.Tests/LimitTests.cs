@@ -87,6 +87,8 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
     public void SnmpValueLimit_ReachesTheTierTheAgentsValueIsOver()
     {
         GlobalData.logger = NullLogger<object>.Instance;
+        // The device data the agent has from its device check (a reached tier's ticket names it).
+        GlobalData.CurrentDeviceData ??= new DeviceDto();
         // ifNumber: the agent has at least its loopback interface, and far fewer than 100000.
         var warn = new WarnLimitListDto
         {

@@ -1339,34 +1339,31 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                         for (var lim = 0; lim < _currentGetLimits.Count; lim++)
                         {
                             var found = false;
+                            // The background tasks below work on this limit, not on the loop
+                            // variable, which moves on before they run.
+                            var limit = _currentGetLimits[lim];
                     
                             for (var answer = 0; answer < answers.Count; answer++)
                             {
-                                if (_currentGetLimits[lim].Oid == answers[answer].Id.ToString())
+                                if (limit.Oid == answers[answer].Id.ToString())
                                 {
-                                    _currentGetLimits[lim]
-                                        .CheckValue(new List<Variable>() { answers[answer] });
-                                    // Removing the matched answer shrinks the list that the
-                                    // background ConsumeLimit below also reads. That consumer sees
-                                    // only the answers left at the time it runs, not the matched
-                                    // variable.
+                                    // The matched answer leaves the list and is what the limit
+                                    // checks and consumes.
+                                    var answered = new List<Variable>() { answers[answer] };
+                                    limit.CheckValue(answered);
                                     answers.RemoveAt(answer);
                                     found = true;
 
-                                    // The lambda captures the loop variable lim, and the task runs
-                                    // after the loop may already have moved on. By then lim can
-                                    // point at a later limit or be equal to Count, and indexing
-                                    // _currentGetLimits[lim] then throws inside the task.
                                     Task.Factory.StartNew(async () =>
                                     {
-                                        await _currentGetLimits[lim].ConsumeLimit(answers);
-                                        if (_currentGetLimits[lim].ErrorCnt > 3 && !_currentGetLimits[lim].HasError)
+                                        await limit.ConsumeLimit(answered);
+                                        if (limit.ErrorCnt > 3 && !limit.HasError)
                                         {
-                                            _currentGetLimits[lim].HasError = true;
+                                            limit.HasError = true;
                                             var ticket = CreateTicket.Trasform(_deviceId, DeviceLink,
                                                 "oid not in result| Walk",
-                                                _currentGetLimits[lim].Oid, _currentGetLimits[lim].WarnLimitList,
-                                                _currentGetLimits[lim].Value);
+                                                limit.Oid, limit.WarnLimitList,
+                                                limit.Value);
                                             NewTicket?.Invoke(null, ticket);
                                         }
                                     });
@@ -1376,19 +1373,17 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
                             if (!found)
                             {
-                                _currentGetLimits[lim].CheckValue(new List<Variable>());
-                                // The same capture of lim applies here. The task may act on a
-                                // different limit from the one that just got the empty CheckValue.
+                                limit.CheckValue(new List<Variable>());
                                 Task.Factory.StartNew(async () =>
                                 {
-                                    await _currentGetLimits[lim].ConsumeLimit(new List<Variable>());
-                                    if (_currentGetLimits[lim].ErrorCnt > 3 && !_currentGetLimits[lim].HasError)
+                                    await limit.ConsumeLimit(new List<Variable>());
+                                    if (limit.ErrorCnt > 3 && !limit.HasError)
                                     {
-                                        _currentGetLimits[lim].HasError = true;
+                                        limit.HasError = true;
                                         var ticket = CreateTicket.Trasform(_deviceId, DeviceLink,
                                             "oid not found| Walk",
-                                            _currentGetLimits[lim].Oid, _currentGetLimits[lim].WarnLimitList,
-                                            _currentGetLimits[lim].Value);
+                                            limit.Oid, limit.WarnLimitList,
+                                            limit.Value);
                                         NewTicket?.Invoke(null, ticket);
                                     }
                                 });

@@ -128,8 +128,8 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
         }
 
         /// <summary>
-        /// set is never changed, so ErrorCnt grows by one on every call, even after a sample was
-        /// stored successfully.
+        /// A stored sample resets ErrorCnt; an answer that is missing or no number counts one more
+        /// error.
         /// </summary>
         public async Task ConsumeLimit(List<Variable> answers)
         {
@@ -139,6 +139,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                 if (double.TryParse(answers[0].Data.ToString(), out  double val))
                 {
                     variables.Add(new VariableValue(val));
+                    set = true;
                 }
             }
             else
