@@ -140,6 +140,42 @@ public class DeploymentTests : IDisposable
         Assert.Contains("\"IsDeployed\":true", update);
     }
 
+    /// <summary>
+    /// A package still running at the next deployment pass is left alone there (no reset, no second
+    /// start, no ticket); its end is reported as a short package's: deployed, ticket Stopped.
+    /// </summary>
+    [Fact]
+    public async Task PackageStillRunningAtTheNextPass_IsLeftAlone_AndItsEndReported()
+    {
+        var mark = _backend.Mark();
+        var file = $"slow-{Guid.NewGuid():N}.sh";
+        var runs = Path.Combine(_dir, "slow.txt");
+        _backend.HandBytes("Update/" + file, System.Text.Encoding.UTF8.GetBytes("echo started >> \"$(dirname \"$0\")/slow.txt\"\nsleep 5\necho done >> \"$(dirname \"$0\")/slow.txt\"\n"));
+        var mapping = ShellScriptMapping(file);
+        _backend.Hand("api/device/GetDeploymentMappings", new[] { mapping });
+        var controller = NewController();
+
+        for (var i = 0; i < 150 && !File.Exists(runs); i++)
+        {
+            if (_backend.Received("api/device/UpdateDeploymentMapping", mark).Count == 0)
+                await controller.CheckForDeployments();
+            await Task.Delay(100);
+        }
+        _backend.Drop("api/device/GetDeploymentMappings");
+        await controller.CheckForDeployments();
+
+        var state = Unescaped(Assert.Single(_backend.WaitReceived("api/Ticket/chanceTicketState", mark, 60000)));
+        for (var i = 0; i < 100 && _backend.Received("api/device/UpdateDeploymentMapping", mark).Count < 3; i++)
+            await Task.Delay(100);
+
+        Assert.Contains(mapping.DeploymentTicketId.ToString(), state);
+        Assert.Contains($"\"ChangedTaskState\":{(int)ChangedTicketState.Stopped}", state);
+        var updates = _backend.Received("api/device/UpdateDeploymentMapping", mark).Select(Unescaped).ToList();
+        Assert.Equal(3, updates.Count);
+        Assert.All(updates.Skip(1), x => Assert.Contains("\"IsDeployed\":true", x));
+        Assert.Equal(new[] { "started", "done" }, File.ReadAllLines(runs));
+    }
+
     /// <summary>A running program under a name of its own and the ProcessStop job that names it.</summary>
     private (string Name, DeploymentDataDto Job, Process Application) ProcessStopJob()
     {

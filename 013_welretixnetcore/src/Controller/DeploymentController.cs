@@ -484,12 +484,12 @@ namespace welreTix.netcore.Controller
                             await ResetNotValidDeployment(true, ct);
                         }
                     }
-                    else
+                    else if (!deploymentHelper.CheckOpenDeployment())
                     {
-                        await ResetNotValidDeployment(true, ct);
-
                         if (deploymentHelper.GetCurrentRetry() == 0)
                             deploymentHelper.SetCurrentRetry(1);
+
+                        await ResetNotValidDeployment(true, ct);
 
                         if (deploymentMappingData != null)
                             deploymentHelper.SetCurrentDeployment(deploymentMappingData);

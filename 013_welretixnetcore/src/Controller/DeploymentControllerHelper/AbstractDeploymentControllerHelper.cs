@@ -886,6 +886,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                 p.Exited += Process_Exited;
 
                 p.Start();
+                _packageProcess = p;
 
                 currentDeployment.DeploymentTicketProcess = index;
 
