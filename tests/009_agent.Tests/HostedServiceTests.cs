@@ -224,6 +224,40 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         Assert.Contains("\"IsDeployed\":true", reported);
     }
 
+    /// <summary>
+    /// A Chocolatey job the hub pushes runs in the agent's deployment pass: with no choco on this
+    /// machine no package is found, so its task goes to Error and the mapping is reported not
+    /// deployed (running, then without deploy state) with the "Choco UnInstall Result" incident;
+    /// the next pass asks the backend for the next deployment.
+    /// </summary>
+    [Fact]
+    public async Task CheckForDeployments_ReportsAPushedChocoJob_AndGoesOn()
+    {
+        var mark = _backend.Mark();
+        var job = new DeploymentMappingDto() { MappingID = Guid.NewGuid(), DeviceID = GlobalData.DeviceId, DeploymentTicketId = Guid.NewGuid(), DeploymentData = new DeploymentDataDto() { DeploymentTyp = welreTix.netcore.Data.Enums.DeploymentDataDtoTyp.ChocoUninstall, Content = "git", CurrentTaskId = Guid.NewGuid() } };
+        await using var hub = new welreTix.netcore.Instance.Hubs.DataConnectors.HubConnector();
+        Assert.True(await hub.Start(false));
+        Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { job }) > 0);
+        GlobalData.DeploymentTaskDelay = 100;
+        GlobalData.DeploymentTaskRunning = true;
+
+        var service = await Start<CheckForDeploymentsService>();
+        var incident = _backend.WaitReceived("api/Ticket/deviceIncident", mark);
+        var state = _backend.WaitReceived("api/Ticket/chanceTicketState", mark);
+        var next = _backend.WaitReceived("api/device/GetDeploymentMappings", _backend.Mark());
+        await service.StopAsync(CancellationToken.None);
+
+        Assert.Contains("Choco UnInstall Result", Assert.Single(incident).Body);
+        var taskState = Assert.Single(state).Body.Replace("\\\"", "\"");
+        Assert.Contains(job.DeploymentData.CurrentTaskId.ToString(), taskState);
+        Assert.Contains($"\"ChangedTaskState\":{(int)ChangedTicketState.Error}", taskState);
+        var reported = _backend.Received("api/device/UpdateDeploymentMapping", mark).Select(x => x.Body.Replace("\\\"", "\"")).ToList();
+        Assert.Equal(2, reported.Count);
+        Assert.All(reported, x => Assert.Contains(job.MappingID.ToString(), x));
+        Assert.Contains("\"IsDeployed\":null", reported.Last());
+        Assert.NotEmpty(next);
+    }
+
     [Fact]
     public async Task GatewayWorker_RunsTheGatewayCycle_OnAGateway()
     {

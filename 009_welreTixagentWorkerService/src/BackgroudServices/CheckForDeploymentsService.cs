@@ -16,9 +16,11 @@ namespace welreTix.agent_WorkerService.BackgroudServices
         private readonly ILogger<CheckForDeploymentsService> _logger;
         private readonly DeploymentController _deploymentController;
 
-        public CheckForDeploymentsService(ILogger<CheckForDeploymentsService> logger, IDeviceInfo deviceInfo, IActionButtonHelper actionButtonHelper, IRustDeskController rustDeskController, ITimeTrackingHelper timeTrackingHelper, ISystemOperationHelper systemOperationHelper, IGatewayHelper gatewayHelper)
+        public CheckForDeploymentsService(ILogger<CheckForDeploymentsService> logger, ILoggerFactory loggerFactory, IDeviceInfo deviceInfo, IActionButtonHelper actionButtonHelper, IRustDeskController rustDeskController, ITimeTrackingHelper timeTrackingHelper, ISystemOperationHelper systemOperationHelper, IGatewayHelper gatewayHelper)
         {
             _logger = logger;
+            // Loads the one Chocolatey and firewall controller the deployment jobs share.
+            _ = new DeploymentController(new LoggerService(loggerFactory));
             _deploymentController = new DeploymentController(logger, deviceInfo, actionButtonHelper, rustDeskController, timeTrackingHelper, systemOperationHelper, gatewayHelper);
         }
 
