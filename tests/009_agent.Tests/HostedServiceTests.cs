@@ -55,6 +55,7 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         GlobalData.DeploymentTaskRunning = false;
         SetInternal(nameof(GlobalData.IsGatewayDevice), false);
         SetInternal(nameof(GlobalData.IsGateway), false);
+        GlobalData.IsTimetrackingDevice = false;
         GlobalData.GatewayConfigurations = new List<GatewayConfiguration>();
         _host.Dispose();
     }
@@ -303,22 +304,35 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         Assert.Contains(device.ToString(), answer["SubExtentionText"].Value<string>());
     }
 
+    /// <summary>
+    /// A booking waiting at the start goes out on the first pass; one written later, after a pass
+    /// reloaded the gateway configurations (the stand-in sends none), on a later pass.
+    /// </summary>
     [Fact]
     public async Task CheckForDeployments_ForwardsTheTerminalBookings_OfATimeTrackingGateway()
     {
         var mark = _backend.Mark();
+        var requests = Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "TimeTrackingRequests.json");
         SetInternal(nameof(GlobalData.IsGatewayDevice), true);
-        GlobalData.GatewayConfigurations = new List<GatewayConfiguration> { new GatewayConfiguration { DeviceID = GlobalData.DeviceId, ConfigurationType = GatewayConfigurationType.TimeTracking } };
-        File.WriteAllText(Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "TimeTrackingRequests.json"), "[{\"TrackingId\":\"E2009999\",\"TimeStamp\":\"2026-01-01T08:00:00+00:00\"}]");
+        GlobalData.IsTimetrackingDevice = true;
+        var atStart = new List<GatewayConfiguration> { new GatewayConfiguration { DeviceID = GlobalData.DeviceId, ConfigurationType = GatewayConfigurationType.TimeTracking } };
+        GlobalData.GatewayConfigurations = atStart;
+        File.WriteAllText(requests, "[{\"TrackingId\":\"E2009999\",\"TimeStamp\":\"2026-01-01T08:00:00+00:00\"}]");
+        _backend.Hand("api/Attendance/writeAttendanceListInDatabaseByGateway", new object[0]);
         GlobalData.DeploymentTaskDelay = 100;
         GlobalData.DeploymentTaskRunning = true;
 
         var service = await Start<CheckForDeploymentsService>();
         var bookings = _backend.WaitReceived("api/Attendance/writeAttendanceListInDatabaseByGateway", mark);
+        WaitFor(() => !File.Exists(requests) && GlobalData.GatewayConfigurations != atStart);
+        File.WriteAllText(requests, "[{\"TrackingId\":\"E2008888\",\"TimeStamp\":\"2026-01-01T09:00:00+00:00\"}]");
+        var later = _backend.WaitReceived("api/Attendance/writeAttendanceListInDatabaseByGateway", bookings.Last().Seq);
         await service.StopAsync(CancellationToken.None);
-        File.Delete(Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, "TimeTrackingRequests.json"));
+        _backend.Drop("api/Attendance/writeAttendanceListInDatabaseByGateway");
+        File.Delete(requests);
 
         Assert.Contains("E2009999", bookings.First().Body);
+        Assert.Contains("E2008888", Assert.Single(later).Body);
     }
 
     [Fact]

@@ -111,6 +111,11 @@ namespace welreTix.agent_WorkerService.BackgroudServices
                     var configurations = await GlobalData.hardwareRestClient.GetGatewayConfigurationsAsync();
                     if (configurations != null)
                     {
+                        // As at the start: a timetracking device keeps its TimeTracking entry.
+                        if (GlobalData.IsTimetrackingDevice && !configurations.Any(x => x.ConfigurationType == GatewayConfigurationType.TimeTracking))
+                        {
+                            configurations.Add(new GatewayConfiguration() { ConfigurationType = GatewayConfigurationType.TimeTracking, DeviceID = GlobalData.DeviceId });
+                        }
                         GlobalData.GatewayConfigurations = configurations;
                         RequestImmediateGatewayCycle();
                     }
