@@ -118,10 +118,12 @@ public class ControllerTests : IDisposable
 
     /// <summary>
     /// The auth reader of DeviceInfo_Linux as its log readers are set up; /var/log/auth.log is the machine's, so the
-    /// lines go straight to the reader's line handling.
+    /// lines go straight to the reader's stamp and line handling, on a two-digit and a one-digit day.
     /// </summary>
-    [Fact]
-    public void AuthLog_ALoginAndThenItsLogout_SendTheStatesLoggedAndThenInactive()
+    [Theory]
+    [InlineData("13")]
+    [InlineData(" 3")]
+    public void AuthLog_ALoginAndThenItsLogout_SendTheStatesLoggedAndThenInactive(string day)
     {
         const string route = "api/device/SetPowerStateByDeviceId";
         GlobalData.logger = NullLogger<object>.Instance;
@@ -129,15 +131,23 @@ public class ControllerTests : IDisposable
         var device = new DeviceInfo_Linux(NullLogger<DeviceInfo_Linux>.Instance);
         typeof(DeviceInfo_Linux).GetMethod("InitHearers", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(device, null);
         var auth = (Auth)typeof(DeviceInfo_Linux).GetField("_auth", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device);
+        // The reader started this year (syslog stamps carry no year).
+        auth.StartStamp = new DateTime(DateTime.Now.Year, 1, 1);
+        var getDate = typeof(Auth).GetMethod("GetDate", BindingFlags.NonPublic | BindingFlags.Instance);
         var transform = typeof(Auth).GetMethod("Transform", BindingFlags.NonPublic | BindingFlags.Instance);
-        void Read(string line) => transform.Invoke(auth, new object[] { line, DateTime.Now });
+        // As Search reads each line: by its stamp, skipped when the stamp is not read.
+        void Read(string line)
+        {
+            if (getDate.Invoke(auth, new object[] { line }) is DateTime stamp)
+                transform.Invoke(auth, new object[] { line, stamp });
+        }
         var mark = _backend.Mark();
 
-        Read("Dec 13 10:00:00 host sshd[10]: Server listening on 0.0.0.0 port 22.");
-        Read("Dec 13 10:00:01 host systemd-logind[20]: New session 7 of user bob.");
+        Read($"Dec {day} 10:00:00 host sshd[10]: Server listening on 0.0.0.0 port 22.");
+        Read($"Dec {day} 10:00:01 host systemd-logind[20]: New session 7 of user bob.");
         var login = Assert.Single(_backend.WaitReceived(route, mark));
-        Read("Dec 13 10:00:05 host sshd[30]: pam_unix(sshd:session): session closed for user bob");
-        Read("Dec 13 10:00:05 host systemd-logind[20]: Removed session 7.");
+        Read($"Dec {day} 10:00:05 host sshd[30]: pam_unix(sshd:session): session closed for user bob");
+        Read($"Dec {day} 10:00:05 host systemd-logind[20]: Removed session 7.");
         var logout = Assert.Single(_backend.WaitReceived(route, login.Seq));
 
         Assert.Contains("\"State\":5", login.Body);

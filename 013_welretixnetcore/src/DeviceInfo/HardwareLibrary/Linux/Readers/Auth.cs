@@ -276,7 +276,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                 try {
                      // The syslog stamp has no year, so ParseExact assumes the current year;
                      // December lines read in January land in the future.
-                     dt = DateTime.ParseExact(match.Value.Trim(), "MMM d HH:mm:ss", CultureInfo.InvariantCulture);
+                     dt = DateTime.ParseExact(match.Value.Trim(), "MMM d HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AllowInnerWhite);
                 } catch {
                     return null;
                 }
