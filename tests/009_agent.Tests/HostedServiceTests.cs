@@ -284,6 +284,30 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
     }
 
     [Fact]
+    public async Task BasicDeviceWatcher_ReportsTheSnmpWalkLimitADeviceIsOver_NotTheOneItIsUnder()
+    {
+        var mark = _backend.Mark();
+        // The local SNMP agent's notification targets: the subtrees under the timeout and retry count
+        // of target "walk" hold those of "walk2", 2500 (over 1) and 7 (under 1000).
+        var over = Guid.NewGuid();
+        var under = Guid.NewGuid();
+        SnmpDataWithWarnlimit Walk(string oid, Guid level, double value) => new SnmpDataWithWarnlimit { Id = Guid.NewGuid(), Type = welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, Oid = oid, Name = oid, LimitTime = 10, ReportTime = 10, WarnLimitDto = new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = level, Level = 1, Value = value }, new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, Value = 100000 } } } };
+        var snmp = new SNMPLimitBase { Id = Guid.NewGuid(), Snmp = new List<SnmpUserData>(), Snmps = new List<SnmpDataWithWarnlimit> { Walk("1.3.6.1.6.3.12.1.2.1.4.119.97.108.107", over, 1), Walk("1.3.6.1.6.3.12.1.2.1.5.119.97.108.107", under, 1000) } };
+        var device = new DeviceToPing { DeviceId = Guid.NewGuid(), DeviceLink = _snmp.Address.ToString(), DeviceName = "printer", Requests = new ServiceRequestDto { Snmps = new List<SNMPLimitBase> { snmp } } };
+        _backend.HandJson("api/device/GetPingDevicesWithAdapters", JsonConvert.SerializeObject(new[] { device }));
+        GlobalData.SnmpDiscoveryAddress = _snmp.Address;
+        GlobalData.CurrentDeviceData = new DeviceDto();
+        SetInternal(nameof(GlobalData.IsGateway), true);
+
+        var service = await Start<BasicDeviceWatcherService>();
+        var reports = _backend.WaitReceived("api/gateway/InsertWarnLimits", mark, 180000);
+        await service.StopAsync(CancellationToken.None);
+
+        Assert.Contains(over.ToString(), reports.First().Body);
+        Assert.DoesNotContain(_backend.Received("api/gateway/InsertWarnLimits", mark), x => x.Body.Contains(under.ToString()));
+    }
+
+    [Fact]
     public async Task DeviceEvents_FindTheSnmpServiceOfADevice()
     {
         var mark = _backend.Mark();

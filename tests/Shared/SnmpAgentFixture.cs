@@ -8,7 +8,8 @@ using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Messaging;
 
 /// <summary>
 /// A local SNMP agent (Debian's snmpd, installed by .ci/run) on 127.0.0.1 and a free port, with
-/// community "public" and the SNMPv3 user "Admin" (noAuthNoPriv), describing itself as a printer.
+/// community "public" and the SNMPv3 user "Admin" (noAuthNoPriv), describing itself as a printer,
+/// with the notification targets "walk" and "walk2" (timeout 2500, retry count 7).
 /// </summary>
 public class SnmpAgentFixture : IDisposable
 {
@@ -39,6 +40,8 @@ public class SnmpAgentFixture : IDisposable
             "sysName testprinter",
             "sysLocation lab",
             "sysContact ops",
+            "trapsess -name walk -v 2c -c public 127.0.0.1:162",
+            "trapsess -name walk2 -t 2.5 -r 7 -v 2c -c public 127.0.0.1:162",
         });
         Directory.CreateDirectory(Path.Combine(_folder, "persist"));
         var start = new ProcessStartInfo("/usr/sbin/snmpd", "-f -Lo -C -c " + config + " -p " + Path.Combine(_folder, "pid"))

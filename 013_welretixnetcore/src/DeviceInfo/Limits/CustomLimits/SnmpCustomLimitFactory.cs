@@ -1039,21 +1039,21 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                                     if (answers != null)
                                     {
                                         _currentWalkLimit[checkCnt].StartNew(true);
-                                        // checkCnt is captured by reference, so the task may read
-                                        // a later index or one equal to Count once the for loop
-                                        // has ended. The task is not awaited, so errors from it
-                                        // are never observed here.
+                                        // The task works on this limit and its own answers, not on
+                                        // the loop variables, which move on before it runs.
+                                        var limit = _currentWalkLimit[checkCnt];
+                                        var answered = answers;
                                         Task.Factory.StartNew(async () =>
                                         {
-                                            await _currentWalkLimit[checkCnt].ConsumeLimit(answers);
-                                            if (_currentWalkLimit[checkCnt].ErrorCnt > 3 &&
-                                                !_currentWalkLimit[checkCnt].HasError)
+                                            await limit.ConsumeLimit(answered);
+                                            if (limit.ErrorCnt > 3 &&
+                                                !limit.HasError)
                                             {
-                                                _currentWalkLimit[checkCnt].HasError = true;
+                                                limit.HasError = true;
                                                 var ticket = CreateTicket.Trasform(_deviceId, DeviceLink,
                                                     "oid not in result| Walk",
-                                                    _currentWalkLimit[checkCnt].Oid, _currentWalkLimit[checkCnt].WarnLimitList,
-                                                    _currentWalkLimit[checkCnt].Value);
+                                                    limit.Oid, limit.WarnLimitList,
+                                                    limit.Value);
                                                 NewTicket?.Invoke(null, ticket);
                                             }
                                         });
@@ -1088,18 +1088,17 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                             {
                                 if (!founded[fnd])
                                 {
-                                    // fnd is captured by reference. By the time the task runs the
-                                    // loop may have finished, and fnd then equals founded.Length.
+                                    var limit = _currentWalkLimit[fnd];
                                     Task.Factory.StartNew(async () =>
                                     {
-                                        await _currentWalkLimit[fnd].ConsumeLimit(new List<Variable>());
-                                        if (_currentWalkLimit[fnd].ErrorCnt > 3 && !_currentWalkLimit[fnd].HasError)
+                                        await limit.ConsumeLimit(new List<Variable>());
+                                        if (limit.ErrorCnt > 3 && !limit.HasError)
                                         {
-                                            _currentWalkLimit[fnd].HasError = true;
+                                            limit.HasError = true;
                                             var ticket = CreateTicket.Trasform(_deviceId, DeviceLink,
                                                 "oid not found| Walk",
-                                                _currentWalkLimit[fnd].Oid, _currentWalkLimit[fnd].WarnLimitList,
-                                                _currentWalkLimit[fnd].Value);
+                                                limit.Oid, limit.WarnLimitList,
+                                                limit.Value);
                                             NewTicket?.Invoke(null, ticket);
                                         }
                                     });
@@ -1140,17 +1139,19 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                                 {
                                     founded[checkCnt] = true;
 
+                                    var limit = _currentWalkLimit[checkCnt];
+                                    var answered = answers;
                                     Task.Factory.StartNew(async () =>
                                     {
-                                        await _currentWalkLimit[checkCnt].ConsumeLimit(answers);
-                                        if (_currentWalkLimit[checkCnt].ErrorCnt > 3 &&
-                                            !_currentWalkLimit[checkCnt].HasError)
+                                        await limit.ConsumeLimit(answered);
+                                        if (limit.ErrorCnt > 3 &&
+                                            !limit.HasError)
                                         {
-                                            _currentWalkLimit[checkCnt].HasError = true;
+                                            limit.HasError = true;
                                             var ticket = CreateTicket.Trasform(_deviceId, DeviceLink,
                                                 "oid not in result| Walk",
-                                                _currentWalkLimit[checkCnt].Oid, _currentWalkLimit[checkCnt].WarnLimitList,
-                                                _currentWalkLimit[checkCnt].Value);
+                                                limit.Oid, limit.WarnLimitList,
+                                                limit.Value);
                                             NewTicket?.Invoke(null, ticket);
                                         }
                                     });
@@ -1176,17 +1177,18 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                     {
                         if (!founded[fnd])
                         {
+                            var limit = _currentWalkLimit[fnd];
                             Task.Factory.StartNew(async () =>
                             {
-                                await _currentWalkLimit[fnd].ConsumeLimit(new List<Variable>());
-                                if (_currentWalkLimit[fnd].ErrorCnt > 3 &&
-                                    !_currentWalkLimit[fnd].HasError)
+                                await limit.ConsumeLimit(new List<Variable>());
+                                if (limit.ErrorCnt > 3 &&
+                                    !limit.HasError)
                                 {
-                                    _currentWalkLimit[fnd].HasError = true;
+                                    limit.HasError = true;
                                     var ticket = CreateTicket.Trasform(_deviceId, DeviceLink,
                                         "oid not found| Walk",
-                                        _currentWalkLimit[fnd].Oid, _currentWalkLimit[fnd].WarnLimitList,
-                                        _currentWalkLimit[fnd].Value);
+                                        limit.Oid, limit.WarnLimitList,
+                                        limit.Value);
                                     NewTicket?.Invoke(null, ticket);
                                 }
                             });
@@ -1442,20 +1444,21 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
                                 if (answers != null)
                                 {
-                                    // checkCnt is captured by reference and the task is not
-                                    // awaited. The index may have moved past this trap by the time
-                                    // it runs.
+                                    // The task works on this trap and its own answers, not on the
+                                    // loop variables, which move on before it runs.
+                                    var limit = _currentTrap[checkCnt];
+                                    var answered = answers;
                                     Task.Factory.StartNew(async () =>
                                     {
-                                        await _currentTrap[checkCnt].ConsumeLimit(answers);
-                                        if (_currentTrap[checkCnt].ErrorCnt > 3 &&
-                                            !_currentTrap[checkCnt].HasError)
+                                        await limit.ConsumeLimit(answered);
+                                        if (limit.ErrorCnt > 3 &&
+                                            !limit.HasError)
                                         {
-                                            _currentTrap[checkCnt].HasError = true;
+                                            limit.HasError = true;
                                             var ticket = CreateTicket.Trasform(_deviceId, DeviceLink,
                                                 "oid not in result| Trap",
-                                                _currentTrap[checkCnt].Oid, _currentTrap[checkCnt].WarnLimitList,
-                                                _currentTrap[checkCnt].Value);
+                                                limit.Oid, limit.WarnLimitList,
+                                                limit.Value);
                                             NewTicket?.Invoke(null, ticket);
                                         }
                                     });
@@ -1485,16 +1488,17 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
                             if (answers != null)
                             {
+                                var limit = _currentTrap[checkCnt];
                                 Task.Factory.StartNew(async () =>
                                 {
-                                    await _currentTrap[checkCnt].ConsumeLimit(answers);
-                                    if (_currentTrap[checkCnt].ErrorCnt > 3 && !_currentTrap[checkCnt].HasError)
+                                    await limit.ConsumeLimit(answers);
+                                    if (limit.ErrorCnt > 3 && !limit.HasError)
                                     {
-                                        _currentTrap[checkCnt].HasError = true;
+                                        limit.HasError = true;
                                         var ticket = CreateTicket.Trasform(_deviceId, DeviceLink,
                                             "oid not in result| Trap",
-                                            _currentTrap[checkCnt].Oid, _currentTrap[checkCnt].WarnLimitList,
-                                            _currentTrap[checkCnt].Value);
+                                            limit.Oid, limit.WarnLimitList,
+                                            limit.Value);
                                         NewTicket?.Invoke(null, ticket);
                                     }
                                 });
