@@ -293,16 +293,23 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         Assert.False(File.Exists(GlobalData.PATH_AGENT_LOCALDEPLOYMENTMAPPING));
     }
 
+    /// <summary>
+    /// A Get limit and two Walk limits of one basic device, each checked against its own answers:
+    /// the limits the device is over are reported with their level, the one it is under is not.
+    /// </summary>
     [Fact]
-    public async Task BasicDeviceWatcher_ReportsTheSnmpLimitADeviceIsOver()
+    public async Task BasicDeviceWatcher_ReportsTheSnmpLimitsADeviceIsOver_NotTheOneItIsUnder()
     {
         var mark = _backend.Mark();
-        // hrSystemProcesses of the local SNMP agent: this machine runs one process at least, far
-        // fewer than 100000.
+        // Of the local SNMP agent: hrSystemProcesses (one process at least, far fewer than 100000),
+        // and its notification targets, where the subtrees under the timeout and retry count of
+        // target "walk" hold those of "walk2", 2500 (over 1) and 7 (under 1000).
         var reached = Guid.NewGuid();
-        var warn = new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = reached, Level = 1, Value = 1 }, new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, Value = 100000 } } };
-        var limit = new SnmpDataWithWarnlimit { Id = Guid.NewGuid(), Type = welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, Oid = "1.3.6.1.2.1.25.1.6.0", Name = "processes", LimitTime = 10, ReportTime = 10, WarnLimitDto = warn };
-        var snmp = new SNMPLimitBase { Id = Guid.NewGuid(), Snmp = new List<SnmpUserData>(), Snmps = new List<SnmpDataWithWarnlimit> { limit } };
+        var over = Guid.NewGuid();
+        var under = Guid.NewGuid();
+        SnmpDataWithWarnlimit Limit(welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType type, string oid, Guid level, double value) => new SnmpDataWithWarnlimit { Id = Guid.NewGuid(), Type = type, Oid = oid, Name = oid, LimitTime = 10, ReportTime = 10, WarnLimitDto = new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = level, Level = 1, Value = value }, new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, Value = 100000 } } } };
+        var walk = welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk;
+        var snmp = new SNMPLimitBase { Id = Guid.NewGuid(), Snmp = new List<SnmpUserData>(), Snmps = new List<SnmpDataWithWarnlimit> { Limit(welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, "1.3.6.1.2.1.25.1.6.0", reached, 1), Limit(walk, "1.3.6.1.6.3.12.1.2.1.4.119.97.108.107", over, 1), Limit(walk, "1.3.6.1.6.3.12.1.2.1.5.119.97.108.107", under, 1000) } };
         var device = new DeviceToPing { DeviceId = Guid.NewGuid(), DeviceLink = _snmp.Address.ToString(), DeviceName = "printer", Requests = new ServiceRequestDto { Snmps = new List<SNMPLimitBase> { snmp } } };
         _backend.HandJson("api/device/GetPingDevicesWithAdapters", JsonConvert.SerializeObject(new[] { device }));
         GlobalData.SnmpDiscoveryAddress = _snmp.Address;
@@ -311,34 +318,14 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         SetInternal(nameof(GlobalData.IsGateway), true);
 
         var service = await Start<BasicDeviceWatcherService>();
-        var reports = _backend.WaitReceived("api/gateway/InsertWarnLimits", mark, 180000);
+        _backend.WaitReceived("api/gateway/InsertWarnLimits", mark, 180000);
+        string Reported() => string.Concat(_backend.Received("api/gateway/InsertWarnLimits", mark).Select(x => x.Body));
+        WaitFor(() => Reported().Contains(reached.ToString()) && Reported().Contains(over.ToString()));
         await service.StopAsync(CancellationToken.None);
 
-        Assert.Contains(reached.ToString(), reports.First().Body);
-    }
-
-    [Fact]
-    public async Task BasicDeviceWatcher_ReportsTheSnmpWalkLimitADeviceIsOver_NotTheOneItIsUnder()
-    {
-        var mark = _backend.Mark();
-        // The local SNMP agent's notification targets: the subtrees under the timeout and retry count
-        // of target "walk" hold those of "walk2", 2500 (over 1) and 7 (under 1000).
-        var over = Guid.NewGuid();
-        var under = Guid.NewGuid();
-        SnmpDataWithWarnlimit Walk(string oid, Guid level, double value) => new SnmpDataWithWarnlimit { Id = Guid.NewGuid(), Type = welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, Oid = oid, Name = oid, LimitTime = 10, ReportTime = 10, WarnLimitDto = new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = level, Level = 1, Value = value }, new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, Value = 100000 } } } };
-        var snmp = new SNMPLimitBase { Id = Guid.NewGuid(), Snmp = new List<SnmpUserData>(), Snmps = new List<SnmpDataWithWarnlimit> { Walk("1.3.6.1.6.3.12.1.2.1.4.119.97.108.107", over, 1), Walk("1.3.6.1.6.3.12.1.2.1.5.119.97.108.107", under, 1000) } };
-        var device = new DeviceToPing { DeviceId = Guid.NewGuid(), DeviceLink = _snmp.Address.ToString(), DeviceName = "printer", Requests = new ServiceRequestDto { Snmps = new List<SNMPLimitBase> { snmp } } };
-        _backend.HandJson("api/device/GetPingDevicesWithAdapters", JsonConvert.SerializeObject(new[] { device }));
-        GlobalData.SnmpDiscoveryAddress = _snmp.Address;
-        GlobalData.CurrentDeviceData = new DeviceDto();
-        SetInternal(nameof(GlobalData.IsGateway), true);
-
-        var service = await Start<BasicDeviceWatcherService>();
-        var reports = _backend.WaitReceived("api/gateway/InsertWarnLimits", mark, 180000);
-        await service.StopAsync(CancellationToken.None);
-
-        Assert.Contains(over.ToString(), reports.First().Body);
-        Assert.DoesNotContain(_backend.Received("api/gateway/InsertWarnLimits", mark), x => x.Body.Contains(under.ToString()));
+        Assert.Contains(reached.ToString(), Reported());
+        Assert.Contains(over.ToString(), Reported());
+        Assert.DoesNotContain(under.ToString(), Reported());
     }
 
     [Fact]
