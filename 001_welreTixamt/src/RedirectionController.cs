@@ -56,6 +56,8 @@ namespace welreTix.amt
 					// unchanged reads and resets whenever the byte count moves.
 					while (!_tokenSource.Token.IsCancellationRequested && !_tokenSource.IsCancellationRequested && _period < 100)
 					{
+						if (_tokenSource.Token.WaitHandle.WaitOne(1000))
+							break;
 						double bytes = Program._HLApiClient.GetStatistics();
 
 						// Up to five failed reads are tolerated before giving up.

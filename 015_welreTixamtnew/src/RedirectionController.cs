@@ -49,10 +49,11 @@ namespace welreTix.amtnew
                     ulong oldbytes = 0;
                     _period = 0;
                 _isStarted = true;
-                // Loops until cancelled, 100 passes, or a stall; there is no delay between
-                // statistic reads.
+                // Loops until cancelled, 100 passes, or a stall; one statistic read a second.
                 while (!_tokenSource.Token.IsCancellationRequested && !_tokenSource.IsCancellationRequested && _period < 100)
                     {
+                        if (_tokenSource.Token.WaitHandle.WaitOne(1000))
+                            break;
                         var tmpbytes = Program._HLApiClient.GetStatistics();
                         // A -1 reading is tolerated five times in a row, then gives up.
                         if (tmpbytes == -1)
