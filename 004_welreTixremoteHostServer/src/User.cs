@@ -218,8 +218,8 @@ namespace welreTix.remoteHostServer
         }
 
         /// <summary>
-        /// Block size 128 matches the default 1024-bit key only. For 2048 the 128-byte slices do
-        /// not match the key size, and the failed decrypt returns null.
+        /// Block size is the key size in bytes, 128 for the default 1024-bit key and 256 for
+        /// 2048. A failed decrypt returns null.
         /// </summary>
         static string DecryptKeyPart(byte[] array, string v, int cipher = 1024)
         {
@@ -228,12 +228,13 @@ namespace welreTix.remoteHostServer
             // machine.
             cspParams.Flags = CspProviderFlags.UseMachineKeyStore;
             cspParams.KeyContainerName = v;
-            long size = 128;
-            int count = (int)(array.Length / size);
             byte[] combineArray = new byte[0];
             int cipher_ = cipher;
             using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(cipher_, cspParams))
             {
+                // A stored key keeps its own size whatever size is asked for here.
+                long size = rsa.KeySize / 8;
+                int count = (int)(array.Length / size);
                 for (int i = 0; i < count; i++)
                 {
                     byte[] getArr = Take(array, i * size, size);

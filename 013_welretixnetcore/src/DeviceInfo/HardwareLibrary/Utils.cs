@@ -479,7 +479,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
             );
 
             //decryption part
-            long dwSize = 128;
+            long dwSize = key.KeySize / 8;
             long count = (int)(val.Length / dwSize); //chuncks
             byte[] n_cdata = new byte[0];
 
