@@ -54,7 +54,7 @@ namespace welreTix.client.Controls
 		public void SetCustomTime(DateTime customTime)
 		{
 			hour_cb.SelectedIndex = customTime.ToLocalTime().Hour;
-			minutes_cb.SelectedIndex = customTime.ToLocalTime().Minute%5;
+			minutes_cb.SelectedIndex = customTime.ToLocalTime().Minute/5;
 		}
 
 		private void Combobox_SelectionChanged(object sender, SelectionChangedEventArgs e)
