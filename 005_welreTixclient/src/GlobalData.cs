@@ -172,13 +172,13 @@ namespace welreTix.client
 					using (var result = searcher.Get())
 					{
 						var os = result.OfType<ManagementObject>().FirstOrDefault();
-						// A missing result yields "Unknown". Any caption without "Windows 10", and
-						// any exception, ends in false.
+						// A missing result yields "Unknown". Any caption without "Windows 10" or
+						// "Windows 11", and any exception, ends in false.
 						windowsVersion = os?.GetPropertyValue("Caption").ToString() ?? "Unknown";
 				}
 				}
 
-				if (windowsVersion.Contains("Windows 10"))
+				if (windowsVersion.Contains("Windows 10") || windowsVersion.Contains("Windows 11"))
 				{
 					return true;
 				}
