@@ -14,6 +14,7 @@ namespace welreTix.client.Helper
 
         private static RemoteUserWindow remoteUserWindow;
         private static Timer _checkRemoteTimer;
+        private static readonly object _checkLock = new object();
         private static int CheckCounter { get; set; }
         private static string RemoteUserName { get; set; }
 
@@ -34,20 +35,29 @@ namespace welreTix.client.Helper
 
         private static void _checkRemoteTimer_Elapsed(object sender)
         {
+            if (!Monitor.TryEnter(_checkLock))
+            {
+                return;
+            }
+            try
+            {
             if (IsRemoteRunning())
             {
                 if (remoteUserWindow == null)
                 {
-                    // The window is created and shown on the timer's thread-pool thread.
-                    remoteUserWindow = new RemoteUserWindow
+                    // The window is created and shown on the application's UI thread.
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
-                        RemoteUser = { Text = RemoteUserName }
-                    };
-                    var screen = SystemParameters.WorkArea;
-                    // Places the notice in the bottom-right corner of the primary work area.
-                    remoteUserWindow.Left = screen.Right - remoteUserWindow.Width;
-                    remoteUserWindow.Top = screen.Bottom - remoteUserWindow.Height;
-                    remoteUserWindow.Show();
+                        remoteUserWindow = new RemoteUserWindow
+                        {
+                            RemoteUser = { Text = RemoteUserName }
+                        };
+                        var screen = SystemParameters.WorkArea;
+                        // Places the notice in the bottom-right corner of the primary work area.
+                        remoteUserWindow.Left = screen.Right - remoteUserWindow.Width;
+                        remoteUserWindow.Top = screen.Bottom - remoteUserWindow.Height;
+                        remoteUserWindow.Show();
+                    });
                 }
             }
             else
@@ -56,11 +66,16 @@ namespace welreTix.client.Helper
                 // session appears it keeps polling.
                 if (remoteUserWindow != null)
                 {
-                    remoteUserWindow.Close();
+                    Application.Current.Dispatcher.Invoke(() => remoteUserWindow.Close());
                     remoteUserWindow = null;
                     _checkRemoteTimer.Dispose();
                     _checkRemoteTimer = null;
                 }
+            }
+            }
+            finally
+            {
+                Monitor.Exit(_checkLock);
             }
         }
 
