@@ -359,7 +359,7 @@ namespace welreTix.client.Helper.RemoteStreamHelper
                 while (!_GetServerTimeDifference.HasValue && !tokenSource.Token.IsCancellationRequested)
                     await Task.Delay(10);
             }
-            return new TimeSpan();
+            return _GetServerTimeDifference ?? new TimeSpan();
         }
 
         internal async Task<int> TriggerDeviceSettingsConfigurationCode(Guid assignmentGuid)
@@ -379,7 +379,7 @@ namespace welreTix.client.Helper.RemoteStreamHelper
             }
 
             // -4 is the return code for failed. If in future its necessary to differ between no assignment is avviable an not getting the status the status error code must be changed.
-            return -4;
+            return _triggerDeviceSettingsConfigurationCode ?? -4;
         }
 
         internal async Task<bool> AddDeviceEvent(ServiceModels.TaskEventCreationModel creationModel)
@@ -764,6 +764,9 @@ namespace welreTix.client.Helper.RemoteStreamHelper
             while (!_token.IsCancellationRequested)
             {
                 var data = await ReceiveMessage();
+
+                if (data == null && _client.State != WebSocketState.Open)
+                    break;
 
                 if (data != null && data.Length > 1)
                 {
@@ -1224,6 +1227,9 @@ namespace welreTix.client.Helper.RemoteStreamHelper
         /// <returns>true if connection can be used</returns>
         private async Task<bool> SetWebSocket(string clientIP, string ownIP, int port)
         {
+            _client = new ClientWebSocket();
+            _tokenSource = new CancellationTokenSource();
+            _token = _tokenSource.Token;
             var startTimer = DateTime.Now;
             var certificate = GetClientCertificate();
             if (certificate != null)
@@ -1434,6 +1440,7 @@ namespace welreTix.client.Helper.RemoteStreamHelper
                         return false;
 
                     }
+                    _src = _tokenSource;
                     _tokenSource = new CancellationTokenSource();
                     Task.Factory.StartNew(async () =>
                     {
