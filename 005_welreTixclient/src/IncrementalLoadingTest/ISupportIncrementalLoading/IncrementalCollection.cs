@@ -17,10 +17,7 @@ namespace IncrementalLoadingTest.ISupportIncrementalLoading
         {
             PageSize = defaultPreloadPageSize;
             IncrementalLoadingThreshold = defaultIncrementalLoadingThreshold;
-            LoadMoreItemsCommand = new RelayCommand(async () =>
-            {
-                await LoadMoreItems();
-            });
+            LoadMoreItemsCommand = new AsyncRelayCommand(LoadMoreItems, AsyncRelayCommandOptions.FlowExceptionsToTaskScheduler);
             ReloadSiteCommand = new RelayCommand(async () =>
             {
                 await Initialize();
