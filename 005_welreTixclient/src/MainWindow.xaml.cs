@@ -189,18 +189,19 @@ namespace welreTix.client
 										await System.Threading.Tasks.Task.Delay(100);
 									}
 									// Leaving the loop means either the minute ran out or HasValue
-									// became true, so this condition always holds. Every path that
-									// enters it answers "not now", and the else-branch below is
-									// never reached. IsEndStart stays true after this return.
-									if (cts2.IsCancellationRequested || ViewModelLocator.Current.GatewayViewModel.IsViewStarted.HasValue)
+									// became true. A timeout answers "not now", a false state answers
+									// "ends", and both reset IsEndStart before returning.
+									if (cts2.IsCancellationRequested)
 									{
 										TcpMethods.SendMessageTcp(10001, TcpMethods.ConvertToJson(new TcpEventClass() { TcpEnum = TcpEventEnum.Ended, Data = "not now" }));
+										ViewModelLocator.Current.GatewayViewModel.IsEndStart = false;
 										return;
 									}
 									else if (ViewModelLocator.Current.GatewayViewModel.IsViewStarted.HasValue && !ViewModelLocator.Current.GatewayViewModel.IsViewStarted.Value)
 									{
 										TcpMethods.SendMessageTcp(10001, TcpMethods.ConvertToJson(new TcpEventClass() { TcpEnum = TcpEventEnum.Ended, Data = "ends" }));
 										ViewModelLocator.Current.GatewayViewModel.IsViewStarted = null;
+										ViewModelLocator.Current.GatewayViewModel.IsEndStart = false;
 										return;
 									}
 									break;
@@ -224,7 +225,7 @@ namespace welreTix.client
 								EndStart?.Invoke(null, null);
 								var cts3 = new System.Threading.CancellationTokenSource();
 								cts3.CancelAfter(new TimeSpan(0, 2, 0));
-								while (!cts3.IsCancellationRequested && ViewModelLocator.Current.GatewayViewModel.IsViewStarted.Value)
+								while (!cts3.IsCancellationRequested && ViewModelLocator.Current.GatewayViewModel.IsViewStarted == true)
 								{
 									await System.Threading.Tasks.Task.Delay(100);
 								}
@@ -248,7 +249,7 @@ namespace welreTix.client
 									ViewModelLocator.Current.GatewayViewModel.IsViewStarted = null;
 									await this.Dispatcher.Invoke(async () =>
 									{
-										gateway.Close();
+										gateway?.Close();
 										ViewModelLocator.Current.GatewayViewModel.IsEndStart = false;
 										gateway = null;
 									});
