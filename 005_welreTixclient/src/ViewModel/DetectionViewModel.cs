@@ -255,6 +255,8 @@ namespace welreTix.client.ViewModel
                     // Each device gets its own capture session, initialised with that device's Id,
                     // so the preview shows that specific camera.
                     var captureManager = new MediaCapture();
+                    try
+                    {
 
                     await captureManager.InitializeAsync(new MediaCaptureInitializationSettings()
                     {
@@ -283,15 +285,26 @@ namespace welreTix.client.ViewModel
                         // The encoder writes into the stream only on flush, so the stream must not
                         // be read before this point.
                         await encoder.FlushAsync();
-                        cam.CameraPreview = Convert(ms).Result;
+                        cam.CameraPreview = await Convert(ms);
                     }
 
                     CameraCollection.Add(cam);
+                    }
+                    catch (Exception ex)
+                    {
+                        Debug.WriteLine(ex.Message);
+                    }
+                    finally
+                    {
+                        captureManager.Failed -= MediaCapture_Failed;
+                        captureManager.Dispose();
+                    }
                 }
                 IsCreating = false;
             }
             catch (Exception ex)
             {
+                IsCreating = false;
                 Debug.WriteLine(ex.Message);
             }
         }
