@@ -687,7 +687,9 @@ namespace welreTix.client.WebAPI
 			var request = new RestRequest("api/TaskEvent/getDate", Method.Get);
 			RestResponse response = null;
 
-			// CheckToken is not called here.
+			// Without a valid token the zero TimeSpan is returned.
+			if (!CheckToken())
+				return new TimeSpan();
 			request.AddHeader("Authorization", "Bearer " + CurrentToken.Token);
 			try 
 			{
