@@ -520,7 +520,7 @@ namespace welreTix.client.WebAPI
                     }
                 }
             }
-            return null;
+            return Task.FromResult<int?>(null);
         }
         /// <summary>
         /// On success, this returns an already completed task that holds the parsed list.
@@ -561,7 +561,7 @@ namespace welreTix.client.WebAPI
                     }
                 }
             }
-            return null;
+            return Task.FromResult<ObservableCollection<CommentDto>>(null);
         }
         /// <summary>
         /// This asks the server which tickets changed since model.LastLookup. It returns null on
@@ -573,7 +573,7 @@ namespace welreTix.client.WebAPI
             {
                 // GlobalData.ServerTimeDifference is the server-minus-local offset measured at
                 // start-up.
-                model.LastLookup.Add(GlobalData.ServerTimeDifference);
+                model.LastLookup = model.LastLookup.Add(GlobalData.ServerTimeDifference);
 
                 var request = new RestRequest("api/Ticket/checkdevicetickets", Method.Post);
                 request.AddHeader("Authorization", "Bearer " + CurrentToken.Session.Token);
