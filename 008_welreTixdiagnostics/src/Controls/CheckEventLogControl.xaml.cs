@@ -34,7 +34,12 @@ namespace welreTix.diagnostics.Controls
 
         private void CheckWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Result != null)
+            if (e.Error != null)
+            {
+                SetErrorColor();
+                DiagnosticEvents.CallFinishedEventlogCheck($"| Check EventLog Result:\n\n > {e.Error.Message}\n");
+            }
+            else if (e.Result != null)
             {
                 var result = e.Result as string;
                 // Success is detected by the marker text set in CheckEventLog, so both strings
