@@ -78,9 +78,12 @@ namespace welreTix.diagnostics
             sendReport.IsEnabled = true;
             if (SilentDiagnostic)
             {
-                DiagnosticEvents.SendReportMail("SilentDiagnostic", "", DiagnosticEvents.CurrentReport, DiagnosticEvents.CurrentCheckTokenResult, SilentDiagnostic);
-                // The send above is synchronous, so shutdown happens only after it returns.
-                Application.Current.Shutdown();
+                this.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    DiagnosticEvents.SendReportMail("SilentDiagnostic", "", DiagnosticEvents.CurrentReport, DiagnosticEvents.CurrentCheckTokenResult, SilentDiagnostic);
+                    // The send above is synchronous, so shutdown happens only after it returns.
+                    Application.Current.Shutdown();
+                }));
             }
         }
 
