@@ -828,7 +828,7 @@ namespace welreTix.agent_WorkerService
         /// <summary>
         /// async void: the SCM dispatcher does not wait for the awaits below, so
         /// base.OnSessionChange and the server calls finish after this method has returned control.
-        /// Exceptions thrown after the first await are not caught here.
+        /// Exceptions from the server calls are caught and logged here.
         /// </summary>
         protected override async void OnSessionChange(SessionChangeDescription changeDescription)
         {
@@ -844,6 +844,8 @@ namespace welreTix.agent_WorkerService
             // above still runs.
             if (!GlobalData.StopPowerEvents)
             {
+                try
+                {
                 switch (changeDescription.Reason)
                 {
                     case SessionChangeReason.ConsoleConnect:
@@ -886,6 +888,11 @@ namespace welreTix.agent_WorkerService
                         }
                     default:
                         break;
+                }
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "OnSessionChange: Error while processing PowerState.");
                 }
             }
 
