@@ -63,6 +63,8 @@ public class ActionButtonHelper : IActionButtonHelper
         Stop();
         // Optional: kurz warten, damit der Task wirklich endet
         await Task.Delay(15000);
+        if (_workerTask != null)
+            await Task.WhenAny(_workerTask);
         Start();
     }
 
@@ -189,7 +191,15 @@ public class ActionButtonHelper : IActionButtonHelper
 
         foreach (var btn in _RelevantEmergencyButtonList)
         {
-            var deviceNotificationActionButtonInfo = JsonConvert.DeserializeObject<DeviceNotificationActionButtonInfo>(btn.ButtonActionJson);
+            DeviceNotificationActionButtonInfo deviceNotificationActionButtonInfo = null;
+            try
+            {
+                deviceNotificationActionButtonInfo = JsonConvert.DeserializeObject<DeviceNotificationActionButtonInfo>(btn.ButtonActionJson);
+            }
+            catch (System.Exception ex)
+            {
+                _logger.LogWarning("DeviceNotificationActionButtonInfo skipped: " + ex.Message);
+            }
             if (deviceNotificationActionButtonInfo != null)
             {
                 _logger.LogInformation("DeviceNotificationActionButtonInfo INDEX: " + deviceNotificationActionButtonInfo.NotificationTypeAddition);
@@ -197,9 +207,8 @@ public class ActionButtonHelper : IActionButtonHelper
                 var BoolParseResult = int.TryParse(deviceNotificationActionButtonInfo.NotificationTypeAddition, out _DeviceNotificationActionButtonInfoIndex);
                 if (BoolParseResult)
                 {
-                    // Add throws on a repeated index, so two buttons sharing one index fail the
-                    // whole lookup and end RunAsync.
-                    _RelevantEmergencyButtonIndexList.Add(_DeviceNotificationActionButtonInfoIndex, btn);
+                    // On a repeated index the first button with that index is kept.
+                    _RelevantEmergencyButtonIndexList.TryAdd(_DeviceNotificationActionButtonInfoIndex, btn);
                 }
             }
         }
