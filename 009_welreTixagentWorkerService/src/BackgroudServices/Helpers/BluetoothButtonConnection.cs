@@ -312,6 +312,7 @@ restartBLE();";
                 catch (Exception ex)
                 {
                     _logger.LogError("dev connect ex:" + ex.Message);
+                    return;
                 }
                 bool[] stat;
                 do
