@@ -75,6 +75,12 @@ namespace welreTix.agent_WorkerService.BackgroudServices
             CancellationTokenSource cts;
             lock (_lifecycleLock)
             {
+                // A stop request is over once no stop is underway and its worker has ended.
+                if (_stopRequested && !_stopInProgress && (_workerTask is null || _workerTask.IsCompleted))
+                {
+                    _stopRequested = false;
+                }
+
                 // Both keys must be configured, and any pending stop, live worker or unconfirmed
                 // native stop blocks a new worker, so at most one worker loop ever exists.
                 if (_stopRequested ||
@@ -167,8 +173,8 @@ namespace welreTix.agent_WorkerService.BackgroudServices
             CancellationTokenSource? cts;
             lock (_lifecycleLock)
             {
-                // Stays true until StopWorkerAsync clears it, so Start cannot slip in between
-                // cancelling and the native stop.
+                // Stays true until StopWorkerAsync clears it or a later Start finds the worker
+                // ended, so Start cannot slip in between cancelling and the native stop.
                 _stopRequested = true;
                 cts = _cts;
             }
@@ -242,6 +248,12 @@ namespace welreTix.agent_WorkerService.BackgroudServices
             }
             finally
             {
+                lock (_lifecycleLock)
+                {
+                    _stopRequested = false;
+                    _stopInProgress = false;
+                }
+
                 _stopSemaphore.Release();
             }
         }
