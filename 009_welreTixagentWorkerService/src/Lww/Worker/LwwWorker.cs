@@ -22,6 +22,7 @@ public sealed class LwwWorker : lww.ILwwWorker
     private readonly Queue<DateTimeOffset> _restartAttempts;
     private int? _processId;
     private DateTimeOffset _nextFirewallVerification;
+    private CancellationTokenSource? _monitorCancellation;
 
     public bool IsRunning { get; set; }
 
@@ -55,6 +56,8 @@ public sealed class LwwWorker : lww.ILwwWorker
         ArgumentNullException.ThrowIfNull(configuration);
 
         IsRunning = true;
+        using var monitorCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        _monitorCancellation = monitorCancellation;
         try
         {
             var request = CreateRequest(configuration);
@@ -69,7 +72,7 @@ public sealed class LwwWorker : lww.ILwwWorker
                 _logger.LogError("Initial LWW startup failed with operation code {OperationCode}", startResult.Code);
                 // A failed first start still enters the monitor loop, which treats the missing
                 // process id as a dead process and goes through the restart path.
-                await MonitorAndRestartAsync(request, cancellationToken);
+                await MonitorAndRestartAsync(request, monitorCancellation.Token);
                 return ;
             }
 
@@ -80,9 +83,9 @@ public sealed class LwwWorker : lww.ILwwWorker
             _nextFirewallVerification = DateTimeOffset.UtcNow + _options.FirewallVerificationInterval;
             _logger.LogInformation("LWW process started successfully with process identifier {ProcessId}", _processId);
 
-            await MonitorAndRestartAsync(request, cancellationToken);
+            await MonitorAndRestartAsync(request, monitorCancellation.Token);
         }
-        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested || monitorCancellation.IsCancellationRequested)
         {
             _logger.LogInformation("LWW worker monitoring was cancelled");
             return ;
@@ -91,12 +94,15 @@ public sealed class LwwWorker : lww.ILwwWorker
         {
             // Runs on success, cancellation and any other exception, so a later RunAsync call is
             // not refused by the IsRunning guard.
+            _monitorCancellation = null;
             IsRunning = false;
         }
     }
 
     public async Task StopAsync(CancellationToken cancellationToken)
     {
+        _monitorCancellation?.Cancel();
+
         if (!_processId.HasValue)
         {
             _logger.LogDebug("No owned LWW process is currently running");
@@ -107,9 +113,8 @@ public sealed class LwwWorker : lww.ILwwWorker
         _logger.LogInformation("LWW worker is stopping owned process {ProcessId}", processId);
         await _processService.StopAsync(processId, cancellationToken);
         _processId = null;
-        // The monitor loop in RunAsync keeps running unless its token is cancelled; with no
-        // process id it will try a restart on its next pass.
-        IsRunning = false;
+        // The monitor loop in RunAsync has been cancelled above; RunAsync clears IsRunning once
+        // the loop has ended.
         _logger.LogInformation("Owned LWW process {ProcessId} has been stopped", processId);
     }
 
