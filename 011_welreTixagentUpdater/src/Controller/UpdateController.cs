@@ -171,6 +171,8 @@ namespace welreTix.agent_Updater.Controller
 
                     GlobalData.RemoveDevPreviewTimeFromLocalMachine();
 
+                    serverVersionState = HardwareRestClient.Instance.GetAgentVersionState(AgentMode.Basic);
+
                     //start download version from valid endpoint
                     if (DownloadMsiPackage())
                     {
@@ -181,6 +183,12 @@ namespace welreTix.agent_Updater.Controller
                             GlobalData.logger.Info($"neuste Agenet version installieren");
 
                             var msi = FindLocalAgentMsi();
+
+                            if (string.IsNullOrEmpty(msi) || string.IsNullOrWhiteSpace(serverVersionState.ValidationHash) || !ValidateMsiPackage(msi, serverVersionState.ValidationHash) || !ValidateMsiCert(msi))
+                            {
+                                GlobalData.logger.Error("MSI validation failed.");
+                                return true;
+                            }
 
                             UpdateController.Command("msiexec", $"/i \"{msi}\" MODE_ID={((int)GetCurrentInstalledMsiMode())} /quiet /norestart /l*v \"msilogfile.txt\"");
 
