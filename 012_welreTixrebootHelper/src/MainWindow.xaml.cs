@@ -42,7 +42,7 @@ namespace welreTix.rebootHelper
         /// </summary>
         public void InitRebootWindow()
         {
-            var arguments = Environment.GetCommandLineArgs().Skip(1).ToArray();
+            var arguments = Environment.GetCommandLineArgs().Skip(1).Concat(new string[5]).ToArray();
             if (arguments != null)
             {
                 double reactionMinutes;
@@ -115,6 +115,7 @@ namespace welreTix.rebootHelper
             // reaches it.
             if(_secondsCounter >= _reactionTime.TotalSeconds)
             {
+                _rebootTimer.Stop();
 
                 // Every outcome goes to the agent on loopback port 10001 with the same event code;
                 // only the Data text differs.
