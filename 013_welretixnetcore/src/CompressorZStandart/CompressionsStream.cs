@@ -67,8 +67,10 @@ namespace welreTix.netcore.CompressorZStandart
            
             
 
+            await _compressionsStream.FlushAsync();
+            var compressed = stream.ToArray();
+            await resultData.WriteAsync(compressed, 0, compressed.Length);
             resultData.Seek(0, SeekOrigin.Begin);
-            await _compressionsStream.CopyToAsync(resultData);
 
            
             return resultData;
