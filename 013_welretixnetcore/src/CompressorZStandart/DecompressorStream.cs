@@ -26,15 +26,18 @@ namespace welreTix.netcore.CompressorZStandart
 
        
         /// <summary>
-        /// Caps the request at the bytes remaining, based on decompression.Length; _val advances by
-        /// the full requested number even when fewer bytes are returned.
+        /// Reads up to the requested number of bytes, stopping early at the end of the stream; _val
+        /// advances by the number of bytes actually returned.
         /// </summary>
         public byte[] Read(int number)
         {
-           var data = new byte[_val + number > decompression.Length ? decompression.Length - _val : number];
-
-            decompression.Read(data, 0, data.Length);
-           _val += number;
+           var data = new byte[number];
+           int total = 0, n;
+            while (total < data.Length && (n = decompression.Read(data, total, data.Length - total)) > 0)
+                total += n;
+            if (total < data.Length)
+                Array.Resize(ref data, total);
+           _val += total;
             return data;
         }
 
