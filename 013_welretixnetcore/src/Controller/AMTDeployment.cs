@@ -59,9 +59,11 @@ namespace welreTix.netcore.Controller
                         if (!server.IsConnected)
                             break;
                     } while (!CancellationTokenSource.Token.IsCancellationRequested);
-                    // A new connection cannot be awaited until the pipe is disconnected, and the
-                    // loop does not disconnect it.
+                    // A new connection cannot be awaited until the pipe is disconnected, so the
+                    // loop disconnects it once the client has gone.
                     Found = server.IsConnected;
+                    if (!server.IsConnected && !CancellationTokenSource.Token.IsCancellationRequested)
+                        server.Disconnect();
                 } while (!CancellationTokenSource.Token.IsCancellationRequested);
 
                 server.Disconnect();
@@ -141,9 +143,9 @@ namespace welreTix.netcore.Controller
             {
                 Erase = null;
                 if (string.IsNullOrEmpty(data))
-                    OcrError?.Invoke("Boot Error");
+                    EraseError?.Invoke("Boot Error");
                 else
-                    OcrError?.Invoke("Boot Error " + data);
+                    EraseError?.Invoke("Boot Error " + data);
             }
         }
 
