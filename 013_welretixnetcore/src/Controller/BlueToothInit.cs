@@ -105,7 +105,7 @@ namespace welreTix.netcore.Controller
             if(device!=null)
             {
                 await device.ConnectAsync();
-                if(await NotFound())
+                if(!await NotFound())
                     await SendCommandToPuck(device, script);
                 await Subscribe();
             }
