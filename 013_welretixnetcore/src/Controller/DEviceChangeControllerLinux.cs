@@ -44,12 +44,13 @@ namespace welreTix.netcore.Controller
 
         private void GetLocalHardwareData()
         {
-            // An existing file always wins. If it fails to deserialize, the error is only logged
-            // and HardwareInfo stays null, which disables the comparison.
+            // An existing file wins when it loads. If it fails to deserialize, the error is logged
+            // and the baseline is rebuilt from a fresh reading.
             if (System.IO.File.Exists(GlobalData.PATH_AGENT_HARDWARE) == true)
             {
                 LoadHardwareData();
-                return;
+                if (HardwareInfo != null)
+                    return;
             }
             HardwareInfo = GetHardwareInfo();
             SaveHardwareData();
@@ -60,7 +61,8 @@ namespace welreTix.netcore.Controller
             if (System.IO.File.Exists(GlobalData.PATH_AGENT_SOFTWARE) == true)
             {
                 LoadSoftwareData();
-                return;
+                if (SoftwareDataList != null)
+                    return;
             }
             // Software data is read from the installed package list despite the method name.
             SoftwareDataList = GetSoftwareDataRegistry();
@@ -122,7 +124,7 @@ namespace welreTix.netcore.Controller
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<SoftwareData>));
-                System.IO.StreamReader sw = new System.IO.StreamReader(GlobalData.PATH_AGENT_SOFTWARE);
+                using System.IO.StreamReader sw = new System.IO.StreamReader(GlobalData.PATH_AGENT_SOFTWARE);
                 SoftwareDataList = (List<SoftwareData>)serializer.Deserialize(sw);
                 sw.Close();
                 sw.Dispose();
@@ -156,7 +158,7 @@ namespace welreTix.netcore.Controller
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(HardwareData));
-                System.IO.StreamReader sw = new System.IO.StreamReader(GlobalData.PATH_AGENT_HARDWARE);
+                using System.IO.StreamReader sw = new System.IO.StreamReader(GlobalData.PATH_AGENT_HARDWARE);
                 HardwareInfo = (HardwareData)serializer.Deserialize(sw);
                 sw.Close();
                 sw.Dispose();
