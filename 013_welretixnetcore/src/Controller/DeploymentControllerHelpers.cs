@@ -32,9 +32,14 @@ public partial class DeploymentController
     /// </summary>
     private async Task RunSecurityScanFromSecurePointAntivirusProAsync(CancellationToken ct) {
         new SecurePointAntivirusProController().CheckIsApplicationInstalled(async scanResult => {
-            // Cancelling the token during this pause throws inside the callback, so nothing after
-            // it runs and the deployment is not cleared.
-            await Task.Delay(2000, ct);
+            // Cancelling the token during this pause clears the current deployment and ends the
+            // callback.
+            try {
+                await Task.Delay(2000, ct);
+            } catch (OperationCanceledException) {
+                deploymentHelper.SetCurrentDeployment(null);
+                return;
+            }
             _logger.LogInformation("SecurePointScan Result: " + scanResult);
             deploymentHelper.SetIsDeployed(true);
             
@@ -90,7 +95,12 @@ public partial class DeploymentController
 
         _ = WindowsSecurityController.InitializeWindowsSecurityFastScan(new Progress<string>(async instResult => {
 
-            await Task.Delay(2000, ct);
+            try {
+                await Task.Delay(2000, ct);
+            } catch (OperationCanceledException) {
+                deploymentHelper.SetCurrentDeployment(null);
+                return;
+            }
             
             // The result is read from shared static state, not from the callback argument, so it
             // reflects whichever scan finished last.
@@ -111,7 +121,7 @@ public partial class DeploymentController
             _logger.LogInformation("_updateController_WindowsFastScan UpdateDeploymentMapping: " + await GlobalData.Connection.UpdateDeploymentMapping(deploymentHelper.GetDeploymentMapping(), false, default).ConfigureAwait(true));
             // An incident is raised only when the result flags one. Otherwise a regular scan
             // ticket is created.
-            if (installResultSecurity.ResultIncident) {
+            if (installResultSecurity?.ResultIncident == true) {
                 CreateDeviceTicketDto dto = new CreateDeviceTicketDto() {
                     Name = "Windows Defender FastScan Incident",
                     Description = "Scan Result:\n\n" + installResultSecurity.ResultInfo
@@ -125,7 +135,7 @@ public partial class DeploymentController
 
                 await GlobalData.Connection.SendDeviceIncident(dto, TicketCustomNotificationType.AntiVirus);
             } else {
-                deploymentHelper.CreateSecurityScanTicket(productName + ": " + typeContent, installResultSecurity.ResultInfo);
+                deploymentHelper.CreateSecurityScanTicket(productName + ": " + typeContent, installResultSecurity?.ResultInfo ?? string.Empty);
             }
 
             deploymentHelper.SetCurrentDeployment(null);
@@ -138,7 +148,12 @@ public partial class DeploymentController
         var typeContent = "FullScan";
 
         _ = WindowsSecurityController.InitializeWindowsSecurityFullScan(new Progress<string>(async instResult => {
-            await Task.Delay(2000, ct);
+            try {
+                await Task.Delay(2000, ct);
+            } catch (OperationCanceledException) {
+                deploymentHelper.SetCurrentDeployment(null);
+                return;
+            }
 
            
 
@@ -159,7 +174,7 @@ public partial class DeploymentController
             _ = Task.Factory.StartNew(async () => await GlobalData.Connection.ChangeTicketState(changeTicketState, default));
             
             _logger.LogInformation("_updateController_WindowsFullScan UpdateDeploymentMapping: " + await GlobalData.Connection.UpdateDeploymentMapping(deploymentHelper.GetDeploymentMapping(), false, default).ConfigureAwait(true));
-            if (installResultSecurity.ResultIncident) {
+            if (installResultSecurity?.ResultIncident == true) {
                 //create device incident
                 CreateDeviceTicketDto dto = new CreateDeviceTicketDto() {
                     Name = "Windows Defender FullScan Incident",
@@ -174,7 +189,7 @@ public partial class DeploymentController
 
                 await GlobalData.Connection.SendDeviceIncident(dto, TicketCustomNotificationType.AntiVirus);
             } else {
-                deploymentHelper.CreateSecurityScanTicket(productName + ": " + typeContent, installResultSecurity.ResultInfo);
+                deploymentHelper.CreateSecurityScanTicket(productName + ": " + typeContent, installResultSecurity?.ResultInfo ?? string.Empty);
             }
 
             deploymentHelper.SetCurrentDeployment(null);
