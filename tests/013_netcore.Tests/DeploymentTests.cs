@@ -326,4 +326,22 @@ public class DeploymentTests : IDisposable
         Assert.Contains(ticketId.ToString(), state);
         Assert.Contains($"\"ChangedTaskState\":{(int)ChangedTicketState.NotApproved}", state);
     }
+
+    /// <summary>
+    /// A monitored shell-script deployment, which the monitoring does not check, raises no alert.
+    /// </summary>
+    [Fact]
+    public async Task MonitoredScriptDeployment_ThatIsNotChecked_RaisesNoAlert()
+    {
+        var mark = _backend.Mark();
+        GlobalData.MonitoredDeployments = new List<DeploymentMappingDto>
+        {
+            new DeploymentMappingDto { MappingID = Guid.NewGuid(), Type = welreTix.netcore.Data.ClientDto.DeploymentMappingType.Script, DeploymentConfig = "ShellScript@install.sh", DeploymentData = new DeploymentDataDto { DataName = "install.sh" } }
+        };
+
+        await new DeploymentMonitoringController(NullLogger<object>.Instance).HandleMonitoredDeployments();
+
+        Assert.DoesNotContain(_backend.WaitReceived("api/Ticket/deviceIncident", mark, 5000), r => r.Body.Contains("Deployment monitoring"));
+        GlobalData.MonitoredDeployments = new List<DeploymentMappingDto>();
+    }
 }

@@ -123,11 +123,11 @@ namespace welreTix.netcore.Controller
         /// <summary>
         /// Returns true when the deployment is in place or is not checked here. It returns false
         /// only after a drifted Windows setting has been rewritten. Other types, PowerShell and
-        /// unknown scripts give false and so raise an alert on every pass.
+        /// unknown scripts give true and so raise no alert.
         /// </summary>
         private bool CheckMonitoredDeployment(DeploymentMappingDto deploymentToCheck)
         {
-            bool ret = false;
+            bool ret = true;
             switch (deploymentToCheck.Type)
             {
                 case DeploymentMappingType.Script:
@@ -135,7 +135,7 @@ namespace welreTix.netcore.Controller
                     var dm = deploymentToCheck.DeploymentConfig.Split('@');
                     var scriptdata = deploymentToCheck.DeploymentData;
                     var scriptpath = dm[0];
-                    // A config without '@' gives a single element and stays false.
+                    // A config without '@' gives a single element and stays true.
                     if (dm.Length > 1)
                     {
                         var toExecute = dm[0];
