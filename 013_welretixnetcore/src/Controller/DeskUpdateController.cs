@@ -44,6 +44,7 @@ namespace welreTix.netcore.Controller
                 using (Process process = p)
                 {
                     process.Start();
+                    await process.StandardOutput.ReadToEndAsync();
                     process.WaitForExit();
                     // Waits one more second after the exit before reading the exit code.
                     await Task.Delay(1000);
@@ -100,7 +101,7 @@ namespace welreTix.netcore.Controller
                             try
                             {
                                 var line1 = line.Split(",");
-                                var updateVer = line1[1].Split(" ")[3];
+                                var updateVer = line1[1].TrimStart().Split(" ")[3];
                                 du.UpdateVersion = updateVer;
                                 var line2 = line1[0].Split(" - ");
                                 var updateID = line2[0].TrimStart().Split(" ")[1];
