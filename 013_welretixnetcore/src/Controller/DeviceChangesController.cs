@@ -103,10 +103,10 @@ namespace welreTix.netcore.Controller
                     {
                         try
                         {
-                            string[] sversion = sdata.DisplayVersion.Split(".");
+                            string[] sversion = sdata.DisplayVersion.Split(" / ")[0].Trim().Split(".");
                             if (sversion != null)
                             {
-                                if (sversion.Length == 4)
+                                if (sversion.Length >= 3)
                                 {
                                     // A non-numeric part throws, and the empty catch leaves the
                                     // remaining version fields at their defaults. The DTO is still
