@@ -50,7 +50,7 @@ namespace welreTix.netcore.Controller
                 var sData = Encoding.UTF8.GetString(decrypt);
                 if (!sData.StartsWith(START_PADDING))
                 {
-                    return null;
+                    return Task.FromResult(string.Empty);
                 }
                 return Task.FromResult(sData.Substring(START_PADDING.Length));
             }
@@ -69,13 +69,13 @@ namespace welreTix.netcore.Controller
                var  sData = Encoding.UTF8.GetString(decrypt);
                 if (!sData.StartsWith(START_PADDING))
                 {
-                    return null;
+                    return Task.FromResult(string.Empty);
                 }
                 return Task.FromResult(sData.Substring(START_PADDING.Length));
             }
             catch (Exception)
             {
-                return null;
+                return Task.FromResult(string.Empty);
             }
         }
 
