@@ -105,6 +105,8 @@ namespace welreTix.netcore.Controller
         /// </summary>
         public static async void ManageEvoltBackupData()
         {
+            try
+            {
             // ###################################################################################
             //
             // Check if BackupAgent exists
@@ -282,6 +284,11 @@ namespace welreTix.netcore.Controller
                         }
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                GlobalData.logger.LogError("ManageEvoltBackupData " + ex.ToString());
             }
         }
 
