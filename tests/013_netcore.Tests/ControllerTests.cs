@@ -171,4 +171,26 @@ public class ControllerTests : IDisposable
         Assert.Equal(10, system.AvailableTouchpoints);
         Assert.Single(system.AvailableInputDevices);
     }
+
+    /// <summary>
+    /// A watch entry whose folder is missing leaves the other entries watched.
+    /// </summary>
+    [Fact]
+    public void FileWatcher_AMissingFolder_StillWatchesTheOtherFolders()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        GlobalData.ActualFileWatchData = new List<FileWatchDto>
+        {
+            new FileWatchDto { FileFolderPath = Path.Combine(_root, "missing"), FileName = "a.log" },
+            new FileWatchDto { FileFolderPath = _root, FileName = "b.log" }
+        };
+
+        FileWatcherController.InitFileWatcher();
+
+        var watcher = Assert.Single(FileWatcherController.FileSystemWatchers);
+        Assert.Equal(_root, watcher.Path);
+        watcher.Dispose();
+        FileWatcherController.FileSystemWatchers.Clear();
+        GlobalData.ActualFileWatchData = new();
+    }
 }

@@ -87,14 +87,21 @@ namespace welreTix.netcore.Controller
                         {
                             // No filter is set, so every file in the folder raises events. Files
                             // not listed are dropped by the name lookup in the handlers.
-                            var fileWatcher = new FileSystemWatcher(watch.FileFolderPath);
-                            fileWatcher.EnableRaisingEvents = true;
-                            fileWatcher.Changed += _fileWatcher_Changed;
-                            fileWatcher.Deleted += _fileWatcher_Deleted;
-                            fileWatcher.Renamed += _fileWatcher_Renamed;
-                            FileSystemWatchers.Add(fileWatcher);
-                            addWatchList.Add(watch.FileFolderPath);
-                            GlobalData.logger.LogInformation("Init FileSystemWatcher on: " + watch.FileFolderPath);
+                            try
+                            {
+                                var fileWatcher = new FileSystemWatcher(watch.FileFolderPath);
+                                fileWatcher.EnableRaisingEvents = true;
+                                fileWatcher.Changed += _fileWatcher_Changed;
+                                fileWatcher.Deleted += _fileWatcher_Deleted;
+                                fileWatcher.Renamed += _fileWatcher_Renamed;
+                                FileSystemWatchers.Add(fileWatcher);
+                                addWatchList.Add(watch.FileFolderPath);
+                                GlobalData.logger.LogInformation("Init FileSystemWatcher on: " + watch.FileFolderPath);
+                            }
+                            catch (Exception ex)
+                            {
+                                GlobalData.logger.LogError("InitFileWatcher on " + watch.FileFolderPath + ": " + ex);
+                            }
                         }
                     }
                 }
