@@ -94,6 +94,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.FireWall.Objects
 
             public bool IsEnable => (bool)ComRule.Enabled;
 
+            public FirewallAction Action => (FirewallAction)(int)ComRule.Action;
+
             public string ApplicationName => (string)ComRule.ApplicationName;
 
             /// <summary>

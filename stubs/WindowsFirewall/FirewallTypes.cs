@@ -53,6 +53,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.FireWall.Objects
 
         bool IsEnable { get; }
 
+        FirewallAction Action { get; }
+
         string ApplicationName { get; }
     }
 

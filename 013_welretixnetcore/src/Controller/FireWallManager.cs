@@ -81,9 +81,9 @@ namespace welreTix.netcore.Controller
                     IFirewallRule portRule = null;
                     try
                     {
-                        // An existing rule for the same port, protocol and enabled state counts as
+                        // An existing enabled rule for the same port, protocol and action counts as
                         // success, so repeated calls do not add duplicates.
-                        if (fw.Rules.Any(x => x.RemotePorts.Contains((ushort)port) && x.Protocol == (isUdp ? FirewallProtocol.UDP : FirewallProtocol.TCP) && x.IsEnable == isAllow))
+                        if (fw.Rules.Any(x => x.RemotePorts.Contains((ushort)port) && x.Protocol == (isUdp ? FirewallProtocol.UDP : FirewallProtocol.TCP) && x.IsEnable && x.Action == (isAllow ? FirewallAction.Allow : FirewallAction.Block)))
                         {
                             return true;
                         }
@@ -122,9 +122,9 @@ namespace welreTix.netcore.Controller
 
                 try
                 {
-                    // Removal needs the exact generated name as well as port, protocol and enabled
-                    // state, so rules created under another name are left alone.
-                    portRule = fw.Rules.FirstOrDefault(x => x.Name == ruleName && x.RemotePorts.Contains((ushort)port) && x.Protocol == (isUdp ? FirewallProtocol.UDP : FirewallProtocol.TCP) && x.IsEnable == isAllow);
+                    // Removal needs the exact generated name as well as port, protocol and action,
+                    // so rules created under another name are left alone.
+                    portRule = fw.Rules.FirstOrDefault(x => x.Name == ruleName && x.RemotePorts.Contains((ushort)port) && x.Protocol == (isUdp ? FirewallProtocol.UDP : FirewallProtocol.TCP) && x.Action == (isAllow ? FirewallAction.Allow : FirewallAction.Block));
                 }
                 catch { return false; }
                 if (portRule != null)
