@@ -242,8 +242,7 @@ namespace welreTix.netcore.Controller.Gateway
 
                 // Subdirectories of the ZTD drivers tree are not published
                 // as gateway share structure.
-                if (IsSameOrChildDirectory(current, driversRoot)
-                    && !string.Equals(current, driversRoot, comparison))
+                if (IsSameOrChildDirectory(current, driversRoot))
                 {
                     continue;
                 }
