@@ -115,7 +115,7 @@ namespace welreTix.netcore.Controller.IDER
                 ssl.EndAuthenticateAsServer, // end
                 null);
                 await task.ContinueWith(t => { authintificated = true; }, TaskContinuationOptions.NotOnFaulted) // continue if success
-                   .ContinueWith(t => { authintificated = false; });
+                   .ContinueWith(t => { if (!authintificated.HasValue) authintificated = false; });
 
                 // Polls every 10 ms until one of the continuations has set the flag.
                 while (!authintificated.HasValue)
@@ -153,11 +153,11 @@ namespace welreTix.netcore.Controller.IDER
             {
                 return false;
             }
-            while (_started == null || _token.IsCancellationRequested)
+            while (_started == null && !_token.IsCancellationRequested)
             {
                 await Task.Delay(10);
             }
-            return _token.IsCancellationRequested || _started == null;
+            return !_token.IsCancellationRequested && _started == true;
         }
 
         public async Task<bool> SendCommand(byte cmdId, byte[] data, bool isCompleted = false, bool dma=false)
@@ -230,8 +230,8 @@ namespace welreTix.netcore.Controller.IDER
             byte[] currentContent = new byte[8000];
 
             int bytes = 0;
-            _isOnSend = true;
-            while (_token.IsCancellationRequested || _isOnSend != true)
+            _isOnSend = false;
+            while (!_token.IsCancellationRequested && _isOnSend != true)
             {
                 bytes = fs.Read(currentContent);
                 // A read of zero bytes marks the end of the file.
@@ -243,7 +243,7 @@ namespace welreTix.netcore.Controller.IDER
             {
                 fs.Close();
             }
-            return _token.IsCancellationRequested || _isOnSend != true;
+            return !_token.IsCancellationRequested && _isOnSend == true;
         }
         public event EventHandler<ProccessState> StateChanged;
     }
