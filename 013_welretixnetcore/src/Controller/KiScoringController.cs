@@ -70,7 +70,7 @@ foreach ($gpu in $gpuDevices) {
     }
 }
 # VRAM
-$wmiGpu = Get-WmiObject Win32_VideoController | Where-Object { $_.Name -like ""*$foundGpuModel*"" }
+$wmiGpu = Get-CimInstance -ClassName Win32_VideoController | Where-Object { $_.Name -like ""*$foundGpuModel*"" }
 $vramGB = if ($wmiGpu.AdapterRAM) { [math]::Round($wmiGpu.AdapterRAM / 1GB, 0) } else { 0 }
 function Get-GpuScore {
     param($modelName, $vramGB)
@@ -89,7 +89,7 @@ function Get-GpuScore {
 $gpuScore = Get-GpuScore $foundGpuModel $vramGB
 
 # 2. RAM Score
-$ramGB = [math]::Round((Get-WmiObject -Class Win32_ComputerSystem).TotalPhysicalMemory / 1GB, 0)
+$ramGB = [math]::Round((Get-CimInstance -ClassName Win32_ComputerSystem).TotalPhysicalMemory / 1GB, 0)
 function Get-RamScore {
     param($ramGB)
     if ($ramGB -ge 64) { return 15 }
@@ -102,7 +102,7 @@ function Get-RamScore {
 $ramScore = Get-RamScore $ramGB
 
 # 3. CPU Score
-$cpu = Get-WmiObject Win32_Processor
+$cpu = Get-CimInstance -ClassName Win32_Processor
 $cpuName = $cpu.Name
 $cpuCores = $cpu.NumberOfCores
 $cpuThreads = $cpu.NumberOfLogicalProcessors
@@ -125,8 +125,9 @@ $freeDiskGB = 0
 try {
     $ssdDisks = Get-PhysicalDisk | Where-Object { $_.MediaType -eq 'SSD' }
     foreach ($disk in $ssdDisks) {
-        if ($null -ne $disk.FreeSpace -and $disk.FreeSpace -ge 0) {
-            $currentFree = [math]::Round($disk.FreeSpace / 1GB, 0)
+        $diskFree = (Get-Partition -DiskNumber $disk.DeviceId -ErrorAction SilentlyContinue | Get-Volume -ErrorAction SilentlyContinue | Measure-Object -Property SizeRemaining -Sum).Sum
+        if ($null -ne $diskFree -and $diskFree -ge 0) {
+            $currentFree = [math]::Round($diskFree / 1GB, 0)
             if ($currentFree -ge 100) {
                 $freeDiskGB = $currentFree
                 break
