@@ -79,7 +79,11 @@ namespace welreTix.netcore.Controller
 
                 // The file is written without a BOM, so the first line starts directly with its
                 // key.
-                await File.WriteAllTextAsync(credFile, credBuilder.ToString(), new UTF8Encoding(encoderShouldEmitUTF8Identifier: false), ct);
+                FileStreamOptions credOptions = new FileStreamOptions { Mode = FileMode.CreateNew, Access = FileAccess.Write, UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite };
+                await using (StreamWriter credWriter = new StreamWriter(credFile, new UTF8Encoding(encoderShouldEmitUTF8Identifier: false), credOptions))
+                {
+                    await credWriter.WriteAsync(credBuilder.ToString().AsMemory(), ct);
+                }
 
                 // Permissions are narrowed to owner read/write; if the managed call throws, chmod
                 // 600 is run as a fallback.
