@@ -120,7 +120,7 @@ namespace welreTix.netcore.Controller
         }
 
         /// <summary>
-        /// Takes the last whitespace-separated token that names the app and contains "upgrade", and
+        /// Takes the last log line that names the app and contains "upgrade", and
         /// removes matched apps from the caller's list.
         /// </summary>
         private Dictionary<string, string> GetPreviousVersionsOfPackages(List<string> apps)
@@ -128,23 +128,26 @@ namespace welreTix.netcore.Controller
             Dictionary<string, string> upackages = new Dictionary<string,string>();
             for (int i = 0; i < apps.Count; i++)
             {
+                bool found = false;
                 foreach (string file in GetDkpg())
                 {
-                    string[] lines = file.Split(" ");
+                    string[] lines = file.Split(Environment.NewLine);
                     for (int y = lines.Length - 1; y > -1; y--)
                     {
                         if (lines[y].Contains(apps[i]) && lines[y].Contains("upgrade"))
                         {
-                            string[] versions = lines[y].Split(Environment.NewLine);
+                            string[] versions = lines[y].Split(" ");
                             upackages.Add(apps[i], versions[versions.Length - 2]);
-                            // Removing shifts the list, and i is reset so the scan starts again
-                            // from the front, skipping the new entry 0 in this pass.
+                            // Removing shifts the list, so i steps back to recheck the entry
+                            // that moved into this position.
                             apps.Remove(apps[i]);
-                            i = 0;
+                            i--;
                             y = 0;
+                            found = true;
                             break;
                         }
                     }
+                    if (found) break;
                 }
 
             }
@@ -153,11 +156,11 @@ namespace welreTix.netcore.Controller
 
         private string[] GetDkpg()
         {
-            // Only files in /var/log whose path contains "dkpg.log" are read, and each is read in
+            // Only files in /var/log whose path contains "dpkg.log" are read, and each is read in
             // full.
             string[] files = LinuxUtils.GetFiles("/var/log");
             List<string> dkpgs = new List<string>();
-            foreach (string s in files.Where(y => y.Contains("dkpg.log")))
+            foreach (string s in files.Where(y => y.Contains("dpkg.log")))
             {
                 dkpgs.Add(LinuxUtils.GetFile(s));
             }
