@@ -505,7 +505,8 @@ namespace welreTix.netcore.Controller
                         ace["Trustee"] = trustee;
 
                         // ACL aktualisieren
-                        securityDescriptor["DACL"] = new ManagementObject[] { ace };
+                        var existingDacl = securityDescriptor["DACL"] as ManagementBaseObject[];
+                        securityDescriptor["DACL"] = (existingDacl ?? new ManagementBaseObject[0]).Concat(new ManagementBaseObject[] { ace }).ToArray();
 
                         // Neue Sicherheitsbeschreibung setzen
                         ManagementBaseObject inParams = securitySetting.GetMethodParameters("SetSecurityDescriptor");
