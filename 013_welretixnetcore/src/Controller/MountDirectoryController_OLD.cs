@@ -430,9 +430,20 @@ namespace welreTix.netcore.Controller
                 var mountedRoot = driveLetter + @":\";
                 _logger.LogInformation("Starte Kopiervorgang von " + mountedRoot);
 
-                // Copy errors are logged inside CopyDirectoryAsync and not rethrown, so execution
-                // continues to dismount and delete even after a partial copy.
-                await CopyDirectoryAsync(mountedRoot, targetPath);
+                // Copy errors are logged inside CopyDirectoryAsync and rethrown; on failure the
+                // image is dismounted, the partial folder removed and the ISO kept.
+                try
+                {
+                    await CopyDirectoryAsync(mountedRoot, targetPath);
+                }
+                catch (Exception copyEx)
+                {
+                    _logger.LogError("Kopiervorgang fehlgeschlagen: " + copyEx.Message);
+                    await RunPowerShellAsync($"Dismount-DiskImage -ImagePath {ToPowerShellLiteral(isoFile)}");
+                    try { Directory.Delete(targetPath, true); }
+                    catch (Exception deleteEx) { _logger.LogError("Ordner konnte nicht gelöscht werden: " + deleteEx.Message); }
+                    return;
+                }
                 _logger.LogInformation("ISO erfolgreich entpackt nach: " + targetPath);
 
                 var dismounted = await RunPowerShellAsync($"Dismount-DiskImage -ImagePath {ToPowerShellLiteral(isoFile)}");
@@ -589,9 +600,10 @@ namespace welreTix.netcore.Controller
             }
             catch (Exception ex)
             {
-                // The first failure stops the remaining copy, but the exception is swallowed, so
-                // the caller cannot tell a partial copy from a complete one.
+                // The first failure stops the remaining copy and is rethrown, so the caller can
+                // tell a partial copy from a complete one.
                 _logger.LogError("CopyDirectory Fehler: " + ex.Message);
+                throw;
             }
         }
 
@@ -600,7 +612,7 @@ namespace welreTix.netcore.Controller
             try
             {
                 // 1 MiB buffers with sequential-scan hints suit large image contents; a failed
-                // file is logged and skipped, and the loop moves on to the next.
+                // file is logged and the error is rethrown to the caller.
                 await using var source = new FileStream(
                     sourceFile,
                     FileMode.Open,
@@ -624,6 +636,7 @@ namespace welreTix.netcore.Controller
             catch (Exception ex)
             {
                 _logger.LogError("CopyFile Fehler: " + ex.Message);
+                throw;
             }
         }
     }
