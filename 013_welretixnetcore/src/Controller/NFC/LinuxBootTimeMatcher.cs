@@ -21,7 +21,7 @@ internal class LinuxBootTimeMatcher {
         
         // Overwrites the stored stamp, so the next call reads this boot's value as the previous
         // one.
-        LinuxUtils.SetIntoFile("LastStamp", "LastTimeStamp", timestamps[1].ToString("dd.MM.yyyy hh:mm:ss:fff"));
+        LinuxUtils.SetIntoFile("LastStamp", "LastTimeStamp", timestamps[1].ToString("o"));
         return timestamps;
     }
     

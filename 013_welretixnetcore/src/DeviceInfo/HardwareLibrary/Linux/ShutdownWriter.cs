@@ -114,7 +114,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
            
                 do
                 {
-                    LinuxUtils.SetIntoFile("LastStamp", "LastDateTimeStamp", $"{DateTime.Now.ToString("dd.MM.yyyy hh:mm:ss")}");
+                    LinuxUtils.SetIntoFile("LastStamp", "LastDateTimeStamp", $"{DateTime.Now.ToString("o")}");
                     await Task.Delay(1000);
                 }
                 while (_cancellationTokenSource.IsCancellationRequested);
