@@ -10,6 +10,7 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using welreTix.netcore;
 using welreTix.netcore.Data;
@@ -111,7 +112,8 @@ namespace welreTix.netcore.Controller
             var pwsh = GetPowerShellInstance();
 
             PSInvocationSettings settings = new PSInvocationSettings();
-            // No command is added to pwsh before BeginInvoke is called.
+            // Get-Module is added to pwsh before BeginInvoke is called.
+            pwsh.AddCommand("Get-Module");
             return Task.Factory.FromAsync(
                 (callback, state) =>
                 {
@@ -143,7 +145,8 @@ namespace welreTix.netcore.Controller
             var pwsh = GetPowerShellInstance();
 
             PSInvocationSettings settings = new PSInvocationSettings();
-            // As above, pwsh has no command added before BeginInvoke.
+            // As above, Get-Module is added to pwsh before BeginInvoke.
+            pwsh.AddCommand("Get-Module");
             pwsh.BeginInvoke<PSObject>(new PSDataCollection<PSObject>(),
                                                settings,
                                                iar =>
@@ -239,7 +242,7 @@ namespace welreTix.netcore.Controller
                 var psi = new ProcessStartInfo
                 {
                     FileName = "powershell.exe",
-                    Arguments = $"-Command \"{command1}\"",
+                    Arguments = $"-Command \"{EscapeCommandArgument(command1)}\"",
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     UseShellExecute = false,
@@ -252,10 +255,11 @@ namespace welreTix.netcore.Controller
                     {
                         process.Start();
 
-                        // stdout is read to the end before stderr; a process that fills the stderr
-                        // pipe buffer while stdout stays open will block both sides.
+                        // stderr is read in the background while stdout is read to the end, so
+                        // neither pipe buffer can fill up and block the process.
+                        var errorTask = process.StandardError.ReadToEndAsync();
                         string output = process.StandardOutput.ReadToEnd();
-                        string error = process.StandardError.ReadToEnd();
+                        string error = errorTask.Result;
 
                         process.WaitForExit();
 
@@ -281,6 +285,14 @@ namespace welreTix.netcore.Controller
                     }
                 }
             });
+        }
+
+        private static string EscapeCommandArgument(string value)
+        {
+            // Backslashes before a quote or at the end are doubled and each quote gets a backslash,
+            // so the text stays one quoted argument.
+            string escaped = Regex.Replace(value ?? string.Empty, @"(\\*)""", @"$1$1\""");
+            return Regex.Replace(escaped, @"(\\+)$", "$1$1");
         }
     }
 }
