@@ -91,6 +91,10 @@ public sealed class ManagedProcessSupervisor : BackgroundService
                 _initialized = true;
                 _logger.LogInformation("Prozessverwaltung initialisiert. ProfileCount={ProfileCount}", _slots.Count);
             }
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 _initializationError = ex;
