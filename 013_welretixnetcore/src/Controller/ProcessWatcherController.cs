@@ -38,12 +38,14 @@ namespace welreTix.netcore.Controller
             // While this flag is true the start-event handler ignores every new process, so
             // nothing is killed for the whole refresh, including both 2 second pauses.
             RefreshingData = true;
+            try
+            {
             await Task.Delay(2000);
 
 
             _monitoringData = await GlobalData.Connection.GetProcessMonitoring();
 
-            if (_monitoringData != null)
+            if (_monitoringData != null && _monitoringData.ProcessBlacklist != null)
             {
                 // ProcessBlacklist arrives as a JSON string inside the DTO; a null result leaves
                 // the previous blacklist in place.
@@ -69,16 +71,24 @@ namespace welreTix.netcore.Controller
                     foreach (var process in _processBlacklist)
                     {
                         _logger.LogInformation($"BlacklistProcess: {process.ProcessPath} {process.ProcessName} {process.IsMonitoringActive}");
-                        // Matches by name only and ends just the first process with that name;
-                        // further instances of the same executable keep running.
-                        // IsMonitoringActive is logged but not checked here.
-                        var processToKill = processes.FirstOrDefault(x => x.ProcessName == process.ProcessName);
-
-                        if (processToKill != null)
+                        // Matches by name and ends every process with that name, but only for
+                        // entries whose IsMonitoringActive is set.
+                        if (process.IsMonitoringActive != true)
                         {
-                            // One failing Kill jumps to the catch below and skips every remaining
-                            // blacklist entry.
-                            processToKill.Kill();
+                            continue;
+                        }
+
+                        foreach (var processToKill in processes.Where(x => x.ProcessName == process.ProcessName))
+                        {
+                            // Each kill has its own try, so one failing Kill does not stop the rest.
+                            try
+                            {
+                                processToKill.Kill();
+                            }
+                            catch (Exception ex)
+                            {
+                                _logger.LogError($"KILLPROCESS: {processToKill.ProcessName}\nERROR: {ex}");
+                            }
                         }
                     }
                 }
@@ -92,8 +102,15 @@ namespace welreTix.netcore.Controller
 
 
             await Task.Delay(2000);
-
-            RefreshingData = false;
+            }
+            catch (Exception refreshEx)
+            {
+                _logger.LogError($"ProcessRefreshData: {refreshEx}");
+            }
+            finally
+            {
+                RefreshingData = false;
+            }
         }
 
         /// <summary>
@@ -104,7 +121,7 @@ namespace welreTix.netcore.Controller
         {
             _monitoringData = await GlobalData.Connection.GetProcessMonitoring();
 
-            if (_monitoringData != null)
+            if (_monitoringData != null && _monitoringData.ProcessBlacklist != null)
             {
                 _processBlacklist = JsonConvert.DeserializeObject<List<ShortDeviceProzessModel>>(_monitoringData.ProcessBlacklist);
             }
@@ -114,11 +131,9 @@ namespace welreTix.netcore.Controller
             Process[] processes = Process.GetProcesses();
             if (_processBlacklist != null)
             {
-                foreach (var process in _processBlacklist)
+                foreach (var process in _processBlacklist.Where(x => x.IsMonitoringActive))
                 {
-                    var processToKill = processes.FirstOrDefault(x => x.ProcessName == process.ProcessName);
-
-                    if (processToKill != null)
+                    foreach (var processToKill in processes.Where(x => x.ProcessName == process.ProcessName))
                     {
                         // Each kill has its own try, so one protected or already exited process
                         // does not stop the rest of the list.
