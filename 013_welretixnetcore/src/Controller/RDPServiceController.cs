@@ -64,7 +64,7 @@ namespace welreTix.netcore.Controller
                             {
                                 await Task.Delay(1000);
                             }
-                            // _startedEx becomes true on both paths, so a timeout or cancellation
+                            // _startedEx is set on both paths (true on a match, false otherwise), so a timeout or cancellation
                             // does not leave waiters in Init or Check spinning. Only the timeout
                             // path clears _isStartedGetValue.
                             if (!_tokenOverlay.IsCancellationRequested && !_tokenService.IsCancellationRequested)
@@ -74,7 +74,7 @@ namespace welreTix.netcore.Controller
                             else
                             {
                                 _isStartedGetValue = false;
-                                _startedEx = true;
+                                _startedEx = false;
                             }
                         });
                     }
@@ -287,7 +287,10 @@ namespace welreTix.netcore.Controller
                             return (true);
                         }
                         else
-                            return await CheckProccess(ses, false);
+                        {
+                            await CheckProccess(ses, false);
+                            return (false);
+                        }
                     }
                     else
                         return (false);
