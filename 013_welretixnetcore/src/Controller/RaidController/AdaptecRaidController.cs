@@ -134,6 +134,11 @@ namespace welreTix.netcore.Controller.RaidController
                         var storedController = await SendControllerUpdate(controllerItem, fingerprint);
                         if (storedController != null)
                         {
+                            if (storedController.Monitor && !controllerItem.Monitor)
+                            {
+                                controllerItem.WarningStatus = 0;
+                            }
+
                             controllerItem.Monitor = storedController.Monitor;
                         }
 
