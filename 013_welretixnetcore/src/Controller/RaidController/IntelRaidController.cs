@@ -29,12 +29,15 @@ public class IntelRaidController : IRaidController
 
         CurrentRaidController ??= new List<DeviceRaidControllerDto>();
 
-        // Replaces the list on every call, so per-item state such as WarningStatus is not carried
-        // over into the new items.
+        // Replaces the list on every call. WarningStatus is carried over from the previous item
+        // with the same index.
+        var _previousControllers = CurrentRaidController;
         CurrentRaidController = ParseRaidControllerInfo(GetRaidControllersString());
         
         foreach(DeviceRaidControllerDto _controllerItem in CurrentRaidController){
             _controllerItem.DeviceId   = GlobalData.DeviceId;
+            var _previousItem = _previousControllers.FirstOrDefault(p => p.Index == _controllerItem.Index);
+            if(_previousItem != null){_controllerItem.WarningStatus = _previousItem.WarningStatus;}
             _controllerItem.RaidInfo   = GetControllerDevices(_controllerItem.Index);
             _controllerItem.Log        = GetControllerLog(_controllerItem.Index);
             _controllerItem.VersionInfo = GetVersionInfo(_controllerItem.Index);
@@ -84,7 +87,7 @@ public class IntelRaidController : IRaidController
         // The match starts at the colon, so the EID group holds ":" plus the digits after it, not
         // the digits before it. Model is lazy and may contain spaces, and the last token on the
         // row becomes SpType.
-        string pattern = @"(?<EID>:\d+)\s+(?<DID>\d+)\s+(?<State>\w+)\s+(?<DG>\d+)\s+(?<Size>\S+)\s+(?<Intf>\S+)\s+(?<Med>\S+)\s+(?<SED>\S+)\s+(?<PI>\S+)\s+(?<SeSz>\S+)\s+(?<Model>.+?)\s+(?<SpType>\S+)";
+        string pattern = @"(?<EID>:\d+)\s+(?<DID>\d+)\s+(?<State>\w+)\s+(?<DG>\d+)\s+(?<Size>\S+)\s+(?<Intf>\S+)\s+(?<Med>\S+)\s+(?<SED>\S+)\s+(?<PI>\S+)\s+(?<SeSz>\S+)\s+(?<Model>.+?)\s+(?<SpType>\S+)\s*$";
 
         Regex regex = new Regex(pattern, RegexOptions.Compiled);
         var lines = splitDevices[1].Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
@@ -301,11 +304,11 @@ public class IntelRaidController : IRaidController
                                     // enumerating the previous list.
                                     await UpdateRaidData();                                                                       
                                 }
-                                else if(rcItem.WarningStatus != 0){
+                        }
+                        else if(_statusInfo != null && rcItem.WarningStatus != 0){
                                 rcItem.WarningStatus = 0;                                                                        
                                 await GlobalData.Connection.InsertOrUpdateDeviceRaidController(rcItem);
                             }
-                        }
                 }
             }
         }
