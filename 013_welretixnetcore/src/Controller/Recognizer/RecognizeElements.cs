@@ -42,6 +42,7 @@ public class RecognizeElements
         recognizers.Add(mi);
         recognizers.Add(ovivif);
         recognizers.Add(ubnq);
+        recognizers.Add(upnp);
         recognizers.Add(snmp);
         recognizers.Add(fritz);
 
@@ -156,7 +157,7 @@ public class RecognizeElements
                 foreach (var device in upnpResult.Devices)
                 {
                     Console.WriteLine("126");
-                    var fromMi = devicesList.FirstOrDefault(y => device.Url.Contains(y.Url));
+                    var fromMi = devicesList.FirstOrDefault(y => UrlHasHost(device.Url, y.Url));
                     if (fromMi != null)
                     {
                         fromMi.PresentationUri =device.PresentationUri;
@@ -213,7 +214,7 @@ public class RecognizeElements
                 if(!isTest){GlobalData.logger?.LogDebug("ubinq conf devs " + ubinq.Devices.Count.ToString());}else{Console.WriteLine("ubinq conf devs " + ubinq.Devices.Count.ToString());}
                 foreach (var device in ubinq.Devices)
                 {
-                    var fromMi = devicesList.FirstOrDefault(y => device.Addresses.Any(x => y.Url.Contains(x.IpAddress.ToString())));
+                    var fromMi = devicesList.FirstOrDefault(y => device.Addresses.Any(x => UrlHasHost(y.Url, x.IpAddress.ToString())));
                     if (fromMi != null)
                     {
                         fromMi.Name = device.Hostname;
@@ -271,7 +272,7 @@ public class RecognizeElements
                 foreach (var device in snmpRec.Devices)
                 {
                     Console.WriteLine("11");
-                    var fromMi = devicesList.FirstOrDefault(y => y.Url != null && y.Url.Contains(device.Ip.Address.ToString()));
+                    var fromMi = devicesList.FirstOrDefault(y => y.Url != null && UrlHasHost(y.Url, device.Ip.Address.ToString()));
                     if (fromMi != null)
                     {
                         // An exception while merging one SNMP device is written to the console and
@@ -338,7 +339,7 @@ public class RecognizeElements
                         }
                     }else
                     {
-                        // The new entry uses the bare IP as Url, so later substring matches
+                        // The new entry uses the bare IP as Url, so later address matches
                         // against this address still find it.
                         fromMi = new DiscoverredDevice();
                         Console.WriteLine("14");
@@ -512,5 +513,14 @@ public class RecognizeElements
         }
 
         return ipAddresses;
+    }
+
+    private static bool UrlHasHost(string? url, string ip)
+    {
+        if (url == null) return false;
+        if (url == ip) return true;
+        return Uri.TryCreate(url, UriKind.Absolute, out var u)
+            && IPAddress.TryParse(u.Host, out var h)
+            && h.ToString() == ip;
     }
 }
