@@ -60,7 +60,7 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
                     await Task.Run(async () =>
                     {
                         // Rounds run in the order V3, V2U, V2, V1. An exception in the V3, V2 or
-                        // V1 round ends the task before IsDone is set. An exception in the V2U
+                        // V1 round sets IsDone and ends the task. An exception in the V2U
                         // round is ignored and the next round still runs.
                         await discoverer.DiscoverAsync(VersionCode.V3, new IPEndPoint(IPAddress.Broadcast, 161), default, 6000);
 
@@ -68,6 +68,7 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
                 }
                 catch
                 {
+                    IsDone = true;
                     return;
                 }
 
@@ -101,6 +102,7 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
                 }
                 catch
                 {
+                    IsDone = true;
                     return;
                 }
 
@@ -116,6 +118,7 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
                 }
                 catch
                 {
+                    IsDone = true;
                     return;
                 }
                 _getterd = true;
@@ -205,7 +208,7 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
 
             var testObject = new List<BasicData>();
 
-            Parallel.ForEach(infos, options, async (info) =>
+            await Parallel.ForEachAsync(infos, options, async (info, ct) =>
             {
                 BasicData basic = null;
                 if (info.Code == VersionCode.V3)
@@ -241,12 +244,12 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
                 if (basic == null)
                 {
 
-                    testObject.Add(new() { Ip = new(IPAddress.Parse(info.IpAddress), info.Port), Version = info.Code, DeviceId = info.DeviceID });
+                    lock (testObject) { testObject.Add(new() { Ip = new(IPAddress.Parse(info.IpAddress), info.Port), Version = info.Code, DeviceId = info.DeviceID }); }
                 }
                 else
                 {
                     basic.DeviceId = info.DeviceID;
-                    testObject.Add(basic);
+                    lock (testObject) { testObject.Add(basic); }
                 }
             });
             return testObject;  
@@ -298,7 +301,7 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
             // Walks the system subtree. The walk runs again below, and only the second result is
             // used.
             List<Variable> ints = Methods.Walk(new ObjectIdentifier("1.3.6.1.2.1.1"), pblic, iPEnd, type, WalkMode.Default,
-                SNMPV3Security.NoAuthNoPriv, "Admin", null, null, 6000, SNMPV3AuthenticationProvider.MD5, SNMPV3PrivacyProvider.AES);
+                security, userName, password, priv, 6000, auth, provider);
 
             foreach (var item in new[] { SystemOid.SysDescription, SystemOid.SysUpTime, SystemOid.SysContact, SystemOid.SysName, SystemOid.SysLocation, 
                 SystemOid.SysMibLib })
@@ -306,7 +309,7 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
                 variables.Add(new Variable(new ObjectIdentifier(item)));
             }
             ints = Methods.Walk(new ObjectIdentifier("1.3.6.1.2.1.1"), pblic, iPEnd, type, WalkMode.Default,
-                SNMPV3Security.NoAuthNoPriv, "Admin", null, null, 6000, SNMPV3AuthenticationProvider.MD5, SNMPV3PrivacyProvider.AES);
+                security, userName, password, priv, 6000, auth, provider);
 
             GlobalData.logger.LogInformation("Recognizer GetInfo BEFORE LOG !!!!!!!!!!");
             // A null or empty walk makes this method return null, which callers treat as no answer
@@ -605,6 +608,7 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
             discoverer.AgentFound += DiscovererAgentFound;
             if (isV2)
             {
+                _currCode = VersionCode.V2U;
                 await discoverer.DiscoverAsync(VersionCode.V2U, new IPEndPoint(IPAddress.Broadcast, 161), new OctetString("public"), 6000);
                 await Task.Delay(2000);
                 if (_basicDevices.Count > 0)
@@ -613,13 +617,14 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
                     // The device name is matched case-insensitively as a substring of each agent's
                     // reverse-DNS host name. The first matching agent wins. Agents found in
                     // earlier rounds are searched again after every round.
-                    var dev = _basicDevices.FirstOrDefault(y => Dns.GetHostByAddress(y.IPEnd.Address.ToString()).HostName.ToLower().Contains(deviceName.ToLower()));
+                    var dev = _basicDevices.FirstOrDefault(y => { try { return Dns.GetHostByAddress(y.IPEnd.Address.ToString()).HostName.ToLower().Contains(deviceName.ToLower()); } catch (System.Net.Sockets.SocketException) { return false; } });
                     if (dev != null)
                     {
                         return dev.IPEnd.Address.ToString();
                     }
 
                 }
+                _currCode = VersionCode.V2;
                 await discoverer.DiscoverAsync(VersionCode.V2, new IPEndPoint(IPAddress.Broadcast, 161), new OctetString("public"), 6000);
                 await Task.Delay(2000);
                 if (_basicDevices.Count > 0)
@@ -633,6 +638,7 @@ namespace welreTix.netcore.Controller.Recognizer.SNMP
 
                 }
 
+                _currCode = VersionCode.V1;
                 await discoverer.DiscoverAsync(VersionCode.V1, new IPEndPoint(IPAddress.Broadcast, 161), new OctetString("public"), 6000);
                 await Task.Delay(2000);
                 if (_basicDevices.Count > 0)
