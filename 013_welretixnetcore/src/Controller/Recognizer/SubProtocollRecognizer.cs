@@ -85,7 +85,7 @@ namespace welreTix.netcore.Controller.Recognizer
                         }
                         if (recognizes[i].MacAddress == null)
                         {
-                            var aprRes = temp1.Find(y => recognizes[i].IPAddress.Any(x => x.Contains(y.IPAddress)));
+                            var aprRes = temp1.Find(y => recognizes[i].IPAddress.Any(x => x == y.IPAddress || Uri.TryCreate(x, UriKind.Absolute, out var u) && u.Host == y.IPAddress));
                             if (aprRes != null)
                             {
 
@@ -141,7 +141,7 @@ namespace welreTix.netcore.Controller.Recognizer
 
                                 // This branch is reached only when the IP list is null or empty,
                                 // so this loop assigns no name.
-                                foreach (var ip in recognizes[i].IPAddress)
+                                foreach (var ip in recognizes[i].IPAddress ?? new List<string>())
                                 {
                                     recognizes[i].Name = IPScanner.GetDnsName(ip);
                                     if (!string.IsNullOrEmpty(mac.Value))
@@ -319,10 +319,10 @@ namespace welreTix.netcore.Controller.Recognizer
                                         continue;
                                     }
                                 }
-                                // Here the match is case-insensitive equality of the whole MAC
-                                // against the entry, and the value stored is the entry's
-                                // MACAddress field itself.
-                                recognizes[start].Manufacturer = ouis.FirstOrDefault(y => y.MACAddress.ToUpper() == recognizes[start].MacAddress.ToUpper())?.MACAddress;
+                                // Here the match is a case-insensitive test that the MAC starts
+                                // with the entry's prefix, and the value stored is the entry's
+                                // vendor.
+                                recognizes[start].Manufacturer = ouis.FirstOrDefault(y => recognizes[start].MacAddress.ToUpper().StartsWith(y.MACAddress.ToUpper()))?.Vendor;
                             }
                         }
                     }
@@ -455,9 +455,8 @@ namespace welreTix.netcore.Controller.Recognizer
                         subnets = IpTransformation.GetIPAddresses(IPAddress.Parse(ips.Key), ranges);
                     }
 
-                    // A null result from either address helper is not guarded here and would
-                    // throw.
-                    if (subnets.Count > 0)
+                    // A null result from either address helper is skipped.
+                    if (subnets != null && subnets.Count > 0)
                     {
                         addresses.AddRange(subnets);
                     }
