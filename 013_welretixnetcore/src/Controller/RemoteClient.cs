@@ -100,12 +100,12 @@ namespace welreTix.netcore.Controller
         }
 
         /// <summary>
-        /// Hashes only MacAddress, to stay consistent with Equals. A null MacAddress throws here.
+        /// Hashes only MacAddress, to stay consistent with Equals. A null MacAddress hashes as 0.
         /// </summary>
         public override int GetHashCode()
         {
             int hash = -1344582785;
-            hash = hash * -1521134295 + this.MacAddress.GetHashCode();
+            hash = hash * -1521134295 + (this.MacAddress?.GetHashCode() ?? 0);
             return hash;
         }
 
