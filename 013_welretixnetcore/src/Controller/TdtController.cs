@@ -112,6 +112,7 @@ namespace welreTix.netcore.Controller
                 {
                     FileName = Path.Combine(GlobalData.PATH_AGENT_TDT, "TDTSampleApplicationCpp_Static.exe"),
                     Arguments = @"tdt_cm_1-2-4-5.blob",
+                    WorkingDirectory = GlobalData.PATH_AGENT_TDT,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                     CreateNoWindow = false
