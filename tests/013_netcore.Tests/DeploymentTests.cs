@@ -241,9 +241,11 @@ public class DeploymentTests : IDisposable
     }
 
     /// <summary>A PowerShell rollback script deployment as the agent keeps it until its rollback is due.</summary>
-    private DeploymentMappingDto KeepTimedMapping(DateTime rollbackTimestamp)
+    private DeploymentMappingDto KeepTimedMapping(DateTime rollbackTimestamp) => KeepTimedMappings(rollbackTimestamp)[0];
+
+    private List<DeploymentMappingDto> KeepTimedMappings(params DateTime[] rollbackTimestamps)
     {
-        var mapping = new DeploymentMappingDto
+        var mappings = rollbackTimestamps.Select(rollbackTimestamp => new DeploymentMappingDto
         {
             MappingID = Guid.NewGuid(),
             DeviceID = GlobalData.DeviceId,
@@ -257,10 +259,10 @@ public class DeploymentTests : IDisposable
                 DataName = "Firewall rule",
                 DeploymentScript = new DeploymentScriptDeviceDto { ScriptName = "RollbackFirewallRule", RollbackScriptContentCrypt = new byte[256] }
             }
-        };
+        }).ToList();
         using var writer = new StreamWriter(GlobalData.PATH_AGENT_LOCALDEPLOYMENTMAPPING);
-        new XmlSerializer(typeof(List<DeploymentMappingDto>)).Serialize(writer, new List<DeploymentMappingDto> { mapping });
-        return mapping;
+        new XmlSerializer(typeof(List<DeploymentMappingDto>)).Serialize(writer, mappings);
+        return mappings;
     }
 
     /// <summary>
@@ -283,6 +285,19 @@ public class DeploymentTests : IDisposable
         Assert.Contains(mapping.DeploymentTicketId.ToString(), state);
         Assert.Contains($"\"ChangedTaskState\":{(int)ChangedTicketState.Error}", state);
         Assert.False(File.Exists(GlobalData.PATH_AGENT_LOCALDEPLOYMENTMAPPING));
+    }
+
+    [Fact]
+    public async Task DueTimedRollback_RunsThoughALaterOneIsKept()
+    {
+        var mark = _backend.Mark();
+        var mappings = KeepTimedMappings(DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddHours(1));
+
+        await new TimedRollbackDeploymentController(NullLogger<object>.Instance).CheckForTimedRollbackDeployments();
+
+        var update = Unescaped(Assert.Single(_backend.WaitReceived("api/device/UpdateDeploymentMapping", mark)));
+        Assert.Contains(mappings[0].MappingID.ToString(), update);
+        Assert.True(File.Exists(GlobalData.PATH_AGENT_LOCALDEPLOYMENTMAPPING));
     }
 
     [Fact]

@@ -170,10 +170,9 @@ namespace welreTix.netcore.Controller
                 }
                 else
                 {
-                    // When the list cannot be loaded, the mapping being removed is added to a new
-                    // list and written back, so the file then holds exactly that entry.
-                    deploymentMappingListLocal = new List<DeploymentMappingDto>();
-                    deploymentMappingListLocal.Add(mappingData);
+                    // When the list cannot be loaded, nothing is written and the removal reports
+                    // failure.
+                    return false;
                 }
 
                 // An empty list deletes the file rather than writing an empty document.
@@ -255,7 +254,7 @@ namespace welreTix.netcore.Controller
 
         /// <summary>
         /// Returns null when the file is missing, cannot be read, is empty, or when its
-        /// latest-timestamp entry is not yet due.
+        /// earliest-timestamp entry is not yet due.
         /// </summary>
         private DeploymentMappingDto LoadDeploymentMappingLocal()
         {
@@ -288,12 +287,11 @@ namespace welreTix.netcore.Controller
 
                 try
                 {
-                    // Entries are ordered by RollbackTimestamp descending, so the entry taken is
-                    // the one with the latest rollback time; an entry is returned only when that
-                    // latest time is at or before the current UTC time. With entries due at 10:00
-                    // and 12:00 and the clock at 11:00, the 12:00 entry is picked and nothing is
-                    // returned.
-                    var deploymentMappingOld = deploymentMappingListLocal.OrderByDescending(x => x.RollbackTimestamp).FirstOrDefault();
+                    // Entries are ordered by RollbackTimestamp ascending, so the entry taken is
+                    // the one with the earliest rollback time; an entry is returned only when that
+                    // earliest time is at or before the current UTC time. With entries due at 10:00
+                    // and 12:00 and the clock at 11:00, the 10:00 entry is picked and returned.
+                    var deploymentMappingOld = deploymentMappingListLocal.OrderBy(x => x.RollbackTimestamp).FirstOrDefault();
                     _logger.LogInformation($"LoadDeploymentMappingLocal: RollbacktimeStamp: {deploymentMappingOld.RollbackTimestamp}");
                     _logger.LogInformation($"LoadDeploymentMappingLocal: UtcDateTime: {DateTimeOffset.UtcNow.UtcDateTime}");
 
@@ -719,10 +717,9 @@ namespace welreTix.netcore.Controller
 
                             foreach (var item in psResult)
                             {
-                                // The output must start with '{', yet it is deserialized as a
-                                // list. A JSON array starts with '[', so this parse attempt throws
-                                // and is silently skipped.
-                                if (item.ImmediateBaseObject is string itemString && !string.IsNullOrWhiteSpace(itemString) && itemString.StartsWith("{") && itemString.EndsWith("}"))
+                                // Only string output that is wrapped in brackets is treated as a
+                                // JSON array and deserialized as a list; a failed parse is skipped.
+                                if (item.ImmediateBaseObject is string itemString && !string.IsNullOrWhiteSpace(itemString) && itemString.StartsWith("[") && itemString.EndsWith("]"))
                                 {
                                     try
                                     {
