@@ -780,12 +780,12 @@ namespace welreTix.netcore.Controller
 
         public static bool BlockALLREMOVABLE(bool block)
         {
-            // Block writes Deny_All = 0 and unblock writes 1. CheckBlockALLREMOVABLE reads the
+            // Block writes Deny_All = 1 and unblock writes 0. CheckBlockALLREMOVABLE reads the
             // value with the same mapping.
-            int value = 0;
+            int value = 1;
             if (!block)
             {
-                value = 1;
+                value = 0;
             }
 
             try
@@ -820,9 +820,9 @@ namespace welreTix.netcore.Controller
 
             if (!block)
             {
-                return value == 1;
+                return value == 0;
             }
-            return value == 0;
+            return value == 1;
         }
 
         #endregion
