@@ -55,8 +55,7 @@ public class HyperVController : IVirtualMachineController
 
     /// <summary>
     /// Every instance with a matching ElementName gets the request, so duplicate names change all
-    /// of them. WMI errors are only printed, never thrown, so the callers' catch blocks do not see
-    /// them.
+    /// of them. WMI errors are printed and rethrown to the caller.
     /// </summary>
     public void ChangeVmState(string vmName, ushort state)
     {
@@ -100,6 +99,7 @@ public class HyperVController : IVirtualMachineController
         catch (Exception ex)
         {
             Console.WriteLine("Fehler: " + ex.Message);
+            throw;
         }
     }
 
@@ -128,6 +128,7 @@ public class HyperVController : IVirtualMachineController
                 if (process.ExitCode == 0)
                 {
                     _logger.LogInformation($"Snapshot '{snapShotName}' für die VM '{vmName}' wurde erfolgreich erstellt.");
+                    return true;
                 }
                 else
                 {
@@ -141,9 +142,8 @@ public class HyperVController : IVirtualMachineController
             Console.WriteLine("CheckpointVm: " + ex);
         }
 
-        // Returns true even when the exit code or an exception shows failure; only the log reveals
-        // the result.
-        return true;
+        // Reached only when the exit code or an exception shows failure; the log holds the details.
+        return false;
     }
 
     /// <summary>
@@ -333,6 +333,7 @@ public class HyperVController : IVirtualMachineController
         catch (Exception ex)
         {
             _logger.LogError("Fehler beim Abrufen der virtuellen Maschinen: " + ex.Message);
+            return false;
         }
 
         // Check for removed VMs
@@ -414,6 +415,10 @@ public class HyperVController : IVirtualMachineController
                             Changes = true;
                         }
                     }
+
+                    // Monitoring settings carry over to the entry that replaces the stored one
+                    hvitem.CheckDeviceState = checkVMNew.CheckDeviceState;
+                    hvitem.Incident = checkVMNew.Incident;
                 }
             }
         }
@@ -427,8 +432,7 @@ public class HyperVController : IVirtualMachineController
         {
             // The merge above only decides whether to persist; the stored list is replaced
             // wholesale by liveState, so Incident flags and other fields set on the old entries
-            // are lost unless liveState carries them. If the WMI query failed, liveState is empty
-            // and this clears the list.
+            // are lost unless liveState carries them. A failed WMI query returns before this point.
             VirtualMachines = liveState;
             WriteLiveStateToDataBase();
             Changes = false;
@@ -467,10 +471,15 @@ public class HyperVController : IVirtualMachineController
                             VmSnapshot vmSnapshot = new();
 
                             string? elementName = instance.CimInstanceProperties["ElementName"].Value?.ToString();
-                            string? creationTime = instance.CimInstanceProperties["CreationTime"].Value?.ToString();
+                            object? creationValue = instance.CimInstanceProperties["CreationTime"].Value;
+                            string? creationTime = creationValue?.ToString();
 
 
-                            if (creationTime != null)
+                            if (creationValue is DateTime creationDate)
+                            {
+                                vmSnapshot.CreationTime = creationDate;
+                            }
+                            else if (creationTime != null)
                             {
                                 // ParseExact throws on any other layout, which aborts the whole
                                 // loop through the outer catch, so the snapshots gathered so far
@@ -541,6 +550,7 @@ public class HyperVController : IVirtualMachineController
                 if (process.ExitCode == 0)
                 {
                     _logger.LogInformation($"Snapshot '{snapShotName}' für die VM '{vmName}' wurde erfolgreich gelöscht.");
+                    return true;
                 }
                 else
                 {
@@ -553,7 +563,7 @@ public class HyperVController : IVirtualMachineController
             _logger.LogError("RemoveCheckpointVm: " + ex.Message);
         }
 
-        return true;
+        return false;
     }
 
     public bool RestartVm(string vmName)
@@ -597,6 +607,7 @@ public class HyperVController : IVirtualMachineController
                 if (process.ExitCode == 0)
                 {
                     _logger.LogInformation($"Snapshot '{snapShotName}' für die VM '{vmName}' wurde erfolgreich wiederhergestellt.");
+                    return true;
                 }
                 else
                 {
@@ -610,7 +621,7 @@ public class HyperVController : IVirtualMachineController
             _logger.LogError($"RestoreCheckpointVm: {ex}");
         }
 
-        return true;
+        return false;
     }
 
     public bool SaveVm(string vmName)
@@ -667,7 +678,7 @@ public class HyperVController : IVirtualMachineController
     {
         try
         {
-            ChangeVmState(vmName, 4);
+            ChangeVmState(vmName, 9);
         }
         catch (Exception ex)
         {
@@ -696,8 +707,8 @@ public class HyperVController : IVirtualMachineController
     }
 
     /// <summary>
-    /// async void: callers cannot await it, and an exception from the database call is not caught
-    /// here.
+    /// async void: callers cannot await it; the connection's call catches its own errors and
+    /// returns false.
     /// </summary>
     public async void WriteLiveStateToDataBase()
     {

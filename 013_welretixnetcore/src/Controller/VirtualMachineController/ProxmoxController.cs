@@ -101,6 +101,8 @@ namespace welreTix.netcore.Controller.VirtualMachineController
                             await GlobalData.welretixRestClient.SendDeviceIncident("Proxmox Warning (" + checkVMNew.DeviceName + ")", checkVMNew.DeviceName + " is not Running!", TicketCustomNotificationType.Proxmox, "", checkVMNew.DeviceName);
                             checkVMNew.Incident = true;
                         }
+                        pmitem.CheckDeviceState = checkVMNew.CheckDeviceState;
+                        pmitem.Incident = checkVMNew.Incident;
                     }
                 }
             }
