@@ -206,9 +206,10 @@ namespace welreTix.netcore.Controller.VirtualMachineController
                 return false;
             }
 
-            // Reset the change flag after changes have been detected.
+            // Write the live state to the database and reset the change flag after changes have been detected.
             if (Changes || init)
             {
+                WriteLiveStateToDataBase();
                 Changes = false;
             }
 
@@ -339,10 +340,9 @@ namespace welreTix.netcore.Controller.VirtualMachineController
                 foreach (var line in resultLines)
                 {
                 
-                    // Skips only the header row, which starts with "Name". The separator row of
-                    // dashes does not start with "Name", so it is added as a snapshot named by its
+                    // Skips the header row, which starts with "Name" after its indent, and the separator row of
                     // dashes.
-                    if (!line.StartsWith("Name") && !string.IsNullOrWhiteSpace(line))
+                    if (!line.TrimStart().StartsWith("Name") && !string.IsNullOrWhiteSpace(line) && !line.Trim().All(c => c == '-'))
                     {
                         var parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                         // Create a VmSnapshot object with the parsed values
