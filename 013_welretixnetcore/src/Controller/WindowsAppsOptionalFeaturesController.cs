@@ -104,10 +104,11 @@ namespace welreTix.netcore.Controller
                         string prefix = match.Groups[1].Value;      // "Description": "
                         string val = match.Groups["val"].Value;     // Text des Strings
 
-                        // Backslashes und Anführungszeichen escapen, falls sie im Description-String vorkommen.
-                        val = val
-                            .Replace("\\", "\\\\")
-                            .Replace("\"", "\\\"");
+                        // Nicht escapte Backslashes und Anführungszeichen escapen; gültige Escape-Sequenzen bleiben erhalten.
+                        val = Regex.Replace(
+                            val,
+                            @"\\(?:[""\\/bfnrt]|u[0-9a-fA-F]{4})|\\|""",
+                            m => m.Value == "\\" ? "\\\\" : m.Value == "\"" ? "\\\"" : m.Value);
 
                         // The closing quote is outside the match, because the lookahead does not
                         // consume it, so it stays in place after the escaped value.
