@@ -118,9 +118,8 @@ namespace welreTix.netcore.Data
                 {
                     // Replace removes every copy of that word, not only the first one.
                     date = date.Replace(day, "").Trim();
-                    // The format has two spaces before the day, so a single space or a two-digit
-                    // day with one space fails to parse and throws.
-                    return DateTime.ParseExact(date, "MMMM  d HH:mm:ss yyyy", CultureInfo.InvariantCulture);
+                    // The day may follow the month after two spaces or after one space.
+                    return DateTime.ParseExact(date, new[] { "MMMM  d HH:mm:ss yyyy", "MMMM d HH:mm:ss yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
                 }
                 else
                 {
