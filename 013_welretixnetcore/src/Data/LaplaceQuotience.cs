@@ -23,27 +23,28 @@ namespace welreTix.netcore.Data
             List<Guid> namesId = new List<Guid>();
             for (int i = 0; i < fingers.Length; i++)
             {
-                // Folds the weight of every later entry with the same NameId into the first one.
-                // This changes the caller's array, and GetOs and GetVendors below read the summed
-                // weights.
+                // Sums the weight of every later entry with the same NameId for the first one.
+                // The caller's array is left as it is, so GetOs and GetVendors below read the
+                // original weights.
+                var weight = fingers[i].Weight;
                 for (int k = i + 1; k < fingers.Length; k++)
                 {
                     if (!namesId.Contains(fingers[i].NameId) && fingers[i].NameId == fingers[k].NameId)
                     {
-                        fingers[i].Weight += fingers[k].Weight;
+                        weight += fingers[k].Weight;
                     }
                 }
                 // A name is kept only above 20% of maxVal, and namesId stops a name from being
                 // added twice. With maxVal 50, a summed weight of 10 gives exactly 0.2 and is
                 // dropped.
-                if (!namesId.Contains(fingers[i].NameId) && (double)fingers[i].Weight / maxVal > 0.2)
+                if (!namesId.Contains(fingers[i].NameId) && (double)weight / maxVal > 0.2)
                 {
                     namesId.Add(fingers[i].NameId);
                     vendors.Add(new SelfConcept()
                     {
                         Id = fingers[i].NameId,
                         Name = fingers[i].Name,
-                        Propability = (double)fingers[i].Weight / maxVal
+                        Propability = (double)weight / maxVal
                     });
                 }
             }
@@ -167,6 +168,7 @@ namespace welreTix.netcore.Data
                     {
                         Id = fingers[i].ParentId,
                         Name = fingers[i].ParentName,
+                        Propability = fingers[i].Propability,
                         Os = new SelfOs[]
                         {
                             fingers[i]
@@ -219,9 +221,9 @@ namespace welreTix.netcore.Data
             // 1.65}.
             double[] pointz = new double[] { (points[0] * 1.3) / avg, points[1] / avg, (points[2] * 1.1) / avg };
             // Takes the first address any method found. FirstOrDefault returns null when no method
-            // has one, and reading IpAddress from that null then throws.
-            result.IpAddress = basics.FirstOrDefault(y => y.IpAddress != null).IpAddress;
-            result.MacAddress = basics.FirstOrDefault(x => x.MacAddress != null).MacAddress;
+            // has one, and the address is then left null.
+            result.IpAddress = basics.FirstOrDefault(y => y.IpAddress != null)?.IpAddress;
+            result.MacAddress = basics.FirstOrDefault(x => x.MacAddress != null)?.MacAddress;
             result.Names = TransformNames(basics.Select(y => y.Names).ToList(), pointz);
             result.Oss = TransformOS(basics.Select(y => y.Oss).ToList(), pointz);
             result.OsGroups = TransformOSGroups(basics.Select(y => y.OsGroups).ToList(), pointz);
