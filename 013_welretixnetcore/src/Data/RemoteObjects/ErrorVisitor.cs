@@ -33,7 +33,7 @@ namespace welreTix.netcore.Data.RemoteObjects
             {
                 result += "|" + ErrorMessage;
             }
-            if (CurrentDataChannelState.Any(y => y.HasValue) == true)
+            if (CurrentDataChannelState?.Any(y => y.HasValue) == true)
             {
                 if (CurrentDataChannelState[0]!=null && CurrentDataChannelState[0].HasValue)
                 {
