@@ -35,6 +35,7 @@ namespace welreTix.netcore.Data.RemoteObjects.Files
             file.FileId = new Guid(guidByte);
             file.IsLast = isLastByte[0] == 0;
             file.Size = BitConverter.ToInt32(sizeByte, 0);
+            file.Position = BitConverter.ToInt32(positionBytes, 0);
             file.Data = Unzip(fileBytes);
             return file;
         }
