@@ -126,7 +126,7 @@ namespace welreTix.netcore.Data.Transformers
         public static string GetElementValue(this XElement xElement, string valueName, bool throwOnDefault = false,
             [CallerMemberName] string memberName = "", [CallerArgumentExpression(nameof(xElement))] string parameterName = "", [CallerArgumentExpression(nameof(valueName))] string valueNameExpression = "")
         {
-            var value = xElement.Element(valueName).Value;
+            var value = xElement.Element(valueName)?.Value;
             if (throwOnDefault && value.IsNullOrEmpty())
                 throw new ArgumentNullException($"{memberName} : {parameterName} : no value found for {valueNameExpression}");
 
