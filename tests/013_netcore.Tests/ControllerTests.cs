@@ -117,6 +117,21 @@ public class ControllerTests : IDisposable
     }
 
     /// <summary>
+    /// A device check that fails (a malformed id in the assignment file) leaves the next check free to run.
+    /// </summary>
+    [Fact]
+    public async Task DeviceCheck_RunsAgainAfterAFailedOne()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        GlobalData.CurrentDeviceData = new DeviceDto();
+        var core = new DeviceInfo_Core(NullLogger<DeviceInfo_Core>.Instance, new DeviceInfo_Linux(NullLogger<DeviceInfo_Linux>.Instance), null, null, null, null);
+        File.WriteAllText(Path.Combine(_root, "SC_Assignments_NoReg.json"), "{\"Customer\":\"customer-1\"}");
+
+        await Assert.ThrowsAsync<FormatException>(() => core.CheckDevice());
+        await Assert.ThrowsAsync<FormatException>(() => core.CheckDevice());
+    }
+
+    /// <summary>
     /// The auth reader of DeviceInfo_Linux as its log readers are set up; /var/log/auth.log is the machine's, so the
     /// lines go straight to the reader's stamp and line handling, on a two-digit and a one-digit day.
     /// </summary>

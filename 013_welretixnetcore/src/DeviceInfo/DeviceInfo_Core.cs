@@ -661,7 +661,7 @@ namespace welreTix.netcore.DeviceInfo
             }
 
             if (service.WarnLimits != null)
-                GlobalData.ActualWarnLimits = new List<WarnLimitsDto>();
+                GlobalData.ActualWarnLimits = service.WarnLimits;
 
             // A default DateTimeOffset in the backup is kept as default.
             if (service.Date != new DateTimeOffset())
@@ -715,6 +715,8 @@ namespace welreTix.netcore.DeviceInfo
 
 
             _deviceLock = true;
+            try
+            {
 
             NewDeviceDto? askDto = _deviceInfo.GetDeviceInfo();
 
@@ -1164,6 +1166,11 @@ namespace welreTix.netcore.DeviceInfo
             }
             _deviceLock = false;
             return backValue;
+            }
+            finally
+            {
+                _deviceLock = false;
+            }
         }
 
 
