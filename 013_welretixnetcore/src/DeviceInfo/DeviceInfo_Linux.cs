@@ -1386,7 +1386,7 @@ namespace welreTix.netcore.DeviceInfo
         {
             try
             {
-                var value = LinuxUtils.GetFile(GlobalData.ServiceFolder + "\\version");
+                var value = LinuxUtils.GetFile(Path.Combine(GlobalData.ServiceFolder, "version"));
 
                 if (string.IsNullOrEmpty(value))
                 {
