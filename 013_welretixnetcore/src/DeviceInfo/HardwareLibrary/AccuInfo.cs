@@ -25,11 +25,12 @@ public class AccuInfo
 
     internal static BatteryStatusInfo GetCharged(string v)
     {
-        // A null value throws here. The match ignores case. Any other text maps to Unknown.
-        return v.ToLower() switch
+        // A null value throws here. The match ignores case and the sysfs file's line break. Any
+        // other text maps to Unknown.
+        return v.Trim().ToLower() switch
                {
                        "charging"    => BatteryStatusInfo.Charging,
-                       "discharging" => BatteryStatusInfo.NotCharging,
+                       "discharging" => BatteryStatusInfo.Discharging,
                        "full"        => BatteryStatusInfo.FullyCharged,
                        _ => BatteryStatusInfo.Unknown
                };
