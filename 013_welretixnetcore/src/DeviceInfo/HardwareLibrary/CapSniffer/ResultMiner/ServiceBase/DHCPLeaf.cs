@@ -83,7 +83,9 @@ internal struct DHCPLeaf
             // Test nodes without attributes are skipped.
             if (item.HasAttributes)
             {
-                DhcpFingerprint tmpFinger = new DhcpFingerprint(item);
+                System.Xml.XPath.XPathNavigator first = item.Clone();
+                first.MoveToFirstAttribute();
+                DhcpFingerprint tmpFinger = new DhcpFingerprint(first);
 
                 // Only tests of weight 3 or more are kept, so lighter tests never count toward a
                 // match score.

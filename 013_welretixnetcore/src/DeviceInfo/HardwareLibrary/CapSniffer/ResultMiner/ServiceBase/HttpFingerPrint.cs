@@ -25,6 +25,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
             Weight = 1;
             IsExact = false;
             Val = null;
+            navigator = navigator.Clone();
+            if (navigator.MoveToFirstAttribute())
             do
             {
                 switch (navigator.Name)
@@ -48,7 +50,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                             break;
                         }
                 }
-            } while (navigator.MoveToNext());
+            } while (navigator.MoveToNextAttribute());
         }
 
         ///<summary>Determine if a server field matches the finger print</summary>

@@ -26,9 +26,10 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
             Weight = 0;
             NativeName = "";
             SmbNativelanMan = "";
-            // The loop reads the current node first and then its siblings, so the navigator must
-            // already sit on the first attribute. Unknown names are skipped, and a repeated name
-            // keeps its last value.
+            // The loop reads the attributes of the test node. Unknown names are skipped, and a
+            // repeated name keeps its last value.
+            testXPathNavigator = testXPathNavigator.Clone();
+            if (testXPathNavigator.MoveToFirstAttribute())
             do
             {
                 switch (testXPathNavigator.Name)
@@ -48,7 +49,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                         break;
                 }
             }
-            while (testXPathNavigator.MoveToNext());
+            while (testXPathNavigator.MoveToNextAttribute());
         }
 
 

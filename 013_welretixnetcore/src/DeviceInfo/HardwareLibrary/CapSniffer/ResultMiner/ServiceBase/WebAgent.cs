@@ -21,6 +21,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
         {
             Weight = 1;
             WebuserAgent = null;
+            navigator = navigator.Clone();
+            if (navigator.MoveToFirstAttribute())
             do
             {
                 switch (navigator.Name)
@@ -37,7 +39,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                             break;
                         }
                 }
-            } while (navigator.MoveToNext());
+            } while (navigator.MoveToNextAttribute());
         }
 
         ///<summary>Determine if this finger-print is contained in the user-agent string</summary>
