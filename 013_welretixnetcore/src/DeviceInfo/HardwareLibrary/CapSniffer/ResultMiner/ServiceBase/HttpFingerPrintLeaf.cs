@@ -88,7 +88,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                     OsName = basicPrint.OsName;
                     DeviceUrl = basicPrint.DeviceUrl;
                     DeviceType = basicPrint.DeviceType;
-                    DeviceVendor = basicPrint.DeviceType;
+                    DeviceVendor = basicPrint.DeviceVendor;
 
                     foreach (XPathNavigator testNode in navigator.Select("webserver_tests/test"))
                     {
@@ -134,7 +134,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
             print.OsName = OsName;
             print.DeviceUrl = DeviceUrl;
             print.DeviceType = DeviceType;
-            print.DeviceType = DeviceVendor;      
+            print.DeviceVendor = DeviceVendor;      
             print.Weight = val;
             return print;
         }
