@@ -17,9 +17,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
             _data = new byte[] { 36, 28, 24 };
             var data = new List<MacAgeFingerPrint>();
             
-            // Every CRLF-separated segment becomes an entry, including empty ones; lines separated
+            // Every non-empty CRLF-separated segment becomes an entry; lines separated
             // by a bare LF stay in a single segment.
-            Span<string> results = lines.Split("\r\n").AsSpan();
+            Span<string> results = lines.Split("\r\n", StringSplitOptions.RemoveEmptyEntries).AsSpan();
             for (int i = 0; i < results.Length; i++)
             {
                 MacAgeFingerPrint age = new MacAgeFingerPrint(results[i]);
