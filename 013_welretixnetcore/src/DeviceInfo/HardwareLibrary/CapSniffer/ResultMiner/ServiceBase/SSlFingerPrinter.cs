@@ -177,9 +177,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                 var rows = MemoryUtil.ExtractString(str, '\n');
                 foreach (ReadOnlyMemory<char> row in rows)
                 {
-                    // Lines starting with '#' are comments. An empty row would fail on Span[0],
+                    // Lines starting with '#' are comments. Empty rows are skipped,
                     // and a row with fewer than four columns would fail on cols[3].
-                    if (row.Span[0] != '#')
+                    if (row.Length > 0 && row.Span[0] != '#')
                     {
                         ReadOnlyMemory<char>[] cols = MemoryUtil.ExtractString(row, ',').ToArray();
                         if (!AbuseServices.Keys.Contains(cols[0].ToString()))
@@ -213,9 +213,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                     if (!String.IsNullOrEmpty(name))
                     {
 
-                        foreach (XPathNavigator node in item.Select("ssl_tests/test"))
+                        foreach (XPathNavigator node in item.Select("ssl_tests/test/@sslsig"))
                         {
-                            // The test's attributes are walked until sslsig is found. Only the
+                            // The test's sslsig attribute is selected directly. Only the
                             // first sslsig on each test is used, mapped to the entry's name.
                             do
                             {
