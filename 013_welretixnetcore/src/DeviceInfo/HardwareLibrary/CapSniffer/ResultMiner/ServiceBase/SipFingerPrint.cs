@@ -46,7 +46,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                             break;
                         }
                 }
-            } while (navigator.MoveToNext());
+            } while (navigator.MoveToNextAttribute());
         }
 
         ///<summary>Determine if a server field matches the finger print</summary>

@@ -261,7 +261,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                 this.DeviceVendor = fingerPrint.DeviceType;
                 foreach (XPathNavigator child in navigator.Select("sipserver_tests/test"))
                 {
-                    SipFingerPrint print = new SipFingerPrint(child);
+                    XPathNavigator testNode = child.Clone();
+                    testNode.MoveToFirstAttribute();
+                    SipFingerPrint print = new SipFingerPrint(testNode);
                     // Only tests with weight 3 or more are kept; tests of weight 0 to 2, including
                     // ones whose weight failed to parse, never take part in matching.
                     if (print.Weight > 2)
