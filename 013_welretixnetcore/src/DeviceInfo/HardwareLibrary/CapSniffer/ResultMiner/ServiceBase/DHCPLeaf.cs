@@ -74,7 +74,7 @@ internal struct DHCPLeaf
             OsName = main.OsName;
             DeviceUrl = main.DeviceUrl;
             DeviceType = main.DeviceType;
-            DeviceVendor = main.DeviceType;
+            DeviceVendor = main.DeviceVendor;
             LastUpdated = main.LastUpdated;
         }
 
@@ -136,7 +136,8 @@ internal struct DHCPLeaf
             Url = Url,
             OsName = OsName,
             DeviceUrl = DeviceUrl,
-            DeviceType = DeviceVendor,
+            DeviceType = DeviceType,
+            DeviceVendor = DeviceVendor,
             LastUpdated = LastUpdated,
             Weight = val,
             NameId = NameId,

@@ -256,9 +256,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                 this.OsName = fingerPrint.OsName;
                 this.DeviceUrl = fingerPrint.DeviceUrl;
                 this.DeviceType = fingerPrint.DeviceType;
-                // DeviceVendor is assigned from DeviceType here, so both properties hold the same
-                // text after loading.
-                this.DeviceVendor = fingerPrint.DeviceType;
+                this.DeviceVendor = fingerPrint.DeviceVendor;
                 foreach (XPathNavigator child in navigator.Select("sipserver_tests/test"))
                 {
                     XPathNavigator testNode = child.Clone();
@@ -318,9 +316,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
             poResult.OsName = this.OsName;
             poResult.DeviceUrl = this.DeviceUrl;
             poResult.DeviceType = this.DeviceType;
-            // This second assignment overwrites DeviceType with DeviceVendor, so the result
-            // carries only one of the two values.
-            poResult.DeviceType = this.DeviceVendor;
+            poResult.DeviceVendor = this.DeviceVendor;
             poResult.NameId = this.NameId;
             poResult.DeviceNameId = this.DeviceNameId;
             poResult.DeviceGroupId = this.DeviceGroupId;

@@ -257,8 +257,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                     this.OsName = fingerPrint.OsName;
                     this.DeviceUrl = fingerPrint.DeviceUrl;
                     this.DeviceType = fingerPrint.DeviceType;
-                    // As in the SIP entry, DeviceVendor receives the DeviceType value.
-                    this.DeviceVendor = fingerPrint.DeviceType;
+                    // DeviceVendor receives the DeviceVendor value.
+                    this.DeviceVendor = fingerPrint.DeviceVendor;
                     foreach (XPathNavigator child in navigator.Select("smb_tests/test"))
                     {
                         SmbServiceFingerPrint print = new SmbServiceFingerPrint(child);
