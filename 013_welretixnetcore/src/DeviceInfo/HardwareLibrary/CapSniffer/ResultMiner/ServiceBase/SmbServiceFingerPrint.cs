@@ -55,12 +55,12 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
 
 
         /// <summary>
-        /// Substring test in one direction only: the stored native name must contain the observed
-        /// text. An empty observed string matches every test.
+        /// Substring test in one direction only: the observed native name must contain the stored
+        /// text. An empty or null name on either side matches no test.
         /// </summary>
         internal bool IsMatch(string nativeName)
         {
-           return NativeName.Contains(nativeName);
+           return !string.IsNullOrEmpty(nativeName) && !string.IsNullOrEmpty(NativeName) && nativeName.Contains(NativeName);
         }
 
     }
