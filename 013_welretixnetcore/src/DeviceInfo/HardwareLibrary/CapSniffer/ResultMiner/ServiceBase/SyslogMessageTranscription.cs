@@ -33,17 +33,18 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
             {
                 if (message.Span[i] == '>')
                 {
-                    // The slice starts at 0 and spans i-1 characters, so for "<34>" it takes "<3".
-                    // Priority parsing therefore fails on the leading '<' and Src and EmType keep
-                    // their defaults.
-                    TransformCnt(message.Span.Slice(0, i - 1));
+                    // The slice starts at 1 and spans i-1 characters, so for "<34>" it takes "34".
+                    TransformCnt(message.Span.Slice(1, i - 1));
                     i++;
                     if (i >= message.Length)
                     {
                         return;
                     }
                 }
-                Version = new StringBuilder(message.Span[i]).ToString();
+                if (length == 0 && message.Span[i - 1] == '>')
+                {
+                    Version = message.Span[i].ToString();
+                }
                 if (message.Span[i] == ' ')
                 {
 
@@ -57,23 +58,23 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                             break;
                         case 1:
                             // The Math.Max(0, …) stops two adjacent spaces from producing a
-                            // negative length. Each slice drops the last character before the
+                            // negative length. Each slice ends at the last character before the
                             // space.
-                            TimeStamp = TransformSpan(message.Span.Slice(lenghtTwo, Math.Max(0, i - 1 - lenghtTwo)));
+                            TimeStamp = TransformSpan(message.Span.Slice(lenghtTwo, Math.Max(0, i - lenghtTwo)));
                             lenghtTwo = i + 1;
                             break;
 
                         case 2:
-                            HostName = TransformSpan(message.Span.Slice(lenghtTwo, Math.Max(0, i - 1 - lenghtTwo)));
+                            HostName = TransformSpan(message.Span.Slice(lenghtTwo, Math.Max(0, i - lenghtTwo)));
                             lenghtTwo = i + 1;
                             break;
 
                         case 3:
-                            AppName = TransformSpan(message.Span.Slice(lenghtTwo, Math.Max(0, i - 1 - lenghtTwo)));
+                            AppName = TransformSpan(message.Span.Slice(lenghtTwo, Math.Max(0, i - lenghtTwo)));
                             lenghtTwo = i + 1;
                             break;
                         case 5:
-                            MessageId = TransformSpan(message.Span.Slice(lenghtTwo, Math.Max(0, i - 1 - lenghtTwo)));
+                            MessageId = TransformSpan(message.Span.Slice(lenghtTwo, Math.Max(0, i - lenghtTwo)));
                             lenghtTwo = i + 1;
                             break;
                         case 6:
@@ -101,17 +102,17 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
         }
 
         /// <summary>
-        /// Splits the priority number with base 20, not the standard base 8. For 34, that gives a
-        /// severity of 1 and a facility of 14.
+        /// Splits the priority number with the standard base 8. For 34, that gives a
+        /// facility of 4 and a severity of 2.
         /// </summary>
         private void TransformCnt(ReadOnlySpan<char> readOnlySpan)
         {
             if (int.TryParse(TransformSpan(readOnlySpan), out int cnt))
             {
-                int sevCnt = cnt / 20;
-                int fasCnt = cnt % 20;
-                // A quotient of 16 or more maps to Fascility.Local instead of a cast value.
-                if (sevCnt < 16)
+                int sevCnt = cnt % 8;
+                int fasCnt = cnt / 8;
+                // A facility of 16 or more maps to Fascility.Local instead of a cast value.
+                if (fasCnt < 16)
                 {
                     this.Src = (Fascility)(byte)fasCnt;
 
@@ -122,7 +123,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                 }
                 // Severity is set only when the remainder is under 8; otherwise EmType keeps its
                 // previous value.
-                if (fasCnt < 8)
+                if (sevCnt < 8)
                 {
                     this.EmType = (Severenity)(byte)sevCnt;
                 }
