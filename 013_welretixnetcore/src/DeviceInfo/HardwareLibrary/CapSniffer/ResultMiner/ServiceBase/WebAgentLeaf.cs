@@ -83,7 +83,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                     OsName = basicPrint.OsName;
                     DeviceUrl = basicPrint.DeviceUrl;
                     DeviceType = basicPrint.DeviceType;
-                    DeviceVendor = basicPrint.DeviceType;
+                    DeviceVendor = basicPrint.DeviceVendor;
 
                     foreach (XPathNavigator testNode in navigator.Select("webuseragent_tests/test"))
                     {
@@ -129,7 +129,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
             print.OsName = OsName;
             print.DeviceUrl = DeviceUrl;
             print.DeviceType = DeviceType;
-            print.DeviceType = DeviceVendor;      
+            print.DeviceVendor = DeviceVendor;      
             print.NameId = NameId;
             print.DeviceNameId = DeviceNameId;
             print.DeviceGroupId = DeviceGroupId;
