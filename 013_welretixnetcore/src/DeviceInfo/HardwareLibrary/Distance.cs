@@ -11,7 +11,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
         {
             // Path-loss model with a reference of -69 dB and a divisor of 100, e.g. rssi -69 gives
             // 1.
-            return Math.Pow(10, (-69 + rssi) / 100);
+            return Math.Pow(10, (-69 - rssi) / 100);
         }
     }
 }
