@@ -26,16 +26,23 @@ public class AccuInfoHelper
                 BatteryInfo batteryInfo = new BatteryInfo();
             
                 batteryInfo.BatteryPowerConnection = AccuInfo.GetConnectionType(File.ReadAllText($"{path}/type"));
-                batteryInfo.EnergySaverMode = AccuInfo.GetOnline(File.ReadAllText($"{path}/online"));
+                if (File.Exists($"{path}/online"))
+                {
+                    batteryInfo.EnergySaverMode = AccuInfo.GetOnline(File.ReadAllText($"{path}/online"));
+                }
                 // The capacity file usually ends in a newline, and int.TryParse accepts
                 // surrounding whitespace; on a parse failure BatteryLevel keeps its default.
-                if (int.TryParse(File.ReadAllText($"{path}/capacity"), out int level))
+                if (File.Exists($"{path}/capacity") &&
+                    int.TryParse(File.ReadAllText($"{path}/capacity"), out int level))
                 {
                     batteryInfo.BatteryLevel = level;
                 }
                 // The doubled slash in the path still resolves to the same file on Linux.
-                batteryInfo.BatteryStatusInfo =
-                    AccuInfo.GetCharged(File.ReadAllText($"{path}//status"));
+                if (File.Exists($"{path}//status"))
+                {
+                    batteryInfo.BatteryStatusInfo =
+                        AccuInfo.GetCharged(File.ReadAllText($"{path}//status"));
+                }
                     
                 return JsonConvert.SerializeObject(batteryInfo);
             }
