@@ -124,7 +124,7 @@ public class GraphicModuleHelper
 
                         Console.WriteLine("second");
                         i++;
-                    } while (output[i].Contains("(rev"));
+                    } while (i < output.Length && !output[i].Contains("(rev"));
 
                     // Steps back one line so that the outer loop's increment lands on the line
                     // that stopped the inner loop.
