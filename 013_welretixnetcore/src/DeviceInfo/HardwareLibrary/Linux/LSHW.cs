@@ -123,6 +123,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                     this.DeviceType = Data.DeviceType.Workstation;
                     break;
                 case "laptop":
+                case "notebook":
+                case "portable":
+                case "sub-notebook":
                     this.PCRole = PcRole.Mobile;
                     this.DeviceType = Data.DeviceType.Mobile;
                     break;
@@ -148,7 +151,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                     BasicDeviceType = Enum.BasicDeviceType.Phone;
                     break;
                 default:
-                    PCRole = PcRole.Mobile;
+                    PCRole = default;
                     break;
             }
             Console.WriteLine(" " + this.PCRole.ToString() + " " + this.DeviceType.ToString());
