@@ -40,12 +40,12 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                 {
                     if (size.Contains("Gi"))
                     {
-                        multikator = Math.Pow(10, 6);
+                        multikator = Math.Pow(1024, 2);
                         si = size.Split("Gi")[0];
                     }
                     else if (size.Contains("Mi"))
                     {
-                        multikator = Math.Pow(10, 3);
+                        multikator = 1024;
                         si = size.Split("Mi")[0];
                     }
                     else if (size.Contains("Ki"))
