@@ -38,6 +38,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                 process.StartInfo.Arguments = process.StartInfo.Arguments + " " + args;
             }
             process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             do
             {
                 await Task.Delay(100);
@@ -59,7 +61,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             {
                 foreach (var line in dic.Split(Environment.NewLine))
                 {
-                    if (line.Contains("upgradable"))
+                    if (line.Contains("upgradeable"))
                     {
                         if (line.Contains(osname))
                         {
@@ -161,8 +163,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                         else if (version == "uptodate")
                         {
                             GlobalData.logger.Info("Package " + package + " has a newest version.");
+                            return null;
                         }
-                        return null;
                     }
                     InstallPKG(package, "upgrade", version);
                     DKPGBaseHealthInfo newInfo = null;
@@ -226,7 +228,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             {
                 foreach (var line in lines.Split(Environment.NewLine))
                 {
-                    if (line.Contains("upgadeable"))
+                    if (line.Contains("upgradeable"))
                     {
                         return line.Split(" ").LastOrDefault();
                     }
@@ -248,8 +250,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             var arguments = new List<string> { "/usr/bin/apt-get", "-y", installorUpdateOrRemove };
             if (!string.IsNullOrEmpty(version))
             {
-                arguments.Add("-v");
-                arguments.Add(version);
+                name = name + "=" + version;
             }
             arguments.Add(name);
             if (args != null)
@@ -277,6 +278,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                 process.StartInfo.ArgumentList.Add(argument);
             }
             process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             process.WaitForExit();
         }
         #region Installation cenario
@@ -333,8 +336,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
         private static async Task<bool?> InstallTar(string path, string pkg)
         {
             if (pkg.EndsWith(".gz") && !LinuxUtils.IsExtracted("-zxvf", path, pkg) ||
-                           (pkg.EndsWith(".bz2") && !LinuxUtils.IsExtracted("-zjvf", path, pkg) &&
-                          (pkg.EndsWith(".tar") && !LinuxUtils.IsExtracted("-cvf", path, pkg))))
+                           (pkg.EndsWith(".bz2") && !LinuxUtils.IsExtracted("-jxvf", path, pkg)) ||
+                          (pkg.EndsWith(".tar") && !LinuxUtils.IsExtracted("-xvf", path, pkg)))
             {
                 GlobalData.logger.Error("Files" + pkg + "couldn't extracted to directory " + path);
                 return null;
@@ -439,7 +442,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
         {
             var makeRes = LinuxUtils.GetProcessOutput("apt-show-versions","make");
             var lines = makeRes.Split(Environment.NewLine);
-            var upgadeable = lines.FirstOrDefault(y=>y.Contains("upgradable"));
+            var upgadeable = lines.FirstOrDefault(y=>y.Contains("upgradeable"));
             if (upgadeable != null)
             {
                 var ver = upgadeable.Split(" ").LastOrDefault();
