@@ -37,14 +37,18 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                     var texts = data.Split('\n');
                     long i = 0;
                     List<CrashReport> results = new List<CrashReport>();
-                    // Resumes at the stored line index, not a byte offset, so a rotated or
-                    // truncated apport.log can put _Position past the end and skip every line.
-                    for (i = _Position; i < texts.Length; i++) {
+                    var stamp = StartStamp;
+                    HashSet<string> done = new HashSet<string>();
+                    // Resumes at the stored line index, not a byte offset; when a rotated or
+                    // truncated apport.log leaves _Position past the end, it starts again at 0.
+                    // Stops at the first crash whose report is still pending.
+                    for (i = _Position > texts.Length ? 0 : _Position; i < texts.Length && !AtWait; i++) {
                         if (texts[i].StartsWith("ERROR") && IsFrom(texts[i])) {
                             List<string> block = new List<string>();
                             // The text between the first "(" and ")" identifies the crash; every
                             // later line containing it is gathered into one block.
                             _currnumber = texts[i].Split(")")[0].Split("(")[1];
+                            if (done.Contains(_currnumber)) continue;
                             long j = i;
                             for (j = i; j < texts.Length; j++) {
                                 if (texts[j].Contains(_currnumber)) {
@@ -59,16 +63,16 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                                 AtWait = true;
                             } else {
                                 _Position = j;
-                                // After a complete block, j equals texts.Length, so the outer loop
-                                // stops and only one finished crash is reported per pass.
-                                i = j;
+                                // After a complete block the outer loop goes on, skipping later
+                                // lines of the same crash, so every finished crash is reported.
+                                done.Add(_currnumber);
                                 results.Add(CompareList(block));
                             }
                         }
                     }
-                    // Moves the cutoff to one second before now, so IsFrom on later passes drops
-                    // lines stamped earlier than that.
-                    StartStamp = DateTime.Now.AddSeconds(-1);
+                    // Unless a report is pending, moves the cutoff to one second before now, so
+                    // IsFrom on later passes drops lines stamped earlier than that.
+                    StartStamp = AtWait ? stamp : DateTime.Now.AddSeconds(-1);
                     if (results.Count > 0)
                         Getted?.Invoke(null, results);
                 }
@@ -93,10 +97,10 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                 if (testSt2.Length > 0) {
                     DateTime dt;
                     try {
-                        // The format expects two spaces between month and day and a four-digit
-                        // year; lines in any other shape fail to parse and are treated as not
-                        // recent.
-                        dt = DateTime.ParseExact($"{testSt2}", "MMMM  d HH:mm:ss yyyy", CultureInfo.InvariantCulture);
+                        // The formats accept a short or full month name, any spacing before the
+                        // day and a four-digit year; lines in any other shape fail to parse and
+                        // are treated as not recent.
+                        dt = DateTime.ParseExact($"{testSt2}", new[] { "MMMM  d HH:mm:ss yyyy", "MMMM d HH:mm:ss yyyy", "MMM d HH:mm:ss yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces);
                     } catch {
                         return false;
                     }
