@@ -119,7 +119,11 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
         internal static bool? IsInstalled(string pkgName)
         {
             var statusFile = LinuxUtils.GetFile("/var/lib/dpkg/status");
-            // Assumes the status file was read; a null result from GetFile throws here.
+            // A null result from GetFile means the status file could not be read.
+            if (statusFile == null)
+            {
+                return null;
+            }
             var akkFiles = statusFile.Split("\n\n", StringSplitOptions.RemoveEmptyEntries);
             foreach (var akkFile in akkFiles)
             {
@@ -127,10 +131,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                 {
                     var akkData = akkFile.Split(Environment.NewLine, StringSplitOptions.None).Take(2).ToArray();
                     {
-                        // Returns on the first stanza whose first line contains pkgName, so a
-                        // prefix such as "lib" can match another package; null means no stanza
-                        // matched.
-                        if (akkData.Length > 1 && akkData[0].Contains(pkgName))
+                        // Returns on the first stanza whose first line names pkgName exactly;
+                        // null means no stanza matched.
+                        if (akkData.Length > 1 && akkData[0].Replace("Package:", "").Trim() == pkgName)
                         {
                             // The second line of the stanza is treated as its Status line;
                             // Contains also matches states such as "config-files" only if they
@@ -146,6 +149,10 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
         internal static DKPGBaseHealthInfo GetInfo(string package)
         {
             var statusFile = LinuxUtils.GetFile("/var/lib/dpkg/status");
+            if (statusFile == null)
+            {
+                return null;
+            }
             var akkFiles = statusFile.Split("\n\n", StringSplitOptions.RemoveEmptyEntries);
             foreach (var akkFile in akkFiles)
             {
@@ -153,7 +160,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                 {
                     var akkData = akkFile.Split(Environment.NewLine, StringSplitOptions.None);
                     {
-                        if (akkData.Length > 1 && akkData[0].Contains(package))
+                        if (akkData.Length > 1 && akkData[0].Replace("Package:", "").Trim() == package)
                         {
                             return new DKPGBaseHealthInfo()
                             {
@@ -232,7 +239,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
         internal static bool IsInstalledApp(string pkgName)
         {
             var statusFile = LinuxUtils.GetFile("/var/lib/dpkg/status");
-            var akkFiles = statusFile.Split("\n\n", StringSplitOptions.RemoveEmptyEntries);
+            var akkFiles = statusFile?.Split("\n\n", StringSplitOptions.RemoveEmptyEntries) ?? new string[0];
             foreach (var akkFile in akkFiles)
             {
                 if (!string.IsNullOrEmpty(akkFile))
