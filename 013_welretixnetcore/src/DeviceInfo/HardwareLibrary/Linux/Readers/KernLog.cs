@@ -944,7 +944,7 @@ public class KernLog
     /// </summary>
     private DateTime GetDate(string data)
     {
-        Regex r = new Regex(@"[a-zA-Z]+\s(0?[1-9]|[12][0-9]|3[01])\s[0-9]{2}:[0-9]{2}:[0-9]{2}(\.[0-9]{1,3})?", RegexOptions.IgnoreCase);
+        Regex r = new Regex(@"[a-zA-Z]+\s+(0?[1-9]|[12][0-9]|3[01])\s[0-9]{2}:[0-9]{2}:[0-9]{2}(\.[0-9]{1,3})?", RegexOptions.IgnoreCase);
 
         var m = r.Match(data);
         DateTime date;
@@ -952,7 +952,7 @@ public class KernLog
         {
             try
             {
-                date = DateTime.ParseExact(m.Value.Trim(), "MMMM  d hh:mm:ss", CultureInfo.InvariantCulture);
+                date = DateTime.ParseExact(m.Value.Trim(), new[] { "MMM d HH:mm:ss", "MMM d HH:mm:ss.FFF" }, CultureInfo.InvariantCulture, DateTimeStyles.AllowInnerWhite);
             }
             catch
             {

@@ -51,7 +51,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
         public async Task Search()
         {
 
-            using (StreamReader sr = new StreamReader("/var/syslog"))
+            using (StreamReader sr = new StreamReader("/var/log/syslog"))
             {
                 #region FirtsInitialize of lines
 
@@ -227,9 +227,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                         state.Time = ReadTime(data);
                         break;
                     }
-                    // Consumes the rest of the file, so lines after this point are not examined
-                    // again by the Search loop.
-                    var successData = sr.ReadToEnd();
+                    // Reads the line that follows the usable connection line.
+                    var successData = sr.ReadLine() ?? string.Empty;
                     if (successData.Contains("online"))
                     {
                         state.ChangedState = true;
@@ -283,12 +282,17 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 
         private void SwitchNull(LanState state)
         {
+            if (_states.Count == 0)
+            {
+                _states.Add(state);
+                return;
+            }
             var last = _states[_states.Count - 1];
             if (last.ChangedState == state.ChangedState)
             {
-                // Same outcome as the last entry: the entry's own details are appended to
-                // themselves instead of adding a new entry.
-                last.Details += Environment.NewLine + last.Details;
+                // Same outcome as the last entry: the attempt's details are appended to the
+                // entry instead of adding a new entry.
+                last.Details += Environment.NewLine + state.Details;
                 return;
             }
             if (last.ChangedState == false)
@@ -297,7 +301,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                 // entry rather than listed separately.
                 if (last.SSID != null && state.SSID == last.SSID)
                 {
-                    last.Details += Environment.NewLine + last.Details;
+                    last.Details += Environment.NewLine + state.Details;
                     return;
                 }
                 else
@@ -325,6 +329,12 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 
         private void SwitchTrue(LanState state)
         {
+            if (_states.Count == 0)
+            {
+                NewState?.Invoke(null, state);
+                _states.Add(state);
+                return;
+            }
             var last = _states[_states.Count - 1];
             if (state.ChangedState != last.ChangedState)
             {
@@ -339,13 +349,13 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                         {
                             ErrorChanged?.Invoke(null, state);
                         }
-                        NewState?.Invoke(null, last);
-                        _states.Add(last);
+                        NewState?.Invoke(null, state);
+                        _states.Add(state);
                         return;
                     }
                 }
-                NewState?.Invoke(null, last);
-                _states.Add(last);
+                NewState?.Invoke(null, state);
+                _states.Add(state);
                 return;
             }
             // Two online results in a row: only recorded again when the MAC or SSID differs from
@@ -353,13 +363,13 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
             if (last.SSID == state.SSID && last.Mac != state.Mac) // 2 times true, but not same mac
             {
                 ErrorChanged?.Invoke(null, state);
-                NewState?.Invoke(null, last);
-                _states.Add(last);
+                NewState?.Invoke(null, state);
+                _states.Add(state);
             }
             else if (last.SSID != state.SSID)
             {
-                NewState?.Invoke(null, last);
-                _states.Add(last);
+                NewState?.Invoke(null, state);
+                _states.Add(state);
             }
         }
 
@@ -394,13 +404,13 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
         {
             // Matches a syslog-style stamp such as a month name, day and time; on no match or a
             // parse failure the current local time is used instead.
-            Regex reg = new Regex("[a-zA-Z]+\\s(0?[1-9]|[12][0-9]|3[01])\\s[0-9]{2}:[0-9]{2}:[0-9]{2}(\\.[0-9]{1,3})?", RegexOptions.IgnoreCase);
+            Regex reg = new Regex("[a-zA-Z]+\\s+(0?[1-9]|[12][0-9]|3[01])\\s[0-9]{2}:[0-9]{2}:[0-9]{2}(\\.[0-9]{1,3})?", RegexOptions.IgnoreCase);
             Match match = reg.Match(data);
             if (match.Success)
             {
                 try
                 {
-                    return DateTime.ParseExact(match.Value.Trim(), "MMMM  d hh:mm:ss", CultureInfo.InvariantCulture);
+                    return DateTime.ParseExact(match.Value.Trim(), new[] { "MMM d HH:mm:ss", "MMM d HH:mm:ss.FFF" }, CultureInfo.InvariantCulture, DateTimeStyles.AllowInnerWhite);
                 }
                 catch
                 {
