@@ -68,6 +68,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 
                 // Each pass removes duplicate names. A device added and then removed within the
                 // same second cancels out and is not reported.
+                lock (_added)
                 while (_added.Count > 0)
                 {
                     var tmp = _added.Dequeue();
@@ -75,6 +76,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                         added.Add(tmp);
                 }                
 
+                lock (_removed)
                 while (_removed.Count > 0)
                 {
                     var tmp = _removed.Dequeue();
@@ -84,6 +86,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                         removed.Add(tmp);
                 }
 
+                lock (_changed)
                 while (_changed.Count > 0)
                 {
                     var tmp = _changed.Dequeue();
@@ -94,7 +97,16 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                 }
 
                 if (added.Count > 0 || changed.Count > 0 || removed.Count > 0)
-                    await AddDevices(added, changed, removed);
+                {
+                    try
+                    {
+                        await AddDevices(added, changed, removed);
+                    }
+                    catch (Exception)
+                    {
+                        // A failed insert drops this batch; monitoring continues.
+                    }
+                }
 
 
                 await Task.Delay(1000);
@@ -147,19 +159,19 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
         private void FileDeleted(object sender, FileSystemEventArgs e)
         {
             if (e.Name.StartsWith("sd"))
-                _removed.Enqueue(e.Name);
+                lock (_removed) _removed.Enqueue(e.Name);
         }
 
         private void FileChanged(object sender, FileSystemEventArgs e)
         {
             if (e.Name.StartsWith("sd"))
-                _changed.Enqueue(e.Name);
+                lock (_changed) _changed.Enqueue(e.Name);
         }
 
         private void FCreated(object sender, FileSystemEventArgs e)
         {
             if (e.Name.StartsWith("sd"))
-                _added.Enqueue(e.Name);
+                lock (_added) _added.Enqueue(e.Name);
         }
         #endregion
     }
