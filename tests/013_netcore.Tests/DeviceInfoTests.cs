@@ -97,4 +97,12 @@ public class DeviceInfoTests
 
         Assert.Equal(version, Assert.Single(packages, x => x.Name == "dpkg").Version);
     }
+
+    [Fact]
+    public void SoftwareReport_LeavesOutARemovedPackageWhoseConfigFilesStay()
+    {
+        var record = new[] { "Package: nano", "Status: deinstall ok config-files", "Version: 7.2-1", "Description: small editor" };
+
+        Assert.Null(SoftwareReportBase.Transform(record));
+    }
 }

@@ -59,7 +59,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
 
         /// <summary>
         /// "install ok installed" counts as installed and "install ok uninstalled" does not.
-        /// Otherwise, any line containing "install" counts as installed.
+        /// Otherwise, a Status line whose state is "installed" counts as installed.
         /// </summary>
         private static bool GetIsInstalled(string[] list)
         {
@@ -69,7 +69,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                 isInstalled = list.Any(y => y.Contains("install ok uninstalled"));
                 if (isInstalled)
                     return false;
-                isInstalled = list.Any(y => y.Contains("install"));
+                isInstalled = list.Any(y => y.TrimStart().StartsWith("Status:") && y.TrimEnd().EndsWith(" installed"));
             }
             return isInstalled;
         }
