@@ -71,9 +71,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                     keyPair = GenerateKeyPairFiles(true);
                 }
 
-                // This check runs even after the /etc/ssl branch, so a readable key in
-                // /etc/security overrides the one loaded above.
-                if (IsExist("/etc/security/", _name + "private_key.pem"))
+                // This check runs only when the /etc/ssl branch yielded no key, so the same
+                // location is used as in GetPrivateKey.
+                if (keyPair == null && IsExist("/etc/security/", _name + "private_key.pem"))
                 {
                     GlobalData.logger.LogInformation("LoadKeyString IsExist: /etc/security/, " + _name + "private_key.pem");
 
