@@ -117,11 +117,12 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             var arr = services.Split(Environment.NewLine);
             foreach (var item in arr)
             {
-                // This is a prefix match, so a name that is a prefix of another unit can match the
-                // first such row.
-                if (item.StartsWith(serviceName))
+                // The first column must equal the name, with or without the ".service" suffix, and
+                // only the state column is read.
+                var cols = item.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (cols.Length > 0 && (cols[0] == serviceName || cols[0] == serviceName + ".service"))
                 {
-                    return Transformstring(item.Replace(serviceName,""));
+                    return Transformstring(cols.Length > 1 ? cols[1] : "");
                 }
             }
             return ServiceState.NotFound;
