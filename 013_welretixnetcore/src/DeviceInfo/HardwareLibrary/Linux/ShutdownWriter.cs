@@ -24,6 +24,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
         {
             _cancellationTokenSource = new CancellationTokenSource();
             _writeTask = new Task(async () => { await WriteTimeStamp(); });
+            _writeTask.Start();
             Task.Factory.StartNew(async () => { await _writeTask; }, _cancellationTokenSource.Token);
             InitFileWatcher();
             
@@ -31,8 +32,6 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
         private void InitFileWatcher()
         {
             _deadWatcher = new FileSystemWatcher("/run/systemd/shutdown");
-            // This second assignment replaces the first, so only /var/log is watched.
-            _deadWatcher = new FileSystemWatcher("/var/log");
             _deadWatcher.Created += DeadWatcherCreated;
             _deadWatcher.Deleted += DeadWatcherDeleted;
             _deadWatcher.Changed += FileChanged;
@@ -49,7 +48,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             {
                 await Task.Delay(1000);
                 // The one second delay gives the writer time to finish the file before it is read.
-                _untilTime = GetTime(e.Name);
+                _untilTime = GetTime(e.FullPath);
                 // _lock stops a second SendState loop from starting while one is already running.
                 // It is not an atomic check.
                 if (!_lock)
@@ -80,7 +79,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                         if (val > 0)
                         {
                             DateTimeOffset time = DateTimeOffset.FromUnixTimeMilliseconds(val);
-                            return time.DateTime;
+                            return time.LocalDateTime;
                         }
                     }
                 }
@@ -98,7 +97,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             Task.Factory.StartNew(async () =>
             {
                 await Task.Delay(1000);
-                _untilTime = GetTime(e.Name);
+                _untilTime = GetTime(e.FullPath);
                 if (!_lock)
                 {
                     _lock = true;
@@ -117,7 +116,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                     LinuxUtils.SetIntoFile("LastStamp", "LastDateTimeStamp", $"{DateTime.Now.ToString("o")}");
                     await Task.Delay(1000);
                 }
-                while (_cancellationTokenSource.IsCancellationRequested);
+                while (!_cancellationTokenSource.IsCancellationRequested);
         }
 
         private async Task SendState()
@@ -129,7 +128,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             {
                 // The power-off state is sent only within 17 seconds of the scheduled time. Every
                 // poll in that window sends it again.
-                if ((DateTime.Now - _untilTime.Value).TotalSeconds < 17)
+                if ((_untilTime.Value - DateTime.Now).TotalSeconds < 17)
                 {
                     await GlobalData.Connection.SavePowerState(
                         new Data.DeviceDtoWithPowerState()
@@ -146,6 +145,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             // The token source is replaced after the shutdown is cleared, so the timestamp writer
             // can be scheduled again.
             _cancellationTokenSource = new CancellationTokenSource();
+            _writeTask = new Task(async () => { await WriteTimeStamp(); });
+            _writeTask.Start();
             Task.Factory.StartNew(async () => { await _writeTask; }, _cancellationTokenSource.Token);
         }
     }
