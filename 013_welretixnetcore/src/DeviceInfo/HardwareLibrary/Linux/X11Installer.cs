@@ -81,9 +81,10 @@ public static class X11Installer
             UseShellExecute = false
         };
         using var p = Process.Start(psi)!;
-        // Stdout is read to its end before stderr; a child that fills the stderr pipe first can
-        // block both processes.
-        string log = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+        // Stderr is read in the background while stdout is read to its end.
+        var errTask = p.StandardError.ReadToEndAsync();
+        string outText = p.StandardOutput.ReadToEnd();
+        string log = outText + errTask.Result;
         p.WaitForExit();
         return (p.ExitCode == 0, log);
     }
