@@ -11,9 +11,6 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
         public List<string> Fingeprint { get; set; } = new List<string>();
 
 
-        /// <summary>
-        /// Slot 12 is never filled by the parser shown.
-        /// </summary>
         public List<FingerPrintPacketResponse>[] Responses { get; set; } = new List<FingerPrintPacketResponse>[15];
 
 

@@ -126,7 +126,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[0] = GetResponse(line, 3);
+                            fingerPrint.Responses[0] = GetResponse(line, 4);
                         }
                         else if (line.StartsWith("OPS"))
                         {
@@ -134,7 +134,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[1] = GetResponse(line, 3);
+                            fingerPrint.Responses[1] = GetResponse(line, 4);
                         }
                         else if (line.StartsWith("WIN"))
                         {
@@ -142,7 +142,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[2] = GetResponse(line, 3);
+                            fingerPrint.Responses[2] = GetResponse(line, 4);
                         }
                         else if (line.StartsWith("ECN"))
                         {
@@ -150,7 +150,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[3] = GetResponse(line, 3);
+                            fingerPrint.Responses[3] = GetResponse(line, 4);
                         }
                         else if (line.StartsWith("T1"))
                         {
@@ -158,9 +158,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            // T tests use prefix length 2 so that the '(' is skipped along with
-                            // "T1". SEQ, OPS, WIN and ECN use 3.
-                            fingerPrint.Responses[4] = GetResponse(line, 2);
+                            // T tests start at index 3 so that the '(' is skipped along with
+                            // "T1". SEQ, OPS, WIN and ECN use 4.
+                            fingerPrint.Responses[4] = GetResponse(line, 3);
                         }
                         else if (line.StartsWith("T2"))
                         {
@@ -168,7 +168,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[5] = GetResponse(line, 2);
+                            fingerPrint.Responses[5] = GetResponse(line, 3);
                         }
                         else if (line.StartsWith("T3"))
                         {
@@ -176,7 +176,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[6] = GetResponse(line, 2);
+                            fingerPrint.Responses[6] = GetResponse(line, 3);
                         }
                         else if (line.StartsWith("T4"))
                         {
@@ -184,7 +184,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[7] = GetResponse(line, 2);
+                            fingerPrint.Responses[7] = GetResponse(line, 3);
                         }
                         else if (line.StartsWith("T5"))
                         {
@@ -192,7 +192,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[8] = GetResponse(line, 2);
+                            fingerPrint.Responses[8] = GetResponse(line, 3);
                         }
                         else if (line.StartsWith("T5"))
                         {
@@ -208,7 +208,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[10] = GetResponse(line, 2);
+                            fingerPrint.Responses[9] = GetResponse(line, 3);
                         }
                         else if (line.StartsWith("T7"))
                         {
@@ -216,7 +216,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[11] = GetResponse(line, 2);
+                            fingerPrint.Responses[10] = GetResponse(line, 3);
                         }
                         else if (line.StartsWith("U1"))
                         {
@@ -224,8 +224,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            // U1 goes to slot 13. Slot 12 has no line mapped to it.
-                            fingerPrint.Responses[13] = GetResponse(line, 2);
+                            // U1 goes to slot 11.
+                            fingerPrint.Responses[11] = GetResponse(line, 3);
                         }
                         else if (line.StartsWith("IE"))
                         {
@@ -233,7 +233,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Analyzers.OsModule
                             {
                                 line = line.Replace("\n", "");
                             }
-                            fingerPrint.Responses[14] = GetResponse(line, 2);
+                            fingerPrint.Responses[12] = GetResponse(line, 3);
                         }
                         else if (!string.IsNullOrEmpty(line) || line == "\n")
                         {
