@@ -122,7 +122,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer
                 ClientIp = c.Flows[0]?.address?.ToString(),
                 ClientPort = c.Flows[0]?.port,
                 ServerPort = c.Flows[1]?.port,
-                OnOpen = true,
+                OnOpen = false,
                 CloseType = closeType.ToString()
             };
 
