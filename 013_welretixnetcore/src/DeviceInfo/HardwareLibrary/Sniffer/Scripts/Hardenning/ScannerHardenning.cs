@@ -101,6 +101,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
                                 }
                                 catch (Exception ex)
                                 {
+                                    return false;
                                 }
                                 StringBuilder stringBuilder = new StringBuilder();
                                 while (!proc.StandardOutput.EndOfStream)
@@ -159,7 +160,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
                                                 // Lines read "Name : Value". Lookups keep only the
                                                 // text between the first and second colon.
                                                 _mpData = GetAnswerPWS("Get-MpPreference").Split(Environment.NewLine);
-                                                return false;
+                                                return true;
                                             }
                                         }
                                     }
@@ -246,10 +247,10 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
                             break;
                         case "MpPreferenceExclusion":
 
-                            // The line is located by the method name itself. Whatever follows the
+                            // The line is located by the method argument. Whatever follows the
                             // colon becomes the message, so any line that is found yields a report
                             // entry.
-                            var dataEx = _mpData.FirstOrDefault(y => y.Contains(fileInfo.Method));
+                            var dataEx = _mpData.FirstOrDefault(y => y.Contains(fileInfo.MethodArgument));
                             if (dataEx != null)
                             {
                                 message = dataEx.Split(":")[1];
@@ -473,7 +474,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
             var data = GetAnswerPWS("$ExecutionContext.SessionState.LanguageMode");
             if (!String.IsNullOrEmpty(data))
             {
-                if (data.ToLower() != fileInfo.RecommendedValue.ToLower() || data.ToLower() != fileInfo.DefaultValue.ToLower())
+                if (data.Trim().ToLower() == fileInfo.RecommendedValue.ToLower() || data.Trim().ToLower() == fileInfo.DefaultValue.ToLower())
                 {
                     return null;
                 }
@@ -584,7 +585,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
         {
             // Each line is lowercased before comparison, so MethodArgument must be lowercase to
             // match. The state line is always compared with "=", whatever the rule's operator.
-            for (int i = 0; i < _wFeatures.Length; i++)
+            for (int i = 0; _wFeatures != null && i < _wFeatures.Length; i++)
             {
                 if (_wFeatures[i].ToLower().Contains(fileInfo.MethodArgument) && _wFeatures[i].ToLower().Split(":")[1].Trim() == fileInfo.MethodArgument)
                 {
@@ -728,7 +729,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
                 }
                 else if (fileInfo.Name.Contains("Rename"))
                 {
-                    result = GetAccStatus(securityId?.ToString() + "-" + fileInfo.MethodArgument, "Name") == "true" ? "false" : "true";
+                    result = GetAccStatus(securityId?.ToString() + "-" + fileInfo.MethodArgument, "Name") == "administrator" ? "false" : "true";
                 }
             }
 
@@ -855,7 +856,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
                 string result = null;
                 if (vals != null)
                 {
-                    KeyValuePair<string, object>? ff = vals.FirstOrDefault(y => y.Key == fileInfo.Name);
+                    KeyValuePair<string, object>? ff = vals.Where(y => y.Key == fileInfo.Name).Select(y => (KeyValuePair<string, object>?)y).FirstOrDefault();
                     if (ff.HasValue)
                     {
                         result = Switchop(ff.Value.Value == null ? null : (string)ff.Value.Value, fileInfo.RecommendedValue, fileInfo.Operator);
@@ -870,8 +871,10 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
                                 result = Switchop(ff.Value.Value == null ? null : (string)ff.Value.Value, fileInfo.RecommendedValue, fileInfo.Operator);
                             }
                         }
-
-                        result = Switchop(null, fileInfo.RecommendedValue, fileInfo.Operator);
+                        else
+                        {
+                            result = Switchop(null, fileInfo.RecommendedValue, fileInfo.Operator);
+                        }
                     }
                 }
                 else
@@ -1224,6 +1227,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer.Scripts.Hardenning
                 }
                 catch (Exception ex)
                 {
+                    return String.Empty;
                 }
                 if (proc != null)
                     return proc.StandardOutput.ReadToEnd();
