@@ -80,4 +80,34 @@ public class SnifferTests
         Assert.Equal(20 + 44, session.Packets.Sum(y => y.DataDownLength));
         Assert.Equal(new[] { "ipAddress:93.184.216.34" }, findings);
     }
+
+    [Fact]
+    public void RawPacketSniffer_CompletesASessionTheServerClosesWithData()
+    {
+        var close = Tcp(false, 501, false, true, "bye");
+        close.Extract<TcpPacket>().Push = true;
+        string path = Path.Combine(Path.GetTempPath(), "sniffer-" + Guid.NewGuid() + ".pcap");
+        using (var writer = new CaptureFileWriterDevice(path))
+        {
+            writer.Open(new DeviceConfiguration { LinkLayerType = LinkLayers.Ethernet });
+            foreach (var frame in new[] { Tcp(true, 100, true, false, ""), Tcp(false, 500, true, false, ""), close })
+                writer.Write(new RawCapture(LinkLayers.Ethernet, new PosixTimeval(DateTime.UtcNow), frame.Bytes));
+        }
+
+        var sniffer = new RawPacketSniffer();
+        var completed = new List<SessionClosedEventArgs>();
+        sniffer.SessionCompleted += (_, e) => completed.Add(e);
+        try
+        {
+            Assert.Equal(3, sniffer.ReadFile(path));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+
+        var session = Assert.Single(completed);
+        Assert.Equal(20, session.Packets.Sum(y => y.DataUpLength));
+        Assert.Equal(20 + 23, session.Packets.Sum(y => y.DataDownLength));
+    }
 }

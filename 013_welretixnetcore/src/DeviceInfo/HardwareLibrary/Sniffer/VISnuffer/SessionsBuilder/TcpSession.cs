@@ -97,9 +97,10 @@ internal class TcpSessionsBuilder
         }
         _sessions[tcpSession].ReassemblePacket(tcpPacket);
 
-        // Only a flags value of exactly 1 (FIN) or 17 (FIN with ACK) ends the session.
-        if (tcpPacket.Flags == 17 || tcpPacket.Flags == 1)
+        // Any packet carrying the FIN or RST flag ends the session.
+        if ((tcpPacket.Flags & 1) != 0 || (tcpPacket.Flags & 4) != 0)
         {
+            tcpSession = _sessions.Keys.First(s => s.Equals(tcpSession));
             foreach (PacketDotNet.TcpPacket packetTcp in _sessions[tcpSession].packets)
             {
                 IPPacket parentIp = (IPPacket)packetTcp.ParentPacket;
