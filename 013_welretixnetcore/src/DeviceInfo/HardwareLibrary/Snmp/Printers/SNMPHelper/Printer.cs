@@ -190,7 +190,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Printers.SNMPHelper
             {
                 foreach (Variable x in entry)
                 {
-                    if (x != null)
+                    if (x != null && x.Data != null)
                     {
                         Console.WriteLine(x.Data.ToString());
                     }
