@@ -22,6 +22,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
         private Queue<Packet> _packets = new Queue<Packet>();
         private Queue<TcpPacket> _tcps = new Queue<TcpPacket>();
         private Queue<TcpPacket> _clones = new Queue<TcpPacket>();
+        private Queue<TcpPacket> _answerClones = new Queue<TcpPacket>();
         private IPAddress _privateAddress;
         private bool _withBoth;
         private string ipAddress;
@@ -70,7 +71,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                             }
                             // Weaker DHCP matches are saved per address and combined later in
                             // GetAllData.
-                            UdpFingers.Enqueue(new UdpFingerChecK() { Finger = finger, Point = ip.SourceAddress, MacAddress = pri.MacAddress });
+                            Put(UdpFingers, new UdpFingerChecK() { Finger = finger, Point = ip.SourceAddress, MacAddress = pri.MacAddress });
 
 
                         }
@@ -83,10 +84,12 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
         /// <summary>
         /// Starts the workers and returns at once. withBoth is assigned after the first worker
         /// starts, but the workers that depend on it are started afterwards. The tasks loop until
-        /// the process ends; _cancelAll only stops tasks that have not started yet.
+        /// StopExecute cancels _cancelAll; a later Init starts them again.
         /// </summary>
         internal async void Init(int _timeForQue, bool withBoth)
         {
+            if (_cancelAll.IsCancellationRequested)
+                _cancelAll = new CancellationTokenSource();
             Task.Factory.StartNew(async () => await TryToDispatch(), _cancelAll.Token);
             _withBoth = withBoth;
             Task.Factory.StartNew(async () => await TryToDispatchTcp(), _cancelAll.Token);
@@ -97,20 +100,20 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
         private async Task TryToAnswer()
         {
+            var token = _cancelAll.Token;
             List<IPAddress> _answered = new List<IPAddress>();
-            // This loop has no delay, so while _clones is empty it spins without yielding and
+            // This loop has no delay, so while _answerClones is empty it spins without yielding and
             // keeps a thread-pool thread busy.
-            while (true)
+            while (!token.IsCancellationRequested)
             {
                 Dictionary<IPAddress, FingerChecKTcp> _findedTcp = new Dictionary<IPAddress, FingerChecKTcp>();
-                while (_clones.Count > 0)
+                while (_answerClones.Count > 0)
                 {
                     TcpPacket tcp;
-                    // Nothing adds to _answered, so this check never filters; _findedTcp is
-                    // rebuilt on every pass and never read, and both this loop and
-                    // TryToDispatchSameTcp dequeue from _clones, so each clone reaches only one of
-                    // them.
-                    if (_clones.TryDequeue(out tcp) && !_answered.Contains(((IPPacket)tcp.ParentPacket).SourceAddress))
+                    // Nothing adds to _answered, so this check never filters; _findedTcp gathers
+                    // one pass and is then handed to SelfSigned, and this loop reads its own copy
+                    // of each clone from _answerClones.
+                    if (TryTake(_answerClones, out tcp) && !_answered.Contains(((IPPacket)tcp.ParentPacket).SourceAddress))
                     {
                         IPPacket ip = ((IPPacket)tcp.ParentPacket);
 
@@ -128,30 +131,35 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                             }
 
 
-                            // Dictionary.Add throws when the address is already present with a
-                            // different source port, and that exception ends this task.
-                            _findedTcp.Add(ip.SourceAddress, new FingerChecKTcp()
+                            // An entry for the same address with a different source port is
+                            // handed to SelfSigned before the new port replaces it.
+                            if (_findedTcp.TryGetValue(ip.SourceAddress, out var previous))
+                                Put(SelfSigned, previous);
+                            _findedTcp[ip.SourceAddress] = new FingerChecKTcp()
                             {
                                 Finger = finger,
                                 MacAddress = ((EthernetPacket)((IPPacket)tcp.ParentPacket).ParentPacket).SourceHardwareAddress.ToString(),
                                 Point = ((IPPacket)tcp.ParentPacket).SourceAddress,
                                 Port = tcp.SourcePort
 
-                            });
+                            };
                         }
                     }
                 }
+                foreach (var found in _findedTcp.Values)
+                    Put(SelfSigned, found);
             }
         }
 
         private async Task TryToDispatchSameTcp()
         {
-            while (true)
+            var token = _cancelAll.Token;
+            while (!token.IsCancellationRequested)
             {
                 while (_clones.Count > 0)
                 {
                     TcpPacket tcp;
-                    if (_clones.TryDequeue(out tcp))
+                    if (TryTake(_clones, out tcp))
                     {
                         var fingerPrint = loader.GetTcpPrint(tcp, GetOriginalTimeToLive((byte)((IPPacket)tcp.ParentPacket).TimeToLive));
 
@@ -159,7 +167,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                         {
                             for (int i = 0; i < fingerPrint.Count; i++)
                             {
-                                Fingers.Enqueue(new FingerChecK()
+                                Put(Fingers, new FingerChecK()
                                 {
 
                                     Finger = fingerPrint[i],
@@ -182,7 +190,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
         private async Task TryToDispatchTcp()
         {
-            while (true)
+            var token = _cancelAll.Token;
+            while (!token.IsCancellationRequested)
             {
                 Queue<TcpPacket> _hold = new Queue<TcpPacket>();
                 while (_tcps.Count > 0)
@@ -190,7 +199,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
 
                     TcpPacket tcp;
-                    if (_tcps.TryDequeue(out tcp))
+                    if (TryTake(_tcps, out tcp))
                     {
                         var ip = ((IPv4Packet)tcp.ParentPacket);
                         if (_ipAddress.Contains(ip.SourceAddress.ToString()))
@@ -206,7 +215,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                                 {
                                     for (int i = 0; i < fingerPrint.Count; i++)
                                     {
-                                        Fingers.Enqueue(new FingerChecK()
+                                        Put(Fingers, new FingerChecK()
                                         {
                                             Finger = fingerPrint[i],
                                             MacAddress = ((EthernetPacket)ip.ParentPacket).DestinationHardwareAddress.ToString(),
@@ -225,7 +234,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                                 {
                                     for (int i = 0; i < fingerPrint.Count; i++)
                                     {
-                                        Fingers.Enqueue(new FingerChecK()
+                                        Put(Fingers, new FingerChecK()
                                         {
                                             Finger = fingerPrint[i],
                                             MacAddress = ((EthernetPacket)ip.ParentPacket).DestinationHardwareAddress.ToString(),
@@ -242,7 +251,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                     }
                 }
                 while (_hold.Count > 0)
-                    _tcps.Enqueue(_hold.Dequeue());
+                    Put(_tcps, _hold.Dequeue());
 
 
                 await Task.Delay(10);
@@ -256,12 +265,13 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
         private async Task TryToDispatch()
         {
-            while (true)
+            var token = _cancelAll.Token;
+            while (!token.IsCancellationRequested)
             {
                 while (_packets.Count > 0)
                 {
                     Packet packet;
-                    if (_packets.TryDequeue(out packet))
+                    if (TryTake(_packets, out packet))
                     {
                         var pkt = packet.Extract<EthernetPacket>();
                         if (pkt is not null && pkt.Type == EthernetType.IPv4)
@@ -282,15 +292,20 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                                     case ProtocolType.Tcp:
 
                                         var tcp = pktv4.Extract<TcpPacket>();
-                                        // The queues are plain Queue<T> and are written here while
-                                        // other tasks dequeue, with no lock around either side.
-                                        _tcps.Enqueue(tcp);
+                                        if (tcp == null)
+                                            break;
+                                        // The queues are plain Queue<T>; every read and write
+                                        // takes a lock on the queue.
+                                        Put(_tcps, tcp);
                                         if (_withBoth)
                                         {
                                             // Only SYN or ACK segments are cloned for the second
                                             // TCP path, and only when Init was given withBoth.
                                             if (tcp.Synchronize || tcp.Acknowledgment)
-                                                _clones.Enqueue(tcp);
+                                            {
+                                                Put(_clones, tcp);
+                                                Put(_answerClones, tcp);
+                                            }
 
                                         }
 
@@ -320,7 +335,19 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
         internal void AddPacket(Packet packet)
         {
-            _packets.Enqueue(packet);
+            Put(_packets, packet);
+        }
+
+        private static void Put<T>(Queue<T> queue, T item)
+        {
+            lock (queue)
+                queue.Enqueue(item);
+        }
+
+        private static bool TryTake<T>(Queue<T> queue, out T item)
+        {
+            lock (queue)
+                return queue.TryDequeue(out item);
         }
 
         internal void StopExecute()
@@ -338,7 +365,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
             Dictionary<IPAddress, PrintChance> printChance = new Dictionary<IPAddress, PrintChance>();
             while (UdpFingers.Count > 0)
             {
-                UdpFingerChecK udpFinger = UdpFingers.Dequeue();
+                UdpFingerChecK udpFinger;
+                lock (UdpFingers)
+                    udpFinger = UdpFingers.Dequeue();
 
                 if (printChance.ContainsKey(udpFinger.Point))
                 {
@@ -366,7 +395,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
             while (SelfSigned.Count > 0)
             {
-                FingerChecKTcp _selfsigned = SelfSigned.Dequeue();
+                FingerChecKTcp _selfsigned;
+                lock (SelfSigned)
+                    _selfsigned = SelfSigned.Dequeue();
 
                 if (printChance.ContainsKey(_selfsigned.Point))
                 {
@@ -396,7 +427,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
             while (Fingers.Count > 0)
             {
-                FingerChecK fingerChecK = Fingers.Dequeue();
+                FingerChecK fingerChecK;
+                lock (Fingers)
+                    fingerChecK = Fingers.Dequeue();
                 if (printChance.ContainsKey(fingerChecK.Point))
                 {
                     printChance[fingerChecK.Point].IpAddress = fingerChecK.Point;
@@ -507,6 +540,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
             SelfSigned.Clear();
             _tcps.Clear();
             _clones.Clear();
+            _answerClones.Clear();
             _ipAddress.Clear();
         }
 
