@@ -164,8 +164,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                                 return;
                             });
 
-                            currentFrame.UnlockBits(bitmap1Data);
-                            previousFrame.UnlockBits(bitmap2Data);
+                            previousFrame.UnlockBits(bitmap1Data);
+                            currentFrame.UnlockBits(bitmap2Data);
                             
                             return isDiffarea;
                         }
@@ -303,7 +303,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                     }
 
                     //activiting recordings
-                    var toAdd = newAdapters.Where(x => x.OnHistoryWatchOn && !GlobalData.Adapters.All(y => y.Id != x.Id)).ToList();
+                    var toAdd = newAdapters.Where(x => x.OnHistoryWatchOn && GlobalData.Adapters.All(y => y.Id != x.Id)).ToList();
 
                     if (toAdd.Count() > 0)
                     {
@@ -738,6 +738,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                             {
                                 if (oids != null && oids.Count > 0)
                                 {
+                                    var pending = new List<string>(oids);
                                     foreach (X509Extension extension in item.Extensions)
                                     {
                                         if (extension is X509EnhancedKeyUsageExtension ext)
@@ -748,27 +749,27 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                                                 var itss = oidss.Current;
                                                 if (itss.Value != null)
                                                 {
-                                                    var found = oids.FirstOrDefault(y => y == itss.Value);
+                                                    var found = pending.FirstOrDefault(y => y == itss.Value);
                                                     if (found != null)
                                                     {
-                                                        oids.Remove(found);
+                                                        pending.Remove(found);
                                                     }
                                                 }
 
-                                                if (oids.Count == 0)
+                                                if (pending.Count == 0)
                                                 {
                                                     break;
                                                 }
                                             }
 
-                                            if (oids.Count == 0)
+                                            if (pending.Count == 0)
                                             {
                                                 break;
                                             }
                                         }
                                     }
 
-                                    if (oids.Count == 0)
+                                    if (pending.Count == 0)
                                     {
                                         foundCert = item;
                                     }
@@ -805,7 +806,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
                     foreach (var item in x509Store.Certificates)
                     {
-                        if (item.SubjectName == cert.SubjectName)
+                        if (item.SubjectName.Name == cert.SubjectName.Name)
                         {
                             try
                             {
