@@ -36,9 +36,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 			{
 				SerialNumber = list[3].Trim();
 			}
-			if (list.Count > 4)
+			if (list.Count > 5)
 			{
-				PartNumber = list[4].Trim();
+				PartNumber = list[5].Trim();
 			}
 			if (data.Length > 22)
 			{
