@@ -155,6 +155,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
                 // below.
                 IntPtr outBuffer = Marshal.AllocHGlobal(outSizeBuffer);
                 int sizeStorageProp = Marshal.SizeOf(GetStorygeProperty(bType));
+                Marshal.StructureToPtr(GetStorygeProperty(bType), outBuffer, false);
 
                 if (welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.HardwareMaster.Storages.StorageInformation.DeviceIoControl(ptrDisc, (uint)ControlCode.StorageQueryProperty, outBuffer, outSizeBuffer, outBuffer, outSizeBuffer, out uint returnedOut, IntPtr.Zero))
                 {
