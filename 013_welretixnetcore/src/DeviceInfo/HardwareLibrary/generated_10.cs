@@ -73,9 +73,10 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                 {
                     // Each block is handed to the stream whole. A false result from Write ends the
                     // run with null after the stream is disposed.
-                    while (reader.Read(bytes, 0, bytes.Length) > 0)
+                    int read;
+                    while ((read = reader.Read(bytes, 0, bytes.Length)) > 0)
                     {
-                        if (!compressionsStream.Write(bytes))
+                        if (!compressionsStream.Write(read == bytes.Length ? bytes : bytes.Take(read).ToArray()))
                         {
                             await compressionsStream.Dispose();
                             return null;
@@ -117,9 +118,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
             {
 
                 byte[] bytes = new byte[maxSize];
-                data.Read(bytes, 0, maxSize);
+                int read = data.Read(bytes, 0, maxSize);
 
-                NewFileFrameGetted?.Invoke(null, new FileTransform() { Data = CompressorDecompressor.Compress(bytes) });
+                NewFileFrameGetted?.Invoke(null, new FileTransform() { Data = CompressorDecompressor.Compress(bytes.Take(read).ToArray()) });
 
                 await _compressor.Dispose();
             }
