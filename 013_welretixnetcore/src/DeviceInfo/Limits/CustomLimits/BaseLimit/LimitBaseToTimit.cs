@@ -17,13 +17,14 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.BaseLimit
             double lastSucessLimitVal = 0;
             int i = 0;
             set = Transform(set, warn);
+            int totalLength = set.Length;
             for (i = 0; i < limit.Length; i++)
             {
                 var diffUnderset = set;
                 set = GetUnderSet(set, limit[i], warn);
-                // Both conditions depend only on set.Length, so any non-empty prefix passes when
-                // prozent is below 1.
-                if (set.Length > 0 && set.Length > prozent * set.Length)
+                // The prefix must be non-empty and hold more than prozent of the full sample
+                // set.
+                if (set.Length > 0 && set.Length > prozent * totalLength)
                 {
                     lastSucessLimitVal = limit[i];
                 }
