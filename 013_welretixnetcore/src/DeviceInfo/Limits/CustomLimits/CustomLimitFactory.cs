@@ -176,15 +176,19 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 // interval. The cleanup tasks are started but never awaited.
                 await Task.Delay(2*_timeToReport);
                 var p = new List<Task>();
-                for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
+                lock (_listLock)
                 {
-                    p.Add(snmpCustomLimitFactories[j].RemoveOld());
+                    for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
+                    {
+                        p.Add(snmpCustomLimitFactories[j].RemoveOld());
+                    }
                 }
             }
         }
 
         //FÜr SNMP Ssh -> Position in Array
         private List<CustomLimitVisitor> snmpCustomLimitFactories = new List<CustomLimitVisitor>();
+        private readonly object _listLock = new object();
         /// <summary>
         /// Intervals in ms: limits are checked every 1 s, reports are sent every 15 min, and warn
         /// limits are sent every 60 s.
@@ -256,10 +260,13 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
             }
             // The removal runs after the Pause calls, so any Founded flag that Pause sets is
             // already applied when this filter runs.
-            var toRemove = snmpCustomLimitFactories.Where(y => !y.Founded).ToList();
-            for (int j = 0; j < toRemove.Count; j++)
+            lock (_listLock)
             {
-                snmpCustomLimitFactories.Remove(toRemove[j]);
+                var toRemove = snmpCustomLimitFactories.Where(y => !y.Founded).ToList();
+                for (int j = 0; j < toRemove.Count; j++)
+                {
+                    snmpCustomLimitFactories.Remove(toRemove[j]);
+                }
             }
             if (newDevToPing.Count > 0)
             {
@@ -276,7 +283,10 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                             newDevToPing[devToPingCnt].Requests.Sshs, newDevToPing[devToPingCnt].GetCode());
                             // The visitor is added only after Translate finishes, so the
                             // background loops never see a visitor that has not been set up.
-                            snmpCustomLimitFactories.Add(visitor);
+                            lock (_listLock)
+                            {
+                                snmpCustomLimitFactories.Add(visitor);
+                            }
                         }
                     }
                 }
@@ -287,9 +297,12 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
         {
             while (!_token.IsCancellationRequested)
             {
-                for (int devToPingCnt = 0; devToPingCnt < snmpCustomLimitFactories.Count; devToPingCnt++)
+                lock (_listLock)
                 {
-                    snmpCustomLimitFactories[devToPingCnt].CreateLimitTasks();
+                    for (int devToPingCnt = 0; devToPingCnt < snmpCustomLimitFactories.Count; devToPingCnt++)
+                    {
+                        snmpCustomLimitFactories[devToPingCnt].CreateLimitTasks();
+                    }
                 }
                 await Task.Delay(_timeToLimit); //in millisec
             }
@@ -299,10 +312,13 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
             while (!_token.IsCancellationRequested)
             {
                 var fullTasks = new List<Task<List<ReportDto>>>();
-                for (int devToPingCnt = 0; devToPingCnt < snmpCustomLimitFactories.Count; devToPingCnt++)
+                lock (_listLock)
                 {
-                    var visitor = snmpCustomLimitFactories[devToPingCnt];
-                    fullTasks.Add(Task.Run(() => visitor.CheckReports(_token)));
+                    for (int devToPingCnt = 0; devToPingCnt < snmpCustomLimitFactories.Count; devToPingCnt++)
+                    {
+                        var visitor = snmpCustomLimitFactories[devToPingCnt];
+                        fullTasks.Add(Task.Run(() => visitor.CheckReports(_token)));
+                    }
                 }
                 if (fullTasks.Count > 0)
                 {
@@ -324,9 +340,12 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                         {
                             // Buffers are cleared only after the server accepts the upload; on
                             // failure, reports stay and are sent again on the next cycle.
-                            for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
+                            lock (_listLock)
                             {
-                                snmpCustomLimitFactories[j].Clear();
+                                for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
+                                {
+                                    snmpCustomLimitFactories[j].Clear();
+                                }
                             }
                         }
                     }
@@ -339,28 +358,36 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
             while (!_token.IsCancellationRequested)
             {
                 var limits = new List<WarnLimitBase>();
-                for (int devToPingCnt = 0; devToPingCnt < snmpCustomLimitFactories.Count; devToPingCnt++)
+                CustomLimitVisitor uploaded = null;
+                lock (_listLock)
                 {
-                    var oo = snmpCustomLimitFactories[devToPingCnt].GetWarnLimits();
-                    if (oo != null && oo.Count > 0)
+                    for (int devToPingCnt = 0; devToPingCnt < snmpCustomLimitFactories.Count; devToPingCnt++)
                     {
-                        limits.AddRange(oo);
-                        // Only the first device with pending limits is uploaded per cycle; the
-                        // others wait for later 60 s cycles.
-                        break;
+                        var oo = snmpCustomLimitFactories[devToPingCnt].GetWarnLimits();
+                        if (oo != null && oo.Count > 0)
+                        {
+                            limits.AddRange(oo);
+                            uploaded = snmpCustomLimitFactories[devToPingCnt];
+                            // Only the first device with pending limits is uploaded per cycle; the
+                            // others wait for later 60 s cycles.
+                            break;
+                        }
                     }
-                } 
+                }
                 if (limits.Count > 0)
                 {
                     var state = await GlobalData.hardwareRestClient.UpdateWarnLimitList(limits);
                     if (state)
                     {
-                        for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
+                        lock (_listLock)
                         {
-                            snmpCustomLimitFactories[j].ClearLimits();
-                            // ClearLimits runs only on the first device in the list, which matches
-                            // the device uploaded above only when that device is first.
-                            break;
+                            for (int j = 0; j < snmpCustomLimitFactories.Count; j++)
+                            {
+                                if (snmpCustomLimitFactories[j] != uploaded) continue;
+                                snmpCustomLimitFactories[j].ClearLimits();
+                                // ClearLimits runs only on the device whose limits were uploaded above.
+                                break;
+                            }
                         }
                     }
                 }
@@ -458,18 +485,20 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
         internal void RemoveDevice(Guid deviceId)
         {
+            lock (_listLock)
             for (int devToPingCnt = 0; devToPingCnt < snmpCustomLimitFactories.Count; devToPingCnt++)
             {
                 if (snmpCustomLimitFactories[devToPingCnt].Id == deviceId)
                 {
                     // The visitor is marked not Founded before removal, so code still holding a
                     // reference to it can see that it has been dropped.
-                    snmpCustomLimitFactories[devToPingCnt].Founded = false;
+                    var visitor = snmpCustomLimitFactories[devToPingCnt];
+                    visitor.Founded = false;
                     while (true)
                     {
                         try
                         {
-                            snmpCustomLimitFactories.RemoveAt(devToPingCnt);
+                            snmpCustomLimitFactories.Remove(visitor);
                         }
                         catch
                         {
