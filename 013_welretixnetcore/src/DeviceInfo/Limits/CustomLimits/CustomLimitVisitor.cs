@@ -282,10 +282,16 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
             {
                 // Waits at most 30 seconds in total, blocking the thread. Tasks still running
                 // after that are skipped, and their reports are not collected on this pass.
-                Task.WaitAll(reports.ToArray(), new TimeSpan(0, 0, 30));
+                try
+                {
+                    Task.WaitAll(reports.ToArray(), new TimeSpan(0, 0, 30));
+                }
+                catch (AggregateException)
+                {
+                }
                 foreach (var report in reports)
                 {
-                    if (!report.IsCompleted)
+                    if (report.Status != TaskStatus.RanToCompletion)
                     {
                         continue;
                     }
