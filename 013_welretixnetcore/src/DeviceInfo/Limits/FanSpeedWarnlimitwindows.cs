@@ -67,6 +67,7 @@ namespace welreTix.netcore.DeviceInfo.Limits
             List<double> grenzwertMenge = new List<double>();
             foreach (KeyValuePair<string,List<double>> pair in GlobalData.FanSpeed)
             {
+                grenzwertMenge = pair.Value;
                 KeyValuePair<double, double> KeyValuePair = BayesForLimit.GetLimit(grenzwertMenge, prozent, WarnLimitsEnum.FanSpeedLimit, warnlimit.WarnlimitList.Select(x => x.Value).ToList());
                 if (KeyValuePair.Key > 0)
                 {
