@@ -263,11 +263,12 @@ namespace welreTix.netcore.DeviceInfo.Limits
                 }
             }
 
-            if (GlobalData.HddUsage != null && GlobalData.HddUsage.Count() > 0)
+            if (GlobalData.HddUsage != null && GlobalData.HddUsage.Count() > 0
+                && warnlimit.HddInfo != null && GlobalData.HddUsage.TryGetValue(warnlimit.HddInfo, out var hddUsage))
             {
                 // warnlimit.HddInfo must be a device name already present in HddUsage, otherwise
-                // the indexer throws.
-                KeyValuePair<double, double> limit = BayesForLimit.GetLimit(GlobalData.HddUsage[warnlimit.HddInfo], prozent,
+                // no ticket is raised.
+                KeyValuePair<double, double> limit = BayesForLimit.GetLimit(hddUsage, prozent,
                                                                 WarnLimitsEnum.HddWarnlimit,
                                                                 warnlimit.WarnlimitList.Select(x => x.Value).ToList());
 

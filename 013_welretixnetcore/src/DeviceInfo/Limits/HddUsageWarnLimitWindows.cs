@@ -147,7 +147,7 @@ namespace welreTix.netcore.DeviceInfo.Limits
             if (GlobalData.HddUsage != null && GlobalData.HddUsage.Count() > 0)
             {
                 // A limit for a drive that has never been sampled yields null.
-                if(!GlobalData.HddUsage.ContainsKey(warnlimit.HddInfo))
+                if(warnlimit.HddInfo == null || !GlobalData.HddUsage.ContainsKey(warnlimit.HddInfo))
                     return null;
 
                 KeyValuePair<double, double> KeyValuePair = BayesForLimit.GetLimit(GlobalData.HddUsage[warnlimit.HddInfo], prozent, WarnLimitsEnum.HddWarnlimit, warnlimit.WarnlimitList.Select(x => x.Value).ToList());
