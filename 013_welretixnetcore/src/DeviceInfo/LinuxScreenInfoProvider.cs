@@ -183,6 +183,7 @@ namespace welreTix.netcore.DeviceInfo
         {
             var lines = output.Split('\n');
             NewDeviceScreenDto currentScreen = null;
+            bool currentModeActive = false;
 
             foreach (var line in lines)
             {
@@ -195,6 +196,7 @@ namespace welreTix.netcore.DeviceInfo
                     // lets the suffix match, for example "HDMI-A-1".
                     currentScreen = screens.FirstOrDefault(s =>
                         s.SerialName.EndsWith(connector.Replace("-", "-A-"), StringComparison.OrdinalIgnoreCase) ||
+                        s.SerialName.EndsWith("-" + connector, StringComparison.OrdinalIgnoreCase) ||
                         s.SerialName.Equals(connector, StringComparison.OrdinalIgnoreCase));
 
                     if (currentScreen == null)
@@ -253,6 +255,7 @@ namespace welreTix.netcore.DeviceInfo
                 else if (currentScreen != null && line.TrimStart().StartsWith($"{currentScreen.ResolutionX}x{currentScreen.ResolutionY}"))
                 {
                     var parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    currentModeActive = line.Contains("*current");
                     if (parts.Length > 1 && parts[1].Contains("*"))
                     {
                         if (double.TryParse(parts[1].Trim('*', '+'), System.Globalization.NumberStyles.Any,
@@ -263,6 +266,17 @@ namespace welreTix.netcore.DeviceInfo
                             currentScreen.Frequency = (int)Math.Round(refresh);
                             _logger.Debug($"Monitor {currentScreen.MonitorName}: Frequenz {refresh} Hz");
                         }
+                    }
+                }
+                else if (currentScreen != null && currentModeActive && line.TrimStart().StartsWith("v:"))
+                {
+                    currentModeActive = false;
+                    var vParts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (double.TryParse(vParts[vParts.Length - 1].Replace("Hz", ""), System.Globalization.NumberStyles.Any,
+                                        System.Globalization.CultureInfo.InvariantCulture, out double vRefresh))
+                    {
+                        currentScreen.Frequency = (int)Math.Round(vRefresh);
+                        _logger.Debug($"Monitor {currentScreen.MonitorName}: Frequenz {vRefresh} Hz");
                     }
                 }
             }
@@ -283,7 +297,7 @@ namespace welreTix.netcore.DeviceInfo
             // Descriptors with a zero first byte are display descriptors; tag 0xFC holds the
             // monitor name and 0xFF the serial text, each up to 13 bytes padded with spaces or
             // newlines.
-            for (int i = 54; i <= 126; i += 18)
+            for (int i = 54; i <= 108; i += 18)
             {
                 if (edid[i] == 0 && edid[i + 3] == 0xFC)
                 {
