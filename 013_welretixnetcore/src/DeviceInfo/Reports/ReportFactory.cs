@@ -95,8 +95,8 @@ namespace welreTix.netcore.DeviceInfo.Reports
                 // check or the queue.
                 foreach (ReportDto report in Reports.Where(x => !string.IsNullOrEmpty(x.ReportJson)))
                 {
-                    // Types not listed here, including the backup report, are collected but never
-                    // queued, so they are never sent.
+                    // Types not listed here are collected but never queued, so they are never
+                    // sent.
                     switch (report.ReportType)
                             {
                                 case ReportsType.AdReport:
@@ -107,6 +107,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
                                 case ReportsType.GpoReport:
                                 case ReportsType.DriverReport:
                                 case ReportsType.IntelSysInfoReport:
+                                case ReportsType.EvoltBackupReport:
                                     // These types are queued only when their JSON differs from the
                                     // last one seen, which keeps unchanged reports off the wire.
                                     UpdateSkipReports(report);
@@ -478,9 +479,9 @@ namespace welreTix.netcore.DeviceInfo.Reports
                     if (report.ReportJson != newReport.ReportJson)
                     {
                         GlobalData.NotSendedReports.Add(newReport);
-                        // Only the stored JSON is updated; the stored record keeps its original
-                        // insert date and instance.
-                        report.ReportJson = newReport.ReportJson;
+                        // The new record becomes the baseline; the earlier record is left
+                        // untouched in case it is still queued.
+                        GlobalData.OldReport[newReport.ReportType] = newReport;
                     }
                 }
                 else
