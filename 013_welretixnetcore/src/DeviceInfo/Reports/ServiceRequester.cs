@@ -43,11 +43,17 @@ namespace welreTix.netcore.DeviceInfo.Reports
         var checksnmpserviceValue = Task.Factory.StartNew(
             async () =>
             {
-                while (services.Count < service.Length)
+                while (services.Count < service.Length && !cancellationTokenSource.Token.IsCancellationRequested)
                 {
                     if (valuePairs.Count > 0)
                     {
-                        if (valuePairs.TryDequeue(out var valuePair))
+                        KeyValuePair<IPAddress, Variable> valuePair;
+                        bool dequeued;
+                        lock (valuePairs)
+                        {
+                            dequeued = valuePairs.TryDequeue(out valuePair);
+                        }
+                        if (dequeued)
                         {
                             // A null variable selects index 2; otherwise the index depends on the
                             // current discovery phase, not on the reply itself.
@@ -95,14 +101,16 @@ namespace welreTix.netcore.DeviceInfo.Reports
         if (srcsource.Token.IsCancellationRequested)
         {
             _isTwo = false;
+            srcsource = new CancellationTokenSource();
+            srcsource.CancelAfter(new TimeSpan(0, 0, service.Length * 10));
             Task.Factory.StartNew(
                 async () =>
                 {
                     await discoverer.DiscoverAsync(VersionCode.V1, new IPEndPoint(IPAddress.Broadcast, 161),new OctetString("public"),15000);
                 });  
         }
-        // Waits again only if the count was not reached; srcsource is not renewed here, so a v1
-        // fallback gets no further waiting time.
+        // Waits again only if the count was not reached; srcsource is renewed for a v1 fallback,
+        // so it gets its own waiting time.
         while (!srcsource.Token.IsCancellationRequested)
         {
             await Task.Delay(100);
@@ -111,8 +119,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
                 break;
             }
         }
-        // Cancelling this token does not stop the consumer loop, because StartNew only checks the
-        // token before the loop starts.
+        // Cancelling this token stops the consumer loop, which checks the token on each pass.
         cancellationTokenSource.Cancel();
         discoverer.AgentFound -= Discoverer_AgentFound;
     }
@@ -122,7 +129,10 @@ namespace welreTix.netcore.DeviceInfo.Reports
     /// </summary>
     private void Discoverer_AgentFound(object? sender, AgentFoundEventArgs e)
     {
-        valuePairs.Enqueue(new KeyValuePair<IPAddress, Variable>(e.Agent.Address, e.Variable));
+        lock (valuePairs)
+        {
+            valuePairs.Enqueue(new KeyValuePair<IPAddress, Variable>(e.Agent.Address, e.Variable));
+        }
     }
 
     internal void SnmpServiceRequesterStartFinder(ServiceRequest[] reqData)
