@@ -105,26 +105,29 @@ namespace welreTix.netcore.DeviceInfo.Reports
                         // only passes when this branch ran.
                         if (sk1 != null && !string.IsNullOrEmpty((string)sk1.GetValue("DisplayName")))
                         {
-                            if (!string.IsNullOrEmpty((string)sk1.GetValue("Publisher")))
+                            if (!string.IsNullOrEmpty(sk1.GetValue("Publisher") as string))
                             {
                                 // Embedded NUL characters are replaced with spaces so they do not
                                 // reach the JSON output.
                                 report.Publisher = (string)sk1.GetValue("Publisher").ToString().Replace("\0", " ");
                             }
-                            if (!string.IsNullOrEmpty((string)sk1.GetValue("DisplayVersion")))
+                            if (!string.IsNullOrEmpty(sk1.GetValue("DisplayVersion") as string))
                             {
-                                report.Version = (string)sk1.GetValue("DisplayVersion");
+                                report.Version = sk1.GetValue("DisplayVersion") as string;
                             }
-                            if (!string.IsNullOrEmpty((string)sk1.GetValue("InstallDate")))
+                            if (!string.IsNullOrEmpty(sk1.GetValue("InstallDate") as string))
                             {
-                                var date = (string)sk1.GetValue("InstallDate");
+                                var date = sk1.GetValue("InstallDate") as string;
                                 // InstallDate must be exactly eight digits, e.g. "20230115"; any
-                                // other format throws and the catch below drops the whole entry.
-                                report.InstallDate = DateTimeOffset.ParseExact(date, "yyyyMMdd", null);
+                                // other format leaves the install date unset.
+                                if (DateTimeOffset.TryParseExact(date, "yyyyMMdd", null, System.Globalization.DateTimeStyles.None, out var parsedDate))
+                                {
+                                    report.InstallDate = parsedDate;
+                                }
                             }
-                            if (!string.IsNullOrEmpty((string)sk1.GetValue("QuietUninstallString")))
+                            if (!string.IsNullOrEmpty(sk1.GetValue("QuietUninstallString") as string))
                             {
-                                report.SilentUninstallPath = (string)sk1.GetValue("QuietUninstallString");
+                                report.SilentUninstallPath = sk1.GetValue("QuietUninstallString") as string;
                             }
                             report.Name = (string)sk1.GetValue("DisplayName");
                         }
