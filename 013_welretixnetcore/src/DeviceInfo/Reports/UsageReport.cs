@@ -161,7 +161,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
 
                     // When an alert is raised while the buffer holds four or more entries, only
                     // the current snapshot is sent and the buffer is kept; otherwise the buffered
-                    // snapshots are flushed and the current one is not added.
+                    // snapshots are flushed together with the current one.
                     if (Elements.Count > 3 && GlobalData.Alert)
                     {
                         if (GlobalData.Alert)
@@ -172,6 +172,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
                     else
                     {
 
+                        Elements.Add(json);
                         element = JsonConvert.SerializeObject(Elements);
                         Elements = new List<UsageJson>();
                     }
