@@ -134,17 +134,22 @@ namespace welreTix.netcore.DeviceInfo
         /// </summary>
         private async Task GetPureSpeed()
         {
-            _pureSpeed = new();
-            var rates = await GetRates(false);
-            // Integer division: this is 1 only when every attempt succeeded, otherwise 0. An empty
-            // list divides by zero.
-            _pureSpeed.UploadQuality = rates.Count(x => x != null) / rates.Count;
-            _pureSpeed.UploadRate = Transform(rates.Where(x => x != null).ToList());
-            rates = await GetRates(true);
-            _pureSpeed.DownloadQuality = rates.Count(x => x != null) / rates.Count;
-            var value2 = Transform(rates.Where(x => x != null).ToList());
-            _pureSpeed.DownloadRate = value2;
-            isEnd = true;
+            try
+            {
+                _pureSpeed = new();
+                var rates = await GetRates(false);
+                // The share of attempts that succeeded. An empty list gives NaN.
+                _pureSpeed.UploadQuality = (double)rates.Count(x => x != null) / rates.Count;
+                _pureSpeed.UploadRate = Transform(rates.Where(x => x != null).ToList());
+                rates = await GetRates(true);
+                _pureSpeed.DownloadQuality = (double)rates.Count(x => x != null) / rates.Count;
+                var value2 = Transform(rates.Where(x => x != null).ToList());
+                _pureSpeed.DownloadRate = value2;
+            }
+            finally
+            {
+                isEnd = true;
+            }
         }
 
         /// <summary>
