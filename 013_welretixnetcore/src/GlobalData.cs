@@ -646,31 +646,90 @@ namespace welreTix.netcore
             }
         }
 
+        private static readonly object _sendQueueLock = new object();
+        private static readonly System.Threading.SemaphoreSlim _sendQueueGate = new System.Threading.SemaphoreSlim(1, 1);
+
+        private static async Task SendTicketsAsync()
+        {
+            List<TicketDto> tickets;
+            lock (_sendQueueLock)
+            {
+                tickets = new List<TicketDto>(OldTickets);
+            }
+            // Tickets follow the same rule as reports: they are dropped only after a
+            // successful send, otherwise they are resent each minute.
+            if (tickets.Count > 0 && await Connection.SendDeviceIncidents(tickets))
+            {
+                lock (_sendQueueLock)
+                {
+                    OldTickets.RemoveAll(t => tickets.Exists(s => ReferenceEquals(s, t)));
+                }
+            }
+        }
+
+        private static async Task<List<ReportDto>> SendReportsAsync()
+        {
+            List<ReportDto> reports;
+            lock (_sendQueueLock)
+            {
+                reports = new List<ReportDto>(NotSendedReports);
+            }
+            // On success the sent entries are removed from the list and returned. On failure the
+            // same entries stay queued and are offered again on the next tick.
+            if (reports.Count > 0 && await Connection.InsertNewReports(reports))
+            {
+                lock (_sendQueueLock)
+                {
+                    NotSendedReports.RemoveAll(r => reports.Exists(s => ReferenceEquals(s, r)));
+                }
+                return reports;
+            }
+            return null;
+        }
+
+        internal static void QueueReport(ReportDto report)
+        {
+            lock (_sendQueueLock)
+            {
+                NotSendedReports.Add(report);
+            }
+        }
+
+        /// <summary>
+        /// Sends the queued reports once any send already running has ended; returns the sent
+        /// reports, or null when nothing was sent.
+        /// </summary>
+        internal static async Task<List<ReportDto>> SendQueuedReportsAsync()
+        {
+            await _sendQueueGate.WaitAsync();
+            try
+            {
+                return await SendReportsAsync();
+            }
+            finally
+            {
+                _sendQueueGate.Release();
+            }
+        }
+
         private static void SendTimer_Elapsed(object sender)
         {
             // The timer callback only starts the work and returns. The timer does not wait for the
-            // sends to finish, so a slow send can still be running when the next minute's callback
-            // starts.
+            // sends to finish; a callback that finds an earlier send still running skips its turn.
             Task.Factory.StartNew(async () =>
             {
-                if (NotSendedReports.Count > 0)
+                if (!await _sendQueueGate.WaitAsync(0))
                 {
-                    // On success the list is replaced with a new empty instance rather than
-                    // cleared. On failure the same entries stay queued and are offered again on
-                    // the next tick.
-                    if (await Connection.InsertNewReports(NotSendedReports))
-                    {
-                        NotSendedReports = new List<ReportDto>();
-                    }
+                    return;
                 }
-                if (OldTickets.Count > 0)
+                try
                 {
-                    // Tickets follow the same rule as reports: they are dropped only after a
-                    // successful send, otherwise they are resent each minute.
-                    if (await Connection.SendDeviceIncidents(OldTickets))
-                    {
-                        OldTickets = new List<TicketDto>();
-                    }
+                    await SendReportsAsync();
+                    await SendTicketsAsync();
+                }
+                finally
+                {
+                    _sendQueueGate.Release();
                 }
             });
         }
@@ -747,18 +806,26 @@ namespace welreTix.netcore
         {
             // The new ticket is appended first and then the whole queue is sent. This call
             // therefore also carries any earlier tickets still waiting from failed attempts.
-            OldTickets.Add(new TicketDto
+            lock (_sendQueueLock)
             {
-                Subject = subject,
-                Discription = discription
-            });
+                OldTickets.Add(new TicketDto
+                {
+                    Subject = subject,
+                    Discription = discription
+                });
+            }
             Task.Factory.StartNew(async () =>
             {
                 // If this immediate send fails, the ticket stays in OldTickets and
                 // SendTimer_Elapsed retries it within a minute.
-                if (await Connection.SendDeviceIncidents(OldTickets))
+                await _sendQueueGate.WaitAsync();
+                try
                 {
-                    OldTickets = new List<TicketDto>();
+                    await SendTicketsAsync();
+                }
+                finally
+                {
+                    _sendQueueGate.Release();
                 }
             });
         }

@@ -115,7 +115,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
                         case ReportsType.UsageReport:
                             // Usage reports bypass the change check and are queued on every due
                             // run.
-                            GlobalData.NotSendedReports.Add(report);
+                            GlobalData.QueueReport(report);
                             GlobalData.logger.LogInformation(report.ReportType.ToString() + " added to NotSendedReports");
                             break;
                     }
@@ -127,13 +127,13 @@ namespace welreTix.netcore.DeviceInfo.Reports
                 // retried together with the new ones.
                 if (GlobalData.NotSendedReports.Count > 0)
                 {
-                    bool returnvalue = await GlobalData.Connection.InsertNewReports(GlobalData.NotSendedReports);
+                    List<ReportDto> sentReports = await GlobalData.SendQueuedReportsAsync();
                     // On failure the queue is kept intact for the next call; the change baseline
                     // in OldReport has already been updated, so unchanged reports are not queued a
                     // second time.
-                    if (returnvalue)
+                    if (sentReports != null)
                     {
-                        foreach (ReportDto report in GlobalData.NotSendedReports)
+                        foreach (ReportDto report in sentReports)
                         {
                             int sizeinbyte = 0;
                             if (!(string.IsNullOrEmpty(report.ReportJson)))
@@ -145,7 +145,6 @@ namespace welreTix.netcore.DeviceInfo.Reports
 
                             GlobalData.logger.LogInformation($"Report Sended ({report.ReportType}) insertDate: {report.InsertDate} sizeinbytes: {sizeinbyte}");
                         }
-                        GlobalData.NotSendedReports.Clear();
                     }
                 }
             }
@@ -478,7 +477,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
                     var report = GlobalData.OldReport[newReport.ReportType];
                     if (report.ReportJson != newReport.ReportJson)
                     {
-                        GlobalData.NotSendedReports.Add(newReport);
+                        GlobalData.QueueReport(newReport);
                         // The new record becomes the baseline; the earlier record is left
                         // untouched in case it is still queued.
                         GlobalData.OldReport[newReport.ReportType] = newReport;
@@ -487,7 +486,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
                 else
                 {
                     GlobalData.OldReport.Add(newReport.ReportType, newReport);
-                    GlobalData.NotSendedReports.Add(newReport);
+                    GlobalData.QueueReport(newReport);
                 }
             }
             catch (Exception ex)
