@@ -105,4 +105,15 @@ public class DeviceInfoTests
 
         Assert.Null(SoftwareReportBase.Transform(record));
     }
+
+    [Fact]
+    public void ReportSchedule_AfterSeveralMissedIntervals_IsDueOnce()
+    {
+        var key = "Report::Test" + Guid.NewGuid();
+        Assert.True(welreTix.netcore.Helper.ReportScheduleHelper.IsDue(key, TimeSpan.FromSeconds(2)));
+        Thread.Sleep(5000);
+
+        Assert.True(welreTix.netcore.Helper.ReportScheduleHelper.IsDue(key, TimeSpan.FromSeconds(2)));
+        Assert.False(welreTix.netcore.Helper.ReportScheduleHelper.IsDue(key, TimeSpan.FromSeconds(2)));
+    }
 }

@@ -44,8 +44,9 @@ namespace welreTix.netcore.Helper
                 if (now < next) return false;
 
                 // Advances from the scheduled time, not from now, so the cadence does not drift;
-                // after a long gap each call catches up one interval at a time.
-                _nextDue[key] = next + interval;
+                // after a long gap the missed intervals are skipped so the next run lies in the future.
+                long missed = (now - next).Ticks / interval.Ticks;
+                _nextDue[key] = next + TimeSpan.FromTicks((missed + 1) * interval.Ticks);
                 return true;
             }
         }
