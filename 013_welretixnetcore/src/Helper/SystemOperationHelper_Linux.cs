@@ -38,7 +38,7 @@ namespace welreTix.netcore.Helper
                 var startInfo = new ProcessStartInfo
                 {
                     FileName = "/bin/bash",
-                    Arguments = $"-c \"{command}\"",
+                    ArgumentList = { "-c", command },
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     UseShellExecute = false
@@ -92,7 +92,7 @@ namespace welreTix.netcore.Helper
             }
         }
         /// <summary>
-        /// Unlike the overload above, this one passes the command as one separate argument after
+        /// Like the overload above, this one passes the command as one separate argument after
         /// "-c", so bash gets it verbatim without another layer of quoting.
         /// </summary>
         public async Task<bool> RunPowerShellAsync(GlobalCommandShellCommand commandEnum, string isoFile, CancellationToken cancellationToken = default)

@@ -319,7 +319,7 @@ namespace welreTix.netcore.Controller.VirtualMachineController
             var processInfo = new ProcessStartInfo
             {
                 FileName = "/bin/bash",
-                Arguments = "-c \"" + command + "\"",
+                ArgumentList = { "-c", command },
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
