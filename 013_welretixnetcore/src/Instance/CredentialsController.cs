@@ -61,8 +61,15 @@ namespace welreTix.netcore.Instance
                         _checked = false;
                     else
                     {
-                        await connection.SendAsync("AssignToRoom", taskId);
-                        Initialize(taskId);
+                        try
+                        {
+                            await connection.SendAsync("AssignToRoom", taskId);
+                            Initialize(taskId);
+                        }
+                        catch
+                        {
+                            _checked = false;
+                        }
                     }
                 });
                 while (_checked == null)
@@ -310,6 +317,8 @@ namespace welreTix.netcore.Instance
         {
             int i = 0;
             int cnt = 0;
+            _jpegms.SetLength(0);
+            _jpegms.Position = 0;
             try
             {
                 while (true)
