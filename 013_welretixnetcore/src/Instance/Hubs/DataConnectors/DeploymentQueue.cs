@@ -295,7 +295,8 @@ namespace welreTix.netcore.Instance.Hubs.DataConnectors
             _writer.BaseStream.Position = 0;
             // Ids are joined one per line, the same format GetFromFile and GetLines parse.
             string result = string.Join(Environment.NewLine, enumerable);
-            CreateFile(result);
+            await _writer.WriteAsync(result + Environment.NewLine);
+            await _writer.FlushAsync();
         }
 
         void CreateFile(string result)
@@ -681,12 +682,17 @@ namespace welreTix.netcore.Instance.Hubs.DataConnectors
             }
             else
             {
-                // When the id was not among the pending additions, the file is truncated and the
-                // id is written through AddToFiles.
+                // When the id was not among the pending additions, the file is rewritten with
+                // every stored id except this one.
                 await _writer.FlushAsync();
-                _writer.BaseStream.SetLength(0);
-                _writer.BaseStream.Position = 0;
-                await AddToFiles(new List<Guid> { deploymentDataID });
+                List<Guid> remaining = new List<Guid>();
+                foreach (string line in GetLines(_name))
+                {
+                    if (Guid.TryParse(line, out Guid stored) && stored != Guid.Empty && stored != deploymentDataID)
+                        remaining.Add(stored);
+                }
+                _currentId.RemoveAll(g => g == deploymentDataID);
+                await ReWriteFile(remaining.Distinct());
                 foreach (Guid guid in transitiveArray)
                 {
                     _deploysToAdd.Enqueue(guid);
