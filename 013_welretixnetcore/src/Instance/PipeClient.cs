@@ -24,7 +24,7 @@ namespace welreTix.netcore.Instance
         private string Name { get; set; }
 
         private NamedPipeClientStream client;
-        Queue<string> messageQueue = new Queue<string>();
+        ConcurrentQueue<string> messageQueue = new ConcurrentQueue<string>();
         CancellationTokenSource _src = new CancellationTokenSource();
         internal event EventHandler<string> ServerBroken;
 
@@ -33,10 +33,13 @@ namespace welreTix.netcore.Instance
             try
             {
                 client = new NamedPipeClientStream(".", pipe, PipeDirection.InOut);
-                // The same token also ends the read and write loops, so after 30 seconds both
-                // loops stop even if the connect succeeded.
-                _src.CancelAfter(new TimeSpan(0, 0, 30));
-                await client.ConnectAsync(_src.Token);
+                // A linked source bounds only the connect to 30 seconds, so the read and write
+                // loops keep running once the connect has succeeded.
+                using (var connectSrc = CancellationTokenSource.CreateLinkedTokenSource(_src.Token))
+                {
+                    connectSrc.CancelAfter(new TimeSpan(0, 0, 30));
+                    await client.ConnectAsync(connectSrc.Token);
+                }
             }
             catch (Exception ex) { GlobalData.logger.LogError(" pipeclient connect ex:" + ex.Message); return false; }
             if (client != null && client.IsConnected)
@@ -65,7 +68,7 @@ namespace welreTix.netcore.Instance
                 {
                     // Messages are written without a separator, so the peer sees consecutive
                     // messages as one continuous text.
-                    while (messageQueue.Count > 0)
+                    while (messageQueue.Count > 0 && client.IsConnected && client.CanRead && client.CanWrite && !_src.Token.IsCancellationRequested)
                     {
                         if (client.IsConnected && client.CanRead && client.CanWrite)
                         {
@@ -74,6 +77,7 @@ namespace welreTix.netcore.Instance
                                 try
                                 {
                                     writer.Write(item);
+                                    writer.Flush();
                                
                                     // Blocks until the server has read the bytes, which keeps this
                                     // loop at one message in flight at a time.
@@ -124,13 +128,12 @@ namespace welreTix.netcore.Instance
                         }
                         else
                         {
-                            // Only tightens the deadline of the shared source. If it has already
-                            // been cancelled, ConnectAsync fails at once and the client reports
-                            // itself broken.
-                            _src.CancelAfter(new TimeSpan(0, 0, 30));
+                            // The reconnect alone is bounded to 30 seconds. If the shared source
+                            // has already been cancelled, ConnectAsync fails at once and the client
+                            // reports itself broken.
                             try
                             {
-                                await client.ConnectAsync(_src.Token);
+                                await client.ConnectAsync(30000, _src.Token);
                             }
                             catch (Exception ex)
                             {
