@@ -68,7 +68,9 @@ namespace welreTix.netcore.Instance
                     while (Queue.Count > 0)
                     {
                         string sendMessage;
-                        if (Queue.TryDequeue(out sendMessage) && !string.IsNullOrEmpty(sendMessage))
+                        bool dequeued;
+                        lock (Queue) dequeued = Queue.TryDequeue(out sendMessage);
+                        if (dequeued && !string.IsNullOrEmpty(sendMessage))
                         {
                             writer.Write(sendMessage);
                             writer.Flush();
@@ -123,13 +125,13 @@ namespace welreTix.netcore.Instance
 
         internal void AddMessage(string message)
         {
-            Queue.Enqueue(message);
+            lock (Queue) Queue.Enqueue(message);
         }
 
         internal async Task StopPipe()
         {
             // Unsent messages are dropped before the loops are cancelled.
-            Queue.Clear();
+            lock (Queue) Queue.Clear();
             _source.Cancel();
             // The loops pause 10 ms per pass, so 200 ms lets them see the cancellation first.
             await Task.Delay(200);
