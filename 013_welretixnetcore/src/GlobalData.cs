@@ -649,43 +649,32 @@ namespace welreTix.netcore
         private static readonly object _sendQueueLock = new object();
         private static readonly System.Threading.SemaphoreSlim _sendQueueGate = new System.Threading.SemaphoreSlim(1, 1);
 
-        private static async Task SendTicketsAsync()
+        /// <summary>
+        /// Sends a copy of the queue. On success the sent entries are removed from the queue and
+        /// returned; on failure they stay queued and are offered again on the next tick, so reports
+        /// and tickets are dropped only after a successful send.
+        /// </summary>
+        private static async Task<List<T>> SendQueuedAsync<T>(List<T> queue, Func<List<T>, Task<bool>> send)
         {
-            List<TicketDto> tickets;
+            List<T> sent;
             lock (_sendQueueLock)
             {
-                tickets = new List<TicketDto>(OldTickets);
+                sent = new List<T>(queue);
             }
-            // Tickets follow the same rule as reports: they are dropped only after a
-            // successful send, otherwise they are resent each minute.
-            if (tickets.Count > 0 && await Connection.SendDeviceIncidents(tickets))
+            if (sent.Count > 0 && await send(sent))
             {
                 lock (_sendQueueLock)
                 {
-                    OldTickets.RemoveAll(t => tickets.Exists(s => ReferenceEquals(s, t)));
+                    queue.RemoveAll(q => sent.Exists(s => ReferenceEquals(s, q)));
                 }
-            }
-        }
-
-        private static async Task<List<ReportDto>> SendReportsAsync()
-        {
-            List<ReportDto> reports;
-            lock (_sendQueueLock)
-            {
-                reports = new List<ReportDto>(NotSendedReports);
-            }
-            // On success the sent entries are removed from the list and returned. On failure the
-            // same entries stay queued and are offered again on the next tick.
-            if (reports.Count > 0 && await Connection.InsertNewReports(reports))
-            {
-                lock (_sendQueueLock)
-                {
-                    NotSendedReports.RemoveAll(r => reports.Exists(s => ReferenceEquals(s, r)));
-                }
-                return reports;
+                return sent;
             }
             return null;
         }
+
+        private static Task SendTicketsAsync() => SendQueuedAsync(OldTickets, tickets => Connection.SendDeviceIncidents(tickets));
+
+        private static Task<List<ReportDto>> SendReportsAsync() => SendQueuedAsync(NotSendedReports, reports => Connection.InsertNewReports(reports));
 
         internal static void QueueReport(ReportDto report)
         {
