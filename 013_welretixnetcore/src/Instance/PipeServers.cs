@@ -12,8 +12,8 @@ using welreTix.netcore.Data.RemoteObjects;
 namespace welreTix.netcore.Instance
 {
     /// <summary>
-    /// Keeps one PipeServer per name and routes replies back by that name. As with ClientsPipe, the
-    /// dictionary has no locking.
+    /// Keeps one PipeServer per name and routes replies back by that name. Access to the
+    /// dictionary is guarded by a lock on it.
     /// </summary>
     internal class PipeServers
     {
@@ -21,21 +21,24 @@ namespace welreTix.netcore.Instance
 
         internal bool StartNew(string name)
         {
-            if (!servers.ContainsKey(name))
+            lock (servers)
             {
-                var server = new PipeServer();
-                InitData(server);
-                if (server.InitPipe(name))
+                if (!servers.ContainsKey(name))
                 {
-                    servers.Add(name, server);
-                    return true;
+                    var server = new PipeServer();
+                    InitData(server);
+                    if (server.InitPipe(name))
+                    {
+                        servers.Add(name, server);
+                        return true;
+                    }
+                    else
+                        return false;
+
                 }
                 else
                     return false;
-
             }
-            else
-                return false;
         }
 
         private void InitData(PipeServer pipe)
@@ -81,20 +84,29 @@ namespace welreTix.netcore.Instance
         internal void AddMessage(SendingMessage message)
         {
             // Replies for names that are not, or are no longer, registered are silently dropped.
-            if (servers.ContainsKey(message.Id))
+            PipeServer? server;
+            lock (servers)
             {
-                servers[message.Id].AddMessage(message.Message);
+                servers.TryGetValue(message.Id, out server);
+            }
+            if (server != null)
+            {
+                server.AddMessage(message.Message);
             }
         }
 
         internal void Stop()
         {
-            // StopNew is async void and removes its entry only after an await. The loop can
-            // therefore run while servers.Count is shrinking, and it cannot wait for any stop to
-            // finish.
-            for (int counter = 0; counter < servers.Count; counter++)
+            // StopNew is async void and removes its entry only after an await. The loop therefore
+            // works on a copy of the names, and it cannot wait for any stop to finish.
+            List<string> names;
+            lock (servers)
             {
-                StopNew(servers.Keys.ElementAt(counter));
+                names = new List<string>(servers.Keys);
+            }
+            for (int counter = 0; counter < names.Count; counter++)
+            {
+                StopNew(names[counter]);
             }
         }
 
@@ -103,11 +115,19 @@ namespace welreTix.netcore.Instance
         /// </summary>
         internal async void StopNew(string name)
         {
-            if (servers.ContainsKey(name))
+            PipeServer? server;
+            lock (servers)
             {
-                Deinit(servers[name]);
-                await servers[name].StopPipe();
-                servers.Remove(name);
+                servers.TryGetValue(name, out server);
+            }
+            if (server != null)
+            {
+                Deinit(server);
+                await server.StopPipe();
+                lock (servers)
+                {
+                    servers.Remove(name);
+                }
 
             }
 
