@@ -10,6 +10,7 @@ using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
 using welreTix.netcore.Enum;
 using welreTix.netcore.Events;
+using welreTix.netcore.Instance;
 using welreTix.netcore.Listener;
 using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;
@@ -74,6 +75,20 @@ public class EventTests
 
         Assert.True(GlobalData.CancelCurrentDeployment);
         Assert.Empty(PostedKinds(mark));
+        File.Delete(_lookupFile);
+    }
+
+    [Fact]
+    public async Task RemoteKvmStop_ReleasesAControllerThatNeverStartedASession()
+    {
+        var mark = _backend.Mark();
+        GlobalData.RemoteController = new RemoteController();
+        Serve(DeviceTaskEventSubType.RemoteKVMStopped, DateTimeOffset.Now);
+
+        await new DeviceTaskEvents_Core(NullLogger<DeviceTaskEvents_Core>.Instance).CheckForDeviceEvents();
+
+        Assert.Null(GlobalData.RemoteController);
+        Assert.NotEmpty(_backend.WaitReceived("api/device/UpdateDeviceRemoteUserName", mark));
         File.Delete(_lookupFile);
     }
 

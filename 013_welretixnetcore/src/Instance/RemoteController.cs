@@ -28,8 +28,8 @@ namespace welreTix.netcore.Instance
         private Process Process;
         private bool _shouldStopped;
         /// <summary>
-        /// Shared by every instance: Elapsed handlers added by one controller stay attached, and
-        /// each Initialize call adds one more, so one tick can run the watchdog several times.
+        /// Shared by every instance: each controller attaches its Elapsed handler on a successful
+        /// start and removes it again in Destructor.
         /// </summary>
         private static System.Timers.Timer timer = new System.Timers.Timer(15000) { };
         public bool IsFree { get; set; } = true;
@@ -206,8 +206,8 @@ namespace welreTix.netcore.Instance
                     if (_command.StartProcess(hToken, GlobalData.PATH_AGENT_REMOTE + " " + values, session))
                     {
                         this._proccess.Start();
-                        // Subscribed on every successful start and never removed, so repeated
-                        // starts stack handlers on the static timer.
+                        // Subscribed once per start and removed again in Destructor.
+                        timer.Elapsed -= Timer_Elapsed;
                         timer.Elapsed += Timer_Elapsed;
                         timer.Start();
                         return true;
@@ -715,6 +715,7 @@ namespace welreTix.netcore.Instance
             _proccess?.Dispose();
             IsFree = true;
             timer.Stop();
+            timer.Elapsed -= Timer_Elapsed;
         }
 
         /// <summary>
@@ -726,8 +727,10 @@ namespace welreTix.netcore.Instance
         public void KillProcess(bool checkToKill = false)
         {
             Process[] processList = null;
-            // Throws when no session was ever started here, because _proccess is null.
-            _proccess.IsStoped = true;
+            if (_proccess != null)
+            {
+                _proccess.IsStoped = true;
+            }
             if (Process is not null)
             {
                 try
