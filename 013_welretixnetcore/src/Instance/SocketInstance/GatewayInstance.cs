@@ -99,6 +99,7 @@ namespace welreTix.netcore.Instance.SocketInstance
             });
             // The url is joined directly to "GatewayHub", so it must end with a slash for the path
             // to form correctly.
+            _disconnected = false;
             _connection = new HubConnectionBuilder()
             .WithUrl(url + "GatewayHub")
             .WithAutomaticReconnect()
@@ -106,7 +107,7 @@ namespace welreTix.netcore.Instance.SocketInstance
 
             _connection.Closed += async (e) =>
             {
-
+                _disconnected = true;
             };
 
             _connection.Reconnected += async (e) =>
@@ -116,8 +117,8 @@ namespace welreTix.netcore.Instance.SocketInstance
             };
             try
             {
-                // TimeSpan(long) counts ticks of 100 ns, so 2000 ticks is 0.2 milliseconds.
-                _connection.HandshakeTimeout = new TimeSpan(2000);
+                // The handshake is allowed 2000 milliseconds.
+                _connection.HandshakeTimeout = TimeSpan.FromMilliseconds(2000);
                 await _connection.StartAsync();
             }
             catch (Exception ee)
