@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
@@ -10,6 +12,7 @@ using welreTix.netcore.Data.RemoteObjects.RemoteEnums;
 using welreTix.netcore.Instance.Hubs.DataConnectors;
 using welreTix.netcore.Instance.SocketInstance.SocketClient;
 using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
+using welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarification;
 using welreTix.netcore.Listener;
 using welreTix.netcore.WebAPI;
 using welreTix.Tests;
@@ -105,6 +108,28 @@ public class SocketTests
 
         Assert.True(await client.InsertNewReports(new List<ReportDto>() { new ReportDto() }, CancellationToken.None));
         Assert.Single(((StandartSocketCommand)channel).Reports);
+        listener.Stop();
+    }
+
+    [Fact]
+    public async Task AppChannel_ThatTheDeviceCloses_EndsOnTheGateway()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var gateway = new ConnectionsClass();
+        var ended = new TaskCompletionSource<CommandsType>(TaskCreationOptions.RunContinuationsAsynchronously);
+        gateway.End += (sender, args) => ended.TrySetResult(args.Type);
+        var accepted = Task.Run(async () => await gateway.StartReceive(await listener.AcceptSocketAsync(), false));
+        using var device = new ClientWebSocket();
+        await device.ConnectAsync(new Uri("ws://127.0.0.1:" + port), CancellationToken.None);
+        var key = BitConverter.ToString(SHA512.HashData(Encoding.UTF8.GetBytes(GlobalData.MandantId.ToString() + GlobalData.CustomerId.ToString() + GlobalData.ResellerId.ToString()))).Replace("-", "");
+        await device.SendAsync(AuthHeader.CreateHandshake("127.0.0.1", "127.0.0.1", CommandsType.App.ToString(), GlobalData.DeviceId, key), WebSocketMessageType.Text, true, CancellationToken.None);
+
+        Assert.True(await accepted);
+        await device.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+
+        Assert.Equal(CommandsType.App, await ended.Task.WaitAsync(TimeSpan.FromSeconds(30)));
         listener.Stop();
     }
 

@@ -139,7 +139,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
         {
             if (await socket.Authenticate())
             {
-                ISocketCommand ssocket;
+                StandartSocketCommand ssocket;
                 switch (socket.Type)
                 {
                     case CommandsType.App:
@@ -165,9 +165,9 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
                 {
                     OnStoped(socket.Type, events);
                 };
-                if (await socket.Start())
+                if (await ssocket.Start())
                 {
-                    Sockets.Add(socket);
+                    Sockets.Add(ssocket);
                     return true;
                 }
                 else return false;

@@ -63,6 +63,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient.Commands
             _tokenSource = socket._tokenSource;
             Type = socket.Type;
             DeviceId = socket.DeviceId;
+            WorkStateChanged = socket.WorkStateChanged;
         }
 
         public async Task<bool> Authenticate()
