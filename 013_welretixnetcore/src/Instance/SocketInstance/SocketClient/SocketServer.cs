@@ -155,7 +155,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
                         // connections count as online.
                         vDeviceState.IsOnline = !Connections[cnt].IsLocal;
                         //True if AnyDesk or the device itself is remote ctrl.
-                        vDeviceState.IsRemoteActive = Connections[cnt].Sockets[1] == null;
+                        vDeviceState.IsRemoteActive = Connections[cnt].Sockets.ElementAtOrDefault(1) == null;
                         //This indicates if the remotecontrol daemons are running or listening or the agent itself supports remote control.
                         //if true datatransfer is enabled somehow.
                         vDeviceState.IsRemoteAvailable = true;
