@@ -63,7 +63,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
                       "AcceptToConnect", GlobalData.DeviceId,
                       CreateToken(GlobalData.DeviceId, _deviceId)),
 
-                  WebSocketMessageType.Text, false, _token)
+                  WebSocketMessageType.Text, true, _token)
                       .ContinueWith(async a =>
                       {
 
@@ -92,6 +92,10 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 
                               }
                           }
+                          else
+                          {
+                              accepted = false;
+                          }
 
                           return;
                       });
@@ -101,7 +105,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
                 await Task.Delay(10);
             }
 
-            if (GlobalData.NewDeivice != null)
+            if (accepted == true && GlobalData.NewDeivice != null)
             { 
                 int count = 0;  
     
@@ -276,7 +280,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
                                 
                                 messageReceived = false;
                                 _pooled += 1;
-                                return;
+                                continue;
 
                             }
                             else
@@ -289,7 +293,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 
 
 
-                        while (!messageReceived.Value)
+                        while (messageReceived == null && !token.IsCancellationRequested)
                         {
                             await Task.Delay(10);
                         }
@@ -407,7 +411,6 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 
                             messageReceived = false;
                             _pooled += 1;
-                            return;
 
                         }
                         else
@@ -420,7 +423,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 
 
 
-                    while (!messageReceived.Value)
+                    while (messageReceived == null && !token.IsCancellationRequested)
                     {
                         await Task.Delay(10);
                     }
@@ -521,6 +524,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
                                             await Task.Delay(10);
                                             countError++;
                                         }
+                                        isStopped = countError < 100;
                                     }
                                 }
                                 else
@@ -542,6 +546,10 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient
                                 if (countError >= 100)
                                 {
                                     isStopped = false;
+                                }
+                                else
+                                {
+                                    isStopped = true;
                                 }
 
                             }
