@@ -140,7 +140,7 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
         /// Returns a new list on every call. Each entry pairs a log channel (Path) with an XPath
         /// filter (EvString) and, optionally, the event Ids that TransformId may label with it. An
         /// Id the XPath selects but QueryTypes does not list will not be labelled by that entry. It
-        /// falls through to a later entry on the same log or is dropped.
+        /// falls through to another entry on the same log or is dropped.
         /// </summary>
         public List<QueryEvent> CreateQueries()
         {
@@ -178,11 +178,11 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                     new QueryEvent()
                     {
                         AllowedDomains=R,
-                        EvString=">*[System[(EventID=4627 or EventID=4703 or EventID=4704 or EventID=4705 or EventID=4720 " +
-                        "or (EventID &gt;=4722 and EventID &lt;=4735) " +
-                        "or (EventID &gt;=4737 and EventID &lt;=4739) " +
-                        "or (EventID &gt;=4741 and EventID &lt;=4767) " +
-                        "or (EventID &gt;=4780 and EventID &lt;=4782) " +
+                        EvString="*[System[(EventID=4627 or EventID=4703 or EventID=4704 or EventID=4705 or EventID=4720 " +
+                        "or (EventID >=4722 and EventID <=4735) " +
+                        "or (EventID >=4737 and EventID <=4739) " +
+                        "or (EventID >=4741 and EventID <=4767) " +
+                        "or (EventID >=4780 and EventID <=4782) " +
                         "or EventID=4793 or EventID=4794 or " +
                         "EventID=4798 or EventID=4799" +
                         " or EventID=5376 or EventID=5377)]]",
@@ -216,7 +216,7 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                 {
                       AllowedDomains=R,
                       EvString="*[System[(EventID=5136 or EventID=5137 or EventID=5138 or EventID=5139 or EventID=5141 or EventID=4713 " +
-                      "or (EventID=4706 or EventID=4707 or EventID=4716 or EventID=4717 or EventID=4718 or EventID=4864 or EventID=4865 or EventID=4866 or EventID=4867)]]",
+                      "or (EventID=4706 or EventID=4707 or EventID=4716 or EventID=4717 or EventID=4718 or EventID=4864 or EventID=4865 or EventID=4866 or EventID=4867))]]",
                       Path="Security",
                       EventScriptName="Active-Directory",
                       QueryTypes=GetAdQuery()
@@ -283,7 +283,7 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                 new QueryEvent()
                 {
                     AllowedDomains=R,
-                    EvString="*[System[Provider[@Name='Windows Error Reporting'] and Level=4 and EventID=1001]",
+                    EvString="*[System[Provider[@Name='Windows Error Reporting'] and Level=4 and EventID=1001]]",
                     QueryTypes=new List<QueryType>()
                     {
                         new QueryType()
@@ -374,7 +374,7 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                 new QueryEvent()
                 {
                     AllowedDomains=R,
-                    EvString="*[System[(EventID &gt;=4698 and EventID &lt;=4702)]]",
+                    EvString="*[System[(EventID >=4698 and EventID <=4702)]]",
                     Path="Security",
                     EventScriptName="WEC2-Task-Scheduler",
                     QueryTypes=GetTaskScheduler()
@@ -382,7 +382,7 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                 new QueryEvent
                 {
                     AllowedDomains=R,
-                    EvString="*[System[Provider[@Name='Microsoft-Windows-TaskScheduler'] and (EventID=106 or EventID=129 or EventID=141 or EventID=142 or EventID=200 or EventID=201)]",
+                    EvString="*[System[Provider[@Name='Microsoft-Windows-TaskScheduler'] and (EventID=106 or EventID=129 or EventID=141 or EventID=142 or EventID=200 or EventID=201)]]",
                     Path="Microsoft-Windows-TaskScheduler/Operational",
                     EventScriptName="WEC2-Task-Scheduler"
                 },
@@ -392,7 +392,7 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                 new QueryEvent()
                 {
                     AllowedDomains=R,
-                    EvString="*[Application[Provider[@Name='Microsoft-Windows-SoftwareRestrictionPolicies'] and (EventID=865 or EventID=866 or EventID=867"+
+                    EvString="*[System[Provider[@Name='Microsoft-Windows-SoftwareRestrictionPolicies'] and (EventID=865 or EventID=866 or EventID=867"+
                     " or EventID=868 or EventID=882)]]",
                     Path="Application",
                     EventScriptName="Software-Restriction-Policies",
@@ -476,7 +476,15 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                     AllowedDomains=R,
                     EvString="*[System[Provider[@Name='Microsoft-Windows-Eventlog'] and Level=4 and EventID=1102]]",
                     Path="Security",
-                    EventScriptName="Security log cleared"
+                    EventScriptName="Security log cleared",
+                    QueryTypes=new List<QueryType>()
+                    {
+                        new QueryType()
+                        {
+                            SecurityId=1102,
+                            Name="Security log cleared"
+                        }
+                    }
 
                 },
                 #endregion
@@ -510,7 +518,7 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                 new QueryEvent()
                 {
                     AllowedDomains=R,
-                    EvString="*[System[( (EventID &gt;= 1006 and EventID &lt;= 1009) or (EventID &gt;= 1116 and EventID &lt;= 1119) )]]",
+                    EvString="*[System[( (EventID >= 1006 and EventID <= 1009) or (EventID >= 1116 and EventID <= 1119) )]]",
                     Path="Microsoft-Windows-Windows Defender/Operational",
                     QueryTypes=GetDefTypes(),
                     EventScriptName="Windows Defender"
@@ -565,7 +573,7 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                 new QueryEvent()
                 {
                     AllowedDomains=R,
-                    EvString="*[System[(EventID=1100 or EventID=1104 OR EventID=1105 OR EventID=1108)]]",
+                    EvString="*[System[(EventID=1100 or EventID=1104 or EventID=1105 or EventID=1108)]]",
                     Path="Security",
                     EventScriptName="Event log service events, errors, start and stop events for the Windows Event Log Service",
                     QueryTypes=GetEventLogTypes()
@@ -663,13 +671,13 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
             {
                 AllowedDomains=R,
                 EvString="*[System[Provider[@Name='Microsoft-Windows-CodeIntegrity'] and "+
-                "(Level=2 or Level=3) and (EventID=3001 or EventID=3002 or EventID=3003 or EventID=3004 or EventID=3010 or EventID=3023)]",
+                "(Level=2 or Level=3) and (EventID=3001 or EventID=3002 or EventID=3003 or EventID=3004 or EventID=3010 or EventID=3023)]]",
                 Path="Microsoft-Windows-CodeIntegrity/Operational",
                 EventScriptName="Windows Code Integrity Checks (Kernel-mode Driver and User-mode Protected Media Validation)."
 
             });
             // Listed after the earlier Security entries, so 5038, 6281 and 6410 reach it only if
-            // no earlier Security entry lists those Ids or has null QueryTypes.
+            // no earlier Security entry lists those Ids.
             retval.Add(new QueryEvent()
             {
                 AllowedDomains=R,
@@ -743,12 +751,10 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                 Path="Microsoft-Windows-USB-USBHUB3-Analytic",
                 EventScriptName="New USB Device Information"
             });
-            // The DriverName match uses &quot; entities inside the XPath. The query above uses
-            // escaped double quotes for the same kind of literal.
             retval.Add(new QueryEvent()
             {
                 AllowedDomains=R,
-                EvString="*[System[Provider[@Name='Microsoft-Windows-Kernel-PnP'] and Level=4 and (EventID=400 or EventID=410)]] and *[EventData[Data[@Name='DriverName']=&quot;usbstor.inf&quot;]]",
+                EvString="*[System[Provider[@Name='Microsoft-Windows-Kernel-PnP'] and Level=4 and (EventID=400 or EventID=410)]] and *[EventData[Data[@Name='DriverName']=\"usbstor.inf\"]]",
                 Path="Microsoft-Windows-Kernel-PnP/Configuration",
                 EventScriptName="New Mass Storage Device Installation"
 
@@ -762,7 +768,7 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
             retval.Add(new QueryEvent()
             {
                 AllowedDomains=R,
-                EvString="*[System[((EventID &gt;=6419 and EventID &lt;=6424) or EventID=6416)]]",
+                EvString="*[System[((EventID >=6419 and EventID <=6424) or EventID=6416)]]",
                 Path="Security",
                 EventScriptName="PNP Activity",
                 QueryTypes=GetPnPQueries()
@@ -792,9 +798,9 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
             retval.Add(new QueryEvent()
             {
                 AllowedDomains=R,
-                EvString="*[System[((EventID & gt;= 4944 and EventID &lt;= 4954) or (EventID & gt;= 4956 and EventID &lt;= 4958) or EventID = 5024 or EventID = 5025 or EventID = 5037 or (EventID &gt;= 5027 and EventID &lt;= 5030) or (EventID & gt;= 5032 and EventID &lt;= 5035))]]",
+                EvString="*[System[((EventID >= 4944 and EventID <= 4954) or (EventID >= 4956 and EventID <= 4958) or EventID = 5024 or EventID = 5025 or EventID = 5037 or (EventID >= 5027 and EventID <= 5030) or (EventID >= 5032 and EventID <= 5035))]]",
                 EventScriptName="Get Firewall Security Service",
-                Path="System",
+                Path="Security",
                 QueryTypes=GetFirewallQueries()
 
 
@@ -806,8 +812,8 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
             retval.Add(new QueryEvent()
             {
                 AllowedDomains=R,
-                EvString="*[System[((EventID &gt;=4624 and EventID &lt;=4626) or EventID=4634 or EventID=4647 or EventID=4649 or EventID=4672 or EventID=4675 " +
-                "or EventID=4964 or EventID=5378 or (EventID &gt;=4774 and EventID &lt;=4779))]]",
+                EvString="*[System[((EventID >=4624 and EventID <=4626) or EventID=4634 or EventID=4647 or EventID=4649 or EventID=4672 or EventID=4675 " +
+                "or EventID=4964 or EventID=5378 or (EventID >=4774 and EventID <=4779))]]",
                 EventScriptName="Certificate-Authorit",
                 Path="Security",
                 QueryTypes=GetAuthRules()
@@ -2160,12 +2166,23 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
                 // unprocessed rather than finishing the batch.
                 while(_records.Count>0 && !_src.IsCancellationRequested)
                 {
-                    var rec = _records.Dequeue();
+                    EventRecord rec;
+                    lock (_records)
+                    {
+                        rec = _records.Count > 0 ? _records.Dequeue() : null;
+                    }
                     // Null records are skipped here as a second guard. The enqueue side already
                     // filters them.
                     if(rec!= null)
                     {
-                        TransformId(rec);
+                        try
+                        {
+                            TransformId(rec);
+                        }
+                        catch (Exception ex)
+                        {
+                            GlobalData.logger.LogError("Subscribe event log process record ex:" + ex.Message);
+                        }
                     }
                    
 
@@ -2180,18 +2197,19 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
         /// <summary>
         /// Maps one record to the entry that labels it and raises QueryEvent. The search runs in
         /// list order and takes the first entry whose Path equals the record's LogName and that
-        /// either has no QueryTypes or lists the record's Id. So the order in CreateQueries decides
-        /// which label a record gets, not only which XPath matched it.
+        /// lists the record's Id, or else the first such entry with no QueryTypes. So the order in
+        /// CreateQueries decides which label a record gets, not only which XPath matched it.
         /// </summary>
         private void TransformId(EventRecord rec)
         {
             // An entry with null QueryTypes matches every record from its log, so it claims every
-            // Id that no earlier entry on the same log lists. For example, a Security record with
+            // Id that no entry on the same log lists. For example, a Security record with
             // Id 4720 skips the lockout entry, which lists only 4740, and matches the
-            // account-changes entry. A Security Id listed by no Security entry before "AD
-            // Auditing" is labelled "AD Auditing". If nothing matches, the record is dropped with
+            // account-changes entry. A Security Id listed by no Security entry
+            // is labelled "AD Auditing". If nothing matches, the record is dropped with
             // no notification.
-            var queryEvent = _queryEvents.FirstOrDefault(y => y.Path== rec.LogName && (y.QueryTypes == null || y.QueryTypes.Any(x => x.SecurityId == rec.Id)));
+            var queryEvent = _queryEvents.FirstOrDefault(y => y.Path== rec.LogName && y.QueryTypes != null && y.QueryTypes.Any(x => x.SecurityId == rec.Id))
+                ?? _queryEvents.FirstOrDefault(y => y.Path== rec.LogName && y.QueryTypes == null);
             if (queryEvent != null)
             {
                 string text = null;
@@ -2233,7 +2251,10 @@ namespace welreTix.netcore.Listener.EventLogDiscovery
             // through EventException. Such deliveries are not queued.
             if(e.EventRecord !=null)
             {
-                _records.Enqueue(e.EventRecord);
+                lock (_records)
+                {
+                    _records.Enqueue(e.EventRecord);
+                }
             }
         
         }
