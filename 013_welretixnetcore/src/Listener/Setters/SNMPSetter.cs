@@ -38,19 +38,28 @@ namespace welreTix.netcore.Listener.Setters
             // process already holds that port.
             var endPoints = new IPEndPoint(IPAddress.Any, 161);
             var udp = new UdpClient(endPoints);
+            token.Register(() => udp.Close());
             _ = Task.Factory.StartNew(() =>
             {
                 while (!token.IsCancellationRequested)
                 {
                     IPEndPoint remoteIpEndPoint = null;
-                    // Receive blocks until a datagram arrives, so cancellation only takes effect
-                    // after the next packet is read.
+                    // Receive blocks until a datagram arrives or the socket is closed when the
+                    // token is cancelled.
                     var buffer = udp.Receive(ref remoteIpEndPoint);
                     if (buffer != null)
                     {
                         // Messages are parsed against a registry that holds only the single user,
                         // so the security data must match that user.
-                        IList<ISnmpMessage> snmp = MessageFactory.ParseMessages(buffer, 0, buffer.Length, new UserRegistry(new User[] { user }));
+                        IList<ISnmpMessage> snmp;
+                        try
+                        {
+                            snmp = MessageFactory.ParseMessages(buffer, 0, buffer.Length, new UserRegistry(new User[] { user }));
+                        }
+                        catch (Exception)
+                        {
+                            continue;
+                        }
 
                         if (snmp != null && snmp.Count > 0)
                         {
