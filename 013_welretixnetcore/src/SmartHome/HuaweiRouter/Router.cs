@@ -701,7 +701,7 @@ namespace welreTix.netcore.SmartHome.HuaweiRouter
                 this._util.CreateAuth(uName, password);
                 var content = string.Format(
                     "<?xml version=\"1.0\" encoding=\"UTF-8\"?><request><Username>{0}</Username><Password>{1}</Password>"
-                    + "<password_type>4</password_type>",
+                    + "<password_type>4</password_type></request>",
                     uName,
                     password);
                 var login = this._util.PostApi("api/user/login", content);
@@ -1338,8 +1338,13 @@ namespace welreTix.netcore.SmartHome.HuaweiRouter
                 }
 
                 var data = new List<HuaweiHosts>();
-                // This assumes the reply produced a "Host" table. A reply with no hosts would have
-                // no such table, so indexing it gives null and the loop throws.
+                // The rows come from the "Host" table. A reply with no hosts has no such table,
+                // so an empty list is returned for it.
+                if (!ds.Tables.Contains("Host"))
+                {
+                    return data;
+                }
+
                 foreach (DataRow row in ds.Tables["Host"].Rows)
                 {
                     var host = new HuaweiHosts();
