@@ -14,6 +14,7 @@ using welreTix.netcore.Instance.SocketInstance.SocketClient;
 using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
 using welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarification;
 using welreTix.netcore.Listener;
+using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;
 using welreTix.Tests;
 
@@ -131,6 +132,18 @@ public class SocketTests
 
         Assert.Equal(CommandsType.App, await ended.Task.WaitAsync(TimeSpan.FromSeconds(30)));
         listener.Stop();
+    }
+
+    [Fact]
+    public async Task Mediator_GetRoomWithTheUrlOfAnotherServer_GivesThatServersRoom()
+    {
+        GlobalData.remoteRestClient = new RemoteRestClient(NullLogger<object>.Instance);
+        _backend.Hand("other/api/remote/GetRoom", new { Url = "other" });
+        var mediator = new ConnectionsMediator(NullLogger<ConnectionsMediator>.Instance, CancellationToken.None, 0);
+
+        var room = await mediator.GetRoom(new GetRoom() { DeviceId = GlobalData.DeviceId, TicketId = Guid.NewGuid() }, BackendFixture.Url + "other/");
+
+        Assert.Equal("other", room?.Url);
     }
 
     private static int FreePort()

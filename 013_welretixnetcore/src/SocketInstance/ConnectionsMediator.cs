@@ -3261,16 +3261,15 @@ public partial class ConnectionsMediator
 
             if (wasError == 1)
             {
-                // This condition is the reverse of the other methods: after a REST failure the
-                // socket is tried only when IsInit is false. The shared _token is passed rather
-                // than the timed source created just above it.
-                if (IsInit == false)
+                // After a REST failure the socket is tried only when IsInit is true, using the
+                // timed source created just above it.
+                if (IsInit)
                 {
                     CancellationTokenSource cTokenSource = new CancellationTokenSource();
                     cTokenSource.CancelAfter(new TimeSpan(0, 1, 10));
                     try
                     {
-                        dataDto = await _client2.InsertAvailableEventlog(data, _token);
+                        dataDto = await _client2.InsertAvailableEventlog(data, cTokenSource.Token);
                         return dataDto;
                     }
                     catch
@@ -3282,7 +3281,7 @@ public partial class ConnectionsMediator
                 }
                 else
                 {
-                    // If REST failed while the socket is marked ready, null is returned without
+                    // If REST failed while the socket is not ready, null is returned without
                     // trying the socket.
                     _selfCount = 15000;
                     return null;
@@ -3342,13 +3341,13 @@ public partial class ConnectionsMediator
 
             if (wasError == 1)
             {
-                if (IsInit == false)
+                if (IsInit)
                 {
                     CancellationTokenSource cTokenSource = new CancellationTokenSource();
                     cTokenSource.CancelAfter(new TimeSpan(0, 1, 10));
                     try
                     {
-                        dataDto = await _client2.InsertAvailableEventlogs(data, _token);
+                        dataDto = await _client2.InsertAvailableEventlogs(data, cTokenSource.Token);
                         return dataDto;
                     }
                     catch
@@ -3612,21 +3611,24 @@ public partial class ConnectionsMediator
     }
 
     /// <summary>
-    /// When a url is given, GetRoomTo runs first, but GetRoom then always runs and overwrites its
-    /// result. An exception from GetRoomTo is not caught and escapes the method.
+    /// When a url is given, GetRoomTo is used instead of GetRoom. An exception from either is
+    /// swallowed and treated as a null reply.
     /// </summary>
     public async Task<RemoteRoom> GetRoom(welreTix.netcore.Data.RemoteObjects.GetRoom room, string? url = null)
     {
         if (!_isOffline)
         {
             RemoteRoom dtos = null;
-            if (!string.IsNullOrEmpty(url))
-            {
-                dtos = await GlobalData.remoteRestClient.GetRoomTo(room.DeviceId, room.TicketId, url, room.IsReboot, room.Session);
-            }
             try
             {
-                dtos = await GlobalData.remoteRestClient.GetRoom(room.DeviceId, room.TicketId, room.IsReboot, room.Session);
+                if (!string.IsNullOrEmpty(url))
+                {
+                    dtos = await GlobalData.remoteRestClient.GetRoomTo(room.DeviceId, room.TicketId, url, room.IsReboot, room.Session);
+                }
+                else
+                {
+                    dtos = await GlobalData.remoteRestClient.GetRoom(room.DeviceId, room.TicketId, room.IsReboot, room.Session);
+                }
             }
             catch
             {
