@@ -47,7 +47,7 @@ internal class MdnsServer
                 }
                 
             };
-            new ServiceDiscovery(_mdns);
+            var discovery = new ServiceDiscovery(_mdns);
             for (var i = 0; i < _profiles.Length; i++)
             {
                 var service =
@@ -64,6 +64,7 @@ internal class MdnsServer
                         }
                     }
                 }
+                discovery.Advertise(service);
             }
             _mdns.Start();
         }, _token.Token);
