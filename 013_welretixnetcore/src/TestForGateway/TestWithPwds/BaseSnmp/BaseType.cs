@@ -22,7 +22,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
         public ServiceRecognizer.SnmpType SnmpType { get; set; }
 
         /// <summary>
-        /// True while a walk is running; GetData waits for it to clear before reading Answers.
+        /// True while a walk or get is running; GetData waits for it to clear before reading Answers.
         /// </summary>
         public bool AtWork { get; set; } = false;
 

@@ -59,7 +59,8 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
                     if (!ToRestart)
                     {
                         // The probe runs on a separate task so Init returns immediately; GetData
-                        // relies on the AtWork flags to wait for walks in progress.
+                        // relies on the AtWork flags to wait for walks and gets in progress.
+                        SetAtWork(true);
                         Task.Factory.StartNew(() =>
                         {
                             CheckStart(wiki.Ip);
@@ -70,8 +71,27 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
         }
         private void CheckStart(string ip)
         {
+            try
+            {
                 TestWalk();
                 TestGet();
+            }
+            finally
+            {
+                SetAtWork(false);
+            }
+        }
+
+        private void SetAtWork(bool atWork)
+        {
+            foreach (BaseType type in _types)
+            {
+                type.AtWork = atWork;
+            }
+            foreach (MultipleType type in _multipletypes)
+            {
+                type.AtWork = atWork;
+            }
         }
 
         /// <summary>
@@ -393,8 +413,8 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
 
 
         /// <summary>
-        /// Waits for running walks, then merges answers by name: walks that returned data, and gets
-        /// whether answered or not.
+        /// Waits for running walks and gets, then merges answers by name: walks that returned
+        /// data, and gets whether answered or not.
         /// </summary>
         internal async Task<List<SnmpTestData>> GetData()
         {
@@ -469,10 +489,9 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
                     keysGet.Add(name, type.Get());
                 }
             }
-            // Complete when the number of keys equals the query count plus each group's OID count,
-            // e.g. 9 + 3 + 4 = 16; groups add one key each and unanswered walks add none, so the
-            // counts are compared as they stand.
-            if (keysGet.Count + keysWalj.Count == (_types.Count + _multipletypes.Sum(y => y.Questions.Count)))
+            // Complete when the number of keys equals the query count plus one key per group,
+            // e.g. 9 + 2 = 11; unanswered walks add no key.
+            if (keysGet.Count + keysWalj.Count == (_types.Count + _multipletypes.Count))
             {
                 IsAll = true;
             }
@@ -501,7 +520,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
             {
                 snmpTestData.Add(new SnmpTestData
                 {
-                    Snmp = ServiceRecognizer.SnmpType.Get,
+                    Snmp = ServiceRecognizer.SnmpType.Walk,
                     DeviceId = DeviceId,
                     Ip = IP,
                     Name = "SNMP Base",
