@@ -19,6 +19,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
         /// so a call during a sweep is dropped rather than queued.
         /// </summary>
         private bool _lock = false;
+        private readonly object _sync = new object();
         public int MinutesTryOut { get; set; } = 0;
         public bool CanTree { get; set; } = false;
 
@@ -54,30 +55,42 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
             {
                 List<Task<List<SnmpTestData>>> tasks = new List<Task<List<SnmpTestData>>>();
 
+                lock (_sync)
+                {
                 for (int i = 0; i < _visitors.Count; i++)
                 {
                     tasks.Add(_visitors[i].GetData());
+                }
                 }
 
                 Task[] waitTasks = tasks.ToArray();
                 // Blocks this pool thread until every visitor has returned its data, so one slow
                 // visitor holds back the whole round.
-                Task.WaitAll(waitTasks);
+                try
+                {
+                    Task.WaitAll(waitTasks);
+                }
+                catch (AggregateException)
+                {
+                }
                 _lock = true;
                 List<SnmpTestData> dataAccess = new List<SnmpTestData>();
 
                 // Walks backwards so RemoveAt(i) does not shift the indices still to be visited;
                 // tasks[i] stays paired with _visitors[i] because both lists were built in the
                 // same order.
-                for (int i = _visitors.Count - 1; i >= 0; i--)
+                lock (_sync)
+                {
+                for (int i = Math.Min(tasks.Count, _visitors.Count) - 1; i >= 0; i--)
                 {
                     // Only visitors whose results are complete are emitted and dropped; the rest
                     // are polled again in the next round.
-                    if (_visitors[i].IsAll)
+                    if (_visitors[i].IsAll && tasks[i].Status == TaskStatus.RanToCompletion)
                     {
                         dataAccess.AddRange(tasks[i].Result);
                         _visitors.RemoveAt(i);
                     }
+                }
                 }
                 _lock = false;
                 if (dataAccess.Count > 0)
@@ -102,6 +115,8 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
         /// </summary>
         public async Task Add(WikiService wiki)
         {
+            lock (_sync)
+            {
             if (!_lock)
             {
                 _lock = true;
@@ -122,6 +137,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
                     _visitors.Add(visitor);
                 }
                 _lock = false;
+            }
             }
         }
 
@@ -230,6 +246,8 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
         /// </summary>
         public async Task Stop(Guid id)
         {
+            lock (_sync)
+            {
             for (int i = 0; i < _visitors.Count; i++)
             {
                 if (_visitors.ElementAt(i).DeviceId == id)
@@ -249,6 +267,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
                     } while (!IsCorect);
                     break;
                 }
+            }
             }
         }
     }
