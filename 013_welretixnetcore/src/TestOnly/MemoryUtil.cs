@@ -6,8 +6,8 @@ namespace welreTix.netcore.TestOnly
     public class MemoryUtil
     {
         /// <summary>
-        /// Lazily yields the slices between separators. Text after the last separator is not
-        /// yielded, because the loop stops before position reaches length.
+        /// Lazily yields the slices between separators. Text after the last separator is
+        /// yielded as the final slice, when position reaches length.
         /// </summary>
         public static IEnumerable<ReadOnlyMemory<char>> ExtractString(ReadOnlyMemory<char> c, char separator)
         {
@@ -15,9 +15,9 @@ namespace welreTix.netcore.TestOnly
             int length = c.Length;
             int position = 0;
 
-            while (position < length)
+            while (position <= length)
             {
-                if (c.Span[position] == separator || position == length)
+                if (position == length || c.Span[position] == separator)
                 {
                     // Slice the source on the left, upto not including the split-character, and store the range
                     int start = startPosition;
