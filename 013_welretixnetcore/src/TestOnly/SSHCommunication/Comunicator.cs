@@ -355,10 +355,11 @@ namespace welreTix.netcore.TestOnly.SSHCommunication
             while (start < commands.Count)
             {
                 _CREATEcOMMAND = client.CreateCommand(commands[start]);
+                _results = null;
                 _CREATEcOMMAND.BeginExecute(new AsyncCallback(GetState));
                 // _results is set by GetState from the callback, so this relies on the callback
                 // having run for the current command.
-                while (!_results.IsCompleted)
+                while (_results == null || !_results.IsCompleted)
                 {
                     await Task.Delay(1000);
                 }
@@ -374,7 +375,7 @@ namespace welreTix.netcore.TestOnly.SSHCommunication
         void GetState(IAsyncResult ar)
         {
             _results = ar;
-            Task errorsFound = new Task(() =>
+            Task errorsFound = Task.Run(() =>
             {
                 if (_CREATEcOMMAND.OutputStream.CanRead)
                 {
@@ -389,7 +390,7 @@ namespace welreTix.netcore.TestOnly.SSHCommunication
                     }
                 }
             });
-            Task textslog = new Task(() =>
+            Task textslog = Task.Run(() =>
             {
                 if (_CREATEcOMMAND.ExtendedOutputStream.CanRead)
                 {
