@@ -1,4 +1,7 @@
+using Microsoft.Extensions.Logging.Abstractions;
+using welreTix.netcore.Data;
 using welreTix.netcore.TestOnly.SSHCommunication.SecurePointUTMModels;
+using welreTix.netcore.Watcher;
 
 namespace welreTix.netcore.Tests;
 
@@ -29,5 +32,17 @@ public class BasicDeviceInfoTests
         Assert.Equal(8, info.CpuLoad);
         Assert.Equal("Securepoint", info.Manufacturer);
         Assert.Null(BasicInfo.TransformBasicData("unknown command", DateTime.UtcNow));
+    }
+
+    // A DHCP device (the default) with a known MAC is first looked up in the neighbour table
+    // through PowerShell; where PowerShell does not start (Linux), its power report still comes.
+    [Fact]
+    public void PowerReport_OfADhcpDeviceWithAMac_IsMade_WherePowerShellDoesNotStart()
+    {
+        GlobalData.logger ??= NullLogger<object>.Instance;
+
+        var report = new DeviceTaskFacktory().GetNewPowerReport(new DeviceToPing { DeviceId = Guid.NewGuid(), DeviceLink = "127.0.0.1:9", MacAddress = "02:00:00:00:00:01" });
+
+        Assert.Equal((int)welreTix.netcore.Enum.PowerState.Offline, report.PowerState);
     }
 }

@@ -43,13 +43,13 @@ namespace welreTix.netcore.Watcher
                 }
                 else
                 {
-                    return null;
+                    return $"{device.DeviceLink} offline";
                 }
 
             }
             else
             {
-                if (report.PowerState == (int)PowerState.Offline)
+                if (report.PowerState == (int)PowerState.Offline || report.Data.IsOnline == false)
                 {
                     return $"{device.DeviceLink} offline";
                 }
@@ -313,9 +313,10 @@ namespace welreTix.netcore.Watcher
                 }
                 catch (Exception ex)
                 {
-                    // After a failed start the output is still read below; an exception from that
-                    // read is not caught here.
+                    // After a failed start no output is read and null is returned.
+                    GlobalData.logger.LogError("SearchNeibor: " + ex);
                     process.Close();
+                    return null;
                 }
                 if (process != null)
                 {
