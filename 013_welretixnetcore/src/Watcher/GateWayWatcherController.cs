@@ -17,14 +17,13 @@ namespace welreTix.netcore.Watcher
         //Comandler
         public async Task AddDevice(List<SlaveDeviceDto> deviceDto)
         {
-            // Waits in 2-second steps until _lock is true, which only happens while Execute is
-            // looping. The delay runs at least once even if _lock is already set.
+            // Waits in 2-second steps while _lock is true, which only happens while Execute is
+            // looping. The delay runs at least once even if _lock is already clear.
             do
             {
                 await Task.Delay(2000);
-            } while (!_lock);
-            // Replaces the whole list rather than adding to it, while Execute may be enumerating
-            // the old list.
+            } while (_lock);
+            // Replaces the whole list rather than adding to it; Execute loops over a copy.
             Devices = deviceDto;
         }
 
@@ -34,7 +33,7 @@ namespace welreTix.netcore.Watcher
             do
             {
                 await Task.Delay(2000);
-            } while (!_lock);
+            } while (_lock);
             // Exceptions are swallowed, so a null Devices list or a failed removal leaves the list
             // unchanged with no signal.
             try
@@ -53,9 +52,9 @@ namespace welreTix.netcore.Watcher
             List<Guid> pingDevices = new();
             List<SlaveDeviceDto> changedDevices = new();
 
-            // Opens the window that AddDevice and RemoveDevice wait for.
+            // Closes the window that AddDevice and RemoveDevice wait for until the loop ends.
             _lock = true;
-            foreach (var device in Devices)
+            foreach (var device in (Devices ?? new List<SlaveDeviceDto>()).ToArray())
             {
                 if (Ping(device.IpAdress)) // If its online
                 {
