@@ -60,4 +60,17 @@ public class WebApiTests
         Assert.Contains(GlobalData.DeviceId.ToString(), Assert.Single(_backend.Received("api/auth/deviceforceAsync", mark)).Body);
         Assert.Contains(GlobalData.DeviceId.ToString(), Assert.Single(_backend.Received("api/TaskEvent/getLastDeviceEventList", mark)).Body);
     }
+
+    [Fact]
+    public async Task HardwareRestClient_UpdateDeviceSecurityInfoJson_SendsTheWholeJson()
+    {
+        var mark = _backend.Mark();
+        var client = new HardwareRestClient(NullLogger<object>.Instance);
+        var json = "{\"Product\":\"Defender & Firewall\",\"Version\":\"4.18+1\"}";
+
+        Assert.True(await client.UpdateDeviceSecurityInfoJson(json));
+
+        var query = Assert.Single(_backend.Received("api/device/UpdateDeviceSecurityInfoJson", mark)).Query;
+        Assert.Equal(json, System.Web.HttpUtility.ParseQueryString(query)["json"]);
+    }
 }

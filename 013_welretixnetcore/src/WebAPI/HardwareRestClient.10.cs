@@ -361,8 +361,8 @@ namespace welreTix.netcore.WebAPI
         }
 
         /// <summary>
-        /// The JSON text is appended to the query string as is, so its characters reach the URL
-        /// without explicit escaping, and its length is bounded by URL limits. Only status 200
+        /// The JSON text is escaped and appended to the query string, so its length is bounded
+        /// by URL limits. Only status 200
         /// counts as success.
         /// </summary>
         public async Task<bool>? UpdateDeviceSecurityInfoJson(string json)
@@ -372,7 +372,7 @@ namespace welreTix.netcore.WebAPI
             {
                 RestResponse? response = null;
 
-                var request = new RestRequest("api/device/UpdateDeviceSecurityInfoJson?json=" + json, Method.Get);
+                var request = new RestRequest("api/device/UpdateDeviceSecurityInfoJson?json=" + Uri.EscapeDataString(json), Method.Get);
 
                 request.AddHeader("Authorization", $"Bearer {CurrentToken!.Token}");
                 request.RequestFormat = DataFormat.Json;
