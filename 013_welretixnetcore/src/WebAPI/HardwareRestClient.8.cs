@@ -182,9 +182,9 @@ namespace welreTix.netcore.WebAPI
             {
                 var request = new RestRequest("api/device/UpdateSystemArchitecture", Method.Post);
                 request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
-                // The DeviceId sent here is a fresh random Guid on every call, not
-                // GlobalData.DeviceId. Only a 202 Accepted counts as success; a 200 returns false.
-                request.AddJsonBody(JsonConvert.SerializeObject(new DeviceDto() { DeviceId = Guid.NewGuid(), Architecture = arch}));
+                // The DeviceId sent here is GlobalData.DeviceId. Only a 202 Accepted counts as
+                // success; a 200 returns false.
+                request.AddJsonBody(JsonConvert.SerializeObject(new DeviceDto() { DeviceId = GlobalData.DeviceId, Architecture = arch}));
                 request.RequestFormat = DataFormat.Json;
                 try
                 {
@@ -338,9 +338,9 @@ namespace welreTix.netcore.WebAPI
                     ResellerId = GlobalData.ResellerId
                 };
 
-                // The device id is appended directly to the route with no separator or query key.
+                // The device id is passed to the route as the deviceId query key.
                 // Success is only 202 Accepted.
-                var request = new RestRequest($"api/device/SetOrUpdateDeviceReseller{GlobalData.DeviceId.ToString()}", Method.Post);
+                var request = new RestRequest($"api/device/SetOrUpdateDeviceReseller?deviceId={GlobalData.DeviceId.ToString()}", Method.Post);
                 request.AddJsonBody(JsonConvert.SerializeObject(reseller));
                 request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
                 request.RequestFormat = DataFormat.Json;
