@@ -585,8 +585,8 @@ namespace welreTix.netcore.WebAPI
         }
 
         /// <summary>
-        /// Returns false only when the token check fails. A non-OK status or a thrown call is
-        /// logged but still falls through to the final return true.
+        /// Returns true only when the server answers OK. A non-OK status or a thrown call is
+        /// logged and falls through to the final return false.
         /// </summary>
         public async Task<bool> RemoveLastGPOReport()
         {
@@ -614,7 +614,7 @@ namespace welreTix.netcore.WebAPI
             {
                 return false;
             }
-            return true;
+            return false;
         }
 
         /// <summary>
