@@ -30,8 +30,15 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
                 foreach (var theProcess in processlist)
                 {
-                    GlobalData.logger.Debug("responding " + theProcess.Responding +
-                                            theProcess.StartTime.ToString("hh:mm:ss:fff"));
+                    try
+                    {
+                        GlobalData.logger.Debug("responding " + theProcess.Responding +
+                                                theProcess.StartTime.ToString("hh:mm:ss:fff"));
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobalData.logger.Debug("GetUserName " + ex.Message);
+                    }
                     // Session ids are passed as uint. Processes whose session yields an empty name
                     // are skipped.
                     var tmpStr = SessionHandle.GetUsernameFromSessionId((uint)theProcess.SessionId).ToLower();
