@@ -88,12 +88,13 @@ public class AccuInfoHelper
 
         if (present != "0" && present != "Absent" && !string.IsNullOrEmpty(status) &&
             !string.IsNullOrEmpty(capacity) &&
-            int.TryParse(capacity, out _))
+            int.TryParse(capacity, out int level))
         {
             return new AccuInfo()
             {
                 BatteryStatus = TransformState(status, capacityLvl),
                 Status = status,
+                EstimatedChargeRemaining = level,
                 DeviceId = !string.IsNullOrEmpty(deviceId) ? deviceId : dir.Split("/").LastOrDefault(),
                 Name = name
             };

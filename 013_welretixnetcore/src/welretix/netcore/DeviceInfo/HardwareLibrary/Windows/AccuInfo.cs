@@ -153,16 +153,18 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
                     accuinfos.Add(accuInfo);
                 }
 
-                // The subquery leaves out DeviceIDs already returned from CIM_PortableBattery, so
+                // DeviceIDs already returned from CIM_PortableBattery are skipped, so
                 // each battery is listed once.
                 using var searcherwin32Battery =
                     new ManagementObjectSearcher(
-                        "SELECT * FROM Win32_Battery where DeviceID NOT IN (Select DeviceID FROM CIM_PortableBattery)");
+                        "SELECT * FROM Win32_Battery");
                 using var collectionSearcherwin32Battery = searcherwin32Battery.Get();
                 foreach (ManagementObject queryObj in collectionSearcherwin32Battery)
                 {
                     var accuInfo = new AccuInfo();
                     accuInfo.DeviceId = (String)queryObj["DeviceID"];
+                    if (accuinfos.Exists(a => a.DeviceId == accuInfo.DeviceId))
+                        continue;
                     accuInfo.Status = (string)queryObj["Status"];
                     accuInfo.Name = (string)queryObj["Name"];
                     accuInfo.BatteryStatus = (BatteryStatusEnum)queryObj["BatteryStatus"];
@@ -215,6 +217,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
                 {
                     BatteryStatus = TransformState(tmp_state, level),
                     Status = tmp_state,
+                    EstimatedChargeRemaining = res5,
                     DeviceId = !string.IsNullOrEmpty(serial) ? serial : dir.Split("/").LastOrDefault(),
                     Name = name
                 };
