@@ -92,7 +92,7 @@ namespace welreTix.netcore.DeviceInfo.Limits
             {
                 foreach (var acc in GlobalData.AccuUsage)
                 {
-                    var isTick = BayesForLimit.GetLimit(accus, prozent, WarnLimitsEnum.AccuLimit, warnlimit.WarnlimitList.Select(x => x.Value).ToList());
+                    var isTick = BayesForLimit.GetLimit(acc.Value, prozent, WarnLimitsEnum.AccuLimit, warnlimit.WarnlimitList.Select(x => x.Value).ToList());
                     if (isTick.Key > 0)
                     {
                         warnlimit.CurrentValue = isTick.Value;
