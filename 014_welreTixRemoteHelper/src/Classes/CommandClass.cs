@@ -25,8 +25,9 @@ namespace welreTix.RemoteHelper.Classes
             }
             
 
-            data.FirstSpan.CopyTo(_owner.Memory.Span.Slice(_position));
-            if (data.Length + _maxSize >= _length)
+            data.CopyTo(_owner.Memory.Span.Slice(_position));
+            _position += (int)data.Length;
+            if (_position >= _length)
             {
                 this.NewDataToInsert?.Invoke(_owner.Memory.Slice(0, _length).ToArray());
                 return true;
