@@ -50,6 +50,36 @@ public class IotCameraTests
         listener.Stop();
     }
 
+    [Fact]
+    public async Task AxisCamera_AfterInit_TheNextRequestIsStillAnswered()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        // An Axis camera on 127.0.0.1 with one image source and two image formats.
+        using var camera = new HttpListener();
+        camera.Prefixes.Add($"http://127.0.0.1:{port}/");
+        camera.Start();
+        _ = Task.Run(async () =>
+        {
+            while (camera.IsListening)
+            {
+                HttpListenerContext context = await camera.GetContextAsync();
+                string query = context.Request.Url.Query;
+                string body = query.Contains("camera=1") ? "width=640\nheight=480\n" : query.Contains("Image.Format") ? "root.Properties.Image.Format=jpeg,mjpeg\n" : null;
+                context.Response.StatusCode = body == null ? 404 : 200;
+                if (body != null) await context.Response.OutputStream.WriteAsync(Encoding.ASCII.GetBytes(body));
+                context.Response.Close();
+            }
+        });
+
+        var ptz = new AxisPTZ(false);
+
+        Assert.True(await ptz.Init($"127.0.0.1:{port}", "root", "pass").WaitAsync(TimeSpan.FromSeconds(20)));
+        Assert.Equal(new[] { "jpeg", "mjpeg" }, await ptz.GetTypes().WaitAsync(TimeSpan.FromSeconds(20)));
+    }
+
     private static byte[] Interleaved(bool marker, params byte[] payload)
     {
         var packet = new byte[4 + 12 + payload.Length];

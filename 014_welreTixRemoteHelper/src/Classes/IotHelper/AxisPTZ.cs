@@ -33,7 +33,7 @@ internal class AxisPTZ: IPTZ
     /// </summary>
     internal override async Task<string[]> GetTypes()
     {
-        using (var client = new HttpClient(_clientHandler))
+        using (var client = new HttpClient(_clientHandler, false))
         {
             HttpResponseMessage response = null;
 
@@ -93,7 +93,7 @@ internal class AxisPTZ: IPTZ
     {
         if (await base.SetNewPosition(x, y))
         {
-            using (var client = new HttpClient(_clientHandler))
+            using (var client = new HttpClient(_clientHandler, false))
             {
                 // Both axes combine into one command, e.g. x=1, y=-1 sends "upleft"; zero on both
                 // sends an empty move.
@@ -120,7 +120,7 @@ internal class AxisPTZ: IPTZ
     {
         if (await base.SetOldPosition())
         {
-            using (var client = new HttpClient(_clientHandler))
+            using (var client = new HttpClient(_clientHandler, false))
             {
                 try
                 {
@@ -153,7 +153,7 @@ internal class AxisPTZ: IPTZ
     /// </summary>
     private async Task<bool> GetHeightWidth(string host)
     {
-        using (var client = new HttpClient(_clientHandler))
+        using (var client = new HttpClient(_clientHandler, false))
         {
             int cnt = 1;
 
@@ -248,7 +248,7 @@ internal class AxisPTZ: IPTZ
     {
         if (await base.GetBackLight(newValue))
         {
-            using (var client = new HttpClient(_clientHandler))
+            using (var client = new HttpClient(_clientHandler, false))
             {
                 try
                 {
@@ -272,7 +272,7 @@ internal class AxisPTZ: IPTZ
     {
         if (await base.SetNewZoom(newZoom))
         {
-            using (var client = new HttpClient(_clientHandler))
+            using (var client = new HttpClient(_clientHandler, false))
             {
                 try
                 {
@@ -293,7 +293,7 @@ internal class AxisPTZ: IPTZ
     {
         if (await base.SetAutoFocus(newValue))
         {
-            using (var client = new HttpClient(_clientHandler))
+            using (var client = new HttpClient(_clientHandler, false))
             {
                 try
                 {
@@ -340,7 +340,7 @@ internal class AxisPTZ: IPTZ
     internal async Task<bool> SetFocus(int focus)
     {
         await base.SetFocus(focus);
-        using (var client = new HttpClient(_clientHandler))
+        using (var client = new HttpClient(_clientHandler, false))
             {
                 try
                 {
@@ -361,7 +361,7 @@ internal class AxisPTZ: IPTZ
     {
         if (await base.Brightness(newBrightness))
         {
-            using (var client = new HttpClient(_clientHandler))
+            using (var client = new HttpClient(_clientHandler, false))
             {
                 try
                 {
