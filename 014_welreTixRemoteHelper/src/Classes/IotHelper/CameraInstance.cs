@@ -26,22 +26,21 @@ internal class CameraInstance
             RtspClient.Stoped += RtspClient_Stoped;
             RtspClient.Broken += RtspClient_Broken;
             RtspClient.NewImage += RtspClient_NewImage;
-            // PtzConnector is only created when the host contains "axis"; otherwise the Init call
-            // below throws on null.
+            // PtzConnector is only created when the host contains "axis"; otherwise Connect returns
+            // false unless a connector was already set.
             if (ip.Contains("axis"))
             {
                 PtzConnector = new AxisPTZ(false);
 
             }
-            if (await PtzConnector.Init(ip, name, pwd))
+            if (PtzConnector != null && await PtzConnector.Init(ip, name, pwd))
             {
                 _types =await PtzConnector.GetTypes();
                 if (_types != null && _types.Length > 0)
                 {
-                    // CurrentSize holds width first, so height receives the width and width the
-                    // height.
-                    this.ImageHeight = PtzConnector.CurrentSize[0];
-                    this.ImageWidth = PtzConnector.CurrentSize[1];
+                    // CurrentSize holds width first, then height.
+                    this.ImageHeight = PtzConnector.CurrentSize[1];
+                    this.ImageWidth = PtzConnector.CurrentSize[0];
                     return true;
                 }
                 return false;
@@ -143,9 +142,7 @@ internal class CameraInstance
     internal event EventHandler<string> Stoped;
 
     /// <summary>
-    /// _isStoped guards against a second stop; the loop waits until the flag is cleared, and only
-    /// RtspClient_Stoped can reach here without ever clearing it, so this await does not return on
-    /// its own.
+    /// _isStoped guards against a second stop.
     /// </summary>
     internal async Task Stop()
     {
@@ -157,13 +154,8 @@ internal class CameraInstance
             this.RtspClient.Stoped -= RtspClient_Stoped;
             this.RtspClient.Broken -= RtspClient_Broken;
             this.RtspClient.NewImage -= RtspClient_NewImage;
-            PtzConnector.Deinit();
+            PtzConnector?.Deinit();
             await this.RtspClient?.Stop();
-
-            while (_isStoped)
-            {
-                await Task.Delay(10);
-            }
         }
     }
     bool _isStoped = false;
