@@ -264,11 +264,15 @@ namespace welreTix.RemoteHelper.Classes.IotHelper
                 default:
                 switch (ev)
                 {
-                    // A null name restores everything by assigning the HistoryObject instance
-                    // itself. Current and HistoryObject then share one object, so later steps
-                    // change both.
+                    // A null name restores every axis field by copying the values from
+                    // HistoryObject, so later steps change Current only.
                     case null:
-                        Current = HistoryObject;
+                        Current.Tilt = HistoryObject.Tilt;
+                        Current.Pan = HistoryObject.Pan;
+                        Current.Focus = HistoryObject.Focus;
+                        Current.Zoom = HistoryObject.Zoom;
+                        Current.Brightness = HistoryObject.Brightness;
+                        Current.FieldAngle = HistoryObject.FieldAngle;
                         break;
                     case "Tilt":
                         Current.Tilt = HistoryObject.Tilt;
