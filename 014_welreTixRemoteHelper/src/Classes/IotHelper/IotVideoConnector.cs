@@ -39,7 +39,7 @@ namespace welreTix.RemoteHelper.Classes.IotHelper
 
             if (deviceLink.Contains("rtsp://"))
             {
-                user = new RtspClient(settings == null ? 15 : s.FrameRate);
+                user = new RtspClient(s == null ? 15 : s.FrameRate);
             }
             else
             {
