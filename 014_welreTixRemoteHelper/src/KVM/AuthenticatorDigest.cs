@@ -211,7 +211,7 @@ public class AuthenticatorDigest : Authenticator
 
         packet.Length += readCount;
 
-        if (tokenSource.Token.IsCancellationRequested || packet.Length > System.Runtime.InteropServices.Marshal.SizeOf(packet))
+        if (tokenSource.Token.IsCancellationRequested || packet.Length > packet.Data.Length)
         {
             return (AuthenticationResult.Failure, new MSG_DigestAuthentication());
         }
@@ -282,7 +282,7 @@ public class AuthenticatorDigest : Authenticator
         }
         packet.Length = readCount;
         
-        if (tokenSource.Token.IsCancellationRequested && readCount > 0 && packet.Data[0] != 20 && packet.Data[4] > 0)
+        if (tokenSource.Token.IsCancellationRequested || readCount <= 0 || (packet.Data[0] != 20 && packet.Data[4] > 0))
         {
             Console.WriteLine("<AuthenticatorDigest2::authFirst> Socket fail receive");
             return (AuthenticationResult.Failure, new MSG_DigestAuthentication2());
@@ -390,7 +390,7 @@ public class AuthenticatorDigest : Authenticator
                 return (AuthenticationResult.Failure, new MSG_DigestAuthentication2());
             }
 
-            if (readCount != 0) {
+            if (readCount != 0 && packet.Data[1] == 0) {
                 return (AuthenticationResult.Success, new MSG_DigestAuthentication2());
             }
             return (AuthenticationResult.Failure, new MSG_DigestAuthentication2());
@@ -435,7 +435,7 @@ public class AuthenticatorDigest : Authenticator
 
         char[] ClientNonce = GenerateCNonce();
         digestResponse.CNonceLength = (byte)ClientNonce.Length;
-        Array.Copy(ClientNonce, digestResponse.CNonce, digestResponse.CNonceLength);
+        Array.Copy(Encoding.ASCII.GetBytes(ClientNonce), digestResponse.CNonce, digestResponse.CNonceLength);
 
 
         HA1 = DigestCalcHA1("MD5", m_user, new string(realm), m_pwd, new string(nonce), new string(ClientNonce)); // "HASH1:NONCE:CNONCE "
@@ -525,6 +525,7 @@ public class AuthenticatorDigest : Authenticator
         packet.Length += (int)dataLeft;
         var header = MSG_AuthenticateSession.FromBytes(packet.Data);
         header.DataLength = dataLeft;
+        IntToStrX((int)dataLeft).CopyTo(packet.Data, 5);
     }
     /// <summary>
     /// This function fills the authentication digest packet
@@ -590,6 +591,7 @@ public class AuthenticatorDigest : Authenticator
             packet.Length += (int)dataLeft;
             var header = MSG_AuthenticateSession.FromBytes(packet.Data);
             header.DataLength = dataLeft;
+            IntToStrX((int)dataLeft).CopyTo(packet.Data, 5);
         }
         catch
         {
