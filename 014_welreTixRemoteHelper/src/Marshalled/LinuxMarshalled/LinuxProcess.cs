@@ -169,7 +169,7 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
 
         /// <summary>
         /// Returns true when the display manager is running; otherwise tries to enable and start
-        /// it, installing xorg first when the status does not say inactive, then checks the status
+        /// it, installing xorg first when the status does not say inactive or failed, then checks the status
         /// again.
         /// </summary>
         public static bool X11Exist()
@@ -191,17 +191,19 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
                     string result = process.StandardOutput.ReadToEnd();
                     string error = process.StandardError.ReadToEnd();
                     process.WaitForExit();
-                    // Any stderr output at all counts as failure, even when stdout shows the
+                    // Apart from a missing unit, any stderr output counts as failure, even when stdout shows the
                     // service running.
-                    if (string.IsNullOrWhiteSpace(error) && !string.IsNullOrEmpty(result))
+                    bool unitMissing = string.IsNullOrWhiteSpace(result) && error.Contains("could not be found");
+                    if ((string.IsNullOrWhiteSpace(error) && !string.IsNullOrEmpty(result)) || unitMissing)
                     {
                         if (result.Contains("active (running)")) 
                         {
                             return true;
                         }
-                        // When the status output has no "inactive", the unit is taken as missing
+                        // When the status output has neither "inactive" nor "failed", the unit is taken as missing
                         // and installed before being enabled and started.
-                        if ((result.Contains("inactive") && TryToEnable() && TryToStart()) || (!result.Contains("inactive") && TryToInstall() && TryToEnable() && TryToStart()))
+                        bool stopped = result.Contains("inactive") || result.Contains("failed");
+                        if ((stopped && TryToEnable() && TryToStart()) || (!stopped && TryToInstall() && TryToEnable() && TryToStart()))
                         {                           
                             ProcessStartInfo startInfoV = new ProcessStartInfo()
                             {
@@ -254,9 +256,9 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
                     string result = process.StandardOutput.ReadToEnd();
                     string error = process.StandardError.ReadToEnd();
                     process.WaitForExit();
-                    // apt often writes warnings to stderr, and any stderr output here reports the
-                    // install as failed.
-                    if (!string.IsNullOrWhiteSpace(error))
+                    // apt often writes warnings to stderr, so the install is judged by the
+                    // exit code instead.
+                    if (process.ExitCode != 0)
                     {
                         return false;
                     }
