@@ -79,9 +79,9 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
             {
                 keys = GenerateKeyPairFiles(true);
             }
-            // This runs after the primary branch and overwrites its keys whenever the secondary
-            // file exists, so the key at /etc/security wins.
-            if (IsExist("/etc/security", $"{_name}private_key.pem"))
+            // This runs only when the primary branch yielded no key, so the same location is
+            // used as in GetPrivateKey.
+            if (keys == null && IsExist("/etc/security", $"{_name}private_key.pem"))
             {
                 keys = LoadPublicKey($"/etc/security{_name}private_key.pem");
                 if (keys == null)
@@ -96,8 +96,12 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
                     }
                 }
             }
-            // If neither file exists and the last check could not access the folder, keys stays
-            // null and this line throws.
+            else if (keys == null)
+            {
+                keys = GenerateKeyPairFiles(false);
+            }
+            // If neither file exists and no key could be generated, keys stays null and this
+            // line throws.
             return ConvertKey(keys.Public);
         }
         private bool IsExist(string path, string file)
@@ -206,10 +210,10 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
         }
         private void WriteKey(string path, AsymmetricKeyParameter key, bool isPrivate)
         {
-            // The slashes in the prefix are stripped so the temp file sits directly in /tmp, for
-            // example "/tmp/name_private_key.pem".
+            // The slashes in the prefix are stripped to form the target file name, for example
+            // "name_private_key.pem".
             var keyFile = _name.Replace("/", "") + (isPrivate ? "private_key.pem" : "public_key.pem");
-            string temppath = $"/tmp/{keyFile}";
+            string temppath = Path.GetTempFileName();
             try
             {
                 using (TextWriter textWriter = new StreamWriter(temppath))
@@ -221,13 +225,17 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
                 // The PEM is written unprivileged first, then copied into place by install with
                 // mode 640, because the system key folders need root.
                 SetPrivileges(path + keyFile,temppath);
-                File.Delete(temppath);
             }
             catch (Exception ex)
             {
-                // Write errors are only logged, so GenerateKeyPairFiles still returns the pair
-                // even when nothing was saved.
+                // Write errors are logged and passed on, so GenerateKeyPairFiles does not return
+                // a pair that was not saved.
                 Console.WriteLine($"SavePublicKey ex:{ex.Message}");
+                throw;
+            }
+            finally
+            {
+                File.Delete(temppath);
             }
         }
         private void SetPrivileges(string path,string temppath)

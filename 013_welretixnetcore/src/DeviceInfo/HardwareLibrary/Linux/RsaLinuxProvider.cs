@@ -86,8 +86,12 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                             throw new Exception("cant access");
                     }
                 }
+                else if (keyPair == null)
+                {
+                    keyPair = GenerateKeyPairFiles(false);
+                }
 
-                // If neither location yields a key, keyPair is null here and the resulting
+                // If no key could be loaded or generated, keyPair is null here and the resulting
                 // exception is caught below, returning null.
                 return ConvertKey(keyPair.Public);
             }
