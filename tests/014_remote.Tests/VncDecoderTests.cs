@@ -39,4 +39,16 @@ public class VncDecoderTests
         Assert.Equal(unchecked((int)0xFFFF0000), framebuffer.PixelData[0]);
         Assert.Equal(unchecked((int)0xFF00FFFF), framebuffer.PixelData[1]);
     }
+
+    [Fact]
+    public void Raw32PastTheRightEdge_ReadsAllItsPixels_AndDrawsTheVisibleOnes()
+    {
+        var framebuffer = new Framebuffer(2, 1, Rgb888);
+        // Raw rectangle x=1,y=0 3x1 on a 2x1 framebuffer: only its first pixel lies inside.
+        var stream = new MemoryStream(new byte[] { 0x01, 0x02, 0x03, 0x00, 0x04, 0x05, 0x06, 0x00, 0x07, 0x08, 0x09, 0x00 });
+        new RawDecoder(framebuffer, new RfbSerializer(stream)).Decode(new Rectangle(1, 0, 3, 1));
+
+        Assert.Equal(new[] { 0, unchecked((int)0xFF030201) }, framebuffer.PixelData);
+        Assert.Equal(12, stream.Position);
+    }
 }

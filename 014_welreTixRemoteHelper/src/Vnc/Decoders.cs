@@ -135,8 +135,8 @@ namespace welreTix.RemoteHelper.Vnc
 
         /// <summary>
         /// Pixels arrive row by row, left to right, and pixelId is the index where the row starts.
-        /// Any exception is written to the console and swallowed. The rectangle is then left partly
-        /// drawn, with its remaining pixel bytes unread.
+        /// Pixels that fall outside the framebuffer are read and discarded. Any exception is written
+        /// to the console and rethrown.
         /// </summary>
         public override void Decode(Rectangle r)
         {
@@ -148,12 +148,15 @@ namespace welreTix.RemoteHelper.Vnc
 
                     for (int x = 0; x < r.Width; x++)
                     {
-                        Framebuffer.PixelData[x + pixelId] = PixelReader.ReadPixel();
+                        int pixel = PixelReader.ReadPixel();
+                        if (r.X + x >= 0 && r.X + x < Framebuffer.Width && r.Y + y >= 0 && r.Y + y < Framebuffer.Height)
+                            Framebuffer.PixelData[x + pixelId] = pixel;
                     }
                 }
             }catch(Exception ex)
             {
                 Console.WriteLine("ex message "+ex.Message);
+                throw;
             }
         }
     }
