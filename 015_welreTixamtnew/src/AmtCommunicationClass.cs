@@ -74,9 +74,13 @@ namespace welreTix.amtnew
 
                     }
                 }
+                else
+                {
+                    return;
+                }
 
-                // Messages that are not recognised, and empty reads, only pause the loop. A closed
-                // pipe keeps returning 0 bytes, so this keeps polling every 100 ms.
+                // Messages that are not recognised only pause the loop. A closed
+                // pipe returns 0 bytes, which ends this method.
                 await Task.Delay(100);
             }
         }
