@@ -91,9 +91,10 @@ namespace welreTix.amtnew
                     Console.WriteLine("MPS Enabled: False");
                     Console.WriteLine("Enabling Proxy now..");
                     mps.Enabled = true;
-                    // When MPS was disabled, this replaces the scheme set above, including
-                    // Negotiate, with digest.
-                    wsmanClient.AuthenticationScheme = "digest";
+                    // When MPS was disabled, this replaces the scheme set above with digest,
+                    // unless Negotiate was chosen.
+                    if (wsmanClient.AuthenticationScheme != "Negotiate")
+                        wsmanClient.AuthenticationScheme = "digest";
                 }
 
                 Console.WriteLine("HTTP Proxy: {0}", mps.HttpProxy);
