@@ -27,7 +27,7 @@ namespace welreTix.amtnew
                     // catching its exceptions, but the outer catch maps them to "".
                     return DecryptKeyPart(array, "AgentDeviceKey", 2048);
                 }
-                // DecryptKeyPart returns "" and never null on a bad block, so this fallback is
+                // DecryptKeyPart throws and never returns null on a bad block, so this fallback is
                 // reached only when the first attempt gives null.
                 if (pw == null)
                 {
@@ -51,10 +51,9 @@ namespace welreTix.amtnew
 
         private static string DecryptKeyPart(byte[] array, string v, int cipher = 1024)
         {
-            // The block size is fixed at 128 bytes whatever cipher is passed. For example, 256
-            // bytes of input make 2 blocks, and a 200-byte input makes 1 block with the trailing
-            // 72 bytes ignored.
-            long size = 1024 / 8;
+            // The block size is cipher / 8 bytes. For example, with 1024, 256 bytes of input
+            // make 2 blocks, and a 200-byte input makes 1 block with the trailing 72 bytes ignored.
+            long size = cipher / 8;
             long n = (long)(((int)(array.Length / size)));
             Byte[] password = new byte[0];
 
@@ -75,14 +74,14 @@ namespace welreTix.amtnew
                     Byte[] decrypted = null;
                     try
                     {
-                        // Decrypt one 128-byte block of cipher
+                        // Decrypt one block of cipher
                         decrypted = RSA.Decrypt(b, false);
                     }
                     catch (Exception)
                     {
-                        // A failure on any block discards the bytes decrypted so far and returns
-                        // an empty string.
-                        return "";
+                        // A failure on any block discards the bytes decrypted so far and passes
+                        // the error on to the caller.
+                        throw;
 
                     }
                 password = Join(password, decrypted);
