@@ -44,6 +44,8 @@ namespace welreTix.amtnew
             {
                  do
                 {
+                    try
+                    {
                     // Reads at most 20 records per pass from position logcnt.
                     var logRecords = aMTInstance.BootControl.GetKVMLog(logcnt, 20);
 
@@ -63,6 +65,10 @@ namespace welreTix.amtnew
                         });
                     }
                     
+                    }
+                    catch (Exception)
+                    {
+                    }
                     await Task.Delay(1000);
                 } while ( !_currentToken.Token.IsCancellationRequested);
 
@@ -128,6 +134,8 @@ namespace welreTix.amtnew
             {
                 do
                 {
+                    try
+                    {
                     var logRecords = aMTInstance.BootControl.GetRedirectionLog(logcnt, 20);
 
                     if (logRecords.Count > 0)
@@ -139,6 +147,10 @@ namespace welreTix.amtnew
                             SendRecords(logRecords);
 
                         });
+                    }
+                    }
+                    catch (Exception)
+                    {
                     }
                     await Task.Delay(1000);
                 } while (!_currentToken.Token.IsCancellationRequested);
@@ -154,6 +166,8 @@ namespace welreTix.amtnew
             {
                 do
                 {
+                    try
+                    {
                    var logRecords = aMTInstance.BootControl.GetRedirectionAndKVMLog(logcnt, 20);
 
                     if (logRecords.Count > 0)
@@ -169,6 +183,10 @@ namespace welreTix.amtnew
                         });
                     }
                     
+                    }
+                    catch (Exception)
+                    {
+                    }
                     await Task.Delay(1000);
                 } while ( !_currentToken.Token.IsCancellationRequested);
 
@@ -185,6 +203,8 @@ namespace welreTix.amtnew
             {
                 do
                 {
+                    try
+                    {
                     var logRecords = aMTInstance.BootControl.GetRedirectionAndKVMLog(logcnt, 20);
 
                     if (logRecords.Count > 0)
@@ -199,6 +219,10 @@ namespace welreTix.amtnew
 
                         });
                     }
+                    }
+                    catch (Exception)
+                    {
+                    }
                     await Task.Delay(1000);
                 } while (!_currentToken.Token.IsCancellationRequested);
 
@@ -212,6 +236,8 @@ namespace welreTix.amtnew
             {
                 do
                 {
+                    try
+                    {
                      var logRecords = aMTInstance.BootControl.GetRedirectionAndKVMLog(logcnt, 20);
                     if (logRecords.Count > 0)
                     {
@@ -221,6 +247,10 @@ namespace welreTix.amtnew
                             SendRecords(logRecords);
 
                         });
+                    }
+                    }
+                    catch (Exception)
+                    {
                     }
                     await Task.Delay(1000);
                 } while (!_currentToken.Token.IsCancellationRequested);             
