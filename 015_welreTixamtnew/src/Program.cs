@@ -26,9 +26,8 @@ namespace welreTix.amtnew
             string returnString = string.Empty;
             int returnCode = 1;
             string amtaction= string.Empty;
-            // With exactly two arguments, args[2] is still read below and throws outside the try
-            // block.
-            if (args.Length >= 2)
+            // With fewer than three arguments, no connection is attempted.
+            if (args.Length >= 3)
             {
                 var hostName = args[0];
                 var pass = args[1];
