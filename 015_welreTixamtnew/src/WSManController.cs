@@ -183,13 +183,13 @@ namespace welreTix.amtnew
         private void PeriodicWakeOnEarlierVersions(DateTime nextAMTAlarmTime, DateTimeInterval AlarmClockInterval)
         {
             //This is Intel AMT time format which is yyyy-MM-ddTHH:mm:ss.fffffffZ
-            String AMTDateTime = nextAMTAlarmTime.ToString("s", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) + "Z";
+            String AMTDateTime = nextAMTAlarmTime.ToUniversalTime().ToString("s", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) + "Z";
             //Display the date and time in Intel AMT time format
             Console.WriteLine("Intel AMT Format: {0}", AMTDateTime);
             //Create new instance for NextAMTAlarmTime properties
             IManagedInstance NextAMTAlarmTime = wsmanClient.NewInstance("Datetime");
             // The "s" format gives yyyy-MM-ddTHH:mm:ss with no fractional seconds. The DateTime is
-            // formatted as given, with no time zone conversion before "Z" is appended.
+            // converted to UTC before "Z" is appended.
             NextAMTAlarmTime.Text = AMTDateTime;
             //Create new instance for Interval properties
             IManagedInstance AMTAlarmClockInterval = wsmanClient.NewInstance("Interval");
@@ -209,7 +209,7 @@ namespace welreTix.amtnew
         public void PeriodicWakeOnLaterVersions(DateTime nextAMTAlarmTime, DateTimeInterval AlarmClockInterval)
         {
             //This is Intel AMT time format which is yyyy-MM-ddTHH:mm:ss.fffffffZ
-            String AMTDateTime = nextAMTAlarmTime.ToString("s", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) + "Z";
+            String AMTDateTime = nextAMTAlarmTime.ToUniversalTime().ToString("s", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) + "Z";
             //Display the date and time in Intel AMT time format
             Console.WriteLine("Intel(R) AMT Format: {0}", AMTDateTime);
             //Get AMT_AlarmClockService information
@@ -345,7 +345,7 @@ namespace welreTix.amtnew
                 IManagedInstance setAdminAclEntryExResult = refAuthorizationService.InvokeMethod(setAdminAclEntryEx);
                 //a missing return value indicates a failed call
                 
-                return (setAdminAclEntryExResult.GetProperty("ReturnValue") == null) ? "ERROR: returnValue is NULL" : "SUCCESS";
+                return (setAdminAclEntryExResult.GetProperty("ReturnValue") == null) ? "ERROR: returnValue is NULL" : (setAdminAclEntryExResult.GetProperty("ReturnValue").ToString() != "0" ? "ERROR: returnValue is " + setAdminAclEntryExResult.GetProperty("ReturnValue").ToString() : "SUCCESS");
             }
             catch (Exception e)
             {
@@ -407,7 +407,8 @@ namespace welreTix.amtnew
                 IManagedReference bootSourceSetting = null;
 
                 // UseIDER starts as false so that only the two remote-media branches turn it on.
-                var instance = wsmanClient.NewReference("SELECT * FROM AMT_BootSettingData WHERE InstanceID='Intel(r) AMT:BootSettingData 0'").Get();
+                IManagedReference refBootSettingData = wsmanClient.NewReference("SELECT * FROM AMT_BootSettingData WHERE InstanceID='Intel(r) AMT:BootSettingData 0'");
+                var instance = refBootSettingData.Get();
                 instance.SetProperty("UseIDER", "false");
 
                 bool controlBootSetting = false;
@@ -482,6 +483,8 @@ namespace welreTix.amtnew
                     this.SetBootSource(bootSourceSetting);
                 }
 
+                refBootSettingData.Put(instance);
+
                 // This final step marks the configuration for the next boot, and its result
                 // becomes the method's result.
                 return EnableConfigSettingsToNextRemoteBoot();
@@ -515,6 +518,10 @@ namespace welreTix.amtnew
             IManagedInstance changeBootOrderResponse = refBootConfigSetting.InvokeMethod(changeBootOrder);
             // Get result
             var result = changeBootOrderResponse.GetProperty("ReturnValue");
+            if (Convert.ToUInt16(result.ToString()) != 0)
+            {
+                throw new Exception("Failed to change boot order. Return Value = " + result);
+            }
         }
 
         /// <summary>
