@@ -78,4 +78,14 @@ public class TimeRecordingTests
             reader.Stop();
         }
     }
+
+    [Fact]
+    public async Task InitTimeRecording_ReportsFailure_WhenAGatewayReportHasNoBasicDevice()
+    {
+        _backend.Hand("api/gateway/GetSlavesWithIdioms", new[] { new { Id = Guid.NewGuid(), BasicDevice = (object)null } }, once: true);
+
+        var controller = new TimeRecordingController(NullLogger<object>.Instance);
+
+        Assert.False(await controller.InitTimeRecording());
+    }
 }

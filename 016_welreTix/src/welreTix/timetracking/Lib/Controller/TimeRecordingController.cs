@@ -117,7 +117,7 @@ namespace welreTix.timetracking.Lib.Controller
                 _logger.LogError($"InitTimeRecording: {ex}");
             }
 
-            return true;
+            return false;
         }
 
         #endregion Constructor
