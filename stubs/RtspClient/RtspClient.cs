@@ -174,7 +174,7 @@ namespace welreTix.RemoteHelper.Classes.IotHelper.RtspClientCreator
             {
                 throw new RtspClientException("Not connected");
             }
-            byte[] header = new byte[4];
+            byte[] header = new byte[TpktHeader.Size];
             while (true)
             {
                 await ReadExactAsync(header, 1, token);
