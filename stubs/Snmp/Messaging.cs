@@ -52,9 +52,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Messaging
 
         internal byte[] EncodePdu()
         {
-            var bindings = Variables.SelectMany(v => Ber.Tlv(0x30, Ber.Encode(v.Id).Concat(Ber.Encode(v.Data)).ToArray())).ToArray();
+            var bindings = Variables.SelectMany(v => Ber.Tlv((byte)SnmpDataType.Sequence, Ber.Encode(v.Id).Concat(Ber.Encode(v.Data)).ToArray())).ToArray();
             var body = Ber.Encode(new Integer32(RequestId)).Concat(Ber.Encode(new Integer32((int)ErrorStatus)))
-                .Concat(Ber.Encode(new Integer32(ErrorIndex))).Concat(Ber.Tlv(0x30, bindings)).ToArray();
+                .Concat(Ber.Encode(new Integer32(ErrorIndex))).Concat(Ber.Tlv((byte)SnmpDataType.Sequence, bindings)).ToArray();
             return Ber.Tlv(PduType, body);
         }
 
@@ -62,12 +62,12 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Messaging
         {
             if (Version == VersionCode.V3)
             {
-                var scoped = Ber.Tlv(0x30, Ber.Encode(Scope.ContextEngineId).Concat(Ber.Encode(Scope.ContextName)).Concat(EncodePdu()).ToArray());
-                return Ber.Tlv(0x30, Ber.Encode(new Integer32(3)).Concat(Header.Encode()).Concat(Parameters.Encode()).Concat(scoped).ToArray());
+                var scoped = Ber.Tlv((byte)SnmpDataType.Sequence, Ber.Encode(Scope.ContextEngineId).Concat(Ber.Encode(Scope.ContextName)).Concat(EncodePdu()).ToArray());
+                return Ber.Tlv((byte)SnmpDataType.Sequence, Ber.Encode(new Integer32(3)).Concat(Header.Encode()).Concat(Parameters.Encode()).Concat(scoped).ToArray());
             }
             // V2U travels as v2c on the wire.
             int version = Version == VersionCode.V1 ? 0 : 1;
-            return Ber.Tlv(0x30, Ber.Encode(new Integer32(version)).Concat(Ber.Encode(CommunityName)).Concat(EncodePdu()).ToArray());
+            return Ber.Tlv((byte)SnmpDataType.Sequence, Ber.Encode(new Integer32(version)).Concat(Ber.Encode(CommunityName)).Concat(EncodePdu()).ToArray());
         }
     }
 
@@ -132,7 +132,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Messaging
             while (offset < bytes.Length)
             {
                 var (tag, content) = Ber.Read(bytes, ref offset);
-                if (tag != 0x30)
+                if (tag != (byte)SnmpDataType.Sequence)
                 {
                     break;
                 }

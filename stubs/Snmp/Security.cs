@@ -58,7 +58,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Security
         /// <summary>Bit 0 auth, bit 1 priv, bit 2 reportable.</summary>
         public byte Flags { get; }
 
-        internal byte[] Encode() => Ber.Tlv(0x30, Ber.Encode(new Integer32(MessageId)).Concat(Ber.Encode(new Integer32(MaxSize)))
+        internal byte[] Encode() => Ber.Tlv((byte)SnmpDataType.Sequence, Ber.Encode(new Integer32(MessageId)).Concat(Ber.Encode(new Integer32(MaxSize)))
             .Concat(Ber.Encode(new OctetString(new[] { Flags }))).Concat(Ber.Encode(new Integer32(3))).ToArray());
     }
 
@@ -78,7 +78,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Security
         public int EngineTime { get; }
         public OctetString UserName { get; }
 
-        internal byte[] Encode() => Ber.Tlv(0x04, Ber.Tlv(0x30, Ber.Encode(EngineId).Concat(Ber.Encode(new Integer32(EngineBoots)))
+        internal byte[] Encode() => Ber.Tlv((byte)SnmpDataType.OctetString, Ber.Tlv((byte)SnmpDataType.Sequence, Ber.Encode(EngineId).Concat(Ber.Encode(new Integer32(EngineBoots)))
             .Concat(Ber.Encode(new Integer32(EngineTime))).Concat(Ber.Encode(UserName))
             .Concat(Ber.Encode(OctetString.Empty)).Concat(Ber.Encode(OctetString.Empty)).ToArray()));
     }
