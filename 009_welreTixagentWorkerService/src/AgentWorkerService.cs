@@ -2,7 +2,6 @@ using welreTix.netcore;
 using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.MarshalObject;
 using welreTix.agent_WorkerService.Models;
-using welreTix.netcore;
 using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

@@ -19,7 +19,6 @@ using welreTix.netcore.Controller.Gateway;
 using welreTix.netcore.SocketInstance;
 using welreTix.netcore.Interfaces.Gateway;
 using welreTix.agent_WorkerService.BackgroudServices;
-using welreTix.netcore.Interfaces;
 using Lww.Application;
 using Lww.Core.Abstractions;
 using Lww.Core.Models;

@@ -1,6 +1,5 @@
 using welreTix.agent_WorkerService.BackgroudServices.Helpers;
 using welreTix.netcore;
-using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.Logging;

@@ -1,7 +1,5 @@
 using welreTix.netcore;
 using welreTix.netcore.Data;
-using welreTix.netcore;
-using welreTix.netcore.Data;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using System;

@@ -10,7 +10,6 @@ using welreTix.netcore.Data.Dto;
 using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.Data.Enums;
 using welreTix.netcore.Interfaces;
-using welreTix.netcore.Data.Enums;
 using welreTix.timetracking.Lib;
 
 namespace welreTix.agent_WorkerService.BackgroudServices.Helpers
