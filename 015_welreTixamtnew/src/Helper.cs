@@ -54,10 +54,8 @@ namespace welreTix.amtnew
             // The block size is cipher / 8 bytes. For example, with 1024, 256 bytes of input
             // make 2 blocks, and a 200-byte input makes 1 block with the trailing 72 bytes ignored.
             long size = cipher / 8;
-            long n = (long)(((int)(array.Length / size)));
+            long n = array.Length / size;
             Byte[] password = new byte[0];
-
-                int cipherSize = cipher;
 
                 // Prepare CSP
                 CspParameters CP = new CspParameters();
@@ -66,7 +64,7 @@ namespace welreTix.amtnew
                 CP.Flags = CspProviderFlags.UseMachineKeyStore;
             CP.KeyContainerName = v;
 
-            using RSACryptoServiceProvider RSA = new RSACryptoServiceProvider(cipherSize, CP);
+            using RSACryptoServiceProvider RSA = new RSACryptoServiceProvider(cipher, CP);
             
                 for (int i = 0; i < n; i++)
                 {
