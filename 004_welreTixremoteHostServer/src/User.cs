@@ -229,8 +229,7 @@ namespace welreTix.remoteHostServer
             cspParams.Flags = CspProviderFlags.UseMachineKeyStore;
             cspParams.KeyContainerName = v;
             byte[] combineArray = new byte[0];
-            int cipher_ = cipher;
-            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(cipher_, cspParams))
+            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(cipher, cspParams))
             {
                 // A stored key keeps its own size whatever size is asked for here.
                 long size = rsa.KeySize / 8;
