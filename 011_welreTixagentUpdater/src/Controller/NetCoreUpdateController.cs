@@ -185,7 +185,7 @@ namespace welreTix.agent_Updater.Controller
                         // wins. Example: 9.0.1 and 9.0.5 both installed gives 9.0.5.
                         if (Version.TryParse(versionText, out candidate) &&
                             candidate.Major == majorVersion &&
-                            candidate.Minor == 0 &&
+                            candidate.Minor == RequiredRuntimeMinorVersion &&
                             (selected == null || candidate > selected))
                         {
                             selected = candidate;
