@@ -143,8 +143,7 @@ namespace welreTix.netcore.DeviceInfo
                 _pureSpeed.UploadRate = Transform(rates.Where(x => x != null).ToList());
                 rates = await GetRates(true);
                 _pureSpeed.DownloadQuality = (double)rates.Count(x => x != null) / rates.Count;
-                var value2 = Transform(rates.Where(x => x != null).ToList());
-                _pureSpeed.DownloadRate = value2;
+                _pureSpeed.DownloadRate = Transform(rates.Where(x => x != null).ToList());
             }
             finally
             {
