@@ -363,10 +363,10 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 {
                     for (int devToPingCnt = 0; devToPingCnt < snmpCustomLimitFactories.Count; devToPingCnt++)
                     {
-                        var oo = snmpCustomLimitFactories[devToPingCnt].GetWarnLimits();
-                        if (oo != null && oo.Count > 0)
+                        var warnLimits = snmpCustomLimitFactories[devToPingCnt].GetWarnLimits();
+                        if (warnLimits != null && warnLimits.Count > 0)
                         {
-                            limits.AddRange(oo);
+                            limits.AddRange(warnLimits);
                             uploaded = snmpCustomLimitFactories[devToPingCnt];
                             // Only the first device with pending limits is uploaded per cycle; the
                             // others wait for later 60 s cycles.
