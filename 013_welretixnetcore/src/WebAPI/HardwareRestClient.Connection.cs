@@ -39,11 +39,11 @@ namespace welreTix.netcore.WebAPI
                 RestResponse response = null;
                 // The id list is not attached to this request; the server receives only the bearer
                 // token.
-                var fg = new RestRequest($"api/gateway/GetDeploymentMappingsOffline", Method.Post);
-                fg.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                var request = new RestRequest($"api/gateway/GetDeploymentMappingsOffline", Method.Post);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
                 try
                 {
-                    response = await _client.ExecuteAsync(fg);
+                    response = await _client.ExecuteAsync(request);
                 }
                 catch (Exception e)
                 {
@@ -88,11 +88,11 @@ namespace welreTix.netcore.WebAPI
             {
 
                 RestResponse response = null;
-                var fg = new RestRequest($"api/device/GetDeploymentMappingsOffline?deviceId={deviceId.ToString()}&subDeviceId={GlobalData.DeviceId.ToString()}", Method.Get);
-                fg.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                var request = new RestRequest($"api/device/GetDeploymentMappingsOffline?deviceId={deviceId.ToString()}&subDeviceId={GlobalData.DeviceId.ToString()}", Method.Get);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
                 try
                 {
-                    response = await _client.ExecuteAsync(fg);
+                    response = await _client.ExecuteAsync(request);
                 }
                 catch (Exception e)
                 {
@@ -135,13 +135,13 @@ namespace welreTix.netcore.WebAPI
             if (await CheckToken())
             {
                 RestResponse response = null;
-                var fg = new RestRequest($"api/device/UpdateDeviceOsVersionOffline", Method.Post);
-                fg.AddJsonBody(JsonConvert.SerializeObject(new DeviceDto() { DeviceId = deviceId, OsVersion = version }));
-                fg.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
-                fg.RequestFormat = DataFormat.Json;
+                var request = new RestRequest($"api/device/UpdateDeviceOsVersionOffline", Method.Post);
+                request.AddJsonBody(JsonConvert.SerializeObject(new DeviceDto() { DeviceId = deviceId, OsVersion = version }));
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                request.RequestFormat = DataFormat.Json;
                 try
                 {
-                    response = await _client.ExecuteAsync(fg);
+                    response = await _client.ExecuteAsync(request);
                 }
                 catch (Exception e)
                 {
@@ -173,11 +173,11 @@ namespace welreTix.netcore.WebAPI
                 RestResponse response = null;
                 // Here the second query key is spelled SubDeviceId, while the mappings call uses
                 // subDeviceId.
-                var fg = new RestRequest($"api/device/GetUsbDevicesToWatchOffline?deviceId={deviceId.ToString()}&SubDeviceId={GlobalData.DeviceId.ToString()}", Method.Get);
-                fg.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                var request = new RestRequest($"api/device/GetUsbDevicesToWatchOffline?deviceId={deviceId.ToString()}&SubDeviceId={GlobalData.DeviceId.ToString()}", Method.Get);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
                 try
                 {
-                    response = await _client.ExecuteAsync(fg);
+                    response = await _client.ExecuteAsync(request);
                 }
                 catch (Exception e)
                 {
@@ -215,14 +215,14 @@ namespace welreTix.netcore.WebAPI
 
             if (await CheckToken())
             {
-                var fg = new RestRequest($"api/report/GetDevicesServicesToWatch", Method.Get);
-                fg.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                var request = new RestRequest($"api/report/GetDevicesServicesToWatch", Method.Get);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
                 RestResponse response;
                 try
                 {
                     // This is a synchronous Execute inside an async method, so the calling thread
                     // is blocked until the response arrives.
-                    response = _client.Execute(fg);
+                    response = _client.Execute(request);
                 }
                 catch (Exception e)
                 {
@@ -288,13 +288,13 @@ namespace welreTix.netcore.WebAPI
             if (await CheckToken())
             {
 
-                var fg = new RestRequest($"api/availability/SetHeartbeatDataByBasicDevices", Method.Post);
-                fg.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
-                fg.AddJsonBody(JsonConvert.SerializeObject(heartbeat));
-                fg.RequestFormat = DataFormat.Json;
+                var request = new RestRequest($"api/availability/SetHeartbeatDataByBasicDevices", Method.Post);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                request.AddJsonBody(JsonConvert.SerializeObject(heartbeat));
+                request.RequestFormat = DataFormat.Json;
                 try
                 {
-                    var response = await _client.ExecuteAsync(fg);
+                    var response = await _client.ExecuteAsync(request);
                     if (response.StatusCode == HttpStatusCode.Accepted)
                     {
                         return true;
@@ -322,13 +322,13 @@ namespace welreTix.netcore.WebAPI
         {
             if (await CheckToken())
             {
-                var fg = new RestRequest($"api/logging/InsertDeviceErrorLogs", Method.Post);
-                fg.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
-                fg.AddJsonBody(JsonConvert.SerializeObject(errorLogs));
-                fg.RequestFormat = DataFormat.Json;
+                var request = new RestRequest($"api/logging/InsertDeviceErrorLogs", Method.Post);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                request.AddJsonBody(JsonConvert.SerializeObject(errorLogs));
+                request.RequestFormat = DataFormat.Json;
                 try
                 {
-                    var response = await _client.ExecuteAsync(fg);
+                    var response = await _client.ExecuteAsync(request);
                     if (response.StatusCode == HttpStatusCode.Accepted)
                     {
                         return true;
@@ -392,13 +392,13 @@ namespace welreTix.netcore.WebAPI
         {
             if (await CheckToken())
             {
-                var fg = new RestRequest($"api/device/GetCredentialsForGatewayFolder", Method.Post);
-                fg.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
-                fg.AddJsonBody(JsonConvert.SerializeObject(_dto));
-                fg.RequestFormat = DataFormat.Json;
+                var request = new RestRequest($"api/device/GetCredentialsForGatewayFolder", Method.Post);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                request.AddJsonBody(JsonConvert.SerializeObject(_dto));
+                request.RequestFormat = DataFormat.Json;
                 try
                 {
-                    var response = await _client.ExecuteAsync(fg);
+                    var response = await _client.ExecuteAsync(request);
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         var credentials = JsonConvert.DeserializeObject<DeviceGatewayFolderCredentialsDto>(response.Content);
@@ -424,14 +424,14 @@ namespace welreTix.netcore.WebAPI
 
             if (await CheckToken())
             {
-                var fg = new RestRequest($"api/device/GetAnswerPackage4Devíce", Method.Post);
-                fg.AddJsonBody(JsonConvert.SerializeObject(message));
-                fg.RequestFormat = DataFormat.Json;
-                fg.AddJsonBody(JsonConvert.SerializeObject(message));
+                var request = new RestRequest($"api/device/GetAnswerPackage4Devíce", Method.Post);
+                request.AddJsonBody(JsonConvert.SerializeObject(message));
+                request.RequestFormat = DataFormat.Json;
+                request.AddJsonBody(JsonConvert.SerializeObject(message));
 
                 try
                 {
-                    var response = await _client.ExecuteAsync(fg);
+                    var response = await _client.ExecuteAsync(request);
                     _logger.LogDebug("AddDevice StatusCode > " + response.StatusCode.ToString());
                     HttpStatusCode asd = response.StatusCode;
                     return null;
@@ -704,20 +704,20 @@ namespace welreTix.netcore.WebAPI
         /// </summary>
         internal RestRequest GetUploadRequest(AuthResponse token)
         {
-            var fg = new RestRequest($"api/report/UploadAnswerPackage4Devíce", Method.Post);
-            fg.AddHeader("Authorization", $"Bearer {token?.ToString()}");
-            fg.RequestFormat = DataFormat.None;
+            var request = new RestRequest($"api/report/UploadAnswerPackage4Devíce", Method.Post);
+            request.AddHeader("Authorization", $"Bearer {token?.ToString()}");
+            request.RequestFormat = DataFormat.None;
             var parameter = new byte[1000000];
             // An empty parameter name is used, and the last argument is the encode flag.
-            fg.AddParameter("", parameter, ParameterType.GetOrPost, true);
-            return fg;
+            request.AddParameter("", parameter, ParameterType.GetOrPost, true);
+            return request;
         }
 
         internal RestRequest GetDownloadRequest(AuthResponse token)
         {
-            var fg = new RestRequest($"api/report/DownloadAnswerPackage4Devíce", Method.Get);
-            fg.AddHeader("Authorization", $"Bearer {token?.ToString()}");
-            return fg;
+            var request = new RestRequest($"api/report/DownloadAnswerPackage4Devíce", Method.Get);
+            request.AddHeader("Authorization", $"Bearer {token?.ToString()}");
+            return request;
         }
         /// <summary>
         /// Only OK counts as success; every exception is swallowed and reported as false.
@@ -747,11 +747,11 @@ namespace welreTix.netcore.WebAPI
 
             if (await CheckToken())
             {
-                var fg = new RestRequest($"api/watcher/GetChangeWatcher?deviceId={GlobalData.DeviceId.ToString()}", Method.Get);
-                fg.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
+                var request = new RestRequest($"api/watcher/GetChangeWatcher?deviceId={GlobalData.DeviceId.ToString()}", Method.Get);
+                request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
                 try
                 {
-                    var response = await _client.ExecuteAsync(fg);
+                    var response = await _client.ExecuteAsync(request);
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         var oj = JsonConvert.DeserializeObject<WatcherOverClassDto>(response.Content);
