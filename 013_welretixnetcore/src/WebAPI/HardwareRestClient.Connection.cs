@@ -463,8 +463,8 @@ namespace welreTix.netcore.WebAPI
                     case EnviromentState.Local: _client = new RestClientWithToken(BaseUrlLocal, 40); break;
                     case EnviromentState.Preview: _client = new RestClientWithToken(BaseUrlPreView, 40); break;
                     case EnviromentState.Productiv: _client = new RestClientWithToken(BaseUrlProductiv, 40); break;
-                    case EnviromentState.Test: _client = new RestClientWithToken("http://localhost:23462/", 40); break;
-                    default: _client = new RestClientWithToken("http://localhost:23462/", 40); break;
+                    case EnviromentState.Test: _client = new RestClientWithToken(BaseUrlTest, 40); break;
+                    default: _client = new RestClientWithToken(BaseUrlTest, 40); break;
                 }
                 if (_client == null)
                 {
