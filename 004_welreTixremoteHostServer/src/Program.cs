@@ -34,7 +34,7 @@ namespace welreTix.remoteHostServer
             {
                 // The device id is passed only for the gateway session kind, so every other kind
                 // sends null.
-                User user = User.GetUser(taskId, sessionEnum, options["-url"], options["-token"], userId, sessionEnum == SessionsEnum.GateWayBackgroundForBasicDevice ? (Guid?)deviceId : null);
+                User user = User.GetUser(taskId, sessionEnum, options["-url"], options["-token"], userId, sessionEnum == SessionsEnum.GateWayBackgroundForBasicDevice ? deviceId : null);
                 if (user != null)
                 {
                     System.Threading.Thread thr = new System.Threading.Thread(() =>
