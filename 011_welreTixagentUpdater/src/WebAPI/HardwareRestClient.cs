@@ -197,7 +197,7 @@ namespace welreTix.agent_Updater.WebAPI
                     RestResponse response = _client.Execute(restApiRequest);
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        return (AgentVersionState)JsonConvert.DeserializeObject<AgentVersionState>(response.Content);
+                        return JsonConvert.DeserializeObject<AgentVersionState>(response.Content);
                     }
                     if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
@@ -242,7 +242,7 @@ namespace welreTix.agent_Updater.WebAPI
                     RestResponse response = _client.Execute(restApiRequest);
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        return (AgentVersionState)JsonConvert.DeserializeObject<AgentVersionState>(response.Content);
+                        return JsonConvert.DeserializeObject<AgentVersionState>(response.Content);
                     }
                     if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {

@@ -55,7 +55,7 @@ namespace welreTix.agent_Updater.WebAPI
                 RestResponse response = _client.Execute(restApiRequest);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    return (EmergencyUpdateResponseDto)JsonConvert.DeserializeObject<EmergencyUpdateResponseDto>(response.Content);
+                    return JsonConvert.DeserializeObject<EmergencyUpdateResponseDto>(response.Content);
                 }
 
                 GlobalData.logger.Info("GetEmergencyUpdateData StatusCode > " + response.StatusCode);
