@@ -789,7 +789,7 @@ namespace welreTix.netcore.Controller
                                     else
                                     {
                                         _logger.LogInformation($"CheckForDeployments RdpInstall.4");
-                                        deploymentHelper.CurrentActivePackagePath = (string)deploymentHelper.GetDeploymentMapping().MappingData.Additional + @"DeploymentFiles\";
+                                        deploymentHelper.CurrentActivePackagePath = deploymentHelper.GetDeploymentMapping().MappingData.Additional + @"DeploymentFiles\";
                                         deploymentHelper.SetCurrentConfig(string.Empty);
                                         deploymentHelper.SetCurrentValuesContent(string.Empty);
                                         var newValues = new List<KeyValuePair<string, string>>();
@@ -828,12 +828,12 @@ namespace welreTix.netcore.Controller
                                     {
                                         if (deploymentMappingData.MappingData.Content.FirstOrDefault(x => x.Name == "WakeBeforeDeployment") != null)
                                         {
-                                            GlobalData.IntraID = (deploymentMappingData.MappingData.Content.FirstOrDefault(x => x.Name == "WakeBeforeDeployment").Value as string)?.Trim();
+                                            GlobalData.IntraID = deploymentMappingData.MappingData.Content.FirstOrDefault(x => x.Name == "WakeBeforeDeployment").Value?.Trim();
                                             Debug.WriteLine("WakeBeforeDeployment:" + GlobalData.IntraID);
                                         }
                                         else if (deploymentMappingData.MappingData.Content.FirstOrDefault(x => x.Name == "WakeBeforeDeployment_SPF_Activation") != null)
                                         {
-                                            GlobalData.IntraID = (deploymentMappingData.MappingData.Content.FirstOrDefault(x => x.Name == "WakeBeforeDeployment_SPF_Activation").Value as string)?.Trim();
+                                            GlobalData.IntraID = deploymentMappingData.MappingData.Content.FirstOrDefault(x => x.Name == "WakeBeforeDeployment_SPF_Activation").Value?.Trim();
                                             Debug.WriteLine("WakeBeforeDeployment:" + GlobalData.IntraID);
                                         }
 
@@ -849,7 +849,7 @@ namespace welreTix.netcore.Controller
                                                 GlobalData.DevicesList = devicesResult.DeviceList;
                                                 _logger.LogInformation($"deploymentHelper.ExecuteStartCommand");
 
-                                                deploymentHelper.CurrentActivePackagePath = (string)deploymentHelper.GetDeploymentMapping().MappingData.Additional + @"DeploymentFiles\";
+                                                deploymentHelper.CurrentActivePackagePath = deploymentHelper.GetDeploymentMapping().MappingData.Additional + @"DeploymentFiles\";
                                                 deploymentHelper.SetCurrentConfig(string.Empty);
                                                 deploymentHelper.SetCurrentValuesContent(string.Empty);
                                                 var newValues = new List<KeyValuePair<string, string>>();

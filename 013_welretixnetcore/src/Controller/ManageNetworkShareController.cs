@@ -356,7 +356,7 @@ namespace welreTix.netcore.Controller
                 inParams["Name"] = shareName;
                 inParams["Path"] = folderPath;
                 // Type 0 asks Win32_Share.Create for a disk drive share.
-                inParams["Type"] = (int)0;
+                inParams["Type"] = 0;
 
                 ManagementBaseObject outParams = shareClass.InvokeMethod("Create", inParams, null);
 

@@ -71,7 +71,7 @@ namespace welreTix.netcore.Controller
                     // at least three properties or the whole read falls into the catch.
                     eventRecord.ScanId = record.Properties[2].Value.ToString();
                     eventRecord.ScanInfo = record.FormatDescription();
-                    eventRecord.EventId = (int)record.Id;
+                    eventRecord.EventId = record.Id;
                     GlobalData.logger.LogInformation($"EVENTRECORDS \n{eventRecord.ScanInfo}");
 
                     if(record.Id == 1000)
@@ -440,7 +440,7 @@ namespace welreTix.netcore.Controller
                             foreach (var o in objCol)
                             {
                                 AntiVirusSoftwareData avScData = new AntiVirusSoftwareData();
-                                ManagementBaseObject managementObject = (ManagementBaseObject)o;
+                                ManagementBaseObject managementObject = o;
                                 avScData.AntiVirusName = managementObject["displayName"] != null ? managementObject["displayName"].ToString() : string.Empty;
 
                                 int val;
@@ -536,7 +536,7 @@ namespace welreTix.netcore.Controller
                             // wins.
                             foreach (var o in objCol)
                             {                            
-                                ManagementBaseObject managementObject = (ManagementBaseObject)o;
+                                ManagementBaseObject managementObject = o;
                                 name = managementObject["displayName"] != null ? managementObject["displayName"].ToString() : string.Empty;
                             }
                         }

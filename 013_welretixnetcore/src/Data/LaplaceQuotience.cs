@@ -37,14 +37,14 @@ namespace welreTix.netcore.Data
                 // A name is kept only above 20% of maxVal, and namesId stops a name from being
                 // added twice. With maxVal 50, a summed weight of 10 gives exactly 0.2 and is
                 // dropped.
-                if (!namesId.Contains(fingers[i].NameId) && (double)weight / maxVal > 0.2)
+                if (!namesId.Contains(fingers[i].NameId) && weight / maxVal > 0.2)
                 {
                     namesId.Add(fingers[i].NameId);
                     vendors.Add(new SelfConcept()
                     {
                         Id = fingers[i].NameId,
                         Name = fingers[i].Name,
-                        Propability = (double)weight / maxVal
+                        Propability = weight / maxVal
                     });
                 }
             }
@@ -191,7 +191,7 @@ namespace welreTix.netcore.Data
                 {
                     if (res.ContainsKey(fingers[i].DeviceNameId))
                     {
-                        res[fingers[i].DeviceNameId].Propability += (double)fingers[i].Weight / maxVal;
+                        res[fingers[i].DeviceNameId].Propability += fingers[i].Weight / maxVal;
                     }
                     else
                     {
@@ -199,7 +199,7 @@ namespace welreTix.netcore.Data
                         {
                             Id = fingers[i].DeviceNameId,
                             Name = fingers[i].DeviceVendor,
-                            Propability = (double)fingers[i].Weight / maxVal,
+                            Propability = fingers[i].Weight / maxVal,
                             ParentId=fingers[i].DeviceGroupId,
                             ParentName= fingers[i].DeviceType
                         });

@@ -208,7 +208,7 @@ namespace welreTix.netcore.DeviceInfo
         /// </summary>
         public async Task ReportTimer()
         {
-            await _deviceInfo.ReportTick((int)GlobalData.ReportTick);
+            await _deviceInfo.ReportTick(GlobalData.ReportTick);
             if (GlobalData.ReportTick == -1)
                 GlobalData.ReportTick = 0;
             GlobalData.ReportTick++;

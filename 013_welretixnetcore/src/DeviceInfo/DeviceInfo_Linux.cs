@@ -1055,20 +1055,20 @@ namespace welreTix.netcore.DeviceInfo
         {
             // Each reader starts on its own task. _apport, _auth and _kern must already exist, so
             // InitHearers has to run before this.
-            await Task.Factory.StartNew((Func<Task>)(async () =>
+            await Task.Factory.StartNew(async () =>
             {
                 await _apport.Start();
 
-            }), _cancelationTokenSource.Token);
-            await Task.Factory.StartNew((Func<Task>)(async () =>
+            }, _cancelationTokenSource.Token);
+            await Task.Factory.StartNew(async () =>
             {
                 await (_auth).Start();
-            }), _cancelationTokenSource.Token);
+            }, _cancelationTokenSource.Token);
 
-            await Task.Factory.StartNew((Func<Task>)(async () =>
+            await Task.Factory.StartNew(async () =>
             {
                 await (_kern).Start();
-            }), _cancelationTokenSource.Token);
+            }, _cancelationTokenSource.Token);
 
             try
             {

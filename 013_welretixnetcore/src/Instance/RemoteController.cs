@@ -276,7 +276,7 @@ namespace welreTix.netcore.Instance
                 {
                     // A value of any type other than a 32-bit int counts as -1, so it is
                     // overwritten with 0 like any other non-zero value.
-                    int currentValue = key.GetValue("fDenyTSConnections") is int co ? (int)co : -1;
+                    int currentValue = key.GetValue("fDenyTSConnections") is int co ? co : -1;
                     if(currentValue == 0)
                     {
                         key.Close();

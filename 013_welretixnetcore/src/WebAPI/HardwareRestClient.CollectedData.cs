@@ -448,7 +448,7 @@ namespace welreTix.netcore.WebAPI
                     // The (bool) cast implies these flags are nullable; if the || expression ends
                     // up null, the cast throws InvalidOperationException instead of returning
                     // false.
-                    if ((bool)(GlobalData.IsGatewayActivated || GlobalData.IsGateway))
+                    if (GlobalData.IsGatewayActivated || GlobalData.IsGateway)
                     {
                         throw new Exception();
                     }
@@ -486,7 +486,7 @@ namespace welreTix.netcore.WebAPI
                 }
                 else if (response.StatusCode == HttpStatusCode.NotFound)
                 {
-                    if ((bool)(GlobalData.IsGatewayActivated || GlobalData.IsGateway))
+                    if (GlobalData.IsGatewayActivated || GlobalData.IsGateway)
                     {
                         throw new Exception();
                     }
@@ -582,7 +582,7 @@ namespace welreTix.netcore.WebAPI
                 {
                     if (response.StatusCode == HttpStatusCode.NotFound)
                     {
-                        if ((bool)(GlobalData.IsGatewayActivated || GlobalData.IsGateway))
+                        if (GlobalData.IsGatewayActivated || GlobalData.IsGateway)
                         {
                             throw new Exception();
                         }

@@ -27,7 +27,7 @@ namespace welreTix.netcore.Controller.VirtualMachineController
             List<VirtualMachineDevice> pmDeviceList = [];
             try
             {
-                string pmList = (string)ExecuteCommand("qm list");
+                string pmList = ExecuteCommand("qm list");
                 string[] lines = pmList.Split('\n', StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 1; i < lines.Length; i++)
                 {
@@ -123,7 +123,7 @@ namespace welreTix.netcore.Controller.VirtualMachineController
         {
             try
             {
-                string pmDevice = (string)ExecuteCommand($"qm config {deviceId}");
+                string pmDevice = ExecuteCommand($"qm config {deviceId}");
                 string[] pmDeviceLines = pmDevice.Split('\n', StringSplitOptions.RemoveEmptyEntries);
                 foreach (string pmDeviceLine in pmDeviceLines)
                 {
@@ -144,7 +144,7 @@ namespace welreTix.netcore.Controller.VirtualMachineController
             try
             {
                 _logger.LogInformation("GetSerialNumber for " + deviceId);
-                string pmDevice = (string)ExecuteCommand($"qm config {deviceId}");
+                string pmDevice = ExecuteCommand($"qm config {deviceId}");
                 string[] pmDeviceLines = pmDevice.Split('\n', StringSplitOptions.RemoveEmptyEntries);
                 foreach (string pmDeviceLine in pmDeviceLines)
                 {
@@ -182,7 +182,7 @@ namespace welreTix.netcore.Controller.VirtualMachineController
             {
                 string sn = Guid.NewGuid().ToString();
                 _logger.LogInformation($"SetSerialNumber {sn} for: {deviceId}");
-                string pmDevice = (string)ExecuteCommand($"qm set {deviceId} --args \" - smbios type = 2, serial ={sn}\"");
+                string pmDevice = ExecuteCommand($"qm set {deviceId} --args \" - smbios type = 2, serial ={sn}\"");
                 _logger.LogInformation($"SetSerialNumber configResult: {pmDevice}");
                 if (pmDevice.Contains("update"))
                 {

@@ -364,7 +364,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
                 {
                     using MemoryStream memoryStream = new MemoryStream();
                     EncoderParameters encoderParameters = new EncoderParameters(1);
-                    encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                    encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
                     image.Save(memoryStream, JpegEncoder, encoderParameters);
                     if (memoryStream.Length * 1.25 < size && memoryStream.Length * 1.25 < sizeEnd)
                         return quality;

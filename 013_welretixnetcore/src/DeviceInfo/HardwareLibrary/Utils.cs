@@ -186,8 +186,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
         private static Image Resize(Image image, double newSize)
         {
-            var destRect = new Rectangle(0, 0, (int)((int)image.Width * newSize), (int)((int)image.Height * newSize));
-            var destImage = new Bitmap((int)((int)image.Width * newSize), (int)((int)image.Height * newSize));
+            var destRect = new Rectangle(0, 0, (int)(image.Width * newSize), (int)(image.Height * newSize));
+            var destImage = new Bitmap((int)(image.Width * newSize), (int)(image.Height * newSize));
 
             destImage.SetResolution(image.HorizontalResolution, image.VerticalResolution);
 
@@ -538,8 +538,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
             if (source.Length % 100 > 0)//not dividable by 100
             {
-                byte[] last = new byte[source.Length - ((int)(source.Length / 100) * 100)];
-                Array.Copy(source, (int)(source.Length / 100) * 100, last, 0, last.Length);
+                byte[] last = new byte[source.Length - (source.Length / 100 * 100)];
+                Array.Copy(source, source.Length / 100 * 100, last, 0, last.Length);
                 byte[] encryptedLast = new byte[0];
                 try
                 {

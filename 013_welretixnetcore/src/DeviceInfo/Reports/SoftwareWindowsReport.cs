@@ -109,7 +109,7 @@ namespace welreTix.netcore.DeviceInfo.Reports
                             {
                                 // Embedded NUL characters are replaced with spaces so they do not
                                 // reach the JSON output.
-                                report.Publisher = (string)sk1.GetValue("Publisher").ToString().Replace("\0", " ");
+                                report.Publisher = sk1.GetValue("Publisher").ToString().Replace("\0", " ");
                             }
                             if (!string.IsNullOrEmpty(sk1.GetValue("DisplayVersion") as string))
                             {

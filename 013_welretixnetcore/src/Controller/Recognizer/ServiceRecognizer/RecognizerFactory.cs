@@ -116,7 +116,7 @@ namespace welreTix.netcore.Controller.Recognizer.ServiceRecognizer
             {
                 List<ServiceBaseDevices> services = new List<ServiceBaseDevices>();
 
-                var APR = ((IAprTable)new APRTable()).GetAPRTable();
+                var APR = new APRTable().GetAPRTable();
                 // Devices can only be matched when the ARP table has entries. A tracked MAC is
                 // resolved to its IP there, and that IP is then searched in the presentation and
                 // control URL hosts.

@@ -13,7 +13,7 @@ public class GraphicModuleHelper
     /// </summary>
     private static double TransformRam(ulong data)
     {
-        return (double)data / Math.Pow(1024, 3);
+        return data / Math.Pow(1024, 3);
     }
 
     /// <summary>

@@ -398,14 +398,14 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                 byte[] toDecrypt = null;
                 try
                 {
-                    toDecrypt = rsa.ProcessBlock((byte[])decrBlock, 0, decrBlock.Length);
+                    toDecrypt = rsa.ProcessBlock(decrBlock, 0, decrBlock.Length);
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine("decr log ex:" + e.Message);
                     return null;
                 }
-                decrData = Join(decrData, (byte[])toDecrypt);
+                decrData = Join(decrData, toDecrypt);
             }
 
             return decrData;
@@ -419,7 +419,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
         public byte[] EncryptData(Pkcs1Encoding rsa, byte[] stringBytes)
         {
             var encryptedBytes = new byte[0];
-            for (var i = 0; i < (int)(stringBytes.Length / 100); i++)
+            for (var i = 0; i < stringBytes.Length / 100; i++)
             {
                 try
                 {
@@ -447,8 +447,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
             if (stringBytes.Length % 100 > 0)
             {
                 // Length of the remainder; for 250 bytes it is 50, copied from offset 200.
-                var rest = new byte[stringBytes.Length - (int)(stringBytes.Length / 100) * 100];
-                Array.Copy(stringBytes, (int)(stringBytes.Length / 100) * 100, rest, 0, rest.Length);
+                var rest = new byte[stringBytes.Length - stringBytes.Length / 100 * 100];
+                Array.Copy(stringBytes, stringBytes.Length / 100 * 100, rest, 0, rest.Length);
                 var lastblockEncr = new Byte[0];
                 try
                 {

@@ -39,7 +39,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Sniffer
                 // as false instead of thrown.
                 try
                 {
-                    ((IPcapDevice)dev).Open(
+                    dev.Open(
                         DeviceModes.Promiscuous | DeviceModes.DataTransferUdp | DeviceModes.NoCaptureLocal,
                         500);
 

@@ -396,7 +396,7 @@ public class BasicInfo
                     memfree > 0)
                 {
                     // Percentage of total: 2097152 available of 8388608 gives 25.
-                    result.MemoryAvailable =((double)memfree / (double)memtotal) * 100;
+                    result.MemoryAvailable =(memfree / (double)memtotal) * 100;
                 };
             }
         }

@@ -100,7 +100,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
             {
                 Time = date,
                 ChangedState = line.Contains("online") ? true :
-                (line.Contains("offline") ? false : null as bool?)
+                (line.Contains("offline") ? false : null)
             };
 
             #region Comparing

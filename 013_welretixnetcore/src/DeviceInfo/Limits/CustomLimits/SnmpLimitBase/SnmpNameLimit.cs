@@ -186,7 +186,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                                 if (WarnLimitList.WarnLimit[i].ValueString.Contains(v[j].Id.ToString()))
                                     countMessages--;
                             }
-                            if ((double)countMessages / (double)messages.Length < 0.1)
+                            if (countMessages / (double)messages.Length < 0.1)
                                 return true;
                             else
                                 return false;
@@ -225,7 +225,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                 // The ratio is matched answers over configured keys. For example, 4 matched out of
                 // 10 gives 0.4, which is above 0.3, so ErrorCnt rises. At 3 of 10 (0.3) or fewer
                 // it resets to 0.
-                if ((double)results.Count / (double)_values.Count > 0.3)
+                if (results.Count / (double)_values.Count > 0.3)
                 {
                     ErrorCnt++;
                 }
@@ -712,7 +712,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                 int time_to_remove = 0;
                 if (!IsOnlyValue)
                 {
-                    double rel = (double)CurrentReportLimit / (double)CurrentWarnLimit * 4;
+                    double rel = CurrentReportLimit / (double)CurrentWarnLimit * 4;
                     time_to_remove = (int)Math.Round(rel, MidpointRounding.ToEven);
 
                 }

@@ -360,7 +360,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                 {
                     // Age window in minutes, e.g. report 60 and warn 15 gives round(60/15*4) = 16
                     // minutes.
-                    div = (int)Math.Round((double)this.CurrentReportLimit / (double)this.CurrentWarnLimit * (double)4, MidpointRounding.ToEven);
+                    div = (int)Math.Round(CurrentReportLimit / (double)this.CurrentWarnLimit * 4, MidpointRounding.ToEven);
                 }
                 else
                 {

@@ -14,7 +14,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
         /// </summary>
         public static KeyValuePair<long, int> DecodeULE128(byte[] data, long start)
         {
-            var result = (long)start;
+            var result = start;
             int size = 0;
             int i;
             // Stops after 9 bytes (shifts 0 to 56); a longer run without a terminating byte yields
@@ -95,7 +95,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
             for(int i = 0; i < value.Length; i++)
             {
                 output <<= 8;
-                output +=(ushort) value[i];
+                output += value[i];
             }
             return output;
         }
