@@ -246,14 +246,14 @@ public class AuthenticatorDigest : Authenticator
         bytelist.AddRange(IntToStrX(m_user.Length+RedirectionService.Length+0x8));
         bytelist.Add((byte)m_user.Length);
         bytelist.AddRange(Encoding.ASCII.GetBytes(m_user));
-        bytelist.Add((byte)0);
-        bytelist.Add((byte)0);
+        bytelist.Add(0);
+        bytelist.Add(0);
         bytelist.Add((byte)RedirectionService.Length);
         bytelist.AddRange(Encoding.ASCII.GetBytes(RedirectionService));
-        bytelist.Add((byte)0);
-        bytelist.Add((byte)0);
-        bytelist.Add((byte)0);
-        bytelist.Add((byte)0);
+        bytelist.Add(0);
+        bytelist.Add(0);
+        bytelist.Add(0);
+        bytelist.Add(0);
         packet.Data = bytelist.ToArray();
 
         CancellationTokenSource tokenSource = new CancellationTokenSource();

@@ -295,7 +295,7 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
             // Only whole 256-byte blocks are decrypted, matching the ciphertext size of the
             // 2048-bit keys made here; a trailing partial block is dropped without error. Empty
             // input gives an empty array.
-            int countPart = (int)(data.Length / msgMaxSize);
+            int countPart = data.Length / msgMaxSize;
             byte[] outData = new byte[0];
             for (int i = 0; i < countPart; i++)
             {
@@ -324,7 +324,7 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
                 // a 2048-bit key, so each slice becomes one 256-byte block that Decrypt can split
                 // again. For example, 250 bytes make two full slices and a 50-byte tail, giving
                 // 768 bytes of ciphertext.
-                for (int i = 0; i < (int)(stringBytes.Length / 100); i++)
+                for (int i = 0; i < stringBytes.Length / 100; i++)
                 {
                     try
                     {
@@ -352,8 +352,8 @@ namespace welreTix.RemoteHelper.Marshalled.LinuxMarshalled
             // multiple of 100, no extra block is added.
             if (stringBytes.Length % 100 > 0)
             {
-                var end = new byte[stringBytes.Length - (int)(stringBytes.Length / 100) * 100];
-                Array.Copy(stringBytes, (int)(stringBytes.Length/ 100) * 100, end, 0, end.Length);
+                var end = new byte[stringBytes.Length - stringBytes.Length / 100 * 100];
+                Array.Copy(stringBytes, stringBytes.Length / 100 * 100, end, 0, end.Length);
                 byte[] currencEncrData = new byte[0];
                 try
                 {
