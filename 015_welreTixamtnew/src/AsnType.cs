@@ -176,20 +176,20 @@ namespace welreTix.amtnew
             }
             else if ((m_octets).Length <= 0xFF)
             {
-                length = new byte[] { (byte)(0x81), (byte)(m_octets.Length & 0xFF) };
+                length = new byte[] { 0x81, (byte)(m_octets.Length & 0xFF) };
             }
             else if ((m_octets).Length <= 0xFFFF)
             {
-                length = new byte[] { (byte)(0x82), (byte)((m_octets.Length & 0xFF00) >> 8), (byte)(m_octets.Length & 0xFF) };
+                length = new byte[] { 0x82, (byte)((m_octets.Length & 0xFF00) >> 8), (byte)(m_octets.Length & 0xFF) };
             }
             else if ((m_octets).Length <= 0xFFFFFF)
             {
-                length = new byte[] { (byte)(0x83), (byte)((m_octets.Length & 0xFF0000) >> 16),
+                length = new byte[] { 0x83, (byte)((m_octets.Length & 0xFF0000) >> 16),
           (byte)((m_octets.Length & 0xFF00) >> 8), (byte)(m_octets.Length & 0xFF) };
             }
             else
             {
-                length = new byte[] { (byte)(0x84), (byte)((m_octets.Length & 0xFF000000) >> 24),
+                length = new byte[] { 0x84, (byte)((m_octets.Length & 0xFF000000) >> 24),
           (byte)((m_octets.Length & 0xFF0000) >> 16), (byte)((m_octets.Length & 0xFF00) >> 8),
           (byte)(m_octets.Length & 0xFF) };
             }

@@ -632,7 +632,7 @@ namespace welreTix.amtnew
             if (!IsEmpty(value))
             {
 
-                return new AsnType((Byte)0x02, value);
+                return new AsnType(0x02, value);
 
             }
             else
@@ -653,12 +653,12 @@ namespace welreTix.amtnew
             if (!IsEmpty(value))
             {
 
-                return new AsnType((Byte)0x04, value.GetBytes());
+                return new AsnType(0x04, value.GetBytes());
 
             }
             else
             {
-                return new AsnType((Byte)0x04, (Byte)0x00);
+                return new AsnType(0x04, 0x00);
             }
         }
         private bool IsEmpty(AsnType value)
@@ -676,7 +676,7 @@ namespace welreTix.amtnew
                 throw new ArgumentException("A sequence requires at least one value.");
             }
 
-            return new AsnType((Byte)0x30, Concatenate(values));
+            return new AsnType(0x30, Concatenate(values));
 
         }
         private bool IsEmpty(AsnType[] values)
