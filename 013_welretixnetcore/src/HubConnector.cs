@@ -5,8 +5,6 @@ using welreTix.netcore.Data;
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using welreTix.netcore;
-using welreTix.netcore.Data;
 using System.Diagnostics;
 using System.Linq;
 using welreTix.netcore.RequestHelper;

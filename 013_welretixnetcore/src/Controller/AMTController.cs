@@ -5,7 +5,6 @@ using HardwareLibrary = welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller;
-using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using Newtonsoft.Json;

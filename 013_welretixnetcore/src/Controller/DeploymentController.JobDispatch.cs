@@ -12,7 +12,6 @@ using welreTix.netcore.Controller;
 using welreTix.netcore.Controller.ChocoManagementController;
 using welreTix.netcore.Controller.DeploymentControllerHelper;
 using welreTix.netcore.Controller.Information;
-using welreTix.netcore.Data;
 using welreTix.netcore.Data.Vault;
 
 namespace welreTix.netcore.Controller

@@ -11,7 +11,6 @@ using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;
 using welreTix.netcore.Controller.ChocoManagementController;
 using welreTix.netcore.Controller.DeploymentControllerHelper;
-using welreTix.netcore.Data;
 
 namespace welreTix.netcore.Controller;
 

@@ -1,7 +1,6 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows;
-using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using System;

@@ -1,5 +1,4 @@
 using welreTix.netcore.Data;
-using welreTix.netcore.Data;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

@@ -2,8 +2,6 @@ using System.Diagnostics;
 using Microsoft.Extensions.Logging;
 using welreTix.netcore;
 using welreTix.netcore.Data;
-using welreTix.netcore;
-using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
 using welreTix.netcore.SocketInstance;
 using welreTix.netcore.WebAPI;

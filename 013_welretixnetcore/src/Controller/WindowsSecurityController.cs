@@ -1,6 +1,5 @@
 using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
-using welreTix.netcore.Data;
 using welreTix.netcore.Helper;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;

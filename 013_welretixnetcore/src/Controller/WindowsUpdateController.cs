@@ -1,5 +1,4 @@
 using welreTix.netcore.Data;
-using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.VisualBasic.Devices;
 using Newtonsoft.Json;

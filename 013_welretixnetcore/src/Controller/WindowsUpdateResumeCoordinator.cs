@@ -5,8 +5,6 @@ using System.Runtime.Versioning;
 using welreTix.netcore.Data;
 using welreTix.netcore.Helper;
 using welreTix.netcore.Controller;
-using welreTix.netcore.Data;
-using welreTix.netcore.Helper;
 using Microsoft.Extensions.Logging;
 using WUApiLib;
 

@@ -1,5 +1,4 @@
 using welreTix.netcore.Enum;
-using welreTix.netcore.Enum;
 
 namespace welreTix.netcore.Data
 {

@@ -1,7 +1,6 @@
 using welreTix.netcore.Controller.VirtualMachineController;
 using welreTix.netcore.Data;
 using welreTix.netcore;
-using welreTix.netcore.Data;
 using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
 using welreTix.netcore.Data.RemoteObjects.Signalling;

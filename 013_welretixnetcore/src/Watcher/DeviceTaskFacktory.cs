@@ -7,7 +7,6 @@ using welreTix.netcore.Data;
 using welreTix.netcore.Data.Vault;
 using Newtonsoft.Json;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Enum;
 using welreTix.netcore.TestOnly.SSHCommunication;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using System.Net;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
-using welreTix.netcore.WebAPI;
 using System.Threading;
 using System.Threading.Tasks;
 

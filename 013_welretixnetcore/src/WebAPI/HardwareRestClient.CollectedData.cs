@@ -1,7 +1,6 @@
 using System.Net;
 using RestSharp;
 using welreTix.netcore.Data;
-using welreTix.netcore.Data;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using welreTix.timetracking.Lib.Data;

@@ -9,8 +9,6 @@ using Microsoft.Extensions.Logging;
 using System.Security.Principal;
 using System.Runtime.CompilerServices;
 using System.Net;
-using welreTix.netcore.WebAPI;
-using welreTix.netcore.Data;
 using welreTix.netcore.Data.Dto.Gateway;
 using welreTix.netcore.DeviceInfo;
 using welreTix.netcore.Controller;

@@ -2,8 +2,6 @@ using welreTix.netcore.Controller;
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.ClientDto;
 using welreTix.netcore.WebAPI;
-using welreTix.netcore.Controller;
-using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RestSharp;

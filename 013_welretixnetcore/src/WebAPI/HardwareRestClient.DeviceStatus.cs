@@ -1,5 +1,4 @@
 using welreTix.netcore.Data;
-using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
 using welreTix.timetracking.Lib;
 using Microsoft.Extensions.Logging;

@@ -1,6 +1,5 @@
 using welreTix.netcore.Controller.VirtualMachineController;
 using welreTix.netcore.Data;
-using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

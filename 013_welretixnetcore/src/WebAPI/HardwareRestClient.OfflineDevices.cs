@@ -1,6 +1,5 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
-using welreTix.netcore.Data;
 using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
 using Microsoft.Extensions.Logging;

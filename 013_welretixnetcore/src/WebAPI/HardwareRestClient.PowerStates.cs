@@ -1,7 +1,6 @@
 using System.Net;
 
 using welreTix.netcore.Data;
-using welreTix.netcore.Data;
 
 using Microsoft.Extensions.Logging;
 

@@ -4,7 +4,6 @@ using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
 
-using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
 
 using Microsoft.Extensions.Logging;

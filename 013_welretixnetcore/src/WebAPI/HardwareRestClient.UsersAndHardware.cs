@@ -1,7 +1,6 @@
 using welreTix.netcore.Controller.VirtualMachineController;
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
-using welreTix.netcore.Data;
 using welreTix.netcore.Data.RemoteObjects;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;

@@ -1,9 +1,7 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.Data.ClientDto;
 using welreTix.netcore.WebAPI;
-using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
-using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RestSharp;

@@ -3,7 +3,6 @@ using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using Readers = welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using Microsoft.Extensions.Logging;
-using welreTix.netcore.Data;
 
 namespace welreTix.netcore.Controller.DeploymentControllerHelper
 {

@@ -1,5 +1,4 @@
 using welreTix.netcore.Data;
-using welreTix.netcore.Data;
 using welreTix.netcore.Interfaces;
 using welreTix.netcore.Interfaces.Gateway;
 using Microsoft.Extensions.Logging;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using welreTix.netcore.Data;
 using welreTix.netcore;
-using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

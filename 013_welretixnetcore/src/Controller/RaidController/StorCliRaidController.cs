@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.WebAPI;
-using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 

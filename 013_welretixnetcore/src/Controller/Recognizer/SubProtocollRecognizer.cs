@@ -1,7 +1,6 @@
 using welreTix.netcore;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Data.ObjectConverter;
-using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading.Tasks;
 using welreTix.netcore.Data;
 using welreTix.netcore;
-using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.Management.Infrastructure;
 using Newtonsoft.Json;

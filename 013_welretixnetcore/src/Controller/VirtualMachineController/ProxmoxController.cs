@@ -1,6 +1,5 @@
 using welreTix.netcore;
 using welreTix.netcore.Data;
-using welreTix.netcore.Data;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System.Diagnostics;

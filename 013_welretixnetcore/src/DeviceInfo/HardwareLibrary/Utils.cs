@@ -5,7 +5,6 @@ using welreTix.netcore.Data.RemoteObjects;
 using welreTix.netcore.Data.RemoteObjects.BackGroundModels;
 using welreTix.netcore.DeviceInfo;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Data.RemoteObjects;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;

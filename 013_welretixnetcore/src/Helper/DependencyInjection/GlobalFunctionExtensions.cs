@@ -2,7 +2,6 @@ using welreTix.netcore.Controller.Gateway;
 using welreTix.netcore.GlobalResources;
 using welreTix.netcore.Interfaces;
 using welreTix.netcore.Interfaces.Gateway;
-using welreTix.netcore.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace welreTix.netcore.Helper.DependencyInjection

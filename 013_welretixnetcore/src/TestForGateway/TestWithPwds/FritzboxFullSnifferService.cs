@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using welreTix.netcore.SmartHome.FritzBox.FritboxApi;
 using welreTix.netcore.Controller.Recognizer;
 using welreTix.netcore.SmartHome.FritzBox;
-using welreTix.netcore.SmartHome.FritzBox.FritboxApi;
 using welreTix.netcore.TestForGateway.Models;
 using Newtonsoft.Json;
 

@@ -16,7 +16,6 @@ using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 using System.Data;
 using System.Security;
 using welreTix.netcore;
-using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.Enum;
 
 namespace welreTix.netcore.Controller.Recognizer.SNMP

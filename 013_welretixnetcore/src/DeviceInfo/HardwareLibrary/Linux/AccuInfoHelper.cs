@@ -1,6 +1,5 @@
 using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
-using welreTix.netcore.Data;
 using Newtonsoft.Json;
 
 namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;

@@ -12,7 +12,6 @@ using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using welreTix.netcore.Enum;
 using System.Runtime.CompilerServices;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.InterimClasses;
-using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using static System.Formats.Asn1.AsnWriter;

@@ -1,7 +1,6 @@
 using welreTix.netcore;
 using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
-using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using NLog;
 using System.Diagnostics;
 using System.Text.Json;

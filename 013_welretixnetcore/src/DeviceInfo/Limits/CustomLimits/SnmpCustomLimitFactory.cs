@@ -18,7 +18,6 @@ using welreTix.netcore.Data.RemoteObjects.SNMPDevice;
 using welreTix.netcore.Controller.Recognizer.ServiceRecognizer;
 using Microsoft.Extensions.Logging;
 using System.Linq;
-using welreTix.netcore.Data;
 using welreTix.netcore.Data.ClientDto;
 using welreTix.netcore.Data.Vault;
 using Oid = welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base.ObjectIdentifier;

@@ -18,7 +18,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
 using ErrorEventArgs = welreTix.netcore.Data.RemoteObjects.Signalling.ErrorEventArgs;
-using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
 
 namespace welreTix.netcore.Instance.SocketInstance.SocketClient
 {

@@ -6,8 +6,6 @@ using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.FireWall;
 using welreTix.netcore.Enum;
 using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
-using welreTix.netcore.Data.RemoteObjects.WebSocketsModel;
-using welreTix.netcore.Instance.SocketInstance.SocketClient.Commands;
 using welreTix.netcore.WebAPI;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

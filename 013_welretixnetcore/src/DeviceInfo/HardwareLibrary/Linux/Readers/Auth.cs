@@ -1,7 +1,6 @@
 using welreTix.netcore.Data;
 
 using welreTix.netcore.Controller.NFC;
-using welreTix.netcore.Data;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.VisualBasic;
 using Newtonsoft.Json;

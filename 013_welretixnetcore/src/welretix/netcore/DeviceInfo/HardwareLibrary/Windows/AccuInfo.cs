@@ -3,7 +3,6 @@ using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux;
 using System.Management;
-using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
 using Newtonsoft.Json;
 
