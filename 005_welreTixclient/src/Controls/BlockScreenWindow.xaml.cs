@@ -45,10 +45,9 @@ namespace welreTix.client.Controls
             // A negative nCode must be passed on without processing.
             if (nCode >= 0)
             {
-                int message = wParam;
                 // Matches messages 256-257 and 260-261, key down/up and system key down/up; others
                 // pass through.
-                bool flag = ((uint)(message - 256) <= 1 || (uint)(message - 260) <= 1);
+                bool flag = ((uint)(wParam - 256) <= 1 || (uint)(wParam - 260) <= 1);
                 if (flag)
                 {
                     // Disable ALT+TAB, ALT+ESC, ALT+F4, ESC and the Windows keys
