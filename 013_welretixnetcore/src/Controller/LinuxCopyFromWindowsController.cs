@@ -97,14 +97,13 @@ namespace welreTix.netcore.Controller
                 }
 
                 // Share einhängen in /tmp/smb_xxx
-                string smbshare = sharePath;
                 // The password goes through the credentials file rather than the mount options, so
                 // it does not appear in the process argument list.
                 string mountUrl = $"credentials={credFile},vers=3.0,iocharset=utf8,serverino,dir_mode=0755,file_mode=0644";
 
                 (int mountExit, string mountOut, string mountErr) =
                     await RunProcessAsync("mount",
-                        new[] { "-t", "cifs", smbshare, mountPoint, "-o", mountUrl },
+                        new[] { "-t", "cifs", sharePath, mountPoint, "-o", mountUrl },
                         ct);
 
                 // A non-zero exit from mount ends the copy here; stderr is passed on in the

@@ -795,7 +795,6 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
         {
             return async (sender, e) =>
             {
-                string _filename = filename;
                 if (e.Error != null)
                 {
                     //ERROR
@@ -823,8 +822,8 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                 else
                 {
                     //Install
-                    _logger.LogInformation("DownloadMsiPackage: SUCCESS " + _filename);
-                    var startInfo = PackageStartInfo(Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, _filename), param_string);
+                    _logger.LogInformation("DownloadMsiPackage: SUCCESS " + filename);
+                    var startInfo = PackageStartInfo(Path.Combine(GlobalData.PATH_AGENT_DEPLOYMENTS, filename), param_string);
                     CommandForDeployment(startInfo.FileName, startInfo.Arguments);
                 }
 

@@ -156,12 +156,11 @@ public class IntelRaidController : IRaidController
     {
         try
         {
-            string output = input;
             var version = new ControllerVersionInfo
             {
-                Firmware = ExtractValue(output, "Firmware Version"),
-                BIOS = ExtractValue(output, "BIOS Version"),
-                Driver = ExtractValue(output, "Driver Version"),
+                Firmware = ExtractValue(input, "Firmware Version"),
+                BIOS = ExtractValue(input, "BIOS Version"),
+                Driver = ExtractValue(input, "Driver Version"),
 
             };
 
