@@ -1231,26 +1231,25 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                 // When a user name has been stored, only that user's runtime directory is
                 // considered.
                 if (_userName != null && _userName != u) continue;
-                var xdgDir = uidDir;
 
-                bool hasWayland = File.Exists(Path.Combine(xdgDir, "wayland-0"));
-                var userXauth = FindUserXauth(u, xdgDir);
+                bool hasWayland = File.Exists(Path.Combine(uidDir, "wayland-0"));
+                var userXauth = FindUserXauth(u, uidDir);
 
                 // A wayland-0 socket means a Wayland session. The X authority is then taken from
                 // the compositor's XWayland auth file.
                 if (hasWayland)
                 {
                     user = u;
-                    xdg = xdgDir;
+                    xdg = uidDir;
                     display = "wayland-0";
-                    xauth = FindUserXauth(u, xdgDir); // mutter X
+                    xauth = FindUserXauth(u, uidDir); // mutter X
                     return UiMode.UserXorg;
                 }
 
                 if (userXauth != null)
                 {
                     user = u;
-                    xdg = xdgDir;
+                    xdg = uidDir;
                     display = ":0";
                     xauth = userXauth;
                     return UiMode.UserXorg;
@@ -1267,13 +1266,12 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                 {
                     if (!int.TryParse(Path.GetFileName(uidDir), out uid)) continue;
                     if (GetUserFromUid(uid) != "gdm") continue;
-                    var xdgGdm = uidDir;
-                    if (File.Exists(Path.Combine(xdgGdm, "wayland-0")))
+                    if (File.Exists(Path.Combine(uidDir, "wayland-0")))
                     {
                         user = "gdm";
-                        xdg = xdgGdm;
+                        xdg = uidDir;
                         display = "wayland-0";
-                        xauth = FindUserXauth("gdm", xdgGdm);
+                        xauth = FindUserXauth("gdm", uidDir);
                         return UiMode.GreeterXorg;
                     }
                 }

@@ -90,10 +90,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
             try
             {
                 if (value == null) return default(T);
-                var raw = value;
                 // Enum.ToObject does not check that the number is a defined member, so unknown
                 // codes pass through.
-                return (T)System.Enum.ToObject(typeof(T), raw);
+                return (T)System.Enum.ToObject(typeof(T), value);
             }
             catch
             {

@@ -32,11 +32,10 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.CapSniffer.ResultMiner.Ser
                 // MacNumber is set even when the check below fails, but in that case Mask stays 0
                 // and Date stays default.
                 MacNumber = hwHash >> (48 - mask);
-                var spread = hwHash;
 
                 // A prefix is accepted only when no bits are set below the mask bits, so the shift
                 // loses no information.
-                if (spread == MacNumber << 48 - mask)
+                if (hwHash == MacNumber << 48 - mask)
                 {
                     Mask = mask;
                     ulong plus = mask;
