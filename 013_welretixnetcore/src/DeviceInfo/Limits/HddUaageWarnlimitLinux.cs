@@ -95,15 +95,13 @@ namespace welreTix.netcore.DeviceInfo.Limits
                     double totalBytes = kv.Value.total;
                     double usedBytes = kv.Value.used;
 
-                    double totalGb = totalBytes;
-                    double usedGb = usedBytes;
                     double percent = totalBytes > 0 ? (usedBytes / totalBytes) * 100.0 : 0.0;
 
                     result.Add(new DiskInfo
                     {
                         Name = kv.Key,                 // "/dev/sda1"
-                        TotalGB = totalGb,             // im Feldnamen GB; wir schreiben Bytes
-                        UsedGB = usedGb,
+                        TotalGB = totalBytes,          // im Feldnamen GB; wir schreiben Bytes
+                        UsedGB = usedBytes,
                         UsagePercent = Math.Round(percent, 1)
                     });
                 }
@@ -184,15 +182,13 @@ namespace welreTix.netcore.DeviceInfo.Limits
             {
                 if (driveInfo != null)
                 {
-                    var drive = driveInfo;
-
-                    if (drive != null && drive.TotalSize > 0)
+                    if (driveInfo != null && driveInfo.TotalSize > 0)
                     {
-                        if (drive.TotalSize > drive.TotalFreeSpace)
+                        if (driveInfo.TotalSize > driveInfo.TotalFreeSpace)
                         {
                             // Returns used percentage; e.g. 25 GB free of 100 GB gives 75. A drive
                             // with no free space more than its size returns 0.
-                            double percentage = (100d * drive.TotalFreeSpace) / drive.TotalSize;
+                            double percentage = (100d * driveInfo.TotalFreeSpace) / driveInfo.TotalSize;
                             return (100 - percentage);
                         }
                         return 0;
