@@ -753,11 +753,10 @@ namespace welreTix.netcore.SmartHome.HuaweiRouter
                     return null;
                 }
 
-                var gridContent = ds;
-                if (gridContent.Tables.Contains("response"))
+                if (ds.Tables.Contains("response"))
                 {
                     // With several rows, the last row's values win.
-                    foreach (DataRow row in gridContent.Tables["response"].Rows)
+                    foreach (DataRow row in ds.Tables["response"].Rows)
                     {
                         settings.WifiSsid = row["WifiSsid"].ToString();
                         settings.SSidVisible = row["WifiHide"].ToString() == "1";
