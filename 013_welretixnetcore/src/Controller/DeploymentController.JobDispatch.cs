@@ -396,13 +396,13 @@ namespace welreTix.netcore.Controller
                             var stateTyp = 0;
                             if (successUninstall == true)
                             {
-                                stateId = Guid.Parse("26E042E2-E8E2-44C7-B7A2-191B08BC2E59");
+                                stateId = Guid.Parse(TicketStatusCodes.Completed);
                                 stateTyp = (int)TaskState.Finished;
                                 deploymentHelper.SetIsDeployed(true);
                             }
                             else
                             {
-                                stateId = Guid.Parse("CF8BACF4-F332-416C-84FA-75E6D04A4043");
+                                stateId = Guid.Parse(TicketStatusCodes.OnError);
                                 stateTyp = (int)TaskState.Error;
                             }
 
@@ -546,13 +546,13 @@ namespace welreTix.netcore.Controller
                             var stateTyp = 0;
                             if (success == true)
                             {
-                                stateId = Guid.Parse("26E042E2-E8E2-44C7-B7A2-191B08BC2E59");
+                                stateId = Guid.Parse(TicketStatusCodes.Completed);
                                 stateTyp = (int)TaskState.Finished;
                                 deploymentHelper.SetIsDeployed(true);
                             }
                             else
                             {
-                                stateId = Guid.Parse("CF8BACF4-F332-416C-84FA-75E6D04A4043");
+                                stateId = Guid.Parse(TicketStatusCodes.OnError);
                                 stateTyp = (int)TaskState.Error;
                             }
 
