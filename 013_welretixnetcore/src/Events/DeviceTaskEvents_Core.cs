@@ -1185,7 +1185,7 @@ namespace welreTix.netcore.Events
             }
 
             /* Start Save here */
-            Task.Factory.StartNew(async () => await GlobalData.Connection.SavePowerState(new DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 1, TimeStamp = DateTimeOffset.Now.AddSeconds(10).ToUnixTimeSeconds(), CurrentUser = "Shutdown @welreTix" }, false));
+            Task.Factory.StartNew(async () => await GlobalData.Connection.SavePowerState(new DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = (int)PowerstateTypes.Shutdown, TimeStamp = DateTimeOffset.Now.AddSeconds(10).ToUnixTimeSeconds(), CurrentUser = "Shutdown @welreTix" }, false));
 
             return true;
         }
@@ -1253,7 +1253,7 @@ namespace welreTix.netcore.Events
             }
 
             /* Start Save here */
-            Task.Factory.StartNew(async () => await GlobalData.Connection.SavePowerState(new DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 2, CurrentUser = "Reboot @welreTix" }, false));
+            Task.Factory.StartNew(async () => await GlobalData.Connection.SavePowerState(new DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = (int)PowerstateTypes.Reboot, CurrentUser = "Reboot @welreTix" }, false));
             return true;
         }
 

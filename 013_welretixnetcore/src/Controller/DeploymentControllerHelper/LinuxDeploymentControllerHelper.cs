@@ -66,7 +66,7 @@ namespace welreTix.netcore.Controller.DeploymentControllerHelper
                     return await GlobalData.Connection.SavePowerState(new DeviceDtoWithPowerState()
                     {
                         DeviceDto = GlobalData.DeviceId,
-                        State = 2,
+                        State = (int)PowerstateTypes.Reboot,
                         CurrentUser = "Reboot @welreTix"
                     }, false);
                 });

@@ -134,7 +134,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                         new Data.DeviceDtoWithPowerState()
                         {
                             DeviceDto = GlobalData.DeviceId,
-                            State = 0,
+                            State = (int)Readers.PowerStateEnum.Off,
                             TimeStamp = new DateTimeOffset(_untilTime.Value).ToUnixTimeSeconds()
                         }, false);
                     _cancellationTokenSource.Cancel();
