@@ -23,7 +23,7 @@ namespace welreTix.netcore.Data
         /// </summary>
         public bool IsDhcp { get; set; } = true;
         public BasicDeviceType Type { get; set; }
-        public int PowerState { get; set; } = 1;
+        public int PowerState { get; set; } = (int)Enum.PowerState.Online;
         public ServiceRequestDto Requests { get; set; }
         public List<ShortUserNameDto>? BasicDeviceUsers { get; set; }
         /// <summary>
