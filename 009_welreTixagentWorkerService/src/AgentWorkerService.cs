@@ -867,12 +867,12 @@ namespace welreTix.agent_WorkerService
                     // alone.
                     case SessionChangeReason.SessionLogon:
                         {
-                            await GlobalData.Connection.SavePowerState(new welreTix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 5, CurrentUser = userName ?? "" }, false);
+                            await GlobalData.Connection.SavePowerState(new welreTix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = (int)welreTix.netcore.Enum.DeviceSessionState.Logged, CurrentUser = userName ?? "" }, false);
                             break;
                         }
                     case SessionChangeReason.SessionLogoff:
                         {
-                            await GlobalData.Connection.SavePowerState(new welreTix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = 6, CurrentUser = userName ?? "" }, false);
+                            await GlobalData.Connection.SavePowerState(new welreTix.netcore.Data.DeviceDtoWithPowerState { DeviceDto = GlobalData.DeviceId, State = (int)welreTix.netcore.Enum.DeviceSessionState.Inactiv, CurrentUser = userName ?? "" }, false);
                             break;
                         }
                     case SessionChangeReason.SessionLock:
