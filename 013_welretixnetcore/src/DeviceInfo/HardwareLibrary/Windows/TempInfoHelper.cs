@@ -187,9 +187,9 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
             {
                 return new MarshalObject.NVMeStorageQueryProperty
                 {
-                    PropertyId = 49,
-                    QueryType = 0x00, // PropertyStandardQuery
-                    ProtocolType = 3,
+                    PropertyId = (uint)STORAGE_PROPERTY_ID.StorageAdapterProtocolSpecificProperty,
+                    QueryType = (uint)STORAGE_QUERY_TYPE.PropertyStandardQuery,
+                    ProtocolType = (uint)STORAGE_PROTOCOL_TYPE.ProtocolTypeNvme,
                     DataType = 0x00000002,
                     ProtocolDataRequestValue = 0x00000002,
                     ProtocolDataOffset = 40,
