@@ -25,7 +25,7 @@ internal class UsbBaggage
     /// </summary>
     internal bool InitDevice(UsbDevice usbDevice)
     {
-        if (usbDevice.Info.DeviceClass != 9 ||
+        if (usbDevice.Info.DeviceClass != (byte)ClassCode.Hub ||
             !SmartDevices.Keys.Contains(usbDevice.Info.VendorId) ||
             SmartDevices[usbDevice.Info.VendorId] != usbDevice.Info.ProductId) return false;
         bool d = usbDevice.IsOpen;
