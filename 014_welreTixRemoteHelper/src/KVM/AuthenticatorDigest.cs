@@ -601,7 +601,7 @@ public class AuthenticatorDigest : Authenticator
     private AuthenticationResult ParseDigestResponseRealmNonce(PacketBuffer packet, ref MSG_DigestAuthentication digestResponse)
     {
         MSG_AuthenticateSessionReply packetBuff = MSG_AuthenticateSessionReply.FromBytes(packet.Data);
-        if (packetBuff.hdr.UnionData.Status != 0 || packetBuff.authType != 4)
+        if (packetBuff.hdr.UnionData.Status != AUTH_STATUS_SUCCESS || packetBuff.authType != (byte)AuthType.DIGEST2)
         {
             return AuthenticationResult.Failure;
         }
