@@ -1,6 +1,7 @@
 using welreTix.netcore.Data;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Management; //for WMI
 using Microsoft.Extensions.Logging;
@@ -41,8 +42,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
                             sd.DisplayVersion = hotfix;
                             sd.DisplayName = desc;
                             
-                            // TryParse reads the date using the current culture's format.
-                            if (DateTimeOffset.TryParse(dateString, out DateTimeOffset res))
+                            // InstalledOn comes in the fixed month/day/year form, whatever the machine's culture.
+                            if (DateTimeOffset.TryParse(dateString, CultureInfo.InvariantCulture, out DateTimeOffset res))
                             {
                                 sd.InstallDate = res.ToUnixTimeSeconds();
                             }
