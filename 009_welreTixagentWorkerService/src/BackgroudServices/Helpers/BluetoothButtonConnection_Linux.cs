@@ -296,8 +296,11 @@ restartBLE();";
 
 
             // Both characteristics must be present. A device offering only the button or only the
-            // battery counts as not connected.
-            return gatt != null && gattBatterie != null;
+            // battery counts as not connected, and its handlers are removed as on an error.
+            if (gatt != null && gattBatterie != null)
+                return true;
+            ClearController();
+            return false;
         }
         internal int tapped = 0;
         /// <summary>
