@@ -73,7 +73,7 @@ namespace welreTix.agent_WorkerService
                 GlobalData.ReportTaskRunning = false;
                 // ReceiverFlag is read before any connection exists, so the delay picked here
                 // depends on whatever value GlobalData holds at startup.
-                if (GlobalData.ReceiverFlag == HubInitState.EVENTS_And_DEPLOYMENTS_Only || GlobalData.ReceiverFlag == HubInitState.Only_DEPLOYMENTS)
+                if (GlobalData.ReceiverFlag == HubInitState.EVENTS_And_DEPLOYMENTS_Only || GlobalData.ReceiverFlag == HubInitState.Only_DEVENTS)
                 {                   
                     GlobalData.EventTaskDelay = 1 * 1000; // 1 seconds
                 }
@@ -82,10 +82,9 @@ namespace welreTix.agent_WorkerService
                     GlobalData.EventTaskDelay = 30 * 1000; // 30 seconds
                 }
                 GlobalData.EventTaskRunning = false;
-                // The deployment delay checks Only_DEVENTS, while the event delay above checks
-                // Only_DEPLOYMENTS; each loop gets the fast 1 second rate when the flag names the
-                // other kind or both.
-                if (GlobalData.ReceiverFlag == HubInitState.EVENTS_And_DEPLOYMENTS_Only || GlobalData.ReceiverFlag == HubInitState.Only_DEVENTS)
+                // The deployment delay checks Only_DEPLOYMENTS, the event delay above Only_DEVENTS;
+                // each loop gets the fast 1 second rate when the flag names its own kind or both.
+                if (GlobalData.ReceiverFlag == HubInitState.EVENTS_And_DEPLOYMENTS_Only || GlobalData.ReceiverFlag == HubInitState.Only_DEPLOYMENTS)
                 {
                     GlobalData.DeploymentTaskDelay = 1 * 1000; // 1 seconds
                 }
