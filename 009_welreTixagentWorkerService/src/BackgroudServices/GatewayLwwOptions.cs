@@ -22,7 +22,7 @@ namespace welreTix.agent_WorkerService.BackgroudServices
         /// </summary>
         public LwwRunRequest ZtdFiles { get; set; } = new LwwRunRequest
         {
-            BinaryDirectory =  welreTix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS_GATEWAYFILES,
+            BinaryDirectory =  welreTix.netcore.GlobalData.PATH_AGENT_DEPLOYMENTS_ZTD,
             Port = 3000
         };
     }
