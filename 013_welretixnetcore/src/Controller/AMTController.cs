@@ -80,7 +80,7 @@ public static class AMTController
         KVMCapabilities kvmD = null;
         try
         {
-            amt.KVMSetup.GetCapabilities();
+            kvmD = amt.KVMSetup.GetCapabilities();
         }
         catch (Exception ex)
         {
@@ -88,8 +88,6 @@ public static class AMTController
             return false;
         }
 
-        // kvmD is assigned only at its declaration, where it is null, so this branch is not taken
-        // and the method returns false after a successful query.
         if (kvmD != null)
         {
             return kvmD.IsDefaultPortEnable && kvmD.OptInPolicyEnable ? true : false;
@@ -503,8 +501,6 @@ public static class AMTController
     {
         if (FireWallManager.RemoveRuleAndPort(5900, false, false))
         {
-            // Because CheckPort currently always yields false here, the AMT changes below are
-            // skipped.
             if (CheckPort())
             {
                 try
