@@ -884,15 +884,15 @@ namespace welreTix.netcore.Controller
                     // which needs write access to the machine registry.
                     Microsoft.Win32.RegistryKey x64 =
                         Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node", true);
-                    if ((bool)x64?.OpenSubKey("\\Microsoft\\Office\\16.0\\CommonOffice", false)?.Name
-                            .Equals("\\Microsoft\\Office\\16.0\\CommonOffice"))
+                    if (x64?.OpenSubKey("\\Microsoft\\Office\\16.0\\CommonOffice", false)?.Name
+                            .Equals("\\Microsoft\\Office\\16.0\\CommonOffice") != true)
                     {
                         Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node", true).CreateSubKey(
                             "\\Microsoft\\Office\\16.0\\CommonOffice");
                     }
 
-                    if (!(bool)x64.OpenSubKey("\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration", false)?.Name
-                            .Equals("\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration"))
+                    if (x64.OpenSubKey("\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration", false)?.Name
+                            .Equals("\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration") != true)
                     {
                         Microsoft.Win32.Registry.LocalMachine
                             .OpenSubKey("SOFTWARE\\WOW6432Node", true)
@@ -900,11 +900,11 @@ namespace welreTix.netcore.Controller
                             .CreateSubKey("BIPMigration");
                     }
 
-                    if (!(bool)x64.OpenSubKey(
+                    if (x64.OpenSubKey(
                                 "\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration\\Clean2FAISI",
                                 true)?
                             .Name.Equals(
-                                "\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration\\Clean2FAISI"))
+                                "\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration\\Clean2FAISI") != true)
                     {
                         Microsoft.Win32.Registry.LocalMachine
                             .OpenSubKey("SOFTWARE\\WOW6432Node", true)
@@ -912,9 +912,9 @@ namespace welreTix.netcore.Controller
                             .CreateSubKey("Clean2FAISI");
                     }
 
-                    if (!(bool)x64.OpenSubKey("\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration\\Clean2FAISI\\0")
+                    if (x64.OpenSubKey("\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration\\Clean2FAISI\\0")
                             ?.Name
-                            .Equals("\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration\\Clean2FAISI\\0"))
+                            .Equals("\\Microsoft\\Office\\16.0\\CommonOffice\\BIPMigration\\Clean2FAISI\\0") != true)
                     {
                         Microsoft.Win32.Registry.LocalMachine
                             .OpenSubKey("SOFTWARE\\WOW6432Node", true)
