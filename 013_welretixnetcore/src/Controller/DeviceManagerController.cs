@@ -88,14 +88,14 @@ public class DeviceManagerController
                         changeDetected = true;
 
                         // send incidents if necessary
-                        if ((pnpDevice.Status == "Error") && GlobalData.DeviceManagerData.IncidentOnError)
+                        if ((pnpDevice.Status == "Error") && GlobalData.DeviceManagerData?.IncidentOnError == true)
                         {
                             // Not awaited; the check continues without waiting for the send to
                             // finish or fail.
                             GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager ERROR ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welreTix.netcore.Data.TicketCustomNotificationType.DeviceManager);
                         }
 
-                        if ((pnpDevice.Status == "Unknown") && GlobalData.DeviceManagerData.IncidentOnUnknown)
+                        if ((pnpDevice.Status == "Unknown") && GlobalData.DeviceManagerData?.IncidentOnUnknown == true)
                         {
                             GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager UNKNOWN ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welreTix.netcore.Data.TicketCustomNotificationType.DeviceManager);
                         }
@@ -108,12 +108,12 @@ public class DeviceManagerController
                     if (pnpDevice.Status != "OK")
                     {
                         // send incidents if necessary
-                        if ((pnpDevice.Status == "Error") && GlobalData.DeviceManagerData.IncidentOnError)
+                        if ((pnpDevice.Status == "Error") && GlobalData.DeviceManagerData?.IncidentOnError == true)
                         {
                             GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager ERROR ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welreTix.netcore.Data.TicketCustomNotificationType.DeviceManager);
                         }
 
-                        if ((pnpDevice.Status == "Unknown") && GlobalData.DeviceManagerData.IncidentOnUnknown)
+                        if ((pnpDevice.Status == "Unknown") && GlobalData.DeviceManagerData?.IncidentOnUnknown == true)
                         {
                             GlobalData.Connection.SendDeviceIncident(new welreTix.netcore.WebAPI.CreateDeviceTicketDto { Name = $"DeviceManager UNKNOWN ({pnpDevice.FriendlyName})", Description = $"Status: {pnpDevice.Status}\nClass: {pnpDevice.Class}\nDescription: {pnpDevice.FriendlyName}\nInstanceId: {pnpDevice.InstanceId}", WarningType = "DeviceManagerIncident" }, welreTix.netcore.Data.TicketCustomNotificationType.DeviceManager);
                         }
