@@ -45,7 +45,7 @@ namespace welreTix.client.Helper.RemoteStreamHelper
             {
                 header += keyVal.Key + keyVal.Value + "\r\n";
             }
-            return Encoding.UTF8.GetBytes(url);
+            return Encoding.UTF8.GetBytes(header);
         }
 
 
@@ -83,7 +83,7 @@ namespace welreTix.client.Helper.RemoteStreamHelper
             {
                 header += keyVal.Key + keyVal.Value + "\r\n";
             }
-            return Encoding.UTF8.GetBytes(url);
+            return Encoding.UTF8.GetBytes(header);
         }
 
         public static byte[] CreateHandshakeAnswer(string url, string host, Guid deviceId, string answer)
@@ -106,7 +106,7 @@ namespace welreTix.client.Helper.RemoteStreamHelper
             {
                 header += keyVal.Key + keyVal.Value + "\r\n";
             }
-            return Encoding.UTF8.GetBytes(url);
+            return Encoding.UTF8.GetBytes(header);
         }
     
         /// <summary>
