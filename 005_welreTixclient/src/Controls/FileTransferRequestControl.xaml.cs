@@ -27,7 +27,7 @@ namespace welreTix.client.Controls
 
         private void DenyButton_Click(object sender, RoutedEventArgs e)
         {
-            SendDeviceEvent(18);
+            SendDeviceEvent(19);
         }
 
         /// <summary>
