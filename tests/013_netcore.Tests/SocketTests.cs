@@ -135,6 +135,17 @@ public class SocketTests
     }
 
     [Fact]
+    public void Ping_ToTheGateway_CarriesTheBuiltHeader()
+    {
+        var ownId = Guid.NewGuid();
+
+        var header = Encoding.UTF8.GetString(AuthHeader.CreatePing("10.0.0.2", "10.0.0.1", GlobalData.DeviceId, ownId, "ping", "event", "message"));
+
+        Assert.StartsWith("GET / m4aremote HTTP / 1.1\r\nConnection: Upgrade\r\n", header);
+        Assert.EndsWith($"\r\nSec-WebSocket-Key: {GlobalData.DeviceId}\r\nSec-WebSocket-Key1: {ownId}\r\nSec-WebSocket-Key2: event\r\nSec-WebSocket-Key3: message\r\nOrigin: 10.0.0.2\r\nSec-WebSocket-Protocol: ping\r\nSec-WebSocket-Location: 10.0.0.1\r\n", header);
+    }
+
+    [Fact]
     public async Task Mediator_GetRoomWithTheUrlOfAnotherServer_GivesThatServersRoom()
     {
         GlobalData.remoteRestClient = new RemoteRestClient(NullLogger<object>.Instance);

@@ -88,7 +88,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarific
                 {
                     myheaderstring += $"{entry.Key}{entry.Value}\r\n";
                 }
-                return Encoding.UTF8.GetBytes(url);
+                return Encoding.UTF8.GetBytes(myheaderstring);
             }
             return null;
         }
@@ -117,7 +117,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarific
             {
                 myheaderstring += $"{entry.Key}{entry.Value}\r\n";
             }
-            byte[] sendHeader = Encoding.UTF8.GetBytes(url);
+            byte[] sendHeader = Encoding.UTF8.GetBytes(myheaderstring);
 
             return sendHeader;
         }
