@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Timers;
 using System.Windows;
 using System.Windows.Threading;
+using welreTix.client.Helper;
+using welreTix.client.Models.RemoteModel;
 
 namespace welreTix.client.Controls
 {
@@ -57,6 +59,12 @@ namespace welreTix.client.Controls
         {
             _secondsCounter++;
             rebootTimer.Text = _delayTime.Add(TimeSpan.FromSeconds(-_secondsCounter)).ToString();
+            if (_secondsCounter >= _delayTime.TotalSeconds)
+            {
+                _rebootTimer.Stop();
+                TcpMethods.SendMessageTcp(10001, TcpMethods.ConvertToJson(new TcpEventClass { TcpEnum = TcpEventEnum.RebootWindow, Data = "REBOOTNOW" }));
+                this.Close();
+            }
         }
 
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
