@@ -396,8 +396,9 @@ namespace welreTix.netcore.Controller.Recognizer.ServiceRecognizer
         private async Task CreateV3Task(ServiceLinksForDevicesBase device)
         {
             UsersForDevice? u = null;
-            while (u == null)
+            foreach (var user in device.Users)
             {
+                u = user;
                 if (u.DeviceId != Guid.Empty)
                 {
                     var sec = u.GetSnmp();
