@@ -110,4 +110,14 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
         Assert.Equal(1, tier.Level);
         Assert.False(limit.IsOnlyValue);
     }
+
+    /// <summary>A warn time under 10 asks for the OID on every pass.</summary>
+    [Fact]
+    public void SnmpNameLimit_WithAWarnTimeUnderTen_AsksForItsOid()
+    {
+        var limit = Transformer.TransformSnmpLimit(Guid.NewGuid(), "name", "1.3.6.1.2.1.1.5.0", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, null, 5, 10, null);
+
+        Assert.Equal("1.3.6.1.2.1.1.5.0", limit.GetOid());
+        Assert.Equal("1.3.6.1.2.1.1.5.0", limit.GetOid());
+    }
 }

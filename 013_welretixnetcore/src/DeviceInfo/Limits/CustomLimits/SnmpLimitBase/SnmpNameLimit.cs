@@ -255,7 +255,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
         {
             if (TimePlan == null || Transformer.IsTime(TimePlan))
             {
-                if (CurrentCount % (CurrentWarnLimit / 10) == 0)
+                if (CurrentCount % Math.Max(CurrentWarnLimit / 10, 1) == 0)
                 {
                     CurrentCount++;
                     return Oid;
