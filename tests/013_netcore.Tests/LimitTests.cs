@@ -111,13 +111,17 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
         Assert.False(limit.IsOnlyValue);
     }
 
-    /// <summary>A warn time under 10 asks for the OID on every pass.</summary>
+    /// <summary>A warn time under 10 asks for the OID on every pass, for a name and a value limit.</summary>
     [Fact]
-    public void SnmpNameLimit_WithAWarnTimeUnderTen_AsksForItsOid()
+    public void SnmpLimits_WithAWarnTimeUnderTen_AskForTheirOid()
     {
-        var limit = Transformer.TransformSnmpLimit(Guid.NewGuid(), "name", "1.3.6.1.2.1.1.5.0", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, null, 5, 10, null);
+        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "name", "1.3.6.1.2.1.1.5.0", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, null, 5, 10, null);
+        var warn = new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, Value = 1 } } };
+        var value = Transformer.TransformSnmpLimit(Guid.NewGuid(), "interfaces", "1.3.6.1.2.1.2.1.0", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, null, 5, 10, warn);
 
-        Assert.Equal("1.3.6.1.2.1.1.5.0", limit.GetOid());
-        Assert.Equal("1.3.6.1.2.1.1.5.0", limit.GetOid());
+        Assert.Equal("1.3.6.1.2.1.1.5.0", name.GetOid());
+        Assert.Equal("1.3.6.1.2.1.1.5.0", name.GetOid());
+        Assert.Equal("1.3.6.1.2.1.2.1.0", value.GetOid());
+        Assert.Equal("1.3.6.1.2.1.2.1.0", value.GetOid());
     }
 }

@@ -216,8 +216,8 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
             if (this.TimePlan == null || Transformer.IsTime(this.TimePlan))
             {
                 // Polls on every (CurrentWarnLimit / 10)-th call, e.g. a period of 50 asks for the
-                // OID every 5th call; a period below 10 gives a zero divisor and throws.
-                if (this.CurrentCount % (this.CurrentWarnLimit / 10) == 0)
+                // OID every 5th call; a period below 10 asks on every call.
+                if (this.CurrentCount % Math.Max(this.CurrentWarnLimit / 10, 1) == 0)
                 {
                     this.CurrentCount++;
                     return Oid;
