@@ -259,6 +259,44 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         Assert.NotEmpty(next);
     }
 
+    /// <summary>
+    /// A pushed Chocolatey job of two packages, where choco fails the first and uninstalls the
+    /// last, is reported failed: its task goes to Error and the incident says so.
+    /// </summary>
+    [Fact]
+    public async Task CheckForDeployments_ReportsAPushedChocoJob_FailedWhenOnePackageFails()
+    {
+        var mark = _backend.Mark();
+        // A choco on PATH that finds every package and fails to uninstall package "a" only.
+        var bin = Directory.CreateTempSubdirectory("choco-").FullName;
+        File.WriteAllText(Path.Combine(bin, "choco"), "#!/bin/sh\ncase \"$1 $2\" in\n  search*) echo \"$2|1.0\" ;;\n  *\" a\") exit 1 ;;\nesac\n");
+        File.SetUnixFileMode(Path.Combine(bin, "choco"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        try
+        {
+            var job = new DeploymentMappingDto() { MappingID = Guid.NewGuid(), DeviceID = GlobalData.DeviceId, DeploymentTicketId = Guid.NewGuid(), DeploymentData = new DeploymentDataDto() { DeploymentTyp = welreTix.netcore.Data.Enums.DeploymentDataDtoTyp.ChocoUninstall, Content = "a" + Environment.NewLine + "b", CurrentTaskId = Guid.NewGuid() } };
+            await using var hub = new welreTix.netcore.Instance.Hubs.DataConnectors.HubConnector();
+            Assert.True(await hub.Start(false));
+            Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { job }) > 0);
+            GlobalData.DeploymentTaskDelay = 100;
+            GlobalData.DeploymentTaskRunning = true;
+
+            var service = await Start<CheckForDeploymentsService>();
+            var incident = _backend.WaitReceived("api/Ticket/deviceIncident", mark);
+            var state = _backend.WaitReceived("api/Ticket/chanceTicketState", mark);
+            await service.StopAsync(CancellationToken.None);
+
+            Assert.Contains("Choco deinstallation fehlgeschlagen", Assert.Single(incident).Body);
+            Assert.NotEmpty(state);
+            Assert.All(state, x => Assert.Contains($"\"ChangedTaskState\":{(int)ChangedTicketState.Error}", x.Body.Replace("\\\"", "\"")));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+
     [Fact]
     public async Task GatewayWorker_RunsTheGatewayCycle_OnAGateway()
     {

@@ -307,6 +307,7 @@ namespace welreTix.netcore.Controller
                     // Content holds one package name per line.
                     var deploysContentUninstall = job.Content.Split(Environment.NewLine);
                     var successUninstall = false;
+                    var failedUninstall = false;
                     List<ChocoPackage> foundPackagesUninstall;
                     // The plain Chocolatey path runs only when ResellerId renders as empty text;
                     // any other value goes to the reseller path.
@@ -319,11 +320,12 @@ namespace welreTix.netcore.Controller
                         _logger.LogInformation("Choco found");
                         foreach (var foundPackage in foundPackagesUninstall)
                         {
-                            // success keeps only the result of the last package run. An empty
-                            // package list leaves it false.
+                            // successUninstall holds this package's own result for its log line and
+                            // failedUninstall keeps any failed run. An empty package list leaves it false.
                             successUninstall = await chocoController.ExecuteChocoUninstallerAsync(
                                 foundPackage.PackageName,
                                 ct);
+                            failedUninstall |= !successUninstall;
                             
                             if (successUninstall)
                             {
@@ -358,6 +360,7 @@ namespace welreTix.netcore.Controller
                                     await chocoController.ExecuteChocoUninstallerAsync(
                                         foundPackage.PackageName,
                                         ct, reseller);
+                                failedUninstall |= !successUninstall;
                                 if (successUninstall)
                                 {
                                     _logger.LogInformation(
@@ -372,6 +375,8 @@ namespace welreTix.netcore.Controller
                         }
                     }
 
+                    // The job succeeds only when every package run did.
+                    successUninstall &= !failedUninstall;
                     _logger.LogInformation(successUninstall + " : 0");
                     _logger.LogInformation(deploymentHelper.GetCurrentDeploymentTicketId() + " : 0");
                     string chocoUninstallString = successUninstall
@@ -387,7 +392,7 @@ namespace welreTix.netcore.Controller
                     }
                     
                     // The state is sent only for a non-empty task id. The Finished or Error state
-                    // id follows the last package result.
+                    // id follows the job result.
                     if (!string.IsNullOrEmpty(job.CurrentTaskId.ToString()))
                     {
                         if (job.CurrentTaskId != Guid.Empty)
@@ -423,7 +428,7 @@ namespace welreTix.netcore.Controller
                         }
                     }
                     
-                    // This overwrites any earlier deployed flag with the last package result.
+                    // This overwrites any earlier deployed flag with the job result.
                     SetIsDeployed(successUninstall);
                     
                     // Every found package is listed under the success header, whatever its own
@@ -462,6 +467,7 @@ namespace welreTix.netcore.Controller
                         await GlobalData.Connection.SendDevicePackageProcessTaskTask(deploysTasks[7], new PackageProcessSaveDto(){Successfull = true}));
                     var deploysContent = job.Content.Split(Environment.NewLine);
                     var success = false;
+                    var failed = false;
                     List<ChocoPackage> foundPackages;
                     if (string.IsNullOrEmpty(job.ResellerId.ToString()))
                     {
@@ -471,11 +477,12 @@ namespace welreTix.netcore.Controller
                         _logger.LogInformation("Choco found");
                         foreach (var foundPackage in foundPackages)
                         {
-                            // success keeps only the result of the last package, and an empty
-                            // package list leaves it false.
+                            // success holds this package's own result for its log line and failed
+                            // keeps any failed run. An empty package list leaves it false.
                             success = await chocoController.ExecuteChocoInstallerAsync(
                                 foundPackage.PackageName,
                                 ct);
+                            failed |= !success;
                             
                             if (success)
                             {
@@ -509,6 +516,7 @@ namespace welreTix.netcore.Controller
                                     await chocoController.ExecuteChocoInstallerAsync(
                                         foundPackage.PackageName,
                                         ct, reseller);
+                                failed |= !success;
                                 if (success)
                                 {
                                     _logger.LogInformation(
@@ -523,6 +531,8 @@ namespace welreTix.netcore.Controller
                         }
                     }
 
+                    // The job succeeds only when every package run did.
+                    success &= !failed;
                     _logger.LogInformation(success + " : 0");
                     _logger.LogInformation(deploymentHelper.GetCurrentDeploymentTicketId() + " : 0");
                     string chocoInstallString = success
