@@ -235,14 +235,8 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
     public async Task CheckForDeployments_ReportsAPushedChocoJob_AndGoesOn()
     {
         var mark = _backend.Mark();
-        var job = new DeploymentMappingDto() { MappingID = Guid.NewGuid(), DeviceID = GlobalData.DeviceId, DeploymentTicketId = Guid.NewGuid(), DeploymentData = new DeploymentDataDto() { DeploymentTyp = welreTix.netcore.Data.Enums.DeploymentDataDtoTyp.ChocoUninstall, Content = "git", CurrentTaskId = Guid.NewGuid() } };
-        await using var hub = new welreTix.netcore.Instance.Hubs.DataConnectors.HubConnector();
-        Assert.True(await hub.Start(false));
-        Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { job }) > 0);
-        GlobalData.DeploymentTaskDelay = 100;
-        GlobalData.DeploymentTaskRunning = true;
-
-        var service = await Start<CheckForDeploymentsService>();
+        var (job, hub, service) = await PushChocoUninstall("git");
+        await using var _ = hub;
         var incident = _backend.WaitReceived("api/Ticket/deviceIncident", mark);
         var state = _backend.WaitReceived("api/Ticket/chanceTicketState", mark);
         var next = _backend.WaitReceived("api/device/GetDeploymentMappings", _backend.Mark());
@@ -257,6 +251,20 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         Assert.All(reported, x => Assert.Contains(job.MappingID.ToString(), x));
         Assert.Contains("\"IsDeployed\":null", reported.Last());
         Assert.NotEmpty(next);
+    }
+
+    /// <summary>
+    /// Pushes a Chocolatey uninstall job of content through the hub and starts the deployment pass.
+    /// </summary>
+    private async Task<(DeploymentMappingDto Job, welreTix.netcore.Instance.Hubs.DataConnectors.HubConnector Hub, CheckForDeploymentsService Service)> PushChocoUninstall(string content)
+    {
+        var job = new DeploymentMappingDto() { MappingID = Guid.NewGuid(), DeviceID = GlobalData.DeviceId, DeploymentTicketId = Guid.NewGuid(), DeploymentData = new DeploymentDataDto() { DeploymentTyp = welreTix.netcore.Data.Enums.DeploymentDataDtoTyp.ChocoUninstall, Content = content, CurrentTaskId = Guid.NewGuid() } };
+        var hub = new welreTix.netcore.Instance.Hubs.DataConnectors.HubConnector();
+        Assert.True(await hub.Start(false));
+        Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { job }) > 0);
+        GlobalData.DeploymentTaskDelay = 100;
+        GlobalData.DeploymentTaskRunning = true;
+        return (job, hub, await Start<CheckForDeploymentsService>());
     }
 
     /// <summary>
@@ -275,14 +283,8 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
         try
         {
-            var job = new DeploymentMappingDto() { MappingID = Guid.NewGuid(), DeviceID = GlobalData.DeviceId, DeploymentTicketId = Guid.NewGuid(), DeploymentData = new DeploymentDataDto() { DeploymentTyp = welreTix.netcore.Data.Enums.DeploymentDataDtoTyp.ChocoUninstall, Content = "a" + Environment.NewLine + "b", CurrentTaskId = Guid.NewGuid() } };
-            await using var hub = new welreTix.netcore.Instance.Hubs.DataConnectors.HubConnector();
-            Assert.True(await hub.Start(false));
-            Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { job }) > 0);
-            GlobalData.DeploymentTaskDelay = 100;
-            GlobalData.DeploymentTaskRunning = true;
-
-            var service = await Start<CheckForDeploymentsService>();
+            var (_, hub, service) = await PushChocoUninstall("a" + Environment.NewLine + "b");
+            await using var _ = hub;
             var incident = _backend.WaitReceived("api/Ticket/deviceIncident", mark);
             var state = _backend.WaitReceived("api/Ticket/chanceTicketState", mark);
             await service.StopAsync(CancellationToken.None);
