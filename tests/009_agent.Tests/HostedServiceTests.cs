@@ -296,6 +296,7 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         finally
         {
             Environment.SetEnvironmentVariable("PATH", path);
+            Directory.Delete(bin, true);
         }
     }
 
