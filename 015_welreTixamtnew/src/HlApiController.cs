@@ -829,7 +829,7 @@ namespace welreTix.amtnew
                 _amtClient.BootControl.ClearBootOptions();
                 // The IDE-R log is started before the session so that it records the whole
                 // transfer.
-                PETSocketLog log = new PETSocketLog(_amtClient);
+                using PETSocketLog log = new PETSocketLog(_amtClient);
                 await log.StartIderLog(false);
 
                 Logger.LogInfo($"_amtClient.RedirectionIDER.SetInterfaceState(true)");
@@ -1067,7 +1067,7 @@ namespace welreTix.amtnew
                     {
                         return "ERROR blocked";
                     }
-                    PETSocketLog log = new PETSocketLog(_amtClient);
+                    using PETSocketLog log = new PETSocketLog(_amtClient);
                     await log.StartOCRLog();
                     string[] reszOptions = TransformParam(uname, pwd, options);
 

@@ -10,7 +10,7 @@ namespace welreTix.amtnew
     /// Polls the event log of one AMT instance in the background and forwards recognised
     /// redirection, KVM and boot records; Ended stays null until a terminal event is seen.
     /// </summary>
-    class PETSocketLog
+    class PETSocketLog : IDisposable
     {
         private Intel.Manageability.IAMTInstance aMTInstance;
         
@@ -469,10 +469,9 @@ namespace welreTix.amtnew
             return EventClass.None;
         }
         /// <summary>
-        /// Runs only when the garbage collector finalizes the object, so unsubscribing and
-        /// cancelling the loops happen at no fixed time.
+        /// Unsubscribes and cancels the loops; the caller disposes it when its command ends.
         /// </summary>
-        ~PETSocketLog()
+        public void Dispose()
         {
             aMTInstance.BootControl.Unbsiscribe();
             _currentToken.Cancel();

@@ -27,6 +27,8 @@ public class AmtStorageRedirectionBootTests
         File.WriteAllBytes(image, new byte[200000]);
         Assert.Equal((0, "StorageRedirectionBoot: SUCCESS"), amt.Run("welreTix.amtnew", User, Pass, "localhost", "StorageRedirectionBoot", image));
         Assert.Equal("IDERCDorDVD", amt.Device().GetProperty("LastBootSource").GetString());
+        // The redirection log it subscribed to is released when the command ends.
+        Assert.Null(amt.Device().GetProperty("LogSubscription").GetString());
     }
 }
 
