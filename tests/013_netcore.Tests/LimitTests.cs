@@ -9,6 +9,7 @@ using welreTix.netcore.Controller.Recognizer.SNMP;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Base;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 using welreTix.netcore.DeviceInfo.Limits.CustomLimits;
+using welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase;
 using welreTix.netcore.Enum;
 
 /// <summary>
@@ -109,6 +110,51 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
         var tier = limit.GetCurrentWarnLimit();
         Assert.Equal(1, tier.Level);
         Assert.False(limit.IsOnlyValue);
+    }
+
+    private List<Variable> Get(string oid)
+    {
+        return Methods.Get(new List<Variable> { new Variable(new ObjectIdentifier(oid)) }, "public",
+            new IPEndPoint(IPAddress.Loopback, _agent.Port), VersionCode.V2, SNMPV3Security.NoAuthNoPriv, "Admin", null, null, 3000,
+            SNMPV3AuthenticationProvider.MD5, SNMPV3PrivacyProvider.AES, false);
+    }
+
+    private List<Variable> Walk(string oid)
+    {
+        return Methods.Walk(new ObjectIdentifier(oid), "public", new IPEndPoint(IPAddress.Loopback, _agent.Port), VersionCode.V2,
+            WalkMode.Default, SNMPV3Security.NoAuthNoPriv, "Admin", null, null, 3000, SNMPV3AuthenticationProvider.MD5, SNMPV3PrivacyProvider.AES);
+    }
+
+    /// <summary>
+    /// A value limit on ifNumber and a name limit on the agent's sysName (a walk of its system
+    /// subtree), as the watcher builds them.
+    /// </summary>
+    private static (ISnmpLimit Value, ISnmpLimit Name) ValueAndNameLimit()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        GlobalData.CurrentDeviceData ??= new DeviceDto();
+        var warn = new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, Value = 1 } } };
+        var value = Transformer.TransformSnmpLimit(Guid.NewGuid(), "interfaces", "1.3.6.1.2.1.2.1.0", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, null, 10, 10, warn);
+        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0/r/ntestprinter", 10, 10, null);
+        return (value, name);
+    }
+
+    /// <summary>
+    /// After six polls without an answer, the value limit's warn check hands the "oid not found"
+    /// ticket to the watcher, which sends it when the check throws.
+    /// </summary>
+    [Fact]
+    public async Task SnmpValueLimit_AfterSixPollsWithoutAnswer_HandsOutItsOidNotFoundTicket()
+    {
+        var (value, _) = ValueAndNameLimit();
+        value.StartNew(true);
+        for (int i = 0; i < 6; i++)
+        {
+            await value.ConsumeLimit(new List<Variable>());
+        }
+
+        Assert.Throws<Exception>(() => value.GetCurrentWarnLimit());
+        Assert.Contains("1.3.6.1.2.1.2.1.0", value.GetTicket().Name);
     }
 
     /// <summary>A warn time under 10 asks for the OID on every pass, for a name and a value limit.</summary>

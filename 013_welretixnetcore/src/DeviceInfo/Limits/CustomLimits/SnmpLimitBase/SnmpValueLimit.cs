@@ -165,9 +165,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
             WarnLimitBase item = null;
             if (ErrorCnt > 5)
             {
-                // _currentticketDto must already be set once ErrorCnt passes 5, otherwise this
-                // dereference throws.
-                if (!_currentticketDto.Description.Contains("oid") || !_currentticketDto.Description.Contains("collect") || !_currentticketDto.Description.Contains("error"))
+                // With no ticket stored, or one whose description lacks "oid", "collect" or
+                // "error", the "oid not found" ticket is stored and the throw hands it to the caller.
+                if (_currentticketDto == null || !_currentticketDto.Description.Contains("oid") || !_currentticketDto.Description.Contains("collect") || !_currentticketDto.Description.Contains("error"))
                 {
                     ErrorCnt = 0;
                     _currentticketDto = CreateTicket.TrasformError(Guid.Empty, Oid, $"oid not found");
