@@ -140,6 +140,22 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
     }
 
     /// <summary>
+    /// A poll that answers a limit's OID counts no error (more than 3 would raise "oid not in
+    /// result" and stop the limit), for a value and a name limit.
+    /// </summary>
+    [Fact]
+    public async Task SnmpLimits_CountNoError_ForAPollThatAnswersTheirOid()
+    {
+        var (value, name) = ValueAndNameLimit();
+
+        await value.ConsumeLimit(Get(value.Oid));
+        await name.ConsumeLimit(Walk(name.Oid));
+
+        Assert.Equal(0, value.ErrorCnt);
+        Assert.Equal(0, name.ErrorCnt);
+    }
+
+    /// <summary>
     /// After six polls without an answer, the value limit's warn check hands the "oid not found"
     /// ticket to the watcher, which sends it when the check throws.
     /// </summary>

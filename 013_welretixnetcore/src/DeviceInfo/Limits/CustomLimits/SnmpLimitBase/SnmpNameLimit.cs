@@ -222,10 +222,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                         }
                     }
                 }
-                // The ratio is matched answers over configured keys. For example, 4 matched out of
-                // 10 gives 0.4, which is above 0.3, so ErrorCnt rises. At 3 of 10 (0.3) or fewer
-                // it resets to 0.
-                if (results.Count / (double)_values.Count > 0.3)
+                // The ratio is matched answers over configured keys. For example, 3 matched out of
+                // 10 gives 0.3, so ErrorCnt rises. At 4 of 10 (0.4) or more it resets to 0.
+                if (results.Count / (double)_values.Count <= 0.3)
                 {
                     ErrorCnt++;
                 }
