@@ -173,6 +173,20 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
         Assert.Contains("1.3.6.1.2.1.2.1.0", value.GetTicket().Name);
     }
 
+    /// <summary>A report is built on the first report call and not again on the next, for a value and a name limit.</summary>
+    [Fact]
+    public void SnmpLimits_BuildAReportOnTheirReportCallOnly()
+    {
+        var (value, name) = ValueAndNameLimit();
+        Assert.True(value.CheckValue(Get(value.Oid)));
+        Assert.True(name.CheckValue(Walk(name.Oid)));
+
+        Assert.Contains(value.Id.ToString(), value.GetReport());
+        Assert.Contains(name.Id.ToString(), name.GetReport());
+        Assert.Null(value.GetReport());
+        Assert.Null(name.GetReport());
+    }
+
     /// <summary>A warn time under 10 asks for the OID on every pass, for a name and a value limit.</summary>
     [Fact]
     public void SnmpLimits_WithAWarnTimeUnderTen_AskForTheirOid()

@@ -301,6 +301,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                         {
                             res = GetFromWithData();
                         }
+                        CurrentReportCount++;
                         if (res != null)
                             return JsonConvert.SerializeObject(res);
                         return result;

@@ -254,8 +254,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                         var res = this.GetReportValue();
                         if (res != null)
                         {
-                            // This return skips RemoveLasts and the counter increment, so the next
-                            // call lands on the same cycle position again.
+                            // This return skips RemoveLasts; the counter still moves on, so the
+                            // next report is built a full period later.
+                            this.CurrentReportCount++;
                             return JsonConvert.SerializeObject(res);
                         }
                     }
