@@ -59,8 +59,14 @@ public partial class HubConnector : IAsyncDisposable
                         if (IsFound())
                         {
                             _started = 1;
-                            await StartEx();
-                            _started = 0;
+                            try
+                            {
+                                await StartEx();
+                            }
+                            finally
+                            {
+                                _started = 0;
+                            }
                         }
                     }
                 }
@@ -97,8 +103,14 @@ public partial class HubConnector : IAsyncDisposable
                     if (_started == 0)
                     {
                         _started = 1;
-                        await StartEx();
-                        _started = 0;
+                        try
+                        {
+                            await StartEx();
+                        }
+                        finally
+                        {
+                            _started = 0;
+                        }
                     }
                 }
             }

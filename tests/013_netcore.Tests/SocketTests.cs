@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
 using welreTix.netcore;
@@ -62,6 +63,18 @@ public class SocketTests
         var element = Assert.Single(queued);
         Assert.Equal(taskEventId, element.Event.TaskEventId);
         Assert.Equal(appId, element.DeviceID);
+        await hub.DisposeAsync();
+    }
+
+    [Fact]
+    public async Task Hub_RestartAfterAFailedTry_ConnectsOnceTheBackendAnswersAgain()
+    {
+        var hub = new HubConnector();
+        hub.connection = new HubConnectionBuilder().WithUrl($"http://127.0.0.1:{FreePort()}/hubs/development").Build();
+        Assert.False(await hub.Start(isRestarting: true));
+
+        hub.connection = new HubConnectionBuilder().WithUrl(BackendFixture.Url + "hubs/development").Build();
+        Assert.True(await hub.Start(isRestarting: true));
         await hub.DisposeAsync();
     }
 
