@@ -128,7 +128,7 @@ namespace welreTix.netcore.Instance
                             }
                             else
                             {
-                                await connection.SendAsync("SessionRejected", connectionId, CredentialsErrorEnum.UserRejection);
+                                await connection.SendAsync("SessionAccepted", connectionId);
                                 return;
                             }
                         }
