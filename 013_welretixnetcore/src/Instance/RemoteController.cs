@@ -47,7 +47,7 @@ namespace welreTix.netcore.Instance
         public bool IsHasSessions = false;
         public bool IsCanceled { get; private set; }
 
-        bool _isToRemove = false;
+        bool _isToRemove = true;
         int _wkm;
         string _externUrl;
         public RemoteController()
@@ -748,12 +748,12 @@ namespace welreTix.netcore.Instance
                 {
                     GlobalData.logger.LogError("rem ex:" + ex.Message);
                 }
+            }
 
-                // Only reached when Process is set, so the registry is restored only on that path.
-                if(!this._isToRemove)
-                {
-                    this.AddToTSConnectionsRegistry();
-                }
+            // Restored only when TryAddRemote opened Remote Desktop for this session.
+            if(!this._isToRemove)
+            {
+                this.AddToTSConnectionsRegistry();
             }
 
             if (!IsHasSessions && checkToKill)
@@ -846,17 +846,16 @@ namespace welreTix.netcore.Instance
                         }
                         this.Process.Close();
                         this.Process = null;
-
-                        // Inside the try, so it is skipped when ending the process throws.
-                        if (!this._isToRemove && this._command is WindowsCommand)
-                        {
-                            this.AddToTSConnectionsRegistry();
-                        }
                     }
                     catch (Exception ex)
                     {
                         GlobalData.logger.LogError("rem ex:" + ex.Message);
                     }
+                }
+
+                if (!this._isToRemove && this._command is WindowsCommand)
+                {
+                    this.AddToTSConnectionsRegistry();
                 }
 
                 List<ForeGroundSession> session1 = ForeGroundSession.GetSessions();
