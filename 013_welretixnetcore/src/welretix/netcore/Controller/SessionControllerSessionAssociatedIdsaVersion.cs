@@ -12,23 +12,22 @@ namespace welreTix.netcore.Controller {
     public class SessionControllerSessionAssociatedIdsaVersion {
         
         /// <summary>
-        /// A System.Version writes -1 for an unset build or revision; ulong cannot hold that, so
-        /// such a reply fails to deserialize.
+        /// A System.Version writes -1 for an unset build or revision, so the parts are signed.
         /// </summary>
-        private ulong _BuildField;
+        private int _BuildField;
         
-        private ulong _MajorField;
+        private int _MajorField;
         
-        private ulong _MinorField;
+        private int _MinorField;
         
-        private ulong _RevisionField;
+        private int _RevisionField;
         
         /// <summary>
         /// Elements are matched by name and namespace, not by order, so the alphabetical order here
         /// need not follow the reply.
         /// </summary>
         [System.Xml.Serialization.XmlElementAttribute(Namespace="http://schemas.datacontract.org/2004/07/System")]
-        public ulong _Build {
+        public int _Build {
             get {
                 return this._BuildField;
             }
@@ -38,7 +37,7 @@ namespace welreTix.netcore.Controller {
         }
         
         [System.Xml.Serialization.XmlElementAttribute(Namespace="http://schemas.datacontract.org/2004/07/System")]
-        public ulong _Major {
+        public int _Major {
             get {
                 return this._MajorField;
             }
@@ -48,7 +47,7 @@ namespace welreTix.netcore.Controller {
         }
         
         [System.Xml.Serialization.XmlElementAttribute(Namespace="http://schemas.datacontract.org/2004/07/System")]
-        public ulong _Minor {
+        public int _Minor {
             get {
                 return this._MinorField;
             }
@@ -58,7 +57,7 @@ namespace welreTix.netcore.Controller {
         }
         
         [System.Xml.Serialization.XmlElementAttribute(Namespace="http://schemas.datacontract.org/2004/07/System")]
-        public ulong _Revision {
+        public int _Revision {
             get {
                 return this._RevisionField;
             }
