@@ -1193,6 +1193,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux
                     _sess = ses.Value;
                     _isRemote = true;
                     _userName = uname;
+                    _pwd = pwd;
                     return true;
                 }
                 return false;
