@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using welreTix.netcore;
 using welreTix.netcore.Controller;
 using welreTix.netcore.Controller.DownloadPackageController;
+using welreTix.netcore.Controller.RustDeskController;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
@@ -114,6 +115,21 @@ public class ControllerTests : IDisposable
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => controller.VerifyAndDownloadPackage(true, AgentPackageType.zalriZaGatewayFiles));
         Assert.False(File.Exists(Path.Combine(_root, "gateway", "gateway.txt")));
+    }
+
+    /// <summary>
+    /// A RustDesk update whose download does not match its hash keeps the installed RustDesk files.
+    /// </summary>
+    [Fact]
+    public async Task RustDesk_AnUpdateWithAWrongHash_KeepsTheInstalledFiles()
+    {
+        var controller = new RustDeskController_Windows(new HttpClient(), NullLogger<RustDeskController_Windows>.Instance);
+        ServePackage("rustdesk v1");
+        Assert.True(await controller.VerifyAndDownloadRuskDesk());
+        ServePackage("rustdesk v2", validationHash: new string('a', 64));
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => controller.VerifyAndDownloadRuskDesk());
+        Assert.Equal("rustdesk v1", File.ReadAllText(Path.Combine(_root, "rustdesk", "gateway.txt")));
     }
 
     /// <summary>

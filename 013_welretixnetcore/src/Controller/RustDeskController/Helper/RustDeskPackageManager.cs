@@ -74,19 +74,6 @@ namespace welreTix.netcore.Controller.RustDeskController.Helper
                 _log.LogInformation("RustDesk up-to-date (cache hash match). Hash={Hash}", remoteHash);
                 return false;
             }
-            // Content is wiped only when the hash differs; a matching hash with a missing marker
-            // re-extracts over the existing files.
-            if (localHash == null || !string.Equals(remoteHash, localHash, StringComparison.OrdinalIgnoreCase))
-            {
-                _log.LogInformation("RustDesk update required. LocalHash={LocalHash} RemoteHash={RemoteHash}", localHash, remoteHash);
-                // Alte Version löschen (aber state bleibt)
-
-                DeleteExtractedContentButKeepState(_opt.InstallRoot);
-
-                // Marker ggf. auch entfernen (wird danach neu gesetzt)
-                TryDelete(extractedMarker);
-            }
-
             // The package is downloaded to a ".download" file in the temp folder and renamed only
             // after the hash matches, so a half-written or tampered file never takes the final
             // name.
@@ -107,6 +94,19 @@ namespace welreTix.netcore.Controller.RustDeskController.Helper
             {
                 TryDelete(zipTmp);
                 throw new InvalidOperationException($"RustDesk zip hash mismatch. Expected={remoteHash}, Actual={onDisk}");
+            }
+
+            // Content is wiped only when the hash differs, and only once the download has matched
+            // it; a matching hash with a missing marker re-extracts over the existing files.
+            if (localHash == null || !string.Equals(remoteHash, localHash, StringComparison.OrdinalIgnoreCase))
+            {
+                _log.LogInformation("RustDesk update required. LocalHash={LocalHash} RemoteHash={RemoteHash}", localHash, remoteHash);
+                // Alte Version löschen (aber state bleibt)
+
+                DeleteExtractedContentButKeepState(_opt.InstallRoot);
+
+                // Marker ggf. auch entfernen (wird danach neu gesetzt)
+                TryDelete(extractedMarker);
             }
 
             // Ersetzen (zipTmp -> zipPath)
