@@ -133,6 +133,18 @@ public class ControllerTests : IDisposable
     }
 
     /// <summary>
+    /// Enabling an optional feature that fails (an unknown name; off Windows there is no such command)
+    /// is reported as failed.
+    /// </summary>
+    [Fact]
+    public void OptionalFeature_AFailedEnable_IsReportedAsFailed()
+    {
+        var features = new WindowsOptionalFeaturesController(NullLogger<object>.Instance);
+
+        Assert.False(features.PowershellActivateFeature("NoSuchFeature"));
+    }
+
+    /// <summary>
     /// A device check that fails (a malformed id in the assignment file) leaves the next check free to run.
     /// </summary>
     [Fact]

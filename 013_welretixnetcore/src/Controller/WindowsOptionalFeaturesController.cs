@@ -40,8 +40,7 @@ namespace welreTix.netcore.Controller
 					.AddParameter("NoRestart");
 
 
-				// Failures here are only logged; the method still returns true, so callers cannot
-				// tell whether the feature was switched on.
+				// A failure of the command is logged and returns false.
 				PowerShellTaskRunner.Instance.RunCommand<PSObject>(psCommandActivate);
 
 				_logger.LogInformation("PowershellActivateFeature: " + featureName);
@@ -49,6 +48,7 @@ namespace welreTix.netcore.Controller
 			catch (Exception ex)
 			{
 				_logger.LogError("PowershellActivateFeature: " + ex);
+				return false;
 			}
 
 			return true;
