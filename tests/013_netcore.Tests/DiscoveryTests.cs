@@ -7,13 +7,15 @@ using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 
-public class DiscoveryTests : IClassFixture<SnmpAgentFixture>
+public class DiscoveryTests : IClassFixture<SnmpAgentFixture>, IClassFixture<SnmpV3AgentFixture>
 {
     private readonly SnmpAgentFixture _agent;
+    private readonly SnmpV3AgentFixture _v3Agent;
 
-    public DiscoveryTests(SnmpAgentFixture agent)
+    public DiscoveryTests(SnmpAgentFixture agent, SnmpV3AgentFixture v3Agent)
     {
         _agent = agent;
+        _v3Agent = v3Agent;
         GlobalData.logger ??= NullLogger<object>.Instance;
     }
 
@@ -53,5 +55,20 @@ public class DiscoveryTests : IClassFixture<SnmpAgentFixture>
         await new RecognizerFactory(new List<ServiceLinksForDevicesBase> { device }).StartSnmpFactory(CancellationToken.None);
 
         Assert.Equal("Admin", Assert.Single(device.Users).LoginName);
+    }
+
+    /// <summary>
+    /// A basic device with SNMP limits that answers the discovery's SNMPv3 broadcast only (after
+    /// the v1 and v2c ones) is given SNMPv3.
+    /// </summary>
+    [Fact]
+    public async Task DeviceDiscoverer_GivesADeviceAnsweringV3Only_V3()
+    {
+        var device = new DeviceToPing { DeviceId = Guid.NewGuid(), DeviceLink = _v3Agent.Address.ToString(), Requests = new ServiceRequestDto { Snmps = new List<SNMPLimitBase> { new SNMPLimitBase() } } };
+        GlobalData.SnmpDiscoveryAddress = _v3Agent.Address;
+
+        await new welreTix.netcore.DeviceInfo.Limits.CustomLimits.DeviceDiscoverer().InitStart(new List<DeviceToPing> { device });
+
+        Assert.Equal(VersionCode.V3, device.GetCode());
     }
 }

@@ -8,7 +8,7 @@ using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Messaging;
 
 /// <summary>
 /// A local SNMP agent (Debian's snmpd, installed by .ci/run) on 127.0.0.1 and a free port, with
-/// community "public" and the SNMPv3 user "Admin" (noAuthNoPriv), describing itself as a printer,
+/// community "public" (or the one given) and the SNMPv3 user "Admin" (noAuthNoPriv), describing itself as a printer,
 /// with the notification targets "walk" and "walk2" (timeout 2500, retry count 7).
 /// </summary>
 public class SnmpAgentFixture : IDisposable
@@ -20,8 +20,8 @@ public class SnmpAgentFixture : IDisposable
     {
     }
 
-    /// <summary>The agent on the given address and port (a free one for 0).</summary>
-    protected SnmpAgentFixture(IPAddress address, int port)
+    /// <summary>The agent on the given address and port (a free one for 0), with the given community.</summary>
+    protected SnmpAgentFixture(IPAddress address, int port, string community = "public")
     {
         _folder = Directory.CreateTempSubdirectory("snmpd").FullName;
         Address = address;
@@ -33,7 +33,7 @@ public class SnmpAgentFixture : IDisposable
         File.WriteAllLines(config, new[]
         {
             "agentAddress udp:" + address + ":" + Port,
-            "rocommunity public 127.0.0.1",
+            "rocommunity " + community + " 127.0.0.1",
             "createUser Admin",
             "rouser Admin noauth",
             "sysDescr /acme/printer/x1",
@@ -62,7 +62,7 @@ public class SnmpAgentFixture : IDisposable
         {
             try
             {
-                Messenger.Get(VersionCode.V2, new IPEndPoint(address, Port), new OctetString("public"),
+                Messenger.Get(VersionCode.V2, new IPEndPoint(address, Port), new OctetString(community),
                     new List<Variable> { new Variable(new ObjectIdentifier("1.3.6.1.2.1.1.1.0")) }, 300);
                 break;
             }
@@ -94,6 +94,17 @@ public class SnmpAgentFixture : IDisposable
 public sealed class SnmpPortAgentFixture : SnmpAgentFixture
 {
     public SnmpPortAgentFixture() : base(IPAddress.Parse("127.0.0.2"), 161)
+    {
+    }
+}
+
+/// <summary>
+/// The agent on port 161 of 127.0.0.3 with community "private" only: to the discovery, which asks
+/// with "public", a device that answers SNMPv3 only.
+/// </summary>
+public sealed class SnmpV3AgentFixture : SnmpAgentFixture
+{
+    public SnmpV3AgentFixture() : base(IPAddress.Parse("127.0.0.3"), 161, "private")
     {
     }
 }

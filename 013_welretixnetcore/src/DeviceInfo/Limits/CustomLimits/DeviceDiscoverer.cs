@@ -75,8 +75,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 if (!RetriveDevices())
                     return;
 
-                // V3 is the last attempt. Its responders stay queued, because RetriveDevices is
-                // not run after this broadcast.
+                // V3 is the last attempt, so what RetriveDevices returns after it is not needed.
                 _code = VersionCode.V3;
                 try
                 {
@@ -86,6 +85,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 {
 
                 }
+                RetriveDevices();
             }
         }
 
