@@ -55,7 +55,7 @@ public class LimitTests
     [Fact]
     public void GpoReport_IsBuiltFromTheGpresultFile_WithItsRegistryPolicies()
     {
-        // gpresult /X output as the session helper leaves it (gpoReport.xml): a registry and a security extension.
+        // gpresult /X output as the session helper leaves it (gpoReport.xml): a registry and a security extension, and two GPOs of the user.
         GlobalData.logger = NullLogger<object>.Instance;
         GlobalData.GpoReportXmlString = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "gpoReport.xml"));
 
@@ -69,6 +69,8 @@ public class LimitTests
         var registry = Assert.Single(computer["ExtensionData"]);
         Assert.Equal("Turn off Autoplay", (string)registry["Extension"]["Policies"][0]["Name"]);
         Assert.Equal("Enabled", (string)registry["Extension"]["Policies"][0]["State"]);
+        // Every GPO applied to the user is kept, as for the computer.
+        Assert.Equal(new[] { "Default Domain Policy", "Drive Mappings" }, report["UserResults"]["GPOs"].Select(y => (string)y["Name"]));
     }
 }
 

@@ -41,11 +41,8 @@ public class UserResults
     public List<SecurityGroup> SecurityGroups { get; set; } = new();
     [System.Xml.Serialization.XmlElement("ExtensionStatus")] 
     public List<ExtensionStatus> ExtensionStatuses { get; set; } = new();
-    /// <summary>
-    /// A single property, unlike the list in ComputerResults, so repeated GPO elements here do not
-    /// accumulate.
-    /// </summary>
-    public GPO GPO { get; set; }
+    [System.Xml.Serialization.XmlElement("GPO")]
+    public List<GPO> GPOs { get; set; } = new();
     public EventsDetails EventsDetails { get; set; }
 }
 
