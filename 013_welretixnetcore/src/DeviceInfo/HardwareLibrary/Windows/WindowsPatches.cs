@@ -32,10 +32,10 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
                         foreach (ManagementObject win32QuickFixEngReturn in win32QuickFixEngCollection)
                         {
                             var mo = (ManagementBaseObject)win32QuickFixEngReturn;
-                            // Description and HotFixId are read without a null check. A null value
-                            // throws here and stops the loop at this row.
-                            string desc = mo["Description"].ToString();
-                            string hotfix = mo["HotFixId"].ToString();
+                            // An empty Description or HotFixId is read as null, so the row is still
+                            // added.
+                            string desc = mo["Description"]?.ToString();
+                            string hotfix = mo["HotFixId"]?.ToString();
                             string dateString = mo["InstalledOn"]?.ToString();
                             SoftwareData sd = new SoftwareData();
                             sd.RegKeyName = hotfix;
