@@ -140,7 +140,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 
 
         /// <summary>
-        /// Returns -273.13 when the device can't be opened or the control call fails.
+        /// The drive's temperature in °C. Returns -273.13 when the device can't be opened or the
+        /// control call fails.
         /// </summary>
         public static double GetHardDiscTemperatureMeasure(int id, BusType bType)
         {
@@ -159,11 +160,14 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
 
                 if (welreTix.netcore.DeviceInfo.HardwareLibrary.Windows.HardwareMaster.Storages.StorageInformation.DeviceIoControl(ptrDisc, (uint)ControlCode.StorageQueryProperty, outBuffer, outSizeBuffer, outBuffer, outSizeBuffer, out uint returnedOut, IntPtr.Zero))
                 {
+                    // The NVMe health log follows the query's sizeStorageProp bytes; its bytes 1
+                    // and 2 hold the composite temperature in kelvin.
+                    double temperature = (ushort)Marshal.ReadInt16(outBuffer, sizeStorageProp + 1) - 273;
                     Marshal.FreeHGlobal(outBuffer);
                     ptrDisc.Close();
                     ptrDisc.Dispose();
 
-                    return returnedOut;
+                    return temperature;
                 }
                 else
                 {
