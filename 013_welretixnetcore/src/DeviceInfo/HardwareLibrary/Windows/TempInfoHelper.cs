@@ -257,8 +257,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Windows
                 if (info.CriticalWarning == 0 ||
                 info.CriticalWarning == 8)
                 {
-                    // Little-endian on Windows: bytes 0x3A, 0x01 give 314.
-                    ushort calculatedCelcium = BitConverter.ToUInt16(info.CompositeTemp, 0);
+                    // Kelvin, little-endian on Windows: bytes 0x3A, 0x01 give 314 K, so 41 °C.
+                    int calculatedCelcium = BitConverter.ToUInt16(info.CompositeTemp, 0) - 273;
                     return new System.Collections.Generic.KeyValuePair<MarshalObject.NVME_CRITICAL_WARNING, double?>((MarshalObject.NVME_CRITICAL_WARNING)info.CriticalWarning, calculatedCelcium);
                 }
                 return new System.Collections.Generic.KeyValuePair<MarshalObject.NVME_CRITICAL_WARNING, double?>((MarshalObject.NVME_CRITICAL_WARNING)info.CriticalWarning, -273.17);
