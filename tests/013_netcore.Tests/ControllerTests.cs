@@ -161,7 +161,8 @@ public class ControllerTests : IDisposable
 
     /// <summary>
     /// The auth reader of DeviceInfo_Linux as its log readers are set up; /var/log/auth.log is the machine's, so the
-    /// lines go straight to the reader's stamp and line handling, on a two-digit and a one-digit day.
+    /// lines go straight to the reader's stamp and line handling, on a two-digit and a one-digit day. Another user
+    /// who logs in while the closed session waits for its removal line is logged in too.
     /// </summary>
     [Theory]
     [InlineData("13")]
@@ -190,10 +191,14 @@ public class ControllerTests : IDisposable
         Read($"Dec {day} 10:00:01 host systemd-logind[20]: New session 7 of user bob.");
         var login = Assert.Single(_backend.WaitReceived(route, mark));
         Read($"Dec {day} 10:00:05 host sshd[30]: pam_unix(sshd:session): session closed for user bob");
+        Read($"Dec {day} 10:00:05 host systemd-logind[20]: New session 8 of user alice.");
+        var other = Assert.Single(_backend.WaitReceived(route, login.Seq));
         Read($"Dec {day} 10:00:05 host systemd-logind[20]: Removed session 7.");
-        var logout = Assert.Single(_backend.WaitReceived(route, login.Seq));
+        var logout = Assert.Single(_backend.WaitReceived(route, other.Seq));
 
         Assert.Contains("\"State\":5", login.Body);
+        Assert.Contains("\"State\":5", other.Body);
+        Assert.Contains("alice", other.Body);
         Assert.Contains("\"State\":6", logout.Body);
     }
 

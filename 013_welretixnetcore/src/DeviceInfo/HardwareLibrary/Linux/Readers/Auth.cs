@@ -195,7 +195,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                         Console.WriteLine(_loggedUsers.All(y => y.Name != name));
                         // A login is added only when no entry has this name, open or closed, so a
                         // second session of the same user is ignored.
-                        if (_loggedUsers.All(y => y.Name != name && !y.LoggedOut.HasValue)) {
+                        if (_loggedUsers.All(y => y.Name != name)) {
                             var val = new LoggedPortition() { Name = name, Logged = value, SessionsNumber = GetSession(line.Split("New session ")[1]) };
                             _loggedUsers.Add(val);
                             NewLoggedState?.Invoke(null, val);
