@@ -184,8 +184,8 @@ namespace welreTix.netcore.Helper
         }
 
         /// <summary>
-        /// This runs a loop mount of the ISO on a fixed mount point and returns whatever mount
-        /// writes to stdout, trimmed. A successful mount that prints nothing gives null.
+        /// This looks up the loop device that holds the ISO and returns the folder it is mounted
+        /// on, trimmed. An ISO that is not mounted gives null.
         /// </summary>
         public async Task<string?> GetMountedDriveLetterAsync(string isoPath, CancellationToken cancellationToken = default)
         {
@@ -204,24 +204,24 @@ namespace welreTix.netcore.Helper
 
                 var startInfo = new ProcessStartInfo
                 {
-                    FileName = "mount",
+                    FileName = "/bin/bash",
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     UseShellExecute = false
                 };
-                startInfo.ArgumentList.Add("-o");
-                startInfo.ArgumentList.Add("loop");
-                // Each argument is passed separately, so spaces or quotes in the ISO path need no
-                // escaping here.
+                startInfo.ArgumentList.Add("-c");
+                startInfo.ArgumentList.Add("findmnt -n -o TARGET --source \"$(losetup -n -O NAME -j \"$1\")\"");
+                startInfo.ArgumentList.Add("bash");
+                // Each argument is passed separately (the ISO path as $1), so spaces or quotes in
+                // the ISO path need no escaping here.
                 startInfo.ArgumentList.Add(isoPath);
-                startInfo.ArgumentList.Add("/mnt/myiso");
 
                 using var process = new Process { StartInfo = startInfo };
 
                 if (!process.Start())
                 {
                     _logger.LogError(
-                        "mount process could not be started while resolving drive letter for ISO path '{IsoPath}'.",
+                        "bash process could not be started while resolving drive letter for ISO path '{IsoPath}'.",
                         isoPath);
                     return null;
                 }
