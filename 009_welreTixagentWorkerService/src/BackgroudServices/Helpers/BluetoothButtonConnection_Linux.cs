@@ -335,9 +335,11 @@ restartBLE();";
                         is_TapGestureRecognizer_Tapped_inner = false;
                         await Task.Delay(800);
                     } while (is_TapGestureRecognizer_Tapped_inner);
-                    // Presses after this point belong to the next burst; they count from 1 once
-                    // tapped is reset below.
+                    // Presses after this point belong to the next burst; they count from 1, as
+                    // tapped is reset here before the outcome is sent.
                     int tap = tapped;
+                    is_TapGestureRecognizer_Tapped = false;
+                    tapped = 0;
                     switch (tap)
                     {
                         // With an index list, the single press is looked up by its count (1) and
@@ -347,9 +349,9 @@ restartBLE();";
                             {
                                 if (welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList != null && welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList.Any())
                                 {
-                                    if (welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList.ContainsKey(tapped))
+                                    if (welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList.ContainsKey(tap))
                                     {
-                                        var action = welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList.GetValueOrDefault(tapped);
+                                        var action = welreTix.netcore.GlobalData.RelevantEmergencyButtonIndexList.GetValueOrDefault(tap);
                                         var incident = new welreTix.netcore.WebAPI.CreateDeviceTicketDto
                                         {
                                             AccessState = welreTix.netcore.WebAPI.AccessType.OutOfScheduleTime,
@@ -358,10 +360,10 @@ restartBLE();";
                                             CustomerGroupId = welreTix.netcore.GlobalData.GroupId ?? Guid.Empty,
                                             Name = "ActionButton : " + action!.Title,
                                             HardwareId = welreTix.netcore.GlobalData.DeviceId,
-                                            Description = "EmergencyButton " + tapped,
+                                            Description = "EmergencyButton " + tap,
                                             NotificationType = welreTix.netcore.Data.TicketCustomNotificationType.ActionButtonId,
-                                            NotificationTypeAddition = $"{tapped}",
-                                            WarningType = "EmergencyButton" + tapped,
+                                            NotificationTypeAddition = $"{tap}",
+                                            WarningType = "EmergencyButton" + tap,
 
 
                                         };
@@ -370,7 +372,7 @@ restartBLE();";
                                     }
                                     else
                                     {
-                                        _logger.LogError("index not relevant " + tapped);
+                                        _logger.LogError("index not relevant " + tap);
                                     }
 
 
@@ -427,10 +429,6 @@ restartBLE();";
                             break;
 
                     }
-                    // Reset only after the outcome is sent, so presses made while sending still
-                    // join the current count.
-                    is_TapGestureRecognizer_Tapped = false;
-                    tapped = 0;
                 }
 
                 // A release (0) only reaches this log; it never changes the count.
