@@ -236,11 +236,11 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
     {
         var mark = _backend.Mark();
         var (job, hub, service) = await PushChocoUninstall("git");
-        await using var _ = hub;
         var incident = _backend.WaitReceived("api/Ticket/deviceIncident", mark);
         var state = _backend.WaitReceived("api/Ticket/chanceTicketState", mark);
         var next = _backend.WaitReceived("api/device/GetDeploymentMappings", _backend.Mark());
         await service.StopAsync(CancellationToken.None);
+        await hub.EndAsync();
 
         Assert.Contains("Choco UnInstall Result", Assert.Single(incident).Body);
         var taskState = Assert.Single(state).Body.Replace("\\\"", "\"");
@@ -284,10 +284,10 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
         try
         {
             var (_, hub, service) = await PushChocoUninstall("a" + Environment.NewLine + "b");
-            await using var _ = hub;
             var incident = _backend.WaitReceived("api/Ticket/deviceIncident", mark);
             var state = _backend.WaitReceived("api/Ticket/chanceTicketState", mark);
             await service.StopAsync(CancellationToken.None);
+            await hub.EndAsync();
 
             Assert.Contains("Choco deinstallation fehlgeschlagen", Assert.Single(incident).Body);
             Assert.NotEmpty(state);

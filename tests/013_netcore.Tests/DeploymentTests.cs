@@ -133,7 +133,7 @@ public class DeploymentTests : IDisposable
 
         Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { mapping }) > 0);
         var update = await PassUntilReported(NewController(), mapping, mark);
-        await hub.DisposeAsync();
+        await hub.EndAsync();
         _backend.Drop("api/device/GetDeploymentMappings");
 
         Assert.Equal("pushed", File.ReadAllText(Path.Combine(_dir, "pushed.txt")).Trim());
@@ -209,7 +209,7 @@ public class DeploymentTests : IDisposable
 
         Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { mapping }) > 0);
         var update = await PassUntilReported(NewController(), mapping, mark);
-        await hub.DisposeAsync();
+        await hub.EndAsync();
 
         Assert.True(application.WaitForExit(10000));
         Assert.Contains("\"IsDeployed\":true", update);

@@ -63,7 +63,7 @@ public class SocketTests
         var element = Assert.Single(queued);
         Assert.Equal(taskEventId, element.Event.TaskEventId);
         Assert.Equal(appId, element.DeviceID);
-        await hub.DisposeAsync();
+        await hub.EndAsync();
     }
 
     [Fact]
@@ -75,7 +75,7 @@ public class SocketTests
 
         hub.connection = new HubConnectionBuilder().WithUrl(BackendFixture.Url + "hubs/development").Build();
         Assert.True(await hub.Start(isRestarting: true));
-        await hub.DisposeAsync();
+        await hub.EndAsync();
     }
 
     [Fact]
