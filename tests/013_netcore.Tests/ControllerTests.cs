@@ -202,6 +202,32 @@ public class ControllerTests : IDisposable
         Assert.Contains("\"State\":6", logout.Body);
     }
 
+    /// <summary>
+    /// A shutdown later than the Off saved at an earlier pass (under the device's earlier id) is sent as a new Off,
+    /// under the device's id, as the reader's pass sends what it read.
+    /// </summary>
+    [Fact]
+    public async Task AuthLog_AShutdownLaterThanTheSavedOff_IsSentAsANewOff()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        GlobalData.PATH_AGENT_POWEREVENTS = Path.Combine(_root, "PowerEvents.xml");
+        GlobalData.PATH_AGENT_POWERSTATES = Path.Combine(_root, "PowerStates.xml");
+        var earlier = new DateTime(DateTime.Now.Year, 1, 1);
+        using (var writer = new StreamWriter(GlobalData.PATH_AGENT_POWEREVENTS))
+            new XmlSerializer(typeof(List<DeviceDtoWithPowerState>)).Serialize(writer, new List<DeviceDtoWithPowerState>() { new DeviceDtoWithPowerState() { DeviceDto = Guid.NewGuid(), State = (int)PowerStateEnum.Off, TimeStamp = new DateTimeOffset(earlier).ToUnixTimeSeconds() } });
+        var auth = new Auth() { StartStamp = earlier };
+        const string line = "Dec 13 10:00:10 host systemd-logind[20]: System is powering down.";
+        var stamp = (DateTime)typeof(Auth).GetMethod("GetDate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(auth, new object[] { line });
+        typeof(Auth).GetMethod("Transform", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(auth, new object[] { line, stamp });
+        var mark = _backend.Mark();
+
+        await (Task)typeof(Auth).GetMethod("SendStates", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(auth, new object[] { typeof(Auth).GetField("_pstates", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(auth) });
+
+        var off = Assert.Single(_backend.WaitReceived("api/device/SetPowerStateByDeviceId", mark));
+        Assert.Contains("\"State\":0", off.Body);
+        Assert.Contains(GlobalData.DeviceId.ToString(), off.Body);
+    }
+
     [Fact]
     public void TouchData_OfTheSessionHelper_GoesIntoTheComputerSystemOfTheHardwareReport()
     {

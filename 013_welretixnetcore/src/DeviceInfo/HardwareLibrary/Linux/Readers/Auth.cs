@@ -109,7 +109,7 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers
                     // method.
                     Task.Factory.StartNew(async () => await GlobalData.Connection.SavePowerState(oldPowerStateOn, false));
                 } 
-                if (oldPowerStateOff != null && shutdown != null && oldPowerStateOff.TimeStamp <= new DateTimeOffset(shutdown.EndTime.Value).ToUnixTimeSeconds()) {
+                if (oldPowerStateOff != null && shutdown != null && oldPowerStateOff.TimeStamp >= new DateTimeOffset(shutdown.EndTime.Value).ToUnixTimeSeconds()) {
                     off = true;
                     powerStates.Add(oldPowerStateOff);
                     Task.Factory.StartNew(async () => await GlobalData.Connection.SavePowerState(oldPowerStateOff, false));
