@@ -733,9 +733,10 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarific
             if (!string.IsNullOrEmpty(answer))
             {
                 var fullMessage = answer.Split("\r\n");
-                // The message is expected as ten CRLF-separated elements. Skip(3) then drops the
-                // request line, Connection and TimeStamp, so index 0 is Sec-WebSocket-Key.
-                if (fullMessage.Length == 10)
+                // The message is expected as ten CRLF-terminated rows, eleven elements with the
+                // empty one after the last CRLF. Skip(3) then drops the request line, Connection
+                // and TimeStamp, so index 0 is Sec-WebSocket-Key.
+                if (fullMessage.Length == 11)
                 {
                     CreateOfflineRoom result = new CreateOfflineRoom();
                     string result_response = "";
