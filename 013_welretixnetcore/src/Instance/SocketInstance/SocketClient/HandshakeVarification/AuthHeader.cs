@@ -703,7 +703,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarific
             dict.Add("Sec-WebSocket-Key: ", room.DeviceId.ToString());
             dict.Add("Sec-WebSocket-Key1: ", room.TaskId.ToString());
             dict.Add("Sec-WebSocket-Key2: ", room.Session.ToString());
-            dict.Add("Sec-Websocket-key3", room.Key);
+            dict.Add("Sec-WebSocket-Key3: ", room.Key);
 
             dict.Add("Origin: ", $"ws://{host}/");
             dict.Add($"Sec-WebSocket-Protocol: ", "remote");
