@@ -21,6 +21,12 @@ public class SessionChannelTests
         TcpEvents.EndSessionHandle += (s, e) => ended.TrySetResult();
         new Thread(() => new TcpMethods().TcpListener(port)) { IsBackground = true }.Start();
         await Task.Delay(300);
+        // Another sender resets its connection first (closing with a zero linger time); the channel stays open.
+        var reset = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        reset.Connect(IPAddress.Loopback, port);
+        reset.LingerState = new LingerOption(true, 0);
+        reset.Close();
+        await Task.Delay(300);
 
         string message = JsonConvert.SerializeObject(new TcpEventClass { TcpEnum = TcpEventEnum.EndRoom, Data = null });
         Assert.Equal(TcpEnum.Ok, TcpMethods.SendMessageTcp(port, message));

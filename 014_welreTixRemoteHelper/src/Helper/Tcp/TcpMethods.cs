@@ -25,44 +25,51 @@ namespace welreTix.RemoteHelper.Helper.Tcp
                     var stream = server.AcceptTcpClient().GetStream();
 
                     int i;
-                    while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
+                    // A reset connection or a failing handler ends only this connection, not the listener.
+                    try
                     {
-                        var data = Encoding.ASCII.GetString(bytes, 0, i);
-
-                        var obj = GetObject(data);
-                        if (obj != null)
+                        while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
                         {
-                            switch (obj.TcpEnum)
+                            var data = Encoding.ASCII.GetString(bytes, 0, i);
+
+                            var obj = GetObject(data);
+                            if (obj != null)
                             {
-                                case TcpEventEnum.RoomLogOut:
-                                    User32.LockWorkStation();
-                                    break;
+                                switch (obj.TcpEnum)
+                                {
+                                    case TcpEventEnum.RoomLogOut:
+                                        User32.LockWorkStation();
+                                        break;
 
-                                case TcpEventEnum.CreatedGatewayRoom:
-                                    TcpEvents.CreatedGatewayRoom(obj.Data);
-                                    break;
+                                    case TcpEventEnum.CreatedGatewayRoom:
+                                        TcpEvents.CreatedGatewayRoom(obj.Data);
+                                        break;
 
-                                case TcpEventEnum.CreateGatewayRoom:
-                                    TcpEvents.CreateGatewayRoom(obj.Data);
-                                    break;
+                                    case TcpEventEnum.CreateGatewayRoom:
+                                        TcpEvents.CreateGatewayRoom(obj.Data);
+                                        break;
 
-                                case TcpEventEnum.EndRoom:
-                                    TcpEvents.EndSessionEx();
-                                    break;
+                                    case TcpEventEnum.EndRoom:
+                                        TcpEvents.EndSessionEx();
+                                        break;
 
-                                case TcpEventEnum.RejectGatewayRoom:
-                                    TcpEvents.RejectAGateway(obj.Data);
-                                    break;
+                                    case TcpEventEnum.RejectGatewayRoom:
+                                        TcpEvents.RejectAGateway(obj.Data);
+                                        break;
 
-                                case TcpEventEnum.EndedGatewayRoom:
-                                    TcpEvents.EndGateway(obj.Data);
-                                    break;
+                                    case TcpEventEnum.EndedGatewayRoom:
+                                        TcpEvents.EndGateway(obj.Data);
+                                        break;
 
-                                case TcpEventEnum.EndBackgroundSession:
-                                    TcpEvents.EndBackGroundSession();
-                                    break;
+                                    case TcpEventEnum.EndBackgroundSession:
+                                        TcpEvents.EndBackGroundSession();
+                                        break;
+                                }
                             }
                         }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
             }
