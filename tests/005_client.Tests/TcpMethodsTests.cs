@@ -24,6 +24,12 @@ public class TcpMethodsTests
         try
         {
             TcpMethods.TcpListener(port);
+            // Another sender resets its connection first (closing with a zero linger time); the listener stays open.
+            var reset = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            reset.Connect(IPAddress.Loopback, port);
+            reset.LingerState = new LingerOption(true, 0);
+            reset.Close();
+            await Task.Delay(300);
             // As 013's SendRemoteUser writes it (it sends to the fixed client port), with no SubExtentionText.
             var request = new Agent.Data.TaskEventDto() { UserName = "Anna Bauer", SubExtentionText = null };
             Agent.Listener.TcpMethods.SendMessageTcp(port, JsonConvert.SerializeObject(new Agent.Data.RemoteObjects.TcpEventClass()

@@ -52,7 +52,16 @@ namespace welreTix.client.Helper
                     using (var stream = client.GetStream())
                     using (var reader = new StreamReader(stream, Encoding.ASCII))
                     {
-                        var data = reader.ReadToEnd();
+                        string data;
+                        try
+                        {
+                            data = reader.ReadToEnd();
+                        }
+                        catch (IOException)
+                        {
+                            // A reset connection loses only its own message, not the listener.
+                            continue;
+                        }
 
                         var obj = GetObject(data);
                         if (obj != null)
