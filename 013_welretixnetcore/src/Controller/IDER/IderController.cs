@@ -69,7 +69,7 @@ namespace welreTix.netcore.Controller.IDER
 
             if (isSsl)
             {
-                _socketStream = await GetSSLStream(_socketStream);
+                _socketStream = await GetSSLStream(_socketStream, url);
                 if (_socketStream == null)
                     return false;
             }
@@ -80,7 +80,7 @@ namespace welreTix.netcore.Controller.IDER
 
         }
 
-        private async Task<Stream> GetSSLStream(Stream stream)
+        private async Task<Stream> GetSSLStream(Stream stream, string host)
         {
             SslStream ssl = null;
             try
@@ -108,11 +108,11 @@ namespace welreTix.netcore.Controller.IDER
             try
             {
                 bool? authintificated = null;
-                // Adapts the Begin/End pair into a task: server-side TLS 1.3 with the stored
-                // certificate, no client certificate asked for and no revocation check.
+                // Adapts the Begin/End pair into a task: client-side TLS 1.3 to the device at host,
+                // offering the stored certificate as the client certificate, no revocation check.
                 var task = Task.Factory.FromAsync(
-                (cb, s) => ssl.BeginAuthenticateAsServer(_cerificate, false, System.Security.Authentication.SslProtocols.Tls13, false, cb, s), // begin
-                ssl.EndAuthenticateAsServer, // end
+                (cb, s) => ssl.BeginAuthenticateAsClient(host, new X509CertificateCollection { _cerificate }, System.Security.Authentication.SslProtocols.Tls13, false, cb, s), // begin
+                ssl.EndAuthenticateAsClient, // end
                 null);
                 await task.ContinueWith(t => { authintificated = true; }, TaskContinuationOptions.NotOnFaulted) // continue if success
                    .ContinueWith(t => { if (!authintificated.HasValue) authintificated = false; });

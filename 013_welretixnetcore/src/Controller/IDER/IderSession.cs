@@ -19,7 +19,7 @@ namespace welreTix.netcore.Controller.IDER
         }
 
         /// <summary>
-        /// Loads the session's server certificate (PKCS#12) from sslUrl; null when there is no
+        /// Loads the session's client certificate (PKCS#12) from sslUrl; null when there is no
         /// address or it cannot be loaded.
         /// </summary>
         private async Task<X509Certificate> GetCertificate(string sslUrl)
