@@ -710,16 +710,17 @@ namespace welreTix.client
 				}
 			}));
 		}
-		private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
+		private async void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
 		{
 			try
 			{
-				// This waits 10 s for the display change to settle. It then hides the panel and
-				// starts a fresh copy of the executable, and this process keeps running.
+				// This waits 10 s for the display change to settle. It then hides the panel,
+				// starts a fresh copy of the executable with the same arguments and ends this one.
 				// Exceptions are swallowed.
-				System.Threading.Thread.Sleep(10000);
+				await System.Threading.Tasks.Task.Delay(10000);
 				CloseMainWindowAnimation();
-				System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+				System.Diagnostics.Process.Start(System.Environment.ProcessPath, System.Environment.GetCommandLineArgs().Skip(1));
+				Application.Current.Shutdown();
 			}
 			catch (Exception ex)
 			{
