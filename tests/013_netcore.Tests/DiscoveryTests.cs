@@ -7,15 +7,17 @@ using welreTix.netcore.Data;
 using welreTix.netcore.Enum;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Snmp.Enums;
 
-public class DiscoveryTests : IClassFixture<SnmpAgentFixture>, IClassFixture<SnmpV3AgentFixture>
+public class DiscoveryTests : IClassFixture<SnmpAgentFixture>, IClassFixture<SnmpV3AgentFixture>, IClassFixture<SnmpV1V2AgentFixture>
 {
     private readonly SnmpAgentFixture _agent;
     private readonly SnmpV3AgentFixture _v3Agent;
+    private readonly SnmpV1V2AgentFixture _v1v2Agent;
 
-    public DiscoveryTests(SnmpAgentFixture agent, SnmpV3AgentFixture v3Agent)
+    public DiscoveryTests(SnmpAgentFixture agent, SnmpV3AgentFixture v3Agent, SnmpV1V2AgentFixture v1v2Agent)
     {
         _agent = agent;
         _v3Agent = v3Agent;
+        _v1v2Agent = v1v2Agent;
         GlobalData.logger ??= NullLogger<object>.Instance;
     }
 
@@ -70,5 +72,19 @@ public class DiscoveryTests : IClassFixture<SnmpAgentFixture>, IClassFixture<Snm
         await new welreTix.netcore.DeviceInfo.Limits.CustomLimits.DeviceDiscoverer().InitStart(new List<DeviceToPing> { device });
 
         Assert.Equal(VersionCode.V3, device.GetCode());
+    }
+
+    /// <summary>
+    /// A device whose SNMP limits ask for SNMPv3 but that answers v1 and v2c only (and ping) is
+    /// found with the first older version it answers.
+    /// </summary>
+    [Fact]
+    public void SnmpCustomLimitFactory_FindsADeviceThatFailsTheFirstProbe_WithAnotherVersion()
+    {
+        var link = _v1v2Agent.Address.ToString();
+
+        var version = new welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpCustomLimitFactory(Guid.NewGuid(), link).FindDevice(VersionCode.V3, link);
+
+        Assert.Equal(VersionCode.V1, version);
     }
 }

@@ -20,8 +20,8 @@ public class SnmpAgentFixture : IDisposable
     {
     }
 
-    /// <summary>The agent on the given address and port (a free one for 0), with the given community.</summary>
-    protected SnmpAgentFixture(IPAddress address, int port, string community = "public")
+    /// <summary>The agent on the given address and port (a free one for 0), with the given community, and the SNMPv3 user unless v3 is false.</summary>
+    protected SnmpAgentFixture(IPAddress address, int port, string community = "public", bool v3 = true)
     {
         _folder = Directory.CreateTempSubdirectory("snmpd").FullName;
         Address = address;
@@ -34,8 +34,8 @@ public class SnmpAgentFixture : IDisposable
         {
             "agentAddress udp:" + address + ":" + Port,
             "rocommunity " + community + " 127.0.0.1",
-            "createUser Admin",
-            "rouser Admin noauth",
+            v3 ? "createUser Admin" : "",
+            v3 ? "rouser Admin noauth" : "",
             "sysDescr /acme/printer/x1",
             "sysName testprinter",
             "sysLocation lab",
@@ -105,6 +105,16 @@ public sealed class SnmpPortAgentFixture : SnmpAgentFixture
 public sealed class SnmpV3AgentFixture : SnmpAgentFixture
 {
     public SnmpV3AgentFixture() : base(IPAddress.Parse("127.0.0.3"), 161, "private")
+    {
+    }
+}
+
+/// <summary>
+/// The agent on port 161 of 127.0.0.4 without the SNMPv3 user: a device that answers v1 and v2c only.
+/// </summary>
+public sealed class SnmpV1V2AgentFixture : SnmpAgentFixture
+{
+    public SnmpV1V2AgentFixture() : base(IPAddress.Parse("127.0.0.4"), 161, v3: false)
     {
     }
 }

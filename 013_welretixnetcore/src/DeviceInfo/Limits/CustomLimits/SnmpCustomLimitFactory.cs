@@ -2191,16 +2191,16 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
             List<VersionCode> codes = new List<VersionCode>()
                 { VersionCode.V1, VersionCode.V2, VersionCode.V2U };
-            // Except on the same list leaves it empty, so the loop below never runs. Any device
-            // that answers ping falls through to the V3 return or to null.
-            codes = codes.Except(codes).ToList();
+            // The version the first probe already failed with is not asked again; the first of
+            // the others that the device answers is returned.
+            codes = codes.Except(new List<VersionCode>() { version }).ToList();
             foreach (var code in codes)
             {
                 try
                 {
                     variablesMib = Methods.GetAllVariables("public",
                         new IPEndPoint(IPAddress.Parse(ip), 161),
-                        version, "Admin", "", "", SNMPV3AuthenticationProvider.MD5, SNMPV3PrivacyProvider.AES, 6000);
+                        code, "Admin", "", "", SNMPV3AuthenticationProvider.MD5, SNMPV3PrivacyProvider.AES, 6000);
                     return code;
                 }
                 catch
@@ -2208,9 +2208,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 }
             }
 
-            // With no probe left to run, a reachable device that is not already being tried as V3
-            // is reported as V3. A device already asked for V3 yields null, and callers treat that
-            // as "ip not found" or a timeout.
+            // When none of the other versions answers, a reachable device that is not already
+            // being tried as V3 is reported as V3. A device already asked for V3 yields null, and
+            // callers treat that as "ip not found" or a timeout.
             if (version != VersionCode.V3)
             {
                 return VersionCode.V3;
