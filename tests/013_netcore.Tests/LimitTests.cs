@@ -175,6 +175,31 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
         Assert.Contains("1.3.6.1.2.1.2.1.0", value.GetTicket().Name);
     }
 
+    /// <summary>
+    /// A name limit on the agent's sysName, polled by a walk of its system subtree as the watcher
+    /// polls it, reaches the level of the name the agent gives.
+    /// </summary>
+    [Fact]
+    public async Task SnmpNameLimit_PolledByAWalk_ReachesTheLevelOfTheAgentsName()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        GlobalData.CurrentDeviceData ??= new DeviceDto();
+        var warn = new WarnLimitListDto
+        {
+            Id = Guid.NewGuid(),
+            WarnLimit = new List<WarnLimitBase>
+            {
+                new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, ValueString = "1.3.6.1.2.1.1.5.0=testprinter" },
+                new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, ValueString = "1.3.6.1.2.1.1.5.0=otherprinter" }
+            }
+        };
+        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0/r/ntestprinter", 10, 10, warn);
+
+        await name.ConsumeLimit(Walk(name.Oid));
+
+        Assert.Equal(1, name.GetCurrentWarnLimit()?.Level);
+    }
+
     /// <summary>A report is built on the first report call and not again on the next, for a value and a name limit.</summary>
     [Fact]
     public void SnmpLimits_BuildAReportOnTheirReportCallOnly()

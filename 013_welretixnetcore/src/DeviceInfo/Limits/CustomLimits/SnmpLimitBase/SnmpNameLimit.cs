@@ -43,7 +43,6 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
         CreateDeviceTicketDto _currentticketDto;
         Dictionary<string, string> _values = new Dictionary<string, string>();
         bool _IsGet = false;
-        ConcurrentBag<VariableDate> _currentVaries = new ConcurrentBag<VariableDate>();
         ConcurrentBag<VariableDate> variables = new ConcurrentBag<VariableDate>();
         #endregion
         #region ctor
@@ -232,9 +231,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                 {
                     ErrorCnt = 0;
                 }
-                // A sample is only appended once CheckValue has stored a first one, so a limit
-                // that never passed CheckValue collects nothing here.
-                if (variables.Count > 0)
+                // The matched answers are stored as one sample; an answer without any configured
+                // id stores nothing.
+                if (results.Count > 0)
                 {
                     variables.Add(new VariableDate(results.ToArray()));
                 }
@@ -516,10 +515,10 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                 Dictionary<string, List<string>> results = new Dictionary<string, List<string>>();
                 for (int i = 0; i < _values.Count; i++)
                 {
-                    for (int j = _currentVaries.Count - 1; j >= 0; j--)
+                    for (int j = variables.Count - 1; j >= 0; j--)
                     {
 
-                        VariableDate v = _currentVaries.ElementAt(j);
+                        VariableDate v = variables.ElementAt(j);
                         if (v.Date >= cuttime)
                         {
 
@@ -635,9 +634,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
             List<ValueProbability> probs = new List<ValueProbability>();
             DateTime cuttime = DateTime.Now.AddMinutes(-CurrentWarnLimit);
             List<string> results = new List<string>();
-            for (int i = _currentVaries.Count - 1; i >= 0; i--)
+            for (int i = variables.Count - 1; i >= 0; i--)
             {
-                VariableDate v = _currentVaries.ElementAt(i);
+                VariableDate v = variables.ElementAt(i);
                 if (v.Date >= cuttime)
                 {
                     results.Add(v.Variable[0].Data.ToString());
