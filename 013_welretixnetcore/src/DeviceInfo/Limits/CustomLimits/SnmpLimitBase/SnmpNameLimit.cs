@@ -414,23 +414,20 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
             for (int j = 0; j < variables.Count; j++)
             {
                 VariableDate v = variables.ElementAt(j);
-                for (int i = 0; i < _values.Count; i++)
+                for (int k = 0; k < v.Variable.Length; k++)
                 {
-                    for (int k = 0; k < v.Variable.Length; k++)
+                    if (results.ContainsKey(v.Variable[k].Id.ToString()))
                     {
-                        if (results.ContainsKey(v.Variable[k].Id.ToString()))
-                        {
-                            results[v.Variable[k].Id.ToString()].Add(v.Variable[k].Data.ToString());
-                            break;
-
-                        }
-                        else
-                        {
-                            results.Add(v.Variable[k].Id.ToString(), new List<string>() { v.Variable[k].Data.ToString() });
-                            break;
-                        }
+                        results[v.Variable[k].Id.ToString()].Add(v.Variable[k].Data.ToString());
+                        break;
 
                     }
+                    else
+                    {
+                        results.Add(v.Variable[k].Id.ToString(), new List<string>() { v.Variable[k].Data.ToString() });
+                        break;
+                    }
+
                 }
 
             }
