@@ -97,8 +97,8 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
                 {
                     if (dataAccess.Any(y => y.IsTree))
                     {
-                        // The event sender is null; subscribers get the whole batch of tree
-                        // entries at once.
+                        // The whole batch of tree entries goes as the sender with a null event
+                        // argument; subscribers (TestFactory) take a list sender item by item.
                         TryTree?.Invoke(TransformToTree(dataAccess.Where(y=>y.IsTree)), null);
                     }
                     if (dataAccess.Any(y => !y.IsTree))
