@@ -214,6 +214,23 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
         Assert.Null(name.GetReport());
     }
 
+    /// <summary>
+    /// A name limit on two ids of the agent's system subtree, polled by a walk, reports the value
+    /// of each of them.
+    /// </summary>
+    [Fact]
+    public async Task SnmpNameLimit_PolledByAWalk_ReportsEachConfiguredId()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0/r/ntestprinter/r/n1.3.6.1.2.1.1.6.0/r/nlab", 10, 10, null);
+
+        await name.ConsumeLimit(Walk(name.Oid));
+
+        var report = name.GetReport();
+        Assert.Contains("testprinter", report);
+        Assert.Contains("lab", report);
+    }
+
     /// <summary>A warn time under 10 asks for the OID on every pass, for a name and a value limit.</summary>
     [Fact]
     public void SnmpLimits_WithAWarnTimeUnderTen_AskForTheirOid()

@@ -476,7 +476,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                     for (int k = 0; k < v.Variable.Length; k++)
                     {
 
-                        if (_values.ContainsKey(v.Variable[k].Id.ToString()))
+                        if (_values.Keys.ElementAt(i) == v.Variable[k].Id.ToString())
                         {
                             if (results.ContainsKey(v.Variable[k].Id.ToString()))
                             {
