@@ -52,10 +52,13 @@ public class DeploymentTests : IDisposable
     /// <summary>
     /// A package deployment the backend assigns: the agent takes it as its current deployment,
     /// reports it running, fetches the package from the place the mapping names, starts it (a
-    /// shell script here) and reports it deployed.
+    /// shell script here) and reports it deployed; a Windows Update mapping listed before it is
+    /// passed over.
     /// </summary>
-    [Fact]
-    public async Task AssignedPackageDeployment_IsFetched_Run_AndReportedDeployed()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task AssignedPackageDeployment_IsFetched_Run_AndReportedDeployed(bool behindAWindowsUpdateMapping)
     {
         var mark = _backend.Mark();
         var marker = Path.Combine(_dir, "installed.txt");
@@ -70,7 +73,8 @@ public class DeploymentTests : IDisposable
             Content = new List<DeploymentDataSettingParameterDto> { new DeploymentDataSettingParameterDto { Name = "FileName", Value = "install.sh" } },
             DeploymentTicketId = Guid.NewGuid()
         };
-        _backend.Hand("api/device/GetDeploymentMappings", new[] { mapping });
+        var windowsUpdate = new DeploymentMappingDto { MappingID = Guid.NewGuid(), DeviceID = GlobalData.DeviceId, Status = DeploymentMappingDto.DeploymentMappingStatusEnum.WindowsUpdateCheck };
+        _backend.Hand("api/device/GetDeploymentMappings", behindAWindowsUpdateMapping ? new[] { windowsUpdate, mapping } : new[] { mapping });
         var controller = new DeploymentController(NullLogger<object>.Instance, null, null, null, null, null, new NoGateway()) { CheckDeploymentCounter = 100 };
 
         await controller.CheckForDeployments();

@@ -351,7 +351,7 @@ namespace welreTix.netcore.Controller
                         if (deploymentMappingData.Status == DeploymentMappingDto.DeploymentMappingStatusEnum.WindowsUpdateCheck ||
                             deploymentMappingData.Status == DeploymentMappingDto.DeploymentMappingStatusEnum.WindowsUpdateInstall)
                         {
-                            return;
+                            continue;
                         }
                         else if (deploymentMappingData.Status == DeploymentMappingDto.DeploymentMappingStatusEnum.ProcessCustomAgent)
                         {
