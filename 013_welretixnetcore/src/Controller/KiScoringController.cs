@@ -325,6 +325,10 @@ Return $Return
                             }
                         }
                     }
+                    // A cmdlet that failed without stopping the script left its scores at 0, so
+                    // such a run is a failure, not a result.
+                    if (ps.Streams.Error.Count > 0)
+                        throw new InvalidOperationException(string.Join(Environment.NewLine, ps.Streams.Error));
                     // Zusätzliche Prüfung: Unterstützung der Befehlssätze Avx, Avx2, Avx512
                     aiKiScoringResultData.AvxSupported = Avx.IsSupported; // AVX-Instruktionen unterstützt?
                     aiKiScoringResultData.Avx2Supported = Avx2.IsSupported; // AVX2-Instruktionen unterstützt?
