@@ -101,6 +101,27 @@ public class UpdateTests : IDisposable
         Assert.Equal(tagUpdateOperation.uoUninstallation, WindowsUpdateAgent.History[^1].Operation);
     }
 
+    /// <summary>
+    /// The inventory lists a pending definition update (one of the recurring KB numbers) among the
+    /// recurring updates, apart from the ordinary pending ones.
+    /// </summary>
+    [Fact]
+    public async Task Inventory_ListsARecurringUpdateApart()
+    {
+        GlobalData.PATH_AGENT_LOCALCACHE = Path.Combine(_dir, "LocalDeviceCache.json");
+        GlobalData.CurrentLocalCache = new LocalCacheController();
+        GlobalData.CurrentLocalCache.InitLocalCache();
+        var definitions = Offer("KB2267602");
+        var ordinary = Offer("KB5000020");
+
+        Assert.True(await new WindowsUpdateController(NullLogger<object>.Instance).UpdateDeviceInfoInDatabase());
+
+        var inventory = GlobalData.CurrentLocalCache.ActualDeviceCache.LocalWindowsUpdateInfo;
+        Assert.Contains(definitions.Title, inventory.RecurringUpdatesJson);
+        Assert.DoesNotContain(definitions.Title, inventory.NotInstalledUpdatesJson);
+        Assert.Contains(ordinary.Title, inventory.NotInstalledUpdatesJson);
+    }
+
     [Fact]
     public void AMTController_StartsTheHelperOfTheGeneration_WithItsArguments_AndReadsItsExitCode()
     {

@@ -2462,7 +2462,7 @@ namespace welreTix.netcore.Controller
                         continue;
                     if (notInstalledKbIds.Contains(windowsUpdate.UpdateKbId, StringComparer.OrdinalIgnoreCase))
                         windowsUpdate.UpdateIsRunning = true;
-                    if (IsRecurringUpdate(windowsUpdate.UpdateKbId))
+                    if (IsRecurringUpdate(update.KBArticleIDs?.Count > 0 ? "KB" + update.KBArticleIDs[0] : null))
                         recurringUpdates.Add(windowsUpdate);
                     else if (windowsUpdate.DeploymentAction == DeploymentAction.daOptionalInstallation)
                         optionalUpdates.Add(windowsUpdate);
