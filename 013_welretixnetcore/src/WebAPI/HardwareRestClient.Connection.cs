@@ -35,9 +35,8 @@ namespace welreTix.netcore.WebAPI
             {
 
                 RestResponse response = null;
-                // The id list is not attached to this request; the server receives only the bearer
-                // token.
                 var request = new RestRequest($"api/gateway/GetDeploymentMappingsOffline", Method.Post);
+                request.AddJsonBody(JsonConvert.SerializeObject(id));
                 request.AddHeader("Authorization", $"Bearer {CurrentToken.Token}");
                 try
                 {
