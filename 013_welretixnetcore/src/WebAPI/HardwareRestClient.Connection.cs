@@ -663,22 +663,21 @@ namespace welreTix.netcore.WebAPI
         }
 
         /// <summary>
-        /// Loops until a login succeeds, with no delay or upper bound; while the backend keeps
-        /// refusing, the awaiting caller never returns.
+        /// Logs in once; null when the login fails, which leaves CurrentToken as it was.
         /// </summary>
         internal async Task<AuthResponse> GetToken()
         {
-            AuthResponse token = null;
-            while (token == null)
+            AuthResponse token = await GetAuthToken();
+            if (token == null)
             {
-                token = await GetAuthToken();
+                return null;
             }
             CurrentToken = token;
             return CurrentToken;
         }
         /// <summary>
         /// A token that is already held is returned without checking its expiry; only when none is
-        /// held does this loop like GetToken.
+        /// held does this log in, looping until a login succeeds.
         /// </summary>
         internal async Task<string> GetTokenString()
         {
