@@ -41,7 +41,7 @@ public partial class HubConnector : IAsyncDisposable
     /// <summary>
     /// A restart reuses the built connection and only tries while the outage is under four minutes
     /// old; otherwise the connection is built and handlers are registered. Errors are logged, and
-    /// the return value is true only when the state ends as Connected.
+    /// the return value, which IsActive takes, is true only when the state ends as Connected.
     /// </summary>
     public async Task<bool> Start(bool isRestarting = false)
     {
@@ -119,7 +119,7 @@ public partial class HubConnector : IAsyncDisposable
         {
             GlobalData.logger.LogError("connection start failed " + e.Message);
         }
-        return connection != null && connection.State == HubConnectionState.Connected;
+        return IsActive = connection != null && connection.State == HubConnectionState.Connected;
     }
 
     /// <summary>

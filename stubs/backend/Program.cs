@@ -50,6 +50,13 @@ app.MapPost("/_stub/data/{**route}", async (string route, int? status, bool? onc
 });
 app.MapDelete("/_stub/data/{**route}", (string route) => store.Drop(route));
 app.MapGet("/_stub/hub/{**hub}", (string hub) => store.Connections(hub));
+// Aborts the hub's connections (or the one ?connection= names), as a dropped network would;
+// clients that reconnect come back.
+app.MapDelete("/_stub/hub/{**hub}", (string hub, string connection) =>
+{
+    foreach (var client in store.Clients.Where(c => c.Value == Store.Key(hub) && (connection == null || c.Key.ConnectionId == connection)))
+        client.Key.GetHttpContext()?.Abort();
+});
 // The body is the JSON array of the arguments; the last path segment is the client method.
 app.MapPost("/_stub/hub/{**path}", async (string path, HttpRequest request, IHubContext<StubHub> hubs) =>
 {

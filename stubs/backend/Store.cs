@@ -35,6 +35,9 @@ namespace welreTix.backend
         readonly ConcurrentDictionary<string, List<Served>> _served = new();
         readonly ConcurrentDictionary<string, int> _connections = new();
 
+        /// <summary>The connected hub clients, each with its hub key.</summary>
+        public ConcurrentDictionary<Microsoft.AspNetCore.SignalR.HubCallerContext, string> Clients { get; } = new();
+
         /// <summary>Routes are matched without leading/trailing slashes and without case.</summary>
         public static string Key(string route) => (route ?? "").Trim('/').ToLowerInvariant();
 

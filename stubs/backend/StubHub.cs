@@ -28,12 +28,14 @@ namespace welreTix.backend
             var hub = Store.Key(Context.GetHttpContext()?.Request.Path.Value);
             Context.Items["hub"] = hub;
             _store.Connected(hub, 1);
+            _store.Clients[Context] = hub;
             await Groups.AddToGroupAsync(Context.ConnectionId, hub);
         }
 
         public override Task OnDisconnectedAsync(Exception exception)
         {
             _store.Connected(HubKey, -1);
+            _store.Clients.TryRemove(Context, out _);
             return Task.CompletedTask;
         }
 

@@ -67,6 +67,30 @@ public class SocketTests
     }
 
     [Fact]
+    public async Task Hub_ReconnectingAfterADrop_RaisesTheReconnectFlags()
+    {
+        var flag = GlobalData.ReceiverFlag;
+        GlobalData.Reconnected = new bool[2];
+        var hub = new HubConnector();
+        try
+        {
+            Assert.True(await hub.Start(false));
+            _backend.DropConnection("hubs/development", hub.connection.ConnectionId);
+            for (int i = 0; i < 300 && !GlobalData.Reconnected[1]; i++)
+                await Task.Delay(100);
+
+            Assert.Equal(new[] { true, true }, GlobalData.Reconnected);
+            Assert.Equal(HubInitState.All, GlobalData.ReceiverFlag);
+        }
+        finally
+        {
+            GlobalData.ReceiverFlag = flag;
+            GlobalData.Reconnected = new bool[2];
+            await hub.EndAsync();
+        }
+    }
+
+    [Fact]
     public async Task Hub_RestartAfterAFailedTry_ConnectsOnceTheBackendAnswersAgain()
     {
         var hub = new HubConnector();

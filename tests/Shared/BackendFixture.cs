@@ -116,6 +116,9 @@ public class BackendFixture : IDisposable
 
     public int Connections(string hub) => int.Parse(Http.GetStringAsync($"_stub/hub/{hub.Trim('/')}").Result);
 
+    /// <summary>Aborts the connection <paramref name="connectionId"/> of <paramref name="hub"/>, as a dropped network would.</summary>
+    public void DropConnection(string hub, string connectionId) => Http.DeleteAsync($"_stub/hub/{hub.Trim('/')}?connection={connectionId}").Result.EnsureSuccessStatusCode();
+
     string Post(string path, HttpContent content)
     {
         var response = Http.PostAsync(path, content).Result;
