@@ -87,4 +87,19 @@ public class DiscoveryTests : IClassFixture<SnmpAgentFixture>, IClassFixture<Snm
 
         Assert.Equal(VersionCode.V1, version);
     }
+
+    /// <summary>
+    /// A limit that asks for SNMPv2 of a device that answers SNMPv3 only is refused with the
+    /// error of its SNMPv3 user (here one without a password).
+    /// </summary>
+    [Fact]
+    public async Task SnmpCustomLimitFactory_RefusesAV2LimitOfAV3OnlyDevice_WithItsUserError()
+    {
+        var link = _v3Agent.Address.ToString();
+        var limit = new SNMPLimitBase { Type = ArtOfProgrammingType.SNMPV2, Snmp = new List<SnmpUserData> { new SnmpUserData { UserName = "Admin", Pwd = "" } }, Snmps = new List<SnmpDataWithWarnlimit> { new SnmpDataWithWarnlimit { Oid = "1.3.6.1.2.1.1.5.0" } } };
+
+        var error = await new welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpCustomLimitFactory(Guid.NewGuid(), link).CheckSnmpBase(limit);
+
+        Assert.Equal("Admin bug", error);
+    }
 }

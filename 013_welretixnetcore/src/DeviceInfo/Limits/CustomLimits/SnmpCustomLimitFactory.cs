@@ -2075,10 +2075,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                     if (snmp.Snmp != null && snmp.Snmp.Count > 0)
                     {
                         string r;
-                        // The test is reversed compared with the branch above. A non-empty failure
-                        // message switches the type to V3, and a null result (success) is returned
-                        // as if it were the error.
-                        if (!string.IsNullOrEmpty(r = FindAnswers(DeviceLink, snmp.Snmp)))
+                        // As in the branch above, a user that answers (null) switches the type to
+                        // V3 before the OID check; any other result is returned as the error.
+                        if ((r = FindAnswers(DeviceLink, snmp.Snmp)) == null)
                         {
                             snmp.Type = SetVersion(result.Value);
                         }
