@@ -260,7 +260,7 @@ public class HostedServiceTests : IDisposable, IClassFixture<SnmpPortAgentFixtur
     {
         var job = new DeploymentMappingDto() { MappingID = Guid.NewGuid(), DeviceID = GlobalData.DeviceId, DeploymentTicketId = Guid.NewGuid(), DeploymentData = new DeploymentDataDto() { DeploymentTyp = welreTix.netcore.Data.Enums.DeploymentDataDtoTyp.ChocoUninstall, Content = content, CurrentTaskId = Guid.NewGuid() } };
         var hub = new welreTix.netcore.Instance.Hubs.DataConnectors.HubConnector();
-        Assert.True(await hub.Start(false));
+        Assert.True(await hub.StartHeardAsync(_backend));
         Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { job }) > 0);
         GlobalData.DeploymentTaskDelay = 100;
         GlobalData.DeploymentTaskRunning = true;

@@ -133,7 +133,7 @@ public class DeploymentTests : IDisposable
         var mapping = ShellScriptMapping(file, DeploymentMappingDto.DeploymentMappingStatusEnum.ExecuteShellScript);
         _backend.Hand("api/device/GetDeploymentMappings", new[] { mapping });
         var hub = new HubConnector();
-        Assert.True(await hub.Start(false));
+        Assert.True(await hub.StartHeardAsync(_backend));
 
         Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { mapping }) > 0);
         var update = await PassUntilReported(NewController(), mapping, mark);
@@ -209,7 +209,7 @@ public class DeploymentTests : IDisposable
             DeploymentData = job
         };
         var hub = new HubConnector();
-        Assert.True(await hub.Start(false));
+        Assert.True(await hub.StartHeardAsync(_backend));
 
         Assert.True(_backend.Push("hubs/development", "ReceiveNewDeployments", (object)new[] { mapping }) > 0);
         var update = await PassUntilReported(NewController(), mapping, mark);

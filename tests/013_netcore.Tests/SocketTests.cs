@@ -74,7 +74,7 @@ public class SocketTests
         var hub = new HubConnector();
         try
         {
-            Assert.True(await hub.Start(false));
+            Assert.True(await hub.StartHeardAsync(_backend));
             _backend.DropConnection("hubs/development", hub.connection.ConnectionId);
             for (int i = 0; i < 300 && !GlobalData.Reconnected[1]; i++)
                 await Task.Delay(100);
