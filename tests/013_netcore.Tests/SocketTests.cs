@@ -180,6 +180,10 @@ public class SocketTests
 
         Assert.StartsWith("GET / m4aremote HTTP / 1.1\r\nConnection: Upgrade\r\n", header);
         Assert.EndsWith($"\r\nSec-WebSocket-Key: {GlobalData.DeviceId}\r\nSec-WebSocket-Key1: {ownId}\r\nSec-WebSocket-Key2: event\r\nSec-WebSocket-Key3: message\r\nOrigin: 10.0.0.2\r\nSec-WebSocket-Protocol: ping\r\nSec-WebSocket-Location: 10.0.0.1\r\n", header);
+
+        // The gateway's pong comes back in the same form and is read back.
+        var pong = AuthHeader.ParsePingPong(AuthHeader.CreatePing("10.0.0.2", "10.0.0.1", GlobalData.DeviceId, ownId, "pong"));
+        Assert.Equal("pong", pong?.Session);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using welreTix.netcore.Data.RemoteObjects.Signalling;
 using welreTix.netcore.Data.RemoteObjects.WebSocketsModel;
 using welreTix.netcore.Enum;
+using System.Globalization;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -142,7 +143,10 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarific
                     //TimeStamp: 20.02.2023 16:25:19:1728
                     if (fullArray[0].Contains("TimeStamp: "))
                     {
-                        if (DateTime.TryParse(fullArray[0].Replace("TimeStamp: ", ""), out var time))
+                        // The builders write DateTime.UtcNow as "dd.MM.yyyy hh:mm:ss:ffff" (HH reads their
+                        // hours too). It is read as UTC and held as local time, as the callers compare
+                        // it with DateTime.Now.
+                        if (DateTime.TryParseExact(fullArray[0].Replace("TimeStamp: ", ""), "dd.MM.yyyy HH:mm:ss:ffff", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var time))
                         {
                             resultData.TimeStamp = time;
                         }
