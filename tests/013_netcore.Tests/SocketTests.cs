@@ -184,6 +184,8 @@ public class SocketTests
         // The gateway's pong comes back in the same form and is read back.
         var pong = AuthHeader.ParsePingPong(AuthHeader.CreatePing("10.0.0.2", "10.0.0.1", GlobalData.DeviceId, ownId, "pong"));
         Assert.Equal("pong", pong?.Session);
+        var pongWithError = AuthHeader.ParsePingPong(AuthHeader.CreatePing("10.0.0.2", "10.0.0.1", GlobalData.DeviceId, ownId, "pong", "event", "message"));
+        Assert.Equal("message", pongWithError?.ErrorMessage);
     }
 
     [Fact]

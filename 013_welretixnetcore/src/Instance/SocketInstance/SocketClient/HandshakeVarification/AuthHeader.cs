@@ -137,7 +137,7 @@ namespace welreTix.netcore.Instance.SocketInstance.SocketClient.HandshakeVarific
 
                 // The count includes the empty element left by the final CRLF. Key2 and Key3 are
                 // optional, which explains the range.
-                if (fullArray.Length >= 6 && fullArray.Length <= 8)
+                if (fullArray.Length >= 6 && fullArray.Length <= 9)
                 {
                     int shift = 0;
                     //TimeStamp: 20.02.2023 16:25:19:1728
