@@ -137,7 +137,7 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
         GlobalData.CurrentDeviceData ??= new DeviceDto();
         var warn = new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, Value = 1 } } };
         var value = Transformer.TransformSnmpLimit(Guid.NewGuid(), "interfaces", "1.3.6.1.2.1.2.1.0", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, null, 10, 10, warn);
-        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0/r/ntestprinter", 10, 10, null);
+        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0\r\ntestprinter", 10, 10, null);
         return (value, name);
     }
 
@@ -193,7 +193,7 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
                 new WarnLimitBase { Id = Guid.NewGuid(), Level = 2, ValueString = "1.3.6.1.2.1.1.5.0=otherprinter" }
             }
         };
-        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0/r/ntestprinter", 10, 10, warn);
+        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0\r\ntestprinter", 10, 10, warn);
 
         await name.ConsumeLimit(Walk(name.Oid));
 
@@ -215,14 +215,14 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
     }
 
     /// <summary>
-    /// A name limit on two ids of the agent's system subtree, polled by a walk, reports the value
-    /// of each of them.
+    /// A name limit on two ids of the agent's system subtree (ids and values given one per line),
+    /// polled by a walk, reports the value of each of them.
     /// </summary>
     [Fact]
     public async Task SnmpNameLimit_PolledByAWalk_ReportsEachConfiguredId()
     {
         GlobalData.logger = NullLogger<object>.Instance;
-        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0/r/ntestprinter/r/n1.3.6.1.2.1.1.6.0/r/nlab", 10, 10, null);
+        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0\r\ntestprinter\r\n1.3.6.1.2.1.1.6.0\r\nlab", 10, 10, null);
 
         await name.ConsumeLimit(Walk(name.Oid));
 

@@ -118,7 +118,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
         }
 
         /// <summary>
-        /// Splits on the literal text "/r/n" into alternating key and value entries; an odd count,
+        /// Splits on line breaks ("\r\n") into alternating key and value entries; an odd count,
         /// an empty input or any key that fails to parse as an object identifier yields null.
         /// Duplicate keys keep the first value.
         /// </summary>
@@ -126,7 +126,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
         {
             if (!string.IsNullOrEmpty(val))
             {
-                string[] Entry = val.Split("/r/n");
+                string[] Entry = val.Split("\r\n");
                 if (Entry.Length > 0 && Entry.Length % 2 == 0)
                 {
                     var vg = new Dictionary<string, string>();
@@ -152,13 +152,13 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
         /// <summary>
         /// Same pairing as TransformMessages but keeps order and duplicates and does no key check;
-        /// "a/r/n1/r/nb/r/n2" gives [(a,1),(b,2)].
+        /// "a\r\n1\r\nb\r\n2" gives [(a,1),(b,2)].
         /// </summary>
         internal static (string, string)[] TransformValue(string? val)
         {
             if (!string.IsNullOrEmpty(val))
             {
-                string[] Entry = val.Split("/r/n");
+                string[] Entry = val.Split("\r\n");
                 if (Entry.Length > 0 && Entry.Length % 2 == 0)
                 {
                     var vg = new (string, string)[Entry.Length / 2];

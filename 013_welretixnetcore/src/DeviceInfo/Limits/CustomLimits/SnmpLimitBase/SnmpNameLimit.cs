@@ -105,7 +105,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
                 if (!_IsGet)
                 {
 
-                    if (Value.Contains("/r/n"))
+                    if (Value.Contains("\r\n"))
                     {
                         Dictionary<string, string> vals = Transformer.TransformMessages(Value);
                         if (vals != null && vals.Count > 0)
