@@ -231,6 +231,34 @@ public class SnmpLimitTests : IClassFixture<SnmpAgentFixture>
         Assert.Contains("lab", report);
     }
 
+    /// <summary>
+    /// Trimming old samples (report time 1, warn time 10: every sample is older than the cut-off,
+    /// so 6 of 10 go) keeps the newest ones, for a value and a name limit.
+    /// </summary>
+    [Fact]
+    public async Task SnmpLimits_TrimmingTheirSamples_KeepsTheNewest()
+    {
+        GlobalData.logger = NullLogger<object>.Instance;
+        var warn = new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, Value = 1 } } };
+        var value = Transformer.TransformSnmpLimit(Guid.NewGuid(), "interfaces", "1.3.6.1.2.1.2.1.0", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Get, null, 10, 1, warn);
+        var name = Transformer.TransformSnmpLimit(Guid.NewGuid(), "system", "1.3.6.1.2.1.1", welreTix.netcore.Controller.Recognizer.ServiceRecognizer.SnmpType.Walk, "1.3.6.1.2.1.1.5.0\r\nprinter", 10, 1, null);
+        for (int i = 1; i <= 10; i++)
+        {
+            Assert.True(value.CheckValue(new List<Variable> { new Variable(new ObjectIdentifier(value.Oid), new Integer32(i)) }));
+            await name.ConsumeLimit(new List<Variable> { new Variable(new ObjectIdentifier("1.3.6.1.2.1.1.5.0"), new OctetString("printer" + i)) });
+            Thread.Sleep(2);
+        }
+
+        await value.RemoveOld();
+        await name.RemoveOld();
+
+        var report = JObject.Parse(value.GetReport());
+        Assert.Equal(7, (double)report["MinValue"]);
+        Assert.Equal(10, (double)report["MaxValue"]);
+        var names = JObject.Parse(name.GetReport())["ValueProbability"][0]["Values"].Select(y => (string)y["Name"]).OrderBy(y => y);
+        Assert.Equal(new[] { "printer10", "printer7", "printer8", "printer9" }, names);
+    }
+
     /// <summary>A warn time under 10 asks for the OID on every pass, for a name and a value limit.</summary>
     [Fact]
     public void SnmpLimits_WithAWarnTimeUnderTen_AskForTheirOid()

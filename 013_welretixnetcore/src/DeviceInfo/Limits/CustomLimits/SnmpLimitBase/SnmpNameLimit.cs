@@ -440,8 +440,8 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
         }
         /// <summary>
         /// Drops samples older than 2 * CurrentReportLimit minutes; for example, a limit of 15
-        /// keeps the last 30 minutes. The scan stops at the first sample inside the window, so it
-        /// relies on the bag's enumeration order matching arrival time.
+        /// keeps the last 30 minutes. The bag keeps no order, so the samples are scanned oldest
+        /// first by their own time, and the scan stops at the first sample inside the window.
         /// </summary>
         private void RemoveLasts()
         {
@@ -451,16 +451,17 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
 
 
             int i = 0;
-            for (i = 0; i < variables.Count; i++)
+            var ordered = variables.OrderBy(y => y.Date).ToList();
+            for (i = 0; i < ordered.Count; i++)
             {
-                if (variables.ElementAt(i).Date < start)
+                if (ordered[i].Date < start)
                     continue;
                 else
                     break;
             }
-            if (i < variables.Count)
+            if (i < ordered.Count)
             {
-                variables = new ConcurrentBag<VariableDate>(variables.Skip(i - 1).ToArray());
+                variables = new ConcurrentBag<VariableDate>(ordered.Skip(i - 1).ToArray());
             }
             else
                 variables.Clear();
@@ -631,9 +632,10 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
             List<ValueProbability> probs = new List<ValueProbability>();
             DateTime cuttime = DateTime.Now.AddMinutes(-CurrentWarnLimit);
             List<string> results = new List<string>();
-            for (int i = variables.Count - 1; i >= 0; i--)
+            var ordered = variables.OrderBy(y => y.Date).ToList();
+            for (int i = ordered.Count - 1; i >= 0; i--)
             {
-                VariableDate v = variables.ElementAt(i);
+                VariableDate v = ordered[i];
                 if (v.Date >= cuttime)
                 {
                     results.Add(v.Variable[0].Data.ToString());
@@ -727,11 +729,12 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
             if (variables.Count > 3)
             {
                 int i = 0;
-                for (i = 0; i < variables.Count; i++)
+                var ordered = variables.OrderBy(y => y.Date).ToList();
+                for (i = 0; i < ordered.Count; i++)
                 {
-                    // The first sample newer than the cutoff, found within the first 90% of the
-                    // bag, marks where the kept part starts.
-                    if (variables.ElementAt(i).Date > startval && i < 0.9 * variables.Count)
+                    // The first sample newer than the cutoff, found within the oldest 90% of the
+                    // samples, marks where the kept part starts.
+                    if (ordered[i].Date > startval && i < 0.9 * ordered.Count)
                     {
                         if (i > 0)
                         {
@@ -746,14 +749,14 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
         }
         /// <summary>
         /// For counts up to 4 one entry fewer is skipped, so a small trim keeps the element at the
-        /// boundary.
+        /// boundary. The oldest samples, by their own time, are skipped.
         /// </summary>
         private ConcurrentBag<VariableDate> RemoveWalkElements(double skipElement)
         {
             if (skipElement > 4)
-                return new ConcurrentBag<VariableDate>(variables.Skip((int)(skipElement)));
+                return new ConcurrentBag<VariableDate>(variables.OrderBy(y => y.Date).Skip((int)(skipElement)));
             else
-                return new ConcurrentBag<VariableDate>(variables.Skip((int)(skipElement) - 1));
+                return new ConcurrentBag<VariableDate>(variables.OrderBy(y => y.Date).Skip((int)(skipElement) - 1));
         }
         #endregion
         /// <summary>

@@ -284,16 +284,18 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
             var offset = new TimeSpan(0, 2 * CurrentReportLimit, 0);
             now -= offset;
             int position = 0;
-            for (position = 0; position < variables.Count; position++)
+            // The bag keeps no order, so the samples are walked oldest first by their own time.
+            var ordered = variables.OrderBy(y => y.DateTime).ToList();
+            for (position = 0; position < ordered.Count; position++)
             {
-                if(variables.ElementAt(position).DateTime >= now)
+                if(ordered[position].DateTime >= now)
                     break;
             }
-            if(position < variables.Count)
+            if(position < ordered.Count)
             {
                 // Skip(position - 1) keeps one sample older than the cut-off; with position 0 it
                 // skips nothing.
-                variables = new ConcurrentBag<VariableValue>(variables.Skip(position - 1).ToArray());
+                variables = new ConcurrentBag<VariableValue>(ordered.Skip(position - 1).ToArray());
             }
             else
             {
@@ -378,11 +380,12 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
             if(variables.Count > 3)
             {
                 var index = 0;
-                for(index = 0; index < variables.Count; index++)
+                var ordered = variables.OrderBy(y => y.DateTime).ToList();
+                for(index = 0; index < ordered.Count; index++)
                 {
                     // Trimming stops at the first recent sample, but only within the oldest 90 %,
                     // so at least a tenth of the buffer survives.
-                    if (variables.ElementAt(index).DateTime > now && index < 0.9*variables.Count)
+                    if (ordered[index].DateTime > now && index < 0.9*ordered.Count)
                     {
                         if(index > 0)
                         {
@@ -464,14 +467,15 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
         }
         private ConcurrentBag<VariableValue> RemoveWalkElements(double skipElement)
         {
-            // Small counts skip one fewer element, so a skip of 0 or 1 keeps the whole buffer.
+            // Small counts skip one fewer element, so a skip of 0 or 1 keeps the whole buffer. The
+            // oldest samples, by their own time, are skipped.
             if (skipElement > 4)
             {
-                return new ConcurrentBag<VariableValue>(variables.Skip((int)skipElement));
+                return new ConcurrentBag<VariableValue>(variables.OrderBy(y => y.DateTime).Skip((int)skipElement));
             }
             else
             {
-                return new ConcurrentBag<VariableValue>(variables.Skip(((int)skipElement) - 1));
+                return new ConcurrentBag<VariableValue>(variables.OrderBy(y => y.DateTime).Skip(((int)skipElement) - 1));
             }
         }
         private void CreateNewTicket(WarnLimitBase warnLimitsDto)
