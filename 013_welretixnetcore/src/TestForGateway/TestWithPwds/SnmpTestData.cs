@@ -33,6 +33,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
         public bool IsTree { get; set; }
         public string Name { get; set; }
         public Guid DeviceId { get; set; }
+        public Guid WikiId { get; set; }
         public Dictionary<string, List<OidValue>>? Result { get; set; }
     }
 }

@@ -170,7 +170,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds
         {
             return new WikiReportModel
             {
-                WikiId = WikiId,
+                WikiId = item.WikiId,
                 DeviceId = item.DeviceId,
                 Name = item.Name,
                 Value = TransformElementValue(item.Snmp, item.Result)

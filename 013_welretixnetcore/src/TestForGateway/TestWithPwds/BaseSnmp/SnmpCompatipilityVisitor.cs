@@ -511,6 +511,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
                 {
                     Snmp = ServiceRecognizer.SnmpType.Get,
                     DeviceId = DeviceId,
+                    WikiId = Wiki,
                     Ip = IP,
                     Name = "SNMP Base",
                     Result = keysGet
@@ -522,6 +523,7 @@ namespace welreTix.netcore.TestForGateway.TestWithPwds.BaseSnmp
                 {
                     Snmp = ServiceRecognizer.SnmpType.Walk,
                     DeviceId = DeviceId,
+                    WikiId = Wiki,
                     Ip = IP,
                     Name = "SNMP Base",
                     Result = keysWalk
