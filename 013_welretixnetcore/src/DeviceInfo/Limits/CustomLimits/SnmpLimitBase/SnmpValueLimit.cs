@@ -450,10 +450,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase
         }
         private List<double> GetCurrentValue()
         {
-            // Looks back two warn periods; this uses UTC, unlike the trimming methods, which use
-            // local time.
+            // Looks back two warn periods, in local time as the samples are stamped.
             var minus =-2d*this.CurrentWarnLimit;
-            var lastTime = DateTime.UtcNow.AddMinutes(Math.Round(minus, MidpointRounding.AwayFromZero));
+            var lastTime = DateTime.Now.AddMinutes(Math.Round(minus, MidpointRounding.AwayFromZero));
             var onlyIfs = new List<double>();
             for (int index = variables.Count -  1; index > -1; index--)
             {
