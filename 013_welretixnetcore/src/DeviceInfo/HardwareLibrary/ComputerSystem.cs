@@ -181,7 +181,10 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
         public void Add(byte[] data)
         {
 
+            long position = _streamInterim.Position;
+            _streamInterim.Position = _streamInterim.Length;
             _streamInterim.Write(data, 0, data.Length);
+            _streamInterim.Position = position;
             currentSize += data.Length;
 
         }
