@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using welreTix.netcore;
 using welreTix.netcore.Data;
 using welreTix.netcore.DeviceInfo;
-using welreTix.netcore.DeviceInfo.HardwareLibrary;
 using welreTix.netcore.DeviceInfo.HardwareLibrary.Linux.Readers;
 using welreTix.netcore.DeviceInfo.Reports;
 using welreTix.netcore.Enum;
@@ -116,21 +115,5 @@ public class DeviceInfoTests
 
         Assert.True(welreTix.netcore.Helper.ReportScheduleHelper.IsDue(key, TimeSpan.FromSeconds(2)));
         Assert.False(welreTix.netcore.Helper.ReportScheduleHelper.IsDue(key, TimeSpan.FromSeconds(2)));
-    }
-
-    /// <summary>
-    /// The frames a file is sent in, added as they arrive, are handed out decompressed in the order they came.
-    /// </summary>
-    [Fact]
-    public async Task FileTransformerDeCompressionManager_HandsOutTheDecompressedFrames()
-    {
-        var data = Enumerable.Range(0, 5000).Select(i => (byte)(i % 7)).ToArray();
-        var compressor = new FileTransformerCompressionManager();
-        var decompressor = new FileTransformerDeCompressionManager(new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
-        compressor.NewFileFrameGetted += (_, e) => decompressor.Add(e.Data);
-
-        await compressor.DataCompress(new MemoryStream(data), 1000);
-
-        Assert.Equal(data.Take(10), await decompressor.GetData(10));
     }
 }

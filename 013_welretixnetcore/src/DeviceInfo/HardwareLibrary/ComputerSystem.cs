@@ -175,7 +175,8 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
 
 
         /// <summary>
-        /// Counts bytes added through Add, less the counts already handed out by GetData.
+        /// Counts the decompressed bytes of the frames added through Add, less the counts already
+        /// handed out by GetData.
         /// </summary>
         int currentSize = 0;
         public void Add(byte[] data)
@@ -185,17 +186,17 @@ namespace welreTix.netcore.DeviceInfo.HardwareLibrary
             _streamInterim.Position = _streamInterim.Length;
             _streamInterim.Write(data, 0, data.Length);
             _streamInterim.Position = position;
-            currentSize += data.Length;
+            currentSize += (int)ZstdNet.Decompressor.GetDecompressedSize(data);
 
         }
 
         /// <summary>
-        /// Polls every 10 ms until more than count bytes are buffered or the token is cancelled.
+        /// Polls every 10 ms until count decompressed bytes are buffered or the token is cancelled.
         /// Cancellation ends the wait with an exception rather than partial data.
         /// </summary>
         public async Task<byte[]> GetData(int count)
         {
-            while (!_token.IsCancellationRequested && currentSize <= count)
+            while (!_token.IsCancellationRequested && currentSize < count)
             {
                 await Task.Delay(10);
             }
