@@ -158,15 +158,15 @@ namespace welreTix.netcore.Controller.Recognizer.ServiceRecognizer
                 foreach (var model in models.Where(y => y.Services.Count > 0))
                 {
                     ServiceLinksForDevicesBase find;
-                    // Matches by MAC when the announcement carries one, otherwise by IP. Both use
-                    // a substring match, and the first queue entry that matches wins.
+                    // Matches by MAC when the announcement carries one (a substring match),
+                    // otherwise by the exact IP, and the first queue entry that matches wins.
                     if (!string.IsNullOrEmpty(model.MacAddress))
                     {
                         find = _ZeroConfigqueue!.FirstOrDefault(y => y.MacAddress.Contains(model.MacAddress));
                     }
                     else
                     {
-                        find = _ZeroConfigqueue!.FirstOrDefault(y => y.IpAddress.Contains(model.IpAddress));
+                        find = _ZeroConfigqueue!.FirstOrDefault(y => y.IpAddress == model.IpAddress);
                     }
 
                     if (find != null)
