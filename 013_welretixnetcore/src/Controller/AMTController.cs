@@ -919,8 +919,8 @@ public static class AMTController
 
     /// <summary>
     /// True for Intel "Core Ultra" names, or when the first two characters after the first "-"
-    /// parse to 10 or more. For example, "i7-1185G7" gives 11, which passes, and "i5-8250U" gives
-    /// "82", which passes too.
+    /// parse to 10 through 19 (10th generation and later). For example, "i7-1185G7" gives 11, which
+    /// passes, and "i5-8250U" gives 82, which does not.
     /// </summary>
     private static bool CheckIfCpuSupportsTdt()
     {
@@ -948,7 +948,7 @@ public static class AMTController
                             // below then turns that into false for the whole search.
                             if (int.TryParse(cpuArray[1].Substring(0, 2), out int gen))
                             {
-                                if (gen >= 10)
+                                if (gen >= 10 && gen < 20)
                                 {
                                     return true;
                                 }
