@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using Microsoft.Extensions.Logging.Abstractions;
 using welreTix.netcore;
 using welreTix.netcore.Controller;
@@ -125,6 +128,7 @@ public class UpdateTests : IDisposable
     [Fact]
     public void AMTController_StartsTheHelperOfTheGeneration_WithItsArguments_AndReadsItsExitCode()
     {
+        GlobalData.logger = NullLogger<object>.Instance;
         // The helpers' paths are fixed under the agent home when AMTController is first used.
         string home = Directory.CreateTempSubdirectory("amt-home-").FullName;
         GlobalData.PATH_AGENT_HOME = home;
@@ -140,6 +144,19 @@ public class UpdateTests : IDisposable
         File.Delete(Path.Combine(home, "amt", "welreTix.amt.exe"));
         Assert.False(AMTController.SetDefaultPort("deviceadmin", "pw", "host1"));
         Directory.Delete(home, true);
+
+        // The port probe before a storage redirection: 16994 does not answer (its listener's queue is
+        // full, so the connect runs into the timeout) and 16995 answers, which gives true (16995).
+        var tls = new TcpListener(IPAddress.Parse("127.0.0.5"), 16995);
+        var full = new TcpListener(IPAddress.Parse("127.0.0.5"), 16994);
+        tls.Start();
+        full.Start(1);
+        var queued = new List<TcpClient>() { new TcpClient("127.0.0.5", 16994), new TcpClient("127.0.0.5", 16994) };
+        var findPort = typeof(AMTController).GetMethod("FindPort", BindingFlags.NonPublic | BindingFlags.Static);
+        Assert.True(((Task<bool?>)findPort.Invoke(null, new object[] { "127.0.0.5" })).Result);
+        queued.ForEach(c => c.Dispose());
+        full.Stop();
+        tls.Stop();
     }
 
     /// <summary>A helper tool that writes its arguments, one a line, beside itself and exits with exitCode.</summary>

@@ -1950,12 +1950,14 @@ public static class AMTController
             catch
             {
                 // The first token may already be cancelled, so a new 12-second window is created
-                // for the second port. Both sources are never disposed.
+                // for the second port, on a new client, as a cancelled connect closes the first
+                // one. Both sources are never disposed.
                 tokenSource = new CancellationTokenSource();
                 tokenSource.CancelAfter(new TimeSpan(0, 0, 12));
                 try
                 {
-                    await tcpClient.ConnectAsync(new IPEndPoint(IPAddress.Parse(addtress), 16995),
+                    using TcpClient tlsClient = new TcpClient();
+                    await tlsClient.ConnectAsync(new IPEndPoint(IPAddress.Parse(addtress), 16995),
                         tokenSource.Token);
                     return true;
                 }
