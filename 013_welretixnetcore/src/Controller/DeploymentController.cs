@@ -1225,8 +1225,8 @@ namespace welreTix.netcore.Controller
         {
             try
             {
-                var xmlSerializer = new XmlSerializer(typeof(HardwareData));
-                var writer = new StreamWriter(GlobalData.PATH_AGENT_HARDWARE);
+                var xmlSerializer = new XmlSerializer(typeof(UpdateDeploymentStateData));
+                var writer = new StreamWriter(GlobalData.PATH_AGENT_MONITOREDDEPLOYMENTS);
                 xmlSerializer.Serialize(writer, stateData);
                 writer.Close();
 
