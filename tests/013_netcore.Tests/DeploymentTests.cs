@@ -347,6 +347,27 @@ public class DeploymentTests : IDisposable
     }
 
     /// <summary>
+    /// A printer job whose printer helper fails (no PowerShell here) is reported failed: not
+    /// deployed, and the deployment's ticket goes to the job's failure state.
+    /// </summary>
+    [Theory]
+    [InlineData(DeploymentDataDtoTyp.InstallPrinter, ChangedTicketState.Error)]
+    public async Task PrinterJob_ThatFails_IsReportedFailed(DeploymentDataDtoTyp type, ChangedTicketState failed)
+    {
+        var mark = _backend.Mark();
+        var controller = new DeploymentController(new NullLoggerService());
+        var ticketId = Guid.NewGuid();
+        controller.deploymentHelper.SetCurrentDeployment(new DeploymentMappingDto { MappingID = Guid.NewGuid(), DeploymentTicketId = ticketId });
+
+        await controller.DeployAsync(new DeploymentDataDto { DeploymentTyp = type, Content = "Office", RemoteAdress = "192.0.2.10" }, null, CancellationToken.None);
+
+        Assert.False(controller.deploymentHelper.GetIsDeployed());
+        var state = Unescaped(Assert.Single(_backend.WaitReceived("api/Ticket/chanceTicketState", mark)));
+        Assert.Contains(ticketId.ToString(), state);
+        Assert.Contains($"\"ChangedTaskState\":{(int)failed}", state);
+    }
+
+    /// <summary>
     /// A monitored shell-script deployment, which the monitoring does not check, raises no alert.
     /// </summary>
     [Fact]

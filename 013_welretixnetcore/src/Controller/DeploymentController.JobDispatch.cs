@@ -752,17 +752,17 @@ namespace welreTix.netcore.Controller
 
                 case welreTix.netcore.Data.Enums.DeploymentDataDtoTyp.InstallPrinter:
                     // Content and RemoteAdress are passed through to the printer helper unchanged.
-                    // The result is only logged.
                     var result = await _helperMethods.CreatePrinterAsync(job.Content, job.RemoteAdress, ct);
                     _logger.LogInformation($"CreatePrinterAsync result: {result}");
-                    // Marked deployed and the ticket stopped whatever the helper returned.
-                    SetIsDeployed(true);
+                    // Marked deployed and the ticket stopped only when the helper succeeded; a
+                    // failed install goes to Error.
+                    SetIsDeployed(result);
                     
                     ChanceDeviceTicketStateModel changeTicketState3 =
                         new ChanceDeviceTicketStateModel()
                         {
                             TaskId = deploymentHelper.GetCurrentDeploymentTicketId(),
-                            ChangedTaskState = ChangedTicketState.Stopped,
+                            ChangedTaskState = result ? ChangedTicketState.Stopped : ChangedTicketState.Error,
                             Comment = string.Empty,
                         };
                     _ = Task.Factory.StartNew(async () =>
