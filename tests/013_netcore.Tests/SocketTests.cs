@@ -45,9 +45,11 @@ public class SocketTests
     public async Task Hub_ConnectsToTheDevelopmentHub_AndQueuesTheEventTheBackendPushes()
     {
         var mark = _backend.Mark();
+        HardwareRestClient.CurrentToken = new AuthResponse { Token = "expired", Expiration = DateTime.UtcNow.AddMinutes(-1) };
         var hub = new HubConnector();
         Assert.True(await hub.Start(false));
         Assert.NotEmpty(_backend.WaitReceived("hubs/development/TestWrapper", mark));
+        Assert.NotEmpty(_backend.Received("api/auth/devicetoken", mark));
         GlobalData.Taskqueue.Dequeue();
 
         var taskEventId = Guid.NewGuid();

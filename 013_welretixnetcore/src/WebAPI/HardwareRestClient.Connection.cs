@@ -676,12 +676,12 @@ namespace welreTix.netcore.WebAPI
             return CurrentToken;
         }
         /// <summary>
-        /// A token that is already held is returned without checking its expiry; only when none is
-        /// held does this log in, looping until a login succeeds.
+        /// A token that is held and not yet expired is returned as it is; when none is held or it
+        /// has expired, this logs in, looping until a login succeeds.
         /// </summary>
         internal async Task<string> GetTokenString()
         {
-            if (CurrentToken != null)
+            if (CurrentToken != null && DateTime.Compare(DateTime.UtcNow, CurrentToken.Expiration) <= 0)
             {
                 return CurrentToken.Token;
             }
