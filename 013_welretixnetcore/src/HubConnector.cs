@@ -210,14 +210,16 @@ public partial class HubConnector : IAsyncDisposable
     }
 
     /// <summary>
-    /// Tries every 30 seconds until a start succeeds; with no time limit, it keeps looping after
-    /// IsFound starts refusing.
+    /// Tries every 30 seconds until a start succeeds or the connector is disposed; with no time
+    /// limit, it keeps looping after IsFound starts refusing.
     /// </summary>
     private async Task Restart()
     {
         while (!IsActive)
         {
             await Task.Delay(30000);
+            if (!policy.Repeat)
+                return;
             await Restarted();
         }
     }
@@ -319,7 +321,8 @@ public partial class HubConnector : IAsyncDisposable
     }
 
     /// <summary>
-    /// Stops retries from the policy and clears the outage start before stopping the connection.
+    /// Stops retries from the policy and the restart loop, and clears the outage start before
+    /// stopping the connection.
     /// </summary>
     public async ValueTask DisposeAsync()
     {

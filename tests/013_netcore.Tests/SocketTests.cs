@@ -65,7 +65,13 @@ public class SocketTests
         var element = Assert.Single(queued);
         Assert.Equal(taskEventId, element.Event.TaskEventId);
         Assert.Equal(appId, element.DeviceID);
-        await hub.EndAsync();
+
+        // Disposing stops the connection, which raises Closed; nothing may start it again.
+        await hub.DisposeAsync();
+        await Task.Delay(35000);
+        var state = hub.connection.State;
+        await hub.connection.DisposeAsync();
+        Assert.Equal(HubConnectionState.Disconnected, state);
     }
 
     [Fact]

@@ -16,9 +16,8 @@ public static class HubConnectorEnd
     }
 
     /// <summary>
-    /// Disposes the connector, then its connection: the connector's Closed handler starts a stopped
-    /// connection again after 30 s, which would then also take the pushes of later tests; a disposed
-    /// connection can't start.
+    /// Disposes the connector, then its connection, so that neither is left to take the pushes of
+    /// later tests.
     /// </summary>
     public static async Task EndAsync(this HubConnector hub)
     {
