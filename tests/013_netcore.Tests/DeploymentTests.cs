@@ -352,6 +352,7 @@ public class DeploymentTests : IDisposable
     /// </summary>
     [Theory]
     [InlineData(DeploymentDataDtoTyp.InstallPrinter, ChangedTicketState.Error)]
+    [InlineData(DeploymentDataDtoTyp.RemovePrinter, ChangedTicketState.ForwardedToTechnician)]
     public async Task PrinterJob_ThatFails_IsReportedFailed(DeploymentDataDtoTyp type, ChangedTicketState failed)
     {
         var mark = _backend.Mark();

@@ -777,7 +777,8 @@ namespace welreTix.netcore.Controller
                     bool incidentSuccsess = false;
                     
                     // On success an incident is sent and the ticket state is left unchanged. On
-                    // failure the ticket is forwarded to a technician and no incident is sent.
+                    // failure the job is marked not deployed, so the pass reports and clears it,
+                    // the ticket is forwarded to a technician and no incident is sent.
                     // A printer job carries no note line (Content is the name, RemoteAdress the
                     // address), so neither carries a technician's note.
                     if (result == true)
@@ -800,6 +801,7 @@ namespace welreTix.netcore.Controller
                     }
                     else
                     {
+                        SetIsDeployed(false);
                         ChanceDeviceTicketStateModel changeTicketState4 =
                             new ChanceDeviceTicketStateModel()
                             {
