@@ -81,7 +81,7 @@ namespace welreTix.RemoteHelper.Classes.IotHelper
                 {
                     // Local time, unlike the UTC stamp used in StopedEx.
                     _lastTimeStamp=DateTime.Now;
-                    NewImageEx(frame.FrameSegment.Array);
+                    NewImageEx(frame.FrameSegment.ToArray());
                     isElapsed = true;
                     timer.Stop();
                 };
