@@ -661,6 +661,7 @@ namespace welreTix.RemoteHelper.Classes.SignalInterAction
         {
             CancellationTokenSource tokenSource = new CancellationTokenSource();
             tokenSource.CancelAfter(new TimeSpan(0, 2, 0));
+            _source = tokenSource;
 
             var buffer = await ReceiveMessage();
 
