@@ -1412,6 +1412,10 @@ namespace welreTix.client.Helper.RemoteStreamHelper
                                 GlobalData.logger.Debug("answer not" + authificated);
                             }
                         }
+                        else
+                        {
+                            authificated = false;
+                        }
                     }
                     else
                     {

@@ -487,6 +487,10 @@ namespace welreTix.RemoteHelper.Classes.SignalInterAction
                                         authificated = false;
                                     }
                                 }
+                                else
+                                {
+                                    authificated = false;
+                                }
                             }
                             else
                             {
