@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using Microsoft.Extensions.Logging.Abstractions;
 using welreTix.netcore;
 using welreTix.netcore.Controller.Recognizer.SNMP;
@@ -101,5 +102,24 @@ public class DiscoveryTests : IClassFixture<SnmpAgentFixture>, IClassFixture<Snm
         var error = await new welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpCustomLimitFactory(Guid.NewGuid(), link).CheckSnmpBase(limit);
 
         Assert.Equal("Admin bug", error);
+    }
+
+    /// <summary>
+    /// A config update that changes the value of a device's get limit leaves one limit with the
+    /// new value, whether the limit keeps its class or changes it (a warn list makes it a value limit).
+    /// </summary>
+    [Fact]
+    public async Task SnmpCustomLimitFactory_TakesTheNewValueOfAnUpdatedLimit()
+    {
+        var factory = new welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpCustomLimitFactory(Guid.NewGuid(), _v1v2Agent.Address.ToString());
+        var limits = (List<welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpLimitBase.ISnmpLimit>)factory.GetType().GetProperty("_currentGetLimits", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(factory);
+        SNMPLimitBase Config(string value, WarnLimitListDto warn) => new SNMPLimitBase { Type = ArtOfProgrammingType.SNMPV2, Snmps = new List<SnmpDataWithWarnlimit> { new SnmpDataWithWarnlimit { Name = "name", Oid = "1.3.6.1.2.1.1.5.0", Type = SnmpType.Get, Value = value, LimitTime = 10, ReportTime = 10, WarnLimitDto = warn } } };
+
+        await factory.AddSnmp(Config("testprinter", null), VersionCode.V2);
+        await factory.AddSnmp(Config("otherprinter", null), VersionCode.V2);
+        Assert.Equal("otherprinter", Assert.Single(limits).Value);
+
+        await factory.AddSnmp(Config("1", new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, Value = 1 } } }), VersionCode.V2);
+        Assert.Equal("1", Assert.Single(limits).Value);
     }
 }

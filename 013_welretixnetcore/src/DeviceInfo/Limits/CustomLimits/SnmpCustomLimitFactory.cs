@@ -746,10 +746,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                     {
                         if (changed)
                         {
-                            // When the value changes the limit class, the old limit itself is
-                            // added a second time, not the new one. It stays in the list once and
-                            // also again at the end.
-                            _currentGetLimits.Add(result);
+                            // When the value changes the limit class, the new limit takes the
+                            // old one's place in the list.
+                            _currentGetLimits[i] = result;
                         }
 
                         normal = true;
@@ -800,7 +799,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                     {
                         if (changed)
                         {
-                            _currentTrap.Add(result);
+                            _currentTrap[i] = result;
                         }
 
                         normal = true;
@@ -851,7 +850,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                     {
                         if (changed)
                         {
-                            _currentWalkLimit.Add(result);
+                            _currentWalkLimit[i] = result;
                         }
 
                         normal = true;
@@ -914,17 +913,19 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                         return null;
                     }
 
-                    // When the value changes but the class stays the same, the old limit is kept
-                    // as it is and only marked current. The new instance is thrown away without
-                    // taking on the new value.
+                    // When the value changes but the class stays the same, the old limit is kept,
+                    // takes on the new value and is marked current. Otherwise the new limit is
+                    // handed back to replace it.
                     if (snmpLimit.GetType() == snmpLimitNew.GetType())
                     {
+                        snmpLimit.Value = snmps.Value;
+                        snmpLimit.Init();
                         snmpLimit.IsNew = true;
                         return snmpLimit;
                     }
 
                     changed = true;
-                    return snmpLimit;
+                    return snmpLimitNew;
                 }
 
                 snmpLimit.IsNew = true;
