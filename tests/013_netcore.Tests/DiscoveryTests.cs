@@ -106,7 +106,8 @@ public class DiscoveryTests : IClassFixture<SnmpAgentFixture>, IClassFixture<Snm
 
     /// <summary>
     /// A config update that changes the value of a device's get limit leaves one limit with the
-    /// new value, whether the limit keeps its class or changes it (a warn list makes it a value limit).
+    /// new value, whether the limit keeps its class or changes it (a warn list makes it a value limit),
+    /// and a new value that cannot be used is reported.
     /// </summary>
     [Fact]
     public async Task SnmpCustomLimitFactory_TakesTheNewValueOfAnUpdatedLimit()
@@ -120,6 +121,14 @@ public class DiscoveryTests : IClassFixture<SnmpAgentFixture>, IClassFixture<Snm
         Assert.Equal("otherprinter", Assert.Single(limits).Value);
 
         await factory.AddSnmp(Config("1", new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, Value = 1 } } }), VersionCode.V2);
+        Assert.Equal("1", Assert.Single(limits).Value);
+
+        // A new value whose warn list cannot be used (a tier of 0) is reported and leaves the limit as it was.
+        GlobalData.CurrentDeviceData ??= new DeviceDto();
+        var tickets = new List<welreTix.netcore.WebAPI.CreateDeviceTicketDto>();
+        factory.NewTicket += (_, ticket) => tickets.Add(ticket);
+        await factory.AddSnmp(Config("2", new WarnLimitListDto { Id = Guid.NewGuid(), WarnLimit = new List<WarnLimitBase> { new WarnLimitBase { Id = Guid.NewGuid(), Level = 1, Value = 0 } } }), VersionCode.V2);
+        Assert.Contains("can't transformed", Assert.Single(tickets).Name);
         Assert.Equal("1", Assert.Single(limits).Value);
     }
 }

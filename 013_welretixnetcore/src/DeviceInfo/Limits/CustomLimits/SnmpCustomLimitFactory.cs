@@ -915,8 +915,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
                     // When the value changes but the class stays the same, the old limit is kept,
                     // takes on the new value and is marked current. Otherwise the new limit is
-                    // handed back to replace it.
-                    if (snmpLimit.GetType() == snmpLimitNew.GetType())
+                    // handed back to replace it; a new value that does not transform (null) leaves
+                    // the caller to build it again and report "can't transformed".
+                    if (snmpLimit.GetType() == snmpLimitNew?.GetType())
                     {
                         snmpLimit.Value = snmps.Value;
                         snmpLimit.Init();
