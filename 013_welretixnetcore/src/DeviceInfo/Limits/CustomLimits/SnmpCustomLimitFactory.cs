@@ -132,8 +132,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
                         if (_users[user].Pwd != data[controlUser].Pwd)
                         {
-                            // convert stays false whether or not the decryption succeeds, so a
-                            // changed password always marks the user as not usable.
+                            // The changed password is taken over; the user stays usable only when
+                            // it decrypts.
+                            _users[user].Pwd = data[controlUser].Pwd;
                             bool convert = false;
                             byte[] check = null;
                             try
@@ -148,9 +149,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                             {
                                 try
                                 {
-                                    // The decrypted text is thrown away. The call only shows,
-                                    // through the log, whether the new value can be read.
-                                    Utils.DecryptKey(check, "AgentDeviceKey");
+                                    // The decrypted text is thrown away. The call only shows
+                                    // whether the new value can be read (null when it cannot).
+                                    convert = Utils.DecryptKey(check, "AgentDeviceKey") != null;
                                 }
                                 catch (Exception ex)
                                 {
