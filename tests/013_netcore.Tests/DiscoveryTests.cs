@@ -131,4 +131,25 @@ public class DiscoveryTests : IClassFixture<SnmpAgentFixture>, IClassFixture<Snm
         Assert.Contains("can't transformed", Assert.Single(tickets).Name);
         Assert.Equal("1", Assert.Single(limits).Value);
     }
+
+    /// <summary>
+    /// A v2c device of a get limit that stops answering is reported as "link not answered", and the
+    /// limits go on being polled.
+    /// </summary>
+    [Fact]
+    public async Task SnmpCustomLimitFactory_ReportsADeviceThatStopsAnsweringAGetLimit()
+    {
+        GlobalData.CurrentDeviceData ??= new DeviceDto();
+        var factory = new welreTix.netcore.DeviceInfo.Limits.CustomLimits.SnmpCustomLimitFactory(Guid.NewGuid(), _v1v2Agent.Address.ToString());
+        await factory.AddSnmp(new SNMPLimitBase { Type = ArtOfProgrammingType.SNMPV2, Snmps = new List<SnmpDataWithWarnlimit> { new SnmpDataWithWarnlimit { Name = "name", Oid = "1.3.6.1.2.1.1.5.0", Type = SnmpType.Get, Value = "testprinter", LimitTime = 10, ReportTime = 10 } } }, VersionCode.V2);
+        var tickets = new List<welreTix.netcore.WebAPI.CreateDeviceTicketDto>();
+        factory.NewTicket += (_, ticket) => tickets.Add(ticket);
+        // An address of this machine where no agent listens.
+        factory.DeviceLink = "127.0.0.9";
+
+        await factory.CreateLimit();
+
+        Assert.Contains("link not answered", Assert.Single(tickets).Name);
+        Assert.True(factory.IsAtWork);
+    }
 }

@@ -56,9 +56,9 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
             var p = GetPrios(v);
             var t =   v;
-            // v must hold a '|' separator; the part after the first '|' is used as the name, and a
-            // v without '|' throws IndexOutOfRangeException.
-            return CreteNewTicket($"at {deviceLink} {v.Split('|')[1]} hasnt user", deviceId, t, p.Key, p.Value, "");
+            // The part after a '|' separator is used as the name; a v without '|' is the name as a
+            // whole.
+            return CreteNewTicket($"at {deviceLink} {v.Split('|')[^1]} hasnt user", deviceId, t, p.Key, p.Value, "");
         }
         internal static CreateDeviceTicketDto Trasform(Guid deviceId, string deviceLink, string v, string oid, WarnLimitListDto warnLimitList, string value)
         {
