@@ -108,7 +108,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
         internal async Task InsertNewUser(List<SnmpUserData> data)
         {
             IsAtWork = false;
-            bool isShouldSendTicket = false;
+            bool isShouldSendTicket = true;
             // The one-second pause comes after IsAtWork is cleared, which gives a CreateLimit pass
             // already running time to see the flag before the user list changes.
             await Task.Delay(1000);
@@ -175,19 +175,17 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
                 }
             }
 
-            // Removing at i shifts the next user down into slot i, and continue then moves past
-            // it, so two unusable users in a row leave the second one in the list.
+            // Removing at i shifts the next user down into slot i, which is looked at next.
             for (var i = 0; i < _users.Count; i++)
             {
                 if (!_users[i].IsTransformed())
                 {
-                    _users.RemoveAt(i);
+                    _users.RemoveAt(i--);
                     continue;
                 }
 
-                // A ticket is raised whenever any usable user is still in the list. This happens
-                // at most once per call, however many usable users there are.
-                isShouldSendTicket = true;
+                // A ticket is raised only when no usable user is left in the list.
+                isShouldSendTicket = false;
             }
 
             if (isShouldSendTicket)
