@@ -127,6 +127,7 @@ namespace welreTix.netcore.DeviceInfo.Limits.CustomLimits
 
                         if (_users[user].Phrase != data[controlUser].Phrase)
                         {
+                            _users[user].Phrase = data[controlUser].Phrase;
                             _users[user].GetCanBeTransformed(true);
                         }
 
